@@ -1,0 +1,12 @@
+using Lorrevia.Input;
+using Lorrevia.Utils;
+using Pathfinding;
+using UnityEngine;
+using UnityEngine.AI;
+
+/// <summary>
+/// Holds no fields or methods of its own.
+/// </summary>
+public class BotScript : MonoBehaviour
+{
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Marker component found by type; it holds no data.
+/// </summary>
+public class FinaleGroupDefinition : MonoBehaviour
+{
+}

@@ -1,0 +1,16 @@
+using UnityEngine;
+
+public class FixRotation : MonoBehaviour
+{
+	private Quaternion rotation;
+
+	private void OnEnable()
+	{
+		rotation = transform.rotation;
+	}
+
+	private void LateUpdate()
+	{
+		transform.rotation = rotation;
+	}
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public abstract class IntroFadeHandler : MonoBehaviour
+{
+	public abstract void SetFade( float value );
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty marker component for a player spawn group.
+/// </summary>
+public class PlayerSpawnPointGroupDefinition : MonoBehaviour {
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty base component for spawn point markers.
+/// </summary>
+public class SpawnPointDefinition : MonoBehaviour {
+}
