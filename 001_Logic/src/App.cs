@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using Lorrevia;
 using Lorrevia.GameUtils;
-using Lorrevia.GameUtils.UI;
-using Lorrevia.InputUtils;
 using Lorrevia.Game;
 using Lorrevia.Utils;
-using Lorrevia.Unity.Accelerometer;
 
 /// <summary>
 /// One player's choices for a match. Flashlight data is kept only for survivors and totem data only

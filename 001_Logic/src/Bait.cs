@@ -48,7 +48,7 @@ public class Bait : Special
 
         if(Vector3.Distance(transform.position, monster.transform.position) < 50*modifier)
         {
-            monster.Data.DisableHighlighting();
+            monster.Data.DisableHighlighting(GameGlobals.BaitEffectDuration);
         }
     }
 }

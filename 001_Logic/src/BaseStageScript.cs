@@ -1,11 +1,7 @@
 using System;
-using UI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Lorrevia.Input;
-using SharpConfig;
-using Lorrevia.Saving;
-using MilkTools;
 using UnityEngine.Audio;
 using Lorrevia.GameUtils.Mode;
 

@@ -2,7 +2,6 @@ using Lorrevia.Input;
 using Lorrevia.Utils;
 using Pathfinding;
 using UnityEngine;
-using UnityEngine.AI;
 
 /// <summary>
 /// Holds no fields or methods of its own.

@@ -85,7 +85,7 @@ public class CameraEffects : MonoBehaviour
         {
             // Any level above Off enables SSAO; levels other than High (including ones added
             // later) fall through to the cheaper preset.
-            ssao.enabled = settings.AmbientOcclusion > Config.AmbientOcclusionLevel.Off;
+            ssao.enabled = settings.AmbientOcclusion > Config.AmbientOcclusionLevel.Disabled;
             if (settings.AmbientOcclusion == Config.AmbientOcclusionLevel.High)
             {
                 ssao.Samples = SSAOPro.SampleCount.Medium;
@@ -482,7 +482,7 @@ public class CameraEffects : MonoBehaviour
     {
         // Win and disconnect blur only over the last 5.5 seconds of the ending; other endings blur
         // across the whole ending time.
-        if (reason == StageScript.EndStageReasons.SurvivorsWon || reason == StageScript.EndStageReasons.Disconnect)
+        if (reason == StageScript.EndStageReasons.SurvivorsWon || reason == StageScript.EndStageReasons.Disconnected)
         {
             StartCoroutine(Coroutines.DelayTask(StageScript.EndingTime(StageScript.Instance.GameMode, reason) - 5.5f, DoBlur(5.5f)));
         }
@@ -542,7 +542,7 @@ public class CameraEffects : MonoBehaviour
     /// Duration scales with how much fade remains, e.g. length 2 at fade 0.25 gives 0.5 s; the 0.1
     /// s floor avoids dividing by zero.
     /// </summary>
-    public void FadeIn(float length)
+    public void FadeIn(float length = 1.0f)
     {
         fadeLength = Math.Max(0.1f, length * fadeValue.x);
         startFadeTime = Time.time;

@@ -24,7 +24,17 @@ public class CharacterAnimation : MonoBehaviour
         InteractSelf,
         Heal,
         Lobby,
-        Victory
+        Victory,
+        Idle,
+        ReadyIdle,
+        ReviveRecover,
+        ReadyDeath,
+        Insane,
+        FreezedCaptured,
+        ReadyAction,
+        Scanning,
+        Action,
+        Stimpack
     };
 
     public const int UpperBodyLayer = 1;
@@ -49,7 +59,11 @@ public class CharacterAnimation : MonoBehaviour
         PlaceTotem,
         PlacingTrap,
         Interact,
-        Panic
+        Panic,
+        Action,
+        ReadyAction,
+        Insane,
+        ThrowObject
     };
 
     protected Animator anim;

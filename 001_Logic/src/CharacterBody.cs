@@ -40,7 +40,7 @@ public class CharacterBody : MonoBehaviour
 	private MilkFirstPersonController fpController;
 	private MilkFirstPersonCamera fpCamera;
 	private FullBodyBipedIK biped;
-	private LookAtIK lookAtIK;
+	private RootMotion.FinalIK.LookAtIK lookAtIK;
 	private float leftHandIkWeight = 0;
 	private float leftHandIkWeightVel = 0;
 	private float rightHandIkWeight = 0;
@@ -447,7 +447,7 @@ public class CharacterBody : MonoBehaviour
 		}
 
 		biped = GetComponentInChildren<FullBodyBipedIK>();
-		lookAtIK = GetComponentInChildren<LookAtIK>();
+		lookAtIK = GetComponentInChildren<RootMotion.FinalIK.LookAtIK>();
 
 		if (entController.IsSurvivor)
 		{

@@ -2,7 +2,6 @@ using Logic.Mode;
 using Lorrevia.GameUtils.Mode;
 using Lorrevia.Input;
 using Lorrevia.Input.Controller;
-using Lorrevia.Input.Gamepad;
 using System.Collections.Generic;
 using UnityEngine;
 

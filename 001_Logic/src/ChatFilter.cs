@@ -78,7 +78,7 @@ public class ChatFilter : MonoBehaviour, MilkUIChat.MilkUIChatFilter
 					else
 					{
 						// Monster takes priority over alive or dead.
-						type = entry.isMonster ? ChatMsgType.PlayerRemoteMonster : (entry.isAlive ? ChatMsgType.PlayerRemoteAlive : ChatMsgType.PlayerRemoteDead);
+						type = entry.isMonster ? ChatMsgType.PlayerRemoteMonster : (entry.isAlive ? ChatMsgType.PlayerRemoteMain_Alive : ChatMsgType.PlayerRemoteMain_Dead);
 					}
 				}
 				// The "Gamertag: Text" shape is what tintUsername relies on when it splits at the
@@ -86,13 +86,13 @@ public class ChatFilter : MonoBehaviour, MilkUIChat.MilkUIChatFilter
 				MilkUIChat.PostMessage(entry.Gamertag + ": " + entry.Text, (int)type);
 				break;
 			case WhiteNoiseNetworkLogic.ChatMsgTypes.Connected:
-				MilkUIChat.PostMessage(string.Format(Localization.Get("Chat_PlayerJoinedLobby"), entry.Gamertag), (int)ChatMsgType.Info);
+				MilkUIChat.PostMessage(string.Format(Localization.Get("Chat_PlayerJoinedLobby"), entry.Gamertag), (int)ChatMsgType.SystemLog);
 				break;
 			case WhiteNoiseNetworkLogic.ChatMsgTypes.Disconnected:
-				MilkUIChat.PostMessage(string.Format(Localization.Get("Chat_PlayerLeftLobby"), entry.Gamertag), (int)ChatMsgType.Info);
+				MilkUIChat.PostMessage(string.Format(Localization.Get("Chat_PlayerLeftLobby"), entry.Gamertag), (int)ChatMsgType.SystemLog);
 				break;
 			case WhiteNoiseNetworkLogic.ChatMsgTypes.ChatLimitWarning:
-				MilkUIChat.PostMessage(string.Format(Localization.Get("Chat_LimitReached"), entry.Gamertag), (int)ChatMsgType.Info);
+				MilkUIChat.PostMessage(string.Format(Localization.Get("Chat_LimitReached"), entry.Gamertag), (int)ChatMsgType.SystemLog);
 				break;
 		}
 	}
@@ -126,15 +126,15 @@ public class ChatFilter : MonoBehaviour, MilkUIChat.MilkUIChatFilter
 
 	public static string GetQuickChatText(int category, int index, string characterId)
 	{
-		// The death exit has a key per character, such as
-		// "Emote_<ExitMap>_<DeathExit>_<characterId>". Without a character it falls back to the
+		// The last Chatter phrase has a key per character, such as
+		// "Emote_<Chatter>_3_<characterId>". Without a character it falls back to the
 		// generic "_0" key.
-		if(category == (int)EmoteCategories.ExitMap && index == (int)EmoteCategoryExit.DeathExit)
+		if(category == (int)QuickChatHud.QuickChatCategories.Chatter && index == 3)
         {
 			if (!string.IsNullOrEmpty(characterId))
-				return Localization.Get("Emote_" + ((int)EmoteCategories.ExitMap).ToString() + "_" + ((int)EmoteCategoryExit.DeathExit).ToString() + "_" + characterId);
+				return Localization.Get("Emote_" + ((int)QuickChatHud.QuickChatCategories.Chatter).ToString() + "_" + (3).ToString() + "_" + characterId);
 			else
-				return Localization.Get("Emote_" + ((int)EmoteCategories.ExitMap).ToString() + "_" + 0);
+				return Localization.Get("Emote_" + ((int)QuickChatHud.QuickChatCategories.Chatter).ToString() + "_" + 0);
 		}
 
 		// The key is built from the raw numbers. For example, category 3 and index 5 give
@@ -248,10 +248,10 @@ public class ChatFilter : MonoBehaviour, MilkUIChat.MilkUIChatFilter
 			case (int)ChatMsgType.PlayerLocalDead:
 				unfilteredText = tintUsername(unfilteredText, "ff6600", true);
 				break;
-			case (int)ChatMsgType.PlayerRemoteAlive:
+			case (int)ChatMsgType.PlayerRemoteMain_Alive:
 				unfilteredText = tintUsername(unfilteredText, "0066ff");
 				break;
-			case (int)ChatMsgType.PlayerRemoteDead:
+			case (int)ChatMsgType.PlayerRemoteMain_Dead:
 				unfilteredText = tintUsername(unfilteredText, "0066ff", true);
 				break;
 			case (int)ChatMsgType.PlayerRemoteMonster:
@@ -260,10 +260,10 @@ public class ChatFilter : MonoBehaviour, MilkUIChat.MilkUIChatFilter
 			case (int)ChatMsgType.PlayerRemoteLobby:
 				unfilteredText = tintUsername(unfilteredText, "909090");
 				break;
-			case (int)ChatMsgType.Info:
+			case (int)ChatMsgType.SystemLog:
 				unfilteredText = "[fffd7c]" + unfilteredText  + "[-]";
 				break;
-			case (int)ChatMsgType.Error:
+			case (int)ChatMsgType.SystemError:
 				unfilteredText = "[ff4545]" + unfilteredText + "[-]";
 				break;
 			// Contextual commands are always blanked, so they never show in the log.

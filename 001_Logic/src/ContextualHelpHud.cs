@@ -547,7 +547,7 @@ public class ContextualHelpHud : MonoBehaviour
       return;
     // Urgent, so it can interrupt the 12.5 s gap while the monster is stalking and more than 0.2
     // visible.
-    if ((double) data.CurrentMonsterVisibility > 0.200000002980232 && StageScript.Instance.Monster.Data.State == MonsterData.States.Stalking && this.TryShowTip("GameTipSurvivorSeeMonster", ContextualHelpHud.TipsLevel.All, true))
+    if ((double) data.CurrentMonsterVisibility > 0.200000002980232 && StageScript.Instance.Monster.Data.State == MonsterData.MonsterStates.Standard && this.TryShowTip("GameTipSurvivorSeeMonster", ContextualHelpHud.TipsLevel.All, true))
       return;
     if (data.IsLosingAdditionalSanity && this.TryShowTip("GameTipSurvivorCharm", ContextualHelpHud.TipsLevel.Important, true))
       return;

@@ -100,10 +100,10 @@ public static class ControllerBindsText {
 			case Controller.Keyboard:
 
 				switch ( gameControllerInputCode.Type ) {
-				case InputType.BUTTONPAIR:
+				case InputType.Axis:
 					code = GetCodeText( controllerBind.IdDown ) + ", " + GetCodeText( controllerBind.IdUp );
 					break;
-				case InputType.AXIS:
+				case InputType.StickAxis:
 					// The two common four-key layouts collapse into a single glyph instead of four
 					// keys.
 					if ( controllerBind.IdUp == ( long )KeyCode.UpArrow &&
@@ -130,7 +130,7 @@ public static class ControllerBindsText {
 
 			case Controller.XBox360:
 				switch ( controllerBind.InputCodeType ) {
-				case GameControllerBind.InputCodeTypes.LEFTRIGHTTRIGGERS:
+				case GameControllerBind.InputCodeTypes.StickAxis:
 					// IdDown picks the stick (0 is left) and IdUp the axis (0 is horizontal).
 					if ( controllerBind.IdDown == 0 ) {
 						code = "{Gamepad_StickLeft} ";
@@ -144,7 +144,7 @@ public static class ControllerBindsText {
 					}
 					break;
 
-				case GameControllerBind.InputCodeTypes.STICK:
+				case GameControllerBind.InputCodeTypes.Stick:
 					if ( controllerBind.Id == 0 ) {
 						code = "{Gamepad_StickLeft}";
 					} else {
@@ -152,12 +152,12 @@ public static class ControllerBindsText {
 					}
 					break;
 
-				case GameControllerBind.InputCodeTypes.TWOBUTTONS:
+				case GameControllerBind.InputCodeTypes.ButtonAxis:
 					code = GetControllerButtonText( controllerBind.IdDown ) + ", " + GetControllerButtonText( controllerBind.IdUp );
 					break;
 
-				case GameControllerBind.InputCodeTypes.TRIGGER:
-				case GameControllerBind.InputCodeTypes.TRIGGERBEHAVIOUR:
+				case GameControllerBind.InputCodeTypes.Trigger:
+				case GameControllerBind.InputCodeTypes.TriggerAction:
 					if ( controllerBind.Id == 0 ) {
 						code = "{Gamepad_TriggerLeft}";
 					} else {
@@ -165,8 +165,8 @@ public static class ControllerBindsText {
 					}
 					break;
 
-				case GameControllerBind.InputCodeTypes.STICKDIRECTION:
-				case GameControllerBind.InputCodeTypes.TRIGGERDIRECTION:
+				case GameControllerBind.InputCodeTypes.StickDirection:
+				case GameControllerBind.InputCodeTypes.StickDirectionAction:
 					if ( controllerBind.IdDown == 0 ) {
 						code = "{Gamepad_StickLeft} ";
 					} else {
@@ -176,27 +176,27 @@ public static class ControllerBindsText {
 					// IdUp holds a StickDirection; values outside the four cases add no direction
 					// text.
 					switch ( ( StickDirection )controllerBind.IdUp ) {
-					case StickDirection.TOP:
+					case StickDirection.Up:
 						code += "[ffdc7f]Y+[-]";
 						break;
-					case StickDirection.BOTTOM:
+					case StickDirection.Down:
 						code += "[ffdc7f]Y-[-]";
 						break;
-					case StickDirection.LEFT:
+					case StickDirection.Left:
 						code += "[ffdc7f]X-[-]";
 						break;
-					case StickDirection.RIGHT:
+					case StickDirection.Right:
 						code += "[ffdc7f]X+[-]";
 						break;
 					}
 					break;
 
-				case GameControllerBind.InputCodeTypes.BUTTON:
-				case GameControllerBind.InputCodeTypes.BUTTONBEHAVIOUR:
+				case GameControllerBind.InputCodeTypes.Button:
+				case GameControllerBind.InputCodeTypes.ButtonAction:
 					code = GetControllerButtonText( controllerBind.Id );
 					break;
 
-				case GameControllerBind.InputCodeTypes.AXIS:
+				case GameControllerBind.InputCodeTypes.ButtonBoth:
 					code = GetControllerButtonText( controllerBind.IdUp ) + ", " +
 						GetControllerButtonText( controllerBind.IdDown ) + ", " +
 						GetControllerButtonText( controllerBind.IdLeft ) + ", " +
@@ -212,8 +212,8 @@ public static class ControllerBindsText {
 
 			case Controller.Mouse:
 				switch ( controllerBind.InputCodeType ) {
-				case GameControllerBind.InputCodeTypes.STICKDIRECTION:
-				case GameControllerBind.InputCodeTypes.TRIGGERDIRECTION:
+				case GameControllerBind.InputCodeTypes.StickDirection:
+				case GameControllerBind.InputCodeTypes.StickDirectionAction:
 					code = "[ffdc7f]" + Localization.Get( controllerBind.Id > 0 ? "INPUT_MOUSE_WHEEL_UP" : "INPUT_MOUSE_WHEEL_DOWN" ) + "[-]";
 					break;
 
@@ -226,16 +226,16 @@ public static class ControllerBindsText {
 					}
 					break;
 
-				case GameControllerBind.InputCodeTypes.STICK:
-				case GameControllerBind.InputCodeTypes.AXIS:
+				case GameControllerBind.InputCodeTypes.Stick:
+				case GameControllerBind.InputCodeTypes.ButtonBoth:
 					code = GetMouseButtonText( controllerBind.IdUp ) + ", " +
 						GetMouseButtonText( controllerBind.IdDown ) + ", " +
 						GetMouseButtonText( controllerBind.IdLeft ) + ", " +
 						GetMouseButtonText( controllerBind.IdRight );
 					break;
 					
-				case GameControllerBind.InputCodeTypes.LEFTRIGHTTRIGGERS:
-				case GameControllerBind.InputCodeTypes.TWOBUTTONS:
+				case GameControllerBind.InputCodeTypes.StickAxis:
+				case GameControllerBind.InputCodeTypes.ButtonAxis:
 					code = GetMouseButtonText( controllerBind.IdUp ) + ", " +
 						GetMouseButtonText( controllerBind.IdDown ) + ", " +
 						GetMouseButtonText( controllerBind.IdLeft ) + ", " +
@@ -279,7 +279,7 @@ public static class ControllerBindsText {
 
 		// Entries are added in action order, but actions with no binds are skipped, so list
 		// positions shift after any gap.
-		for ( CharacterInput.InputActions action = CharacterInput.InputActions.Move; action < CharacterInput.InputActions.COUNT; action++ ) {
+		for ( CharacterInput.InputActions action = CharacterInput.InputActions.Move; action < CharacterInput.InputActions.Count; action++ ) {
 			GameControllerBinds list = gameController.GetBinds( ( int )action );
 			if ( list == null ) {
 				continue;

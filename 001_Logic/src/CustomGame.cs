@@ -68,7 +68,7 @@ public class CustomGame : MonoBehaviour
             // whether the message box is shown.
             if (!gamer.AllowOnlineSessions)
             {
-                if (PlatformInterface.Instance.ShowOnlineRestrictionMessage(gamer.PlayerIndex) == OnlineRestrictionNotifyResult.Show)
+                if (PlatformInterface.Instance.ShowOnlineRestrictionMessage(gamer.PlayerIndex) == OnlineRestrictionNotifyResult.Error)
                 {
                     PanelManager.Instance.ShowMessageBox(Localization.Get("NoNetworkTitle").ToUpper(), Localization.Get("NoNetworkText"), true);
                 }
@@ -86,7 +86,7 @@ public class CustomGame : MonoBehaviour
 
         GameModes mode = (GameModes)gameModeSelector.CurrentOptionIndex;
         // Index 1 is Private; any other index is treated as Public.
-        QuickJoinScript.Mode visibility = visibilitySelector.CurrentOptionIndex == 1 ? QuickJoinScript.Mode.OnlinePrivate : QuickJoinScript.Mode.OnlinePublic;
+        QuickJoinScript.Mode visibility = visibilitySelector.CurrentOptionIndex == 1 ? QuickJoinScript.Mode.CreatePrivateGame : QuickJoinScript.Mode.CreatePublicGame;
 
         AIDifficulties aiDifficult = (AIDifficulties)aiDifficultySelector.CurrentOptionIndex;
 

@@ -11,7 +11,7 @@ using Logic;
 /// </summary>
 public class EggInstance : GoalInstance
 {
-    LimitedFloat Energy = new LimitedFloat(LimitedFloat.FloatModes.ZeroToOne, 1);
+    LimitedFloat Energy = new LimitedFloat(1, 1);
 
     public override LandmarkGoalSpawns GoalType
     {

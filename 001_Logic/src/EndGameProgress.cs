@@ -1,6 +1,5 @@
 using Logic;
 using Lorrevia.Game;
-using Lorrevia.Game.Player;
 using Lorrevia.GameUtils.Mode;
 using Lorrevia.Utils;
 using System;

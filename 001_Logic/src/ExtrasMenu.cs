@@ -5,7 +5,6 @@ using Lorrevia.GameUtils.Mode;
 using Lorrevia.Scripts.Behaviours;
 using Lorrevia.Utils;
 using UnityEngine;
-using UnityEngine.EventSystems;
 
 /// <summary>
 /// Extras menu: each button pushes its panel, and Back pops the current one.

@@ -5,6 +5,7 @@ using Logic.Mode;
 using Lorrevia.GameUtils.Mode;
 using Lorrevia.Input.Controller;
 using UnityEngine;
+using Lorrevia.Utils;
 
 /// <summary>
 /// Lists found sessions as buttons, sorts joinable ones first and drops custom games without
@@ -47,7 +48,7 @@ internal class FindGames : MonoBehaviour
         if (gamer != null && !gamer.AllowOnlineSessions)
         {
             var result = Lorrevia.Game.PlatformInterface.Instance.ShowOnlineRestrictionMessage(gamer.PlayerIndex);
-            if (result == Lorrevia.OnlineRestrictionNotifyResult.OpenNetworkAccessSettings)
+            if (result == Lorrevia.OnlineRestrictionNotifyResult.Error)
             {
                 if (PanelManager.Instance != null)
                 {
@@ -100,7 +101,7 @@ internal class FindGames : MonoBehaviour
             if (gamer != null && !gamer.AllowOnlineSessions)
             {
                 var result = Lorrevia.Game.PlatformInterface.Instance.ShowOnlineRestrictionMessage(gamer.PlayerIndex);
-                if (result == Lorrevia.OnlineRestrictionNotifyResult.OpenNetworkAccessSettings)
+                if (result == Lorrevia.OnlineRestrictionNotifyResult.Error)
                 {
                     if (PanelManager.Instance != null)
                     {
@@ -329,7 +330,7 @@ internal class FindGames : MonoBehaviour
             if (gamer != null && !gamer.AllowOnlineSessions)
             {
                 var result = Lorrevia.Game.PlatformInterface.Instance.ShowOnlineRestrictionMessage(gamer.PlayerIndex);
-                if (result == Lorrevia.OnlineRestrictionNotifyResult.OpenNetworkAccessSettings)
+                if (result == Lorrevia.OnlineRestrictionNotifyResult.Error)
                 {
                     if (PanelManager.Instance != null)
                     {

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
+using Lorrevia.Utils;
 
 /// <summary>
 /// Gallery list of monster or survivor characters for the team passed in.
@@ -190,7 +191,7 @@ public class GalleryCharacterHandler : GalleryItemHandler<CharacterDefinition>
                 for (int i = 0; i < (int)SurvivorStats.Count; i++)
                 {
                     SurvivorStats stat1 = (SurvivorStats)i;
-                    if (stat1 == SurvivorStats.Invalid)//don't use invalid
+                    if (stat1 == SurvivorStats.None)//don't use invalid
                         continue;
 
                     var stat2 = survivorDef.GetBaseStat(stat1);

@@ -24,7 +24,7 @@ public class GalleryCharacterSkinHandler : GalleryItemHandler<ClothingDefinition
     {
 		// The saved value is the hash of the outfit id, not a list position, so the choice
 		// survives re-sorting; the key is the team name, "_" and the character id.
-		int index = PlayerProgressManager.Instance.GetSelectedItemSkin(charDef.IsMonster ? Teams.Monster.ToString() + "_" + charDef.Id : Teams.Survivor.ToString() + "_" + charDef.Id);
+		int index = PlayerProgressManager.Instance.GetSelectedItemSkin(charDef.IsMonster ? Teams.Monster.ToString() + "_" + charDef.Id : Teams.Survivors.ToString() + "_" + charDef.Id);
 		foreach (ClothingDefinition cd in CharacterManager.GetClothingList(charDef))
         {
             if (cd.Id.GetHashCode() == index)
@@ -41,7 +41,7 @@ public class GalleryCharacterSkinHandler : GalleryItemHandler<ClothingDefinition
 	{
 		// Stores the id hash under the same team-plus-character key that GetDefaultItem reads, or
 		// 0 when no outfit is given.
-		PlayerProgressManager.Instance.SetSelectedItemSkin(charDef.IsMonster ? Teams.Monster.ToString() + "_" + charDef.Id : Teams.Survivor.ToString() + "_" + charDef.Id, cd != null ? cd.Id.GetHashCode() : 0);
+		PlayerProgressManager.Instance.SetSelectedItemSkin(charDef.IsMonster ? Teams.Monster.ToString() + "_" + charDef.Id : Teams.Survivors.ToString() + "_" + charDef.Id, cd != null ? cd.Id.GetHashCode() : 0);
 		PlayerProgressManager.Instance.Save();
 	}
 
@@ -177,7 +177,7 @@ public class GalleryCharacterSkinHandler : GalleryItemHandler<ClothingDefinition
 		if (itemDef != null)
 		{
 			// Only survivor outfits get stat tips; monsters fall through to null.
-			if (itemDef.Team == Teams.Survivor)
+			if (itemDef.Team == Teams.Survivors)
 			{
 				CharacterDefinition charDef = CharacterManager.GetCharacter(itemDef.CharacterId);
 				// Locked characters get an empty string, not null, which sets them apart from the
@@ -348,7 +348,7 @@ public class GalleryCharacterSkinHandler : GalleryItemHandler<ClothingDefinition
 
 	protected void PlayQuote(ClothingDefinition cd)
 	{
-		if (cd.Team == Teams.Survivor)
+		if (cd.Team == Teams.Survivors)
 		{
 			ClothingResources clothes = CharacterManager.LoadClothingResources(cd);
 			if (clothes != null)

@@ -74,7 +74,7 @@ public abstract class GalleryItemHandler<T> : IGalleryHandler where T : ItemDefi
 		return go;
     }
 
-	protected void SetDefaultIndex(bool hasRandom)
+	protected void SetDefaultIndex(bool hasRandom = true)
 	{
 		defaultIndex = items.IndexOf(GetDefaultItem());
 		// An unknown or null default falls back to the first item.

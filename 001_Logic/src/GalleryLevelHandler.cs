@@ -19,7 +19,7 @@ public class GalleryLevelHandler : IGalleryHandler
 		}
 	}
 
-	protected void SetDefaultIndex(bool hasRandom)
+	protected void SetDefaultIndex(bool hasRandom = true)
 	{
 		// Looks up the saved level id; an unknown id gives -1 and then falls back to 0.
 		defaultIndex = LevelDefinitionManager.Levels.IndexOf(LevelDefinitionManager.GetLevel(Config.GameConfig.GameConfigSection.SelectedLevelId));

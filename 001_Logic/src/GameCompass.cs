@@ -63,7 +63,7 @@ public class GameCompass : UICompass
       {
         MonsterData data = StageScript.Instance.Monster.Data;
         // Monster sees the compass only while stalking; survivors only while able to use skills.
-        this.targetAlpha = data.State == MonsterData.States.Stalking ? 1 : 0;
+        this.targetAlpha = data.State == MonsterData.MonsterStates.Standard ? 1 : 0;
       }
       else if (StageScript.Instance.LocalCharacter.Data is SurvivorData data)
         this.targetAlpha = (data.CanUseSkills ? 1 : 0);

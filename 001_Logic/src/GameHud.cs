@@ -1,6 +1,5 @@
 using Lorrevia.Input;
 using Lorrevia.Utils;
-using Lorrevia.Utils.Extensions;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -160,7 +159,7 @@ public class GameHud : MonoBehaviour
         {
             InputGroup input = StageScript.Instance.LocalCharacterMovement.InputGroup;
             
-            if (input.IsPressed(GameInput.Pause))
+            if (input.IsPressed((int)CharacterInput.InputActions.Pause))
             {
                 // Offline, a survivor can pause only when sanity is maxed out; otherwise the key
                 // press is ignored.
@@ -180,7 +179,7 @@ public class GameHud : MonoBehaviour
                     StageScript.Instance.Resume();
                 }
             }
-            else if (StageScript.Instance.IsOnline && input.IsPressed(GameInput.Chat) && chat != null)
+            else if (StageScript.Instance.IsOnline && input.IsPressed((int)CharacterInput.InputActions.TextChat) && chat != null)
             {
                 // Movement input is turned off right away so the chat key stroke does not also
                 // drive the character; the click waits until end of frame so focusing the chat

@@ -11,11 +11,9 @@ using Lorrevia.Input;
 using Lorrevia.Input.SDL2;
 using Lorrevia.Utils;
 using Lorrevia.GameUtils.Mode;
-using Lorrevia.Serialization;
 using System.Linq;
 using Lorrevia.Game.Steam;
 using Lorrevia.Input.Controller;
-using GoogleAnalyticsV4Internal;
 using Lorrevia.Game.Network;
 
 /// <summary>
@@ -349,14 +347,14 @@ public class GameInit : MonoBehaviour {
     {
         SteamPlatformInterface.InitResult result;
         result = SteamPlatformInterface.Init(this, SteamAppId);
-        if(result == SteamPlatformInterface.InitResult.Error)
+        if(result == SteamPlatformInterface.InitResult.ErrorInitializing)
         {
             Debug.LogError("Error initializing Steam. Start steam before running the game.");
 
             Application.Quit();
             return;
         }else
-        if(result == SteamPlatformInterface.InitResult.SteamClosing)
+        if(result == SteamPlatformInterface.InitResult.CloseProcess)
         {
             Debug.Log("Steam asked the game to close, closing!");
 

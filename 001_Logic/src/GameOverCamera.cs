@@ -464,7 +464,7 @@ internal class GameOverCamera : MonoBehaviour
 		character.transform.localScale = scDef.Scale;
 
 		// head look
-		LookAtIK look = anim.gameObject.GetComponent<LookAtIK>();
+		RootMotion.FinalIK.LookAtIK look = anim.gameObject.GetComponent<RootMotion.FinalIK.LookAtIK>();
 		if (look != null)
 		{
 			look.solver.IKPositionWeight = 0f;
@@ -580,7 +580,7 @@ internal class GameOverCamera : MonoBehaviour
 		character.transform.localScale = scDef.Scale;
 
 		// head look
-		LookAtIK look = anim.gameObject.GetComponent<LookAtIK>();
+		RootMotion.FinalIK.LookAtIK look = anim.gameObject.GetComponent<RootMotion.FinalIK.LookAtIK>();
 		if (look != null)
 		{
 			look.solver.IKPositionWeight = 0f;

@@ -302,7 +302,7 @@ public class GameStats
         var parameters = new PlayerProgressManager.LeaderboardParameters(playerIndex, score, new List<int> { score, wins });
         // The board name is built from the enum name, giving "Games_Survivors" or "Games_Monster",
         // so renaming a Teams value changes which board is used.
-        PlatformInterface.Instance.LeaderboardManager.RequestLeaderboard(playerIndex, "Games_" + team.ToString(), ScoreLocations.ONLINE, ScorePeriod.ALL_TIME, parameters, PlayerProgressManager.OnGotLeaderboard);
+        PlatformInterface.Instance.LeaderboardManager.RequestLeaderboard(playerIndex, "Games_" + team.ToString(), ScoreLocations.Global, ScorePeriod.AllTime, parameters, PlayerProgressManager.OnGotLeaderboard);
     }
 
     // -------------------------------------------------------------------

@@ -30,7 +30,7 @@ public class GamepadDisconnectedScript : MonoBehaviour
             return;
 
         GamepadIndex gamepad = default(GamepadIndex);
-        if (InputManager.MenuInteract(ref gamepad))
+        if (InputManager.MenuInteract(out gamepad))
         {
             gamer.SetMainGamepad(gamepad);
 

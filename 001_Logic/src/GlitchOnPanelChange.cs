@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using Lorrevia.Utils;
 using Random = UnityEngine.Random;
 
 [RequireComponent(typeof(Kino.DigitalGlitch))]

@@ -1,6 +1,4 @@
 using Lorrevia.Utils;
-using Lorrevia.Utils.Extensions;
-using SurvivalHorror;
 using UnityEngine;
 
 /// <summary>

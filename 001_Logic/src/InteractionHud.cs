@@ -1,6 +1,4 @@
 using Lorrevia.Utils;
-using Lorrevia.Utils.Extensions;
-using SurvivalHorror;
 using UnityEngine;
 
 /// <summary>
@@ -34,7 +32,7 @@ public class InteractionHud : MonoBehaviour
 
         // The checks do not return early, so an object carrying several of these components shows
         // the prompt of the last match, in this order.
-        if (team == Teams.Survivor)
+        if (team == Teams.Survivors)
         {
             var tape = go.GetComponent<TapeInstance>();
             if (tape)

@@ -32,7 +32,7 @@ internal class IntroScript : UnityEngine.MonoBehaviour
 		inputGroup = InputManager.Instance.CreateInputGroup();
 		// Every binding sits at index 0, so any one of them counts as the skip press.
 		inputGroup.AddInput( 0, new GamepadTrigger2ButtonInput( Trigger.Trigger2_CrossTypeTrigger ) );
-		inputGroup.AddInput( 0, new GamepadButtonInput( Buttons.ButtonA ) );
+		inputGroup.AddInput( 0, new GamepadButtonInput( Buttons.A ) );
 		inputGroup.AddInput( 0, new KeyboardButtonInput( KeyCode.Space ) );
 		inputGroup.AddInput( 0, new KeyboardButtonInput( KeyCode.Return ) );
 		inputGroup.AddInput( 0, new MouseButtonInput( 0 ) );

@@ -120,7 +120,7 @@ internal class LeaderboardScript : MonoBehaviour
 
 
 			var isSurvivors = leaderboard.Team == Teams.Survivors;
-			if (leaderboard.LeaderboardType == Leaderboard.LeaderboardTypes.Score)
+			if (leaderboard.LeaderboardType == Leaderboard.LeaderboardTypes.Ranked)
 			{
 				// Score boards format with "#,0" so a zero score still prints as 0.
 				scoreLabel.text = (isSurvivors ? "{Survivor} " : "{Monster} ") + entry.Score.IntToString("#,0");
@@ -152,7 +152,7 @@ internal class LeaderboardScript : MonoBehaviour
 
 			// Highlights the local player's own row by matching the gamertag against the main
 			// player's name.
-			if (entry.Gamertag == Player.GetPlayerName(GameUtils.Mode.GameManager.MainPlayerIndex.Value))
+			if (entry.Gamertag == PlatformInterface.Instance.GetGamer(Lorrevia.GameUtils.Mode.GameManager.MainPlayerIndex.Value).Gamertag)
 			{
 				scoreLabel.color = positionLabel.color = nameLabel.color = matchesLabel.color = new Color(1f, 0.8f, 0.2f);
 			}
@@ -243,7 +243,7 @@ internal class LeaderboardScript : MonoBehaviour
 			case ScoreLocations.Friends:
 				FilterLabel.text = "{Secondary} " + Localization.Get("FilterFriends").ToUpperInvariant();
 				break;
-			case ScoreLocations.Local:
+			case ScoreLocations.Global:
 				FilterLabel.text = "{Secondary} " + Localization.Get("FilterGlobal").ToUpperInvariant();
 				break;
 		}
@@ -488,7 +488,7 @@ internal class LeaderboardScript : MonoBehaviour
 
 						Debug.Log("Showing profile for row " + i + "(Gamertag: " + gamer.Gamertag + ") - Unique ID " + gamer.UniqueId);
 
-						PlatformInterface.Instance.ShowGamerCard(GameUtils.Mode.GameManager.MainPlayerIndex.Value, item.LeaderboardEntry.GetGamer());
+						PlatformInterface.Instance.ShowGamerCard(Lorrevia.GameUtils.Mode.GameManager.MainPlayerIndex.Value, item.LeaderboardEntry.GetGamer());
 					}
 
 				}
@@ -518,13 +518,13 @@ internal class LeaderboardScript : MonoBehaviour
 		// data loads.
 		ApplyFilter();
 
-		if (leaderboard.Filter == Lorrevia.Game.Scores.ScoreLocations.Local)
+		if (leaderboard.Filter == Lorrevia.Game.Scores.ScoreLocations.Global)
 		{
 			leaderboard.Filter = Lorrevia.Game.Scores.ScoreLocations.Friends;
 		}
 		else
 		{
-			leaderboard.Filter = Lorrevia.Game.Scores.ScoreLocations.Local;
+			leaderboard.Filter = Lorrevia.Game.Scores.ScoreLocations.Global;
 		}
 
 		UpdateLabels();

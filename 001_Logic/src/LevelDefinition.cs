@@ -321,7 +321,7 @@ public class LevelDefinition : ScriptableObject {
         consumibles = new List<KeyValuePair<short, ConsumibleItems>>(BatterySpawnCount);
         // Consumables start right after the battery entries in selectedSpawns.
         int sli = BatterySpawnCount;
-        for (ConsumibleItems type = ConsumibleItems.Medkit; type < ConsumibleItems.Enum_Length; type++) {
+        for (ConsumibleItems type = ConsumibleItems.Medkit; type < ConsumibleItems.Count; type++) {
             int amount = GameGlobals.ConsumibleSpawnCountByType(type);
             for (int i = 0; i < amount; i++) {
                 consumibles.Add(new KeyValuePair<short, ConsumibleItems>(selectedSpawns[sli++], type));

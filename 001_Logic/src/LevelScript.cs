@@ -1,4 +1,3 @@
-using GameStats;
 using Lorrevia.Utils;
 using System.Collections.Generic;
 using UnityEngine;
@@ -103,7 +102,7 @@ public class LevelScript : MonoBehaviour
     /// </summary>
     public void CreateTombs(LevelDefinition levelDef)
     {
-        List<Death> deaths = GameStats.GameStats.Instance.GetDeaths(levelDef);
+        List<GameStats.Death> deaths = GameStats.Instance.GetDeaths(levelDef);
         if (deaths == null || deaths.Count <= 0 || !Config.GameConfig.GameConfigSection.ShowTombs)
             return;
 

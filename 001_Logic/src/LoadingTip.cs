@@ -18,7 +18,7 @@ class LoadingTip : MonoBehaviour
         if (GameManager.TryGetCurrentGame(out WhiteNoiseGameData currentGameData))
             if (currentGameData.StageParameters != null)
                 foreach (var player in currentGameData.StageParameters.Players)
-                    if (player.Type == GamePlayerType.Local)
+                    if (player.Type == PlayerSelection.PlayerType.Local)
                         gameTeam = player.Team;
 
         myLabel.text = ControllerBindsText.GetLocalized(GameTips.GetTip(gameTeam));

@@ -134,7 +134,7 @@ public class LobbyGalleryHandler : GalleryCharacterHandler
 
     public override string GetSectionTitle()
     {
-        return Localization.Get(Team == Teams.Survivor ? "Select Survivor" : "Select Monster");
+        return Localization.Get(Team == Teams.Survivors ? "Select Survivor" : "Select Monster");
     }
 
     public override void OnBack()
@@ -228,7 +228,7 @@ public class LobbyGalleryHandler : GalleryCharacterHandler
     {
         if (selectedIndex <= 0)
         {
-            var result = (GameObject)Object.Instantiate(Resources.Load<GameObject>(Team == Teams.Survivor ? "Characters/RandomSurvivorPreview" : "Characters/RandomMonsterPreview"));
+            var result = (GameObject)Object.Instantiate(Resources.Load<GameObject>(Team == Teams.Survivors ? "Characters/RandomSurvivorPreview" : "Characters/RandomMonsterPreview"));
             if (Team == Teams.Monster)
             {
                 // 1.1428572 is 8/7, which makes up for the scale difference between the preview

@@ -134,7 +134,7 @@ internal class LobbyPlayerPreview : MonoBehaviour
 			for (int s=0;s<10;s+=1) {
 				SurvivorStats stat = (SurvivorStats)s;
 				
-				if (stat == SurvivorStats.Character) continue;
+				if (stat == SurvivorStats.None) continue;
 				
 				IGalleryHandler.CharacterStatData cstat;
 				if (fd!=null) {
@@ -374,7 +374,7 @@ internal class LobbyPlayerPreview : MonoBehaviour
 			if (hasGamer) {
 				GameObject previewObject;
 				if (lastClothing!=null) {
-					CharacterResources res = CharacterManager.LoadClothingResources(lastClothing);
+					ClothingResources res = CharacterManager.LoadClothingResources(lastClothing);
 					previewObject = res.Prefab;
 				} else {
 					previewObject = Resources.Load<GameObject>(team==Teams.Survivors ? "Characters/RandomSurvivorPreview" : "Characters/RandomMonsterPreview");

@@ -75,7 +75,7 @@ public class LobbySkinGalleryHandler : GalleryCharacterSkinHandler
             var behaviour = player.GetComponent<WhiteNoiseNetworkPlayerBehaviour>();
             if (behaviour.SelectedTeam != null && behaviour.SelectedTeam.HasValue)
             {
-                if (behaviour.SelectedTeam.Value == Teams.Survivor)
+                if (behaviour.SelectedTeam.Value == Teams.Survivors)
                 {
                     PanelManager.Instance.Push(GalleryListMenu.CreateGalleryList(new LobbyFlashlightHandler()), true, false);
                 }

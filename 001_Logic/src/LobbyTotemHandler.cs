@@ -47,7 +47,7 @@ public class LobbyTotemHandler : GalleryTotemHandler
 					serverBehaviour.SelectCoopTotem(totemDef, selectedVariation);
 				else
 					playerBehaviour.SelectTotem(totemDef, selectedVariation);
-				PanelManager.Instance.Switch("UI/Menu/MatchLobby");
+				PanelManager.Instance.Switch("UI/Menu/MatchLobby", true, true);
 			}
 			else
 			{
@@ -62,7 +62,7 @@ public class LobbyTotemHandler : GalleryTotemHandler
 				serverBehaviour.SelectCoopTotem(null, 0);
 			else
 				playerBehaviour.SelectTotem(null, 0);
-			PanelManager.Instance.Switch("UI/Menu/MatchLobby");
+			PanelManager.Instance.Switch("UI/Menu/MatchLobby", true, true);
 		}
 	}
 

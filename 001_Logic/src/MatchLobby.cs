@@ -496,7 +496,7 @@ public class MatchLobby : MonoBehaviour
     {
         if (MilkNetworkManager.singleton != null && MilkNetworkManager.singleton.Session != null)
         {
-            changeVisibilityButton.GetComponentInChildren<UILabel>().text = Localization.Get(MilkNetworkManager.singleton.Session.Visibility == SessionVisibility.Open ? "SWITCH TO PRIVATE" : "SWITCH TO PUBLIC");
+            changeVisibilityButton.GetComponentInChildren<UILabel>().text = Localization.Get(MilkNetworkManager.singleton.Session.Visibility == SessionVisibility.Public ? "SWITCH TO PRIVATE" : "SWITCH TO PUBLIC");
         }
     }
 
@@ -518,7 +518,7 @@ public class MatchLobby : MonoBehaviour
         if (MilkNetworkManager.singleton != null && MilkNetworkManager.singleton.Session != null)
         {
             // Switches between Open and FriendsOnly. Any visibility other than Open becomes Open.
-            MilkNetworkManager.singleton.Session.ChangeVisibility(MilkNetworkManager.singleton.Session.Visibility == SessionVisibility.Open ? SessionVisibility.FriendsOnly : SessionVisibility.Open);
+            MilkNetworkManager.singleton.Session.ChangeVisibility(MilkNetworkManager.singleton.Session.Visibility == SessionVisibility.Public ? SessionVisibility.FriendsOnly : SessionVisibility.Public);
         }
 
         UpdateVisibilityButton();

@@ -1,6 +1,5 @@
 using Config;
 using Lorrevia.Game;
-using Lorrevia.Game.GameModes;
 using Lorrevia.Game.Network;
 using Lorrevia.Game.Network.Transport;
 using Lorrevia.GameUtils.Mode;
@@ -1238,7 +1237,7 @@ public class MilkNetworkManager : NetworkManager
     {
         bool sendVoice = false;
 
-        if (voiceSettings == GameConfigSection.VoiceChatSettingsValues.Enabled)
+        if (voiceSettings == GameConfigSection.VoiceChatSettingsValues.OpenMic)
             sendVoice = true;
 
         if (voiceSettings == GameConfigSection.VoiceChatSettingsValues.PushToTalk)

@@ -43,6 +43,11 @@ public class MilkUIChat : MonoBehaviour
     private const float FadeTime = 1.0f;
 
     /// <summary>
+    ///     Message type of text typed into the input field.
+    /// </summary>
+    public const int INPUT_SIGNAL = 0;
+
+    /// <summary>
     ///     Input game object.
     /// </summary>
     public GameObject InputLabel = null;

@@ -11,7 +11,7 @@ internal class MilkUIInputHelper : MonoBehaviour
         if (UICamera.selectedObject == gameObject)
         {
             // Back while this input is focused hands focus to Proxy.
-            if (InputManager.Instance.MenuGroup.IsReleased((int)MenuInputs.Back))
+            if (InputManager.Instance.MenuGroup.IsReleased((int)InputManager.MenuInputCodes.Back))
             {
                 UICamera.selectedObject = Proxy;
             }

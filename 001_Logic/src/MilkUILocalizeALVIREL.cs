@@ -1,5 +1,4 @@
 using Lorrevia;
-using Lorrevia.Localization;
 
 using UnityEngine;
 

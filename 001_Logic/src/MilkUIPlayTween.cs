@@ -4,6 +4,15 @@ using System.Collections.Generic;
 
 [AddComponentMenu("NGUI/Interaction/Milk Play Tween")]
 public class MilkUIPlayTween : MonoBehaviour {
+    /// <summary>
+    /// Event ids that panels play on the way in and out.
+    /// </summary>
+    public static class TweenEventTypes
+    {
+        public const int PlayForwards = 0;
+        public const int PlayBackwards = 1;
+    }
+
     public GameObject TweenTarget;
     public AudioClip TweenAudio;
     public int EventId;

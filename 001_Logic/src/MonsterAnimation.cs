@@ -16,6 +16,9 @@ public class MonsterAnimation : CharacterAnimation
 	private ParticleSystem lightBoostParticles;
 	private ParticleGroup caughtParticles;
 
+	// animator state values
+	private const int IDLE = 0, GRAB = 1, DIZZY = 2, EXPLOIT = 3, INTRO = 4, OUTRO = 5, POWER = 6, TELEPORTED = 7, TELEPORTING = 8, USEPOWER = 9;
+
 	// misc
 	private MonsterData.MonsterStates lastState = MonsterData.MonsterStates.Flashed;
 	/// <summary>

@@ -78,7 +78,7 @@ class MonsterCameraEffects : CameraEffects
     void OnTotemDetectedSurvivors(Totem totem, List<SurvivorController> survivors)
     {
         // The totem does its own highlighting, but only when the monster's highlighting is on.
-        totem.Detect(highlightPresets[(int)HighlightTypes.TotemSurvivor], !monster.Data.HighlightingDisabled);
+        totem.Detect(highlightPresets[(int)HighlightTypes.TotemRadar], !monster.Data.HighlightingDisabled);
     }
 
     void OnTotemDetectedGoals(Totem totem, List<GoalInstance> goals)

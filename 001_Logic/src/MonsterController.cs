@@ -2,9 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 
-using Lorrevia.Audio;
-using Lorrevia.Components;
-using Lorrevia.Core;
 using Lorrevia.Logic;
 using Lorrevia.Utils;
 
@@ -230,7 +227,7 @@ public class MonsterController : EntityController
 		}
 		
 		//Log Event für Monster
-		AddLog( LogEvent.PowerOne + (int)index );
+		AddLog( LogEvent.MonsterPower1 + (int)index );
 		
 		//Game Stats
 		if( IsLocal )
@@ -550,7 +547,7 @@ public class MonsterController : EntityController
 		Vector3 sPos = this.transform.position + new Vector3(0, 0.875f, 0);
 		Vector3 monsterDir = GameMath._XZ(transform.forward);
 		
-		if( Data.State == MonsterData.MonsterStates.None  )
+		if( Data.State == MonsterData.MonsterStates.Standard  )
 		{
 			float dist;
 			GameObject specialItem = StageScript.Instance.GetNearestMonsterInteractable( sPos, out dist );

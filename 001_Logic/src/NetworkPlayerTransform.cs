@@ -13,7 +13,7 @@ public class NetworkPlayerTransform : MilkNetworkBehaviour {
 
     private NetworkIdentity identity;
 
-    private struct PlayerSnapshot {
+    public struct PlayerSnapshot {
         public Vector3 position;
         public Vector3 speed;
 

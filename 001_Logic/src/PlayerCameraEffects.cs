@@ -424,7 +424,7 @@ public class PlayerCameraEffects : CameraEffects {
 	}
 
 	private void survivor_OnNoiseDetected(Vector3 arg1, NoiseTypes arg3, EntityController entity) {
-		EnableHighlight(entity.gameObject, arg3 == NoiseTypes.GhostShout ? HighlightTypes.MonsterGhost : HighlightTypes.MonsterSurvivor);
+		EnableHighlight(entity.gameObject, arg3 == NoiseTypes.GhostShout ? HighlightTypes.GhostNoise : HighlightTypes.SurvivorNoise);
 	}
 
 	private void Data_OnScare(bool shout) {

@@ -260,11 +260,11 @@ public class PlayerProgressManager
     public int SurvivorRank { get { return survivorRank.Value; } }
 	public int MonsterRank { get { return monsterRank.Value; } }
     public int GetRank(Teams team) {
-		return team == Teams.Survivor ? survivorRank.Value : monsterRank.Value;
+		return team == Teams.Survivors ? survivorRank.Value : monsterRank.Value;
 	}	
     public int GetPreviousRank(Teams team) {
 		// Subtracts the last change UpdateRank recorded for that team.
-		return team == Teams.Survivor ? survivorRank.Value - lastSurvivorRankVariation : monsterRank.Value - lastMonsterRankVariation;
+		return team == Teams.Survivors ? survivorRank.Value - lastSurvivorRankVariation : monsterRank.Value - lastMonsterRankVariation;
 	}
 
     public bool IsLockedDLC(ItemDefinition item)
@@ -368,7 +368,7 @@ public class PlayerProgressManager
     /// </summary>
     public void StartRankedMatch(Teams currentTeam, int opponentRankPoints) {
 
-		var rank = (currentTeam == Teams.Survivor) ? survivorRank : monsterRank;
+		var rank = (currentTeam == Teams.Survivors) ? survivorRank : monsterRank;
 		// All three calls start from the same rank value, so each computes the same change; the
 		// total is three times one loss.
 		matchRankVariation = UpdateRank(rank.Value, currentTeam, opponentRankPoints, -1);
@@ -421,7 +421,7 @@ public class PlayerProgressManager
         if (gameFinished) {
             // The pre-match penalty is undone and the rank recomputed from the actual result (1
             // win, -1 loss, 0 draw).
-            var rank = (currentTeam == Teams.Survivor) ? survivorRank : monsterRank;
+            var rank = (currentTeam == Teams.Survivors) ? survivorRank : monsterRank;
             var value = rank.Value;
             value -= matchRankVariation;
             UpdateRank(value, currentTeam, opponentRankPoints, matchResult);
@@ -436,7 +436,7 @@ public class PlayerProgressManager
         } else if (!isHost && disconnect) {
             // A non-host who disconnects before the end keeps a quarter of the penalty; a
             // three-point penalty of -36 becomes -36+36-9 = -9.
-            var rank = (currentTeam == Teams.Survivor) ? survivorRank : monsterRank;
+            var rank = (currentTeam == Teams.Survivors) ? survivorRank : monsterRank;
             var value = rank.Value;
             value -= matchRankVariation;
             value += matchRankVariation/4;
@@ -451,11 +451,11 @@ public class PlayerProgressManager
 
         PlayerProgressManager.LeaderboardParameters parameters =
                 new PlayerProgressManager.LeaderboardParameters(playerIndex, GetRank(currentTeam), new List<int>(_extraData));
-        PlatformInterface.Instance.LeaderboardManager.RequestLeaderboard(playerIndex, "Ranked_" + currentTeam, ScoreLocations.Global, ScorePeriod.Anytime, parameters, OnGotLeaderboard);
+        PlatformInterface.Instance.LeaderboardManager.RequestLeaderboard(playerIndex, "Ranked_" + currentTeam, ScoreLocations.Global, ScorePeriod.AllTime, parameters, OnGotLeaderboard);
     }
 	
 	public static void OnGotLeaderboard (ILeaderboard l, LeaderboardRequestResult lrr, object parameters) {
-		if (lrr == LeaderboardRequestResult.Ok) {
+		if (lrr == LeaderboardRequestResult.Success) {
 			LeaderboardParameters p = parameters as LeaderboardParameters;
 			// parameters must be a LeaderboardParameters; any other type gives null and then
 			// throws here.
@@ -475,7 +475,7 @@ public class PlayerProgressManager
 		// The rank is stored right away and this change is remembered for GetPreviousRank.
 		currentRank += (int) cc;
 
-		if(currentTeam == Teams.Survivor) {
+		if(currentTeam == Teams.Survivors) {
 			lastSurvivorRankVariation = (int) cc;
 			survivorRank.Value = currentRank;
 		} else {

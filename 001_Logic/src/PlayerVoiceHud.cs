@@ -50,7 +50,7 @@ public class PlayerVoiceHud : MonoBehaviour
             UpdatePlayer();
         }
 
-        // Starts hidden; Update raises alpha only after a talk or a ClimbUp press.
+        // Starts hidden; Update raises alpha only after a talk or a ShowPlayers press.
         label.alpha = 0;
     }
 
@@ -103,7 +103,7 @@ public class PlayerVoiceHud : MonoBehaviour
 
         var timeNow = Time.realtimeSinceStartup;
 
-        if (IsIngame && localMovement != null && localMovement.InputGroup.GetButtonValue(InputButton.ClimbUp))
+        if (IsIngame && localMovement != null && localMovement.InputGroup.GetButtonValue((int)CharacterInput.InputActions.ShowPlayers))
             lastShowPlayersTime = Time.realtimeSinceStartup;
 
         if (pb.IsTalking) lastTalkTime = timeNow;

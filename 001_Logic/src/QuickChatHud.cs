@@ -95,7 +95,7 @@ public class QuickChatHud : MonoBehaviour
         stringBuilder.Length = 0;
         for (int i = 0; i < 4; ++i)
         {
-            stringBuilder.Append(ControllerBindsText.Get(InputButton.EmoteA + i));
+            stringBuilder.Append(ControllerBindsText.Get((int)CharacterInput.InputActions.QuickChat1 + i));
             stringBuilder.Append(" ");
             // The last Chatter phrase is keyed per character id, so each character has its own
             // line.
@@ -118,7 +118,7 @@ public class QuickChatHud : MonoBehaviour
             bool exit = false;
             for (int i = 0; i < 4; ++i)
             {
-                if (inputGroup.IsPressed(InputButton.EmoteA + i))
+                if (inputGroup.IsPressed((int)CharacterInput.InputActions.QuickChat1 + i))
                 {
                     SendQuickChat(category, i);
                     exit = true;
@@ -158,7 +158,7 @@ public class QuickChatHud : MonoBehaviour
             QuickChatCategories? showCategory = null;
             // Buttons pick the category by position; if several are held, the highest index wins.
             for (int i = 0; i < 4; ++i) {
-                if (inputGroup.IsPressed(InputButton.EmoteA + i)) {
+                if (inputGroup.IsPressed((int)CharacterInput.InputActions.QuickChat1 + i)) {
                     showCategory = (QuickChatCategories)i;
                 }
             }
@@ -170,7 +170,7 @@ public class QuickChatHud : MonoBehaviour
         }
 
         // Contextual reports are limited to one per 1.5 seconds of game time.
-        if (Time.time - lastContextualAttempt > AutoHideTime && inputGroup.IsPressed(InputButton.Contextual))
+        if (Time.time - lastContextualAttempt > AutoHideTime && inputGroup.IsPressed((int)CharacterInput.InputActions.ContextualChat))
         {
             lastContextualAttempt = Time.time;
 

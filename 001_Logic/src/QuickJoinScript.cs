@@ -188,10 +188,10 @@ public class QuickJoinScript : MonoBehaviour
     // Property 0 must equal 89 and properties 3 and 4 must be 0, which are the same values the
     // join paths check and the create paths write; property 6 restricts results to the requested
     // game mode.
-    findProperties[0] = new FindCondition(89, FindCondition.Conditions.Equal);
-    findProperties[3] = new FindCondition(0, FindCondition.Conditions.Equal);
-    findProperties[4] = new FindCondition(0, FindCondition.Conditions.Equal);
-    findProperties[6] = new FindCondition((int) gameMode, FindCondition.Conditions.Equal);
+    findProperties[0] = new FindCondition(89, FindCondition.Conditions.Equals);
+    findProperties[3] = new FindCondition(0, FindCondition.Conditions.Equals);
+    findProperties[4] = new FindCondition(0, FindCondition.Conditions.Equals);
+    findProperties[6] = new FindCondition((int) gameMode, FindCondition.Conditions.Equals);
     List<IAvailableSession> sessions = new List<IAvailableSession>();
     SearchRange maxRange = NetworkInterface.Instance.SupportsSearchRanges ? SearchRange.Worldwide : SearchRange.Close;
     // Sessions are keyed by UniqueId so that one already tried in a closer range is not tried
@@ -231,7 +231,7 @@ public class QuickJoinScript : MonoBehaviour
           continue;
         triedSessions[sessions[i].UniqueId] = true;
         // Sessions already playing are skipped, but they stay marked as tried.
-        if (sessions[i].SessionState == SessionState.Playing)
+        if (sessions[i].SessionState == Lorrevia.Game.Network.SessionState.InProgress)
           continue;
         if (desiredTeam.HasValue)
         {
@@ -363,7 +363,7 @@ public class QuickJoinScript : MonoBehaviour
   private void OnTeamSelected(Teams team, bool valid)
   {
     if (valid)
-      PanelManager.Instance.Push(GalleryListMenu.CreateGalleryList((IListGalleryHandler) new LobbyGalleryHandler(team)), true, false);
+      PanelManager.Instance.Push(GalleryListMenu.CreateGalleryList((IGalleryHandler) new LobbyGalleryHandler(team)), true, false);
     else
       PanelManager.Instance.Push("UI/Menu/LobbySelectTeam", true);
   }

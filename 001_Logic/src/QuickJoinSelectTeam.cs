@@ -106,7 +106,7 @@ class QuickJoinSelectTeam : MonoBehaviour
         // only when the platform reports the restriction and a PanelManager exists.
         if (gamer != null && !gamer.AllowOnlineSessions)
         {
-            if (PlatformInterface.Instance.ShowOnlineRestrictionMessage(gamer.PlayerIndex) == OnlineRestrictionNotifyResult.PrivilegeRestricted && PanelManager.Instance != null)
+            if (PlatformInterface.Instance.ShowOnlineRestrictionMessage(gamer.PlayerIndex) == OnlineRestrictionNotifyResult.Error && PanelManager.Instance != null)
             {
                 PanelManager.Instance.ShowMessageBox(Localization.Get("NoNetworkTitle").ToUpper(), Localization.Get("NoNetworkText"), true);
             }
@@ -156,11 +156,11 @@ class QuickJoinSelectTeam : MonoBehaviour
             {
                 // The random count includes only open, waiting sessions that still have a public
                 // slot.
-                if (availableSessions[i].IsOpen && availableSessions[i].OpenPublicGamerSlots > 0 && availableSessions[i].SessionState == SessionState.Waiting)
+                if (availableSessions[i].IsOpen && availableSessions[i].OpenPublicGamerSlots > 0 && availableSessions[i].SessionState == Lorrevia.Game.Network.SessionState.Waiting)
                 {
                     ++waitingCount;
                 }
-                else if (availableSessions[i].SessionState == SessionState.InProgress)
+                else if (availableSessions[i].SessionState == Lorrevia.Game.Network.SessionState.InProgress)
                 {
                     ++inProgressCount;
                 }

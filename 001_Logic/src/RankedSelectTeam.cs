@@ -101,7 +101,7 @@ class RankedSelectTeam : MonoBehaviour
         // reported privilege restriction.
         if (gamer != null && !gamer.AllowOnlineSessions)
         {
-            if (PlatformInterface.Instance.ShowOnlineRestrictionMessage(gamer.PlayerIndex) == OnlineRestrictionNotifyResult.PrivilegeRestricted && PanelManager.Instance != null)
+            if (PlatformInterface.Instance.ShowOnlineRestrictionMessage(gamer.PlayerIndex) == OnlineRestrictionNotifyResult.Error && PanelManager.Instance != null)
             {
                 PanelManager.Instance.ShowMessageBox(Localization.Get("NoNetworkTitle").ToUpper(), Localization.Get("NoNetworkText"), true);
             }
@@ -144,11 +144,11 @@ class RankedSelectTeam : MonoBehaviour
             for (int i = 0; i < count; ++i)
             {
                 // Unlike quick join, a closed session with public slots still counts here.
-                if (availableSessions[i].OpenPublicGamerSlots > 0 && availableSessions[i].SessionState == SessionState.Waiting)
+                if (availableSessions[i].OpenPublicGamerSlots > 0 && availableSessions[i].SessionState == Lorrevia.Game.Network.SessionState.Waiting)
                 {
                     ++waitingCount;
                 }
-                else if (availableSessions[i].SessionState == SessionState.InProgress)
+                else if (availableSessions[i].SessionState == Lorrevia.Game.Network.SessionState.InProgress)
                 {
                     ++inProgressCount;
                 }

@@ -26,7 +26,7 @@ public class Replay : MonoBehaviour
     /// <summary>
     /// The stat shown on every player tag, stepped through as an int and cast back to the enum.
     /// </summary>
-    private int currentStat = (int)PlayerTag.PlayerTagInfo.Playername;
+    private int currentStat = (int)PlayerTag.PlayerTagInfo.LocalLevel;
 
     /// <summary>
     /// Grab a copy of the replay scene prefab
@@ -120,13 +120,13 @@ public class Replay : MonoBehaviour
         // to just before CustomKills.
         if (gameData != null && gameData.LastRoundScore != null && GameModesHelper.IsClassic(gameData.LastRoundScore.GameMode))
         {
-            if (currentStat >= (int)PlayerTag.PlayerTagInfo.Skill)
-                currentStat = (int)PlayerTag.PlayerTagInfo.Playername;
+            if (currentStat >= (int)PlayerTag.PlayerTagInfo.LightsticksTotems)
+                currentStat = (int)PlayerTag.PlayerTagInfo.LocalLevel;
         }
         else
         {
-            if (currentStat >= (int)PlayerTag.PlayerTagInfo.CustomKills)
-                currentStat = (int)PlayerTag.PlayerTagInfo.Playername;
+            if (currentStat >= (int)PlayerTag.PlayerTagInfo.Count)
+                currentStat = (int)PlayerTag.PlayerTagInfo.LocalLevel;
         }
         updateStat();
     }

@@ -1,5 +1,4 @@
 using Lorrevia;
-using Lorrevia.Sound;
 using Lorrevia.Utils;
 using UnityEngine;
 using System.Collections.Generic;

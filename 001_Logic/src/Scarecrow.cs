@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Lorrevia;
 using Lorrevia.Game;
 using Lorrevia.Utils;
-using Lorrevia.Automatic;
 using Lorrevia.Logic.Buffs;
 
 /// <summary>

@@ -64,7 +64,7 @@ class SessionsInProgress : MonoBehaviour
             int waitingMonsterCount = 0;
             for (int i = 0; i < count; ++i)
             {
-                if (availableSessions[i].SessionProperties[3] == (int)SessionState.InProgress)                
+                if (availableSessions[i].SessionProperties[3] == (int)Lorrevia.Game.Network.SessionState.InProgress)                
                 {
                     // Some sessions don't seem to get set to InProgress, so imagine 50% added to the in progress count
                     bool shouldAdd = availableSessions[i].SessionProperties[4] == 1;
@@ -96,7 +96,7 @@ class SessionsInProgress : MonoBehaviour
                 }
                 else
                 {
-                    if (availableSessions[i].SessionState == SessionState.Waiting)
+                    if (availableSessions[i].SessionState == Lorrevia.Game.Network.SessionState.Waiting)
                     {
                         if (availableSessions[i].OpenPublicGamerSlots > 0)
                             ++waitingCount;

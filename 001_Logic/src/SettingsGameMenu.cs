@@ -1,4 +1,5 @@
 using UnityEngine;
+using Lorrevia.Utils;
 using Logic.Mode;
 using Lorrevia.GameUtils.Mode;
 /// <summary>

@@ -61,7 +61,7 @@ public class SettingsInputMenu : MonoBehaviour{
 		
 		// A single player index of -1 is treated here as having no controller, so the controller
 		// remap button is removed.
-		if(InputManager.PlayerIndices.Count == 1 && (int)InputManager.PlayerIndices[0] == -1){
+		if(InputManager.PlayerIndices.Count == 1 && InputManager.PlayerIndices[0].Index == -1){
 			Destroy(customizeController);
 		}
 	}
@@ -121,7 +121,7 @@ public class SettingsInputMenu : MonoBehaviour{
 	}
 	
 	public void RemapController(){
-		Remap(Controller.Controller);
+		Remap(Controller.XBox360);
 	}
 	
 	void Remap(Controller controller){

@@ -4,7 +4,6 @@ using Logic.Mode;
 
 using Lorrevia.GameUtils.Mode;
 using Lorrevia.Game;
-using Lorrevia.Game.Level;
 using Config;
 
 /// <summary>

@@ -28,7 +28,7 @@ public class SinglePlayerCharacterHandler : GalleryCharacterHandler
 		{
 			var playerData = GameManager.GetPersistentData<WhiteNoisePersistentGameData>();
 			SaveDefaultCharacter(null);
-			if (Team == Teams.Survivor)
+			if (Team == Teams.Survivors)
 			{
 				playerData.SetSinglePlayerCharacter(null);
 				PanelManager.Instance.Push(GalleryListMenu.CreateGalleryList(new SinglePlayerFlashlightHandler()));
@@ -77,7 +77,7 @@ public class SinglePlayerCharacterHandler : GalleryCharacterHandler
 
 	public override string GetSectionTitle()
 	{
-		return Localization.Get(Team == Teams.Survivor ? "Select Survivor" : "Select Monster");
+		return Localization.Get(Team == Teams.Survivors ? "Select Survivor" : "Select Monster");
 	}
 	public override string GetSelectedDescription(int selectedIndex)
 	{
@@ -110,7 +110,7 @@ public class SinglePlayerCharacterHandler : GalleryCharacterHandler
 		if (selectedIndex <= 0)
 		{
 			return GameObject.Instantiate(
-				Resources.Load<GameObject>(Team == Teams.Survivor ? "Characters/RandomSurvivorPreview" : "Characters/RandomMonsterPreview")) as GameObject;
+				Resources.Load<GameObject>(Team == Teams.Survivors ? "Characters/RandomSurvivorPreview" : "Characters/RandomMonsterPreview")) as GameObject;
 		}
 		return base.GetSelectedModel(selectedIndex - 1, selectedVariation);
 	}

@@ -28,7 +28,7 @@ public class SinglePlayerSkinHandler : GalleryCharacterSkinHandler
 			SaveDefaultClothing(skinDef);
 			// The team of the skin picks the next step: a survivor goes to the flashlight picker
 			// and a monster to the totem picker.
-			if (skinDef.Team == Teams.Survivor)
+			if (skinDef.Team == Teams.Survivors)
 			{
 				playerData.SetSinglePlayerCharacter(items[selectedIndex]);
 				PanelManager.Instance.Push(GalleryListMenu.CreateGalleryList(new SinglePlayerFlashlightHandler()));

@@ -194,7 +194,7 @@ public class SkillProgressHud : MonoBehaviour
         {
             case SkillTypes.Teleport:
                 this.icon.spriteName = GetSkillSprite(Skill);
-                this.shortcutKey.text = ControllerBindsText.Get(ControllerBind.GhostJump);
+                this.shortcutKey.text = ControllerBindsText.Get((int)CharacterInput.InputActions.Teleport);
                 MonsterController monsterTeleport = StageScript.Instance.LocalCharacter as MonsterController;
                 if (monsterTeleport != null)
                 {
@@ -207,22 +207,22 @@ public class SkillProgressHud : MonoBehaviour
             case SkillTypes.MonsterPower3:
             case SkillTypes.MonsterPower4:
                 MonsterPowerIndices pi = GetMonsterPower();
-                // Relies on the four GhostPower binds being consecutive in ControllerBind, in the
+                // Relies on the four MonsterPower actions being consecutive in CharacterInput.InputActions, in the
                 // same order as MonsterPowerIndices.
-                this.shortcutKey.text = ControllerBindsText.Get(ControllerBind.GhostPower1 +(int)pi);
+                this.shortcutKey.text = ControllerBindsText.Get((int)CharacterInput.InputActions.MonsterPower1 +(int)pi);
                 MonsterController monsterPower = StageScript.Instance.LocalCharacter as MonsterController;
                 if (monsterPower != null)
                 {
-                    // Relies on Power1 to Power4 being consecutive in MonsterSkills and matching
-                    // MonsterPower1 to MonsterPower4; for example, MonsterPower3 maps to Power1 +
-                    // 2.
-                    StartCoroutine(UpdateMonsterPower(monsterPower.Data, MonsterSkills.Power1 + ((int)Skill - (int)SkillTypes.MonsterPower1)));
+                    // Relies on MonsterPower1 to MonsterPower4 being consecutive in MonsterSkills and
+                    // matching SkillTypes MonsterPower1 to MonsterPower4; for example, MonsterPower3
+                    // maps to MonsterPower1 + 2.
+                    StartCoroutine(UpdateMonsterPower(monsterPower.Data, MonsterSkills.MonsterPower1 + ((int)Skill - (int)SkillTypes.MonsterPower1)));
                 }
                 break;
 
             case SkillTypes.Compass:
                 this.icon.spriteName = GetSkillSprite(Skill);
-                this.shortcutKey.text = ControllerBindsText.Get(ControllerBind.SurvivorCompass);
+                this.shortcutKey.text = ControllerBindsText.Get((int)CharacterInput.InputActions.Compass);
                 SurvivorController sc = StageScript.Instance.LocalCharacter as SurvivorController;
                 if (sc != null)
                 {
@@ -239,7 +239,7 @@ public class SkillProgressHud : MonoBehaviour
 
             case SkillTypes.Lightstick:
                 this.icon.spriteName = GetSkillSprite(Skill);
-                this.shortcutKey.text = ControllerBindsText.Get(ControllerBind.SurvivorLightstick);
+                this.shortcutKey.text = ControllerBindsText.Get((int)CharacterInput.InputActions.Flare);
                 SurvivorController scl = StageScript.Instance.LocalCharacter as SurvivorController;
                 if (scl != null)
                 {
@@ -249,7 +249,7 @@ public class SkillProgressHud : MonoBehaviour
 
             case SkillTypes.GhostLight:
                 this.icon.spriteName = GetSkillSprite(Skill);
-                this.shortcutKey.text = ControllerBindsText.Get(ControllerBind.SurvivorLightstick);
+                this.shortcutKey.text = ControllerBindsText.Get((int)CharacterInput.InputActions.Flare);
                 SurvivorController scgl = StageScript.Instance.LocalCharacter as SurvivorController;
                 if (scgl != null)
                 {
@@ -260,7 +260,7 @@ public class SkillProgressHud : MonoBehaviour
             case SkillTypes.ConsumibleItem:
                 // The item icon is set when an item is picked, not here, because it depends on
                 // which item is held.
-                this.shortcutKey.text = ControllerBindsText.Get(ControllerBind.SurvivorGhostAttack);
+                this.shortcutKey.text = ControllerBindsText.Get((int)CharacterInput.InputActions.ConsumibleItem);
                 SurvivorController sc1 = StageScript.Instance.LocalCharacter as SurvivorController;
                 if (sc1 != null)
                 {
@@ -270,7 +270,7 @@ public class SkillProgressHud : MonoBehaviour
 
             case SkillTypes.Scream:
                 this.icon.spriteName = GetSkillSprite(Skill);
-                this.shortcutKey.text = ControllerBindsText.Get(ControllerBind.SurvivorScream);
+                this.shortcutKey.text = ControllerBindsText.Get((int)CharacterInput.InputActions.Shout);
                 SurvivorController sc2 = StageScript.Instance.LocalCharacter as SurvivorController;
                 if (sc2 != null)
                 {
@@ -280,7 +280,7 @@ public class SkillProgressHud : MonoBehaviour
 
             case SkillTypes.Flashlight:
                 this.icon.spriteName = GetSkillSprite(Skill);
-                this.shortcutKey.text = ControllerBindsText.Get(ControllerBind.SurvivorFlashlight);
+                this.shortcutKey.text = ControllerBindsText.Get((int)CharacterInput.InputActions.Flashlight);
                 StartCoroutine(UpdateFlashlight());
                 break;
         }
@@ -769,7 +769,7 @@ public class SkillProgressHud : MonoBehaviour
     {
         // The power index and type are read once, so a power reassigned during play is not picked
         // up here.
-        MonsterPowerIndices power = (MonsterPowerIndices)(skill - MonsterSkills.Power1);
+        MonsterPowerIndices power = (MonsterPowerIndices)(skill - MonsterSkills.MonsterPower1);
         MonsterPowers type = md.GetPower(power);
 
         while (true)

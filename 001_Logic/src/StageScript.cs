@@ -642,7 +642,7 @@ public class StageScript : BaseStageScript
 		// depend on the starting number.
 		foreach (PlayerSelection selection in parameters.Players)
 		{
-			if(selection.Team == Teams.Survivor)
+			if(selection.Team == Teams.Survivors)
 				initialSurvivorCount++;
 		}
 		
@@ -1280,7 +1280,7 @@ public class StageScript : BaseStageScript
 
 		// The base state is forced to Playing so Update drives the ending slowdown even if the
 		// game was paused.
-		if (BaseState == BaseStageState.Uninitialized ||
+		if (BaseState == BaseStageState.Loading ||
 				BaseState == BaseStageState.Paused ||
 				BaseState == BaseStageState.GuidePaused)
 			BaseState = BaseStageState.Playing; // To enable normal controls
@@ -1357,8 +1357,8 @@ public class StageScript : BaseStageScript
 			OnStageFinished(false, disconnected);
 
 		Disable ();
-		MenuScreenScript.StartPanel = disconnected ? MenuScreenScript.MainMenuStartPanels.MultiplayerMenu 
-			: MenuScreenScript.MainMenuStartPanels.Menu;
+		MenuScreenScript.StartPanel = disconnected ? MenuScreenScript.MainMenuStartPanels.Disconnected 
+			: MenuScreenScript.MainMenuStartPanels.MainMenu;
 
 		StageLoader.LoadSection = StageLoader.Sections.MainMenu;
 		GameObject gameObj = new GameObject();
@@ -1379,7 +1379,7 @@ public class StageScript : BaseStageScript
 
 	    var team = localCharacter.Data.Team;
 
-		if (team == Teams.Survivor) 
+		if (team == Teams.Survivors) 
 		{
 			// A survivor who is disconnected during the finale, or after six or more clues, is
 			// scored as a survivor win.
@@ -1618,7 +1618,7 @@ public class StageScript : BaseStageScript
 		GameObject nearestItem = null;
 		float sqrClosest = float.MaxValue;
 
-		if(team == Teams.Survivor)
+		if(team == Teams.Survivors)
 		{
 			if (!IsFinale)
 			{

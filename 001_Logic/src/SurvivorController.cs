@@ -715,7 +715,7 @@ public class SurvivorController : EntityController
 
 	public float GetFlashlightVisibility(MonsterController monster)
 	{
-		if (Data.State != SurvivorData.SurvivorStates.Alive)
+		if (Data.State != SurvivorData.SurvivorStates.Standard)
 		{
 			return 0;
 		}

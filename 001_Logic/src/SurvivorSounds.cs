@@ -134,7 +134,7 @@ public class SurvivorSounds : MonoBehaviour
             if (playerBehaviour != null)
             {
                 // A player muted at the Voice level or above gets no contextual voice lines.
-                if (playerBehaviour.Muted >= MutedModes.Voice)
+                if (playerBehaviour.Muted >= MilkNetworkPlayerBehaviour.MuteLevels.Voice)
                     return;
             }
         }

@@ -3,7 +3,6 @@ using Lorrevia.Utils;
 
 using Lorrevia.GameUtils.Mode;
 using Lorrevia.Game;
-using Lorrevia.Game.Level;
 using Config;
 
 /// <summary>

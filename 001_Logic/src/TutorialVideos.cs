@@ -1,9 +1,9 @@
 using System;
 using UnityEngine;
+using Lorrevia.Utils;
 
 using Lorrevia.GameUtils.Mode;
 using Lorrevia.Game;
-using Lorrevia.Game.Level;
 using Config;
 
 /// <summary>

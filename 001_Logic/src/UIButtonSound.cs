@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using Lorrevia.Utils;
-using Lorrevia.Utils.GameMath;
 
 /// <summary>
 /// This script, when added to a clickable object, will make it play the specified sounds on hover, selection and click.

@@ -70,7 +70,7 @@ public class UIButtonSoundEx : MonoBehaviour
 
             // Pitch varies between 0.95 and 1.05 on each play; Spatialize 0 keeps the sound
             // centred.
-            SceneUtils.PlaySound(clip, GameMath.Random.NextFloat(0.95f, 1.05f), pan*Spatialize, important);
+            PlaySound(clip, GameMath.Random.NextFloat(0.95f, 1.05f), pan*Spatialize, important);
         }
     }
 

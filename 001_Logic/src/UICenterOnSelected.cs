@@ -1,5 +1,6 @@
 using System.Collections;
 using UnityEngine;
+using Lorrevia.Utils;
 
 /// <summary>
 /// Centers a scrollview on the selected widget when it is not fully visible.

@@ -2,6 +2,141 @@ using System;
 using Lorrevia.Utils;
 using UnityEngine;
 
+/// <summary>
+/// A dialog with a title, a body and either an OK button or Yes and No buttons, found by name suffix
+/// under the dialog. A button reports through callback: OK and Yes true, No false.
+/// </summary>
+public class UIMessageBoxContainer : MonoBehaviour
+{
+    public string TitleTag = "Title";
+    public string BodyTag = "Body";
+    public string OkButtonTag = "Ok";
+    public string YesButtonTag = "Yes";
+    public string NoButtonTag = "No";
+
+    public Action<bool> callback;
+
+    protected GameObject title;
+    protected GameObject body;
+    protected GameObject okButton;
+    protected GameObject yesButton;
+    protected GameObject noButton;
+
+    protected bool mIsVisible;
+
+    /// <summary>
+    /// Finds the parts, hidden ones too, and wires OK and Yes to OnButtonYes, No to OnButtonNo.
+    /// </summary>
+    protected virtual void Awake()
+    {
+        title = gameObject.GetChildWithSuffix(TitleTag, true);
+        body = gameObject.GetChildWithSuffix(BodyTag, true);
+        okButton = gameObject.GetChildWithSuffix(OkButtonTag, true);
+        yesButton = gameObject.GetChildWithSuffix(YesButtonTag, true);
+        noButton = gameObject.GetChildWithSuffix(NoButtonTag, true);
+
+        if (okButton != null)
+        {
+            UIEventListener.Get(okButton).onClick += OnButtonYes;
+        }
+        if (yesButton != null)
+        {
+            UIEventListener.Get(yesButton).onClick += OnButtonYes;
+        }
+        if (noButton != null)
+        {
+            UIEventListener.Get(noButton).onClick += OnButtonNo;
+        }
+    }
+
+    /// <summary>
+    /// Shows the box with its title and body text and plays its sound; the buttons are set by the
+    /// public overloads.
+    /// </summary>
+    protected virtual void Show(string titleText, string bodyText)
+    {
+        if (!mIsVisible)
+        {
+            NGUITools.SetActive(gameObject, true);
+        }
+
+        SetText(title, titleText);
+        SetText(body, bodyText);
+
+        AudioGroup group = GetComponent<AudioGroup>();
+        if (group != null)
+        {
+            group.Play();
+        }
+
+        mIsVisible = true;
+    }
+
+    /// <summary>Shows the box with the OK button only.</summary>
+    public virtual void Show(string titleText, string bodyText, string okText)
+    {
+        Show(titleText, bodyText);
+
+        NGUITools.SetActive(yesButton, false);
+        NGUITools.SetActive(noButton, false);
+        if (okButton != null)
+        {
+            NGUITools.SetActive(okButton, true);
+            SetText(okButton, okText);
+        }
+    }
+
+    /// <summary>Shows the box with the Yes and No buttons.</summary>
+    public virtual void Show(string titleText, string bodyText, string yesText, string noText)
+    {
+        Show(titleText, bodyText);
+
+        NGUITools.SetActive(okButton, false);
+        if (yesButton != null)
+        {
+            NGUITools.SetActive(yesButton, true);
+            SetText(yesButton, yesText);
+        }
+        if (noButton != null)
+        {
+            NGUITools.SetActive(noButton, true);
+            SetText(noButton, noText);
+        }
+    }
+
+    protected virtual void OnButtonYes(GameObject go)
+    {
+        mIsVisible = false;
+        if (callback != null)
+        {
+            callback(true);
+        }
+    }
+
+    protected virtual void OnButtonNo(GameObject go)
+    {
+        mIsVisible = false;
+        if (callback != null)
+        {
+            callback(false);
+        }
+    }
+
+    /// <summary>Sets the text of the first label on or under the part, if both are there.</summary>
+    private static void SetText(GameObject part, string text)
+    {
+        if (part == null)
+        {
+            return;
+        }
+        UILabel label = part.GetComponentInChildren<UILabel>(true);
+        if (label != null)
+        {
+            label.text = text;
+        }
+    }
+}
+
 [AddComponentMenu("Game/UI/Image Box Container")]
 public class UIImageBoxContainer : UIMessageBoxContainer
 {

@@ -5,7 +5,6 @@ using UnityEngine;
 using Config;
 
 using System;
-using DataModel;
 
 /// <summary>
 /// Reads player mouse, gamepad and settings input, and drives scripted looks while free look is

@@ -125,20 +125,20 @@ public class WhiteNoiseNetworkLogic
 
     void Server_OnServerReady( NetworkConnection obj )
     {
-        NetworkServer.RegisterHandler( NetworkMessages.ClientLoaded, ServerGameLoaded );
-        NetworkServer.RegisterHandler( NetworkMessages.ChatText, ServerChatReceived );
-        NetworkServer.RegisterHandler( NetworkMessages.QuickChatText, ServerQuickChatReceived );
-        NetworkServer.RegisterHandler( NetworkMessages.ContextualChat, ServerContextualChatReceived );
+        NetworkServer.RegisterHandler( WNMsgType.WN_GameLoaded, ServerGameLoaded );
+        NetworkServer.RegisterHandler( WNMsgType.WN_ChatMsg, ServerChatReceived );
+        NetworkServer.RegisterHandler( WNMsgType.WN_QuickChatMsg, ServerQuickChatReceived );
+        NetworkServer.RegisterHandler( WNMsgType.WN_ContextualChatMsg, ServerContextualChatReceived );
     }
 
     void Client_OnStartClient( NetworkClient client )
     {
-        client.RegisterHandler( NetworkMessages.StartGame, StartGame );
-        client.RegisterHandler( NetworkMessages.ClientLoaded, ClientGameLoaded );
-        client.RegisterHandler( NetworkMessages.ChatText, ClientChatReceived );
-        client.RegisterHandler( NetworkMessages.StartCountdown, ClientStartCountdownReceived );
-        client.RegisterHandler( NetworkMessages.QuickChatText, ClientQuickChatReceived );
-        client.RegisterHandler( NetworkMessages.ContextualChat, ClientContextualChatReceived );
+        client.RegisterHandler( WNMsgType.WN_StartGame, StartGame );
+        client.RegisterHandler( WNMsgType.WN_GameLoaded, ClientGameLoaded );
+        client.RegisterHandler( WNMsgType.WN_ChatMsg, ClientChatReceived );
+        client.RegisterHandler( WNMsgType.WN_StartCountdown, ClientStartCountdownReceived );
+        client.RegisterHandler( WNMsgType.WN_QuickChatMsg, ClientQuickChatReceived );
+        client.RegisterHandler( WNMsgType.WN_ContextualChatMsg, ClientContextualChatReceived );
     }
 
     public void StartGame()
@@ -156,7 +156,7 @@ public class WhiteNoiseNetworkLogic
         // counted in readyPlayers.
         if ( networkManager.IsDedicated == false )
         {
-            networkManager.client.Send( NetworkMessages.ClientLoaded, new NetworkSystem.EmptyMessage() );
+            networkManager.client.Send( WNMsgType.WN_GameLoaded, new EmptyMessage() );
         }
     }
 
@@ -222,9 +222,9 @@ public class WhiteNoiseNetworkLogic
             // This relies on ChatMaskType values being ordered. Any mute level at or above Quick
             // hides quick chat, and only All hides typed text. Connect, disconnect and warning
             // entries are never filtered.
-            if ( msgType == ChatMsgTypes.QuickText && (int)( player.Muted ) >= (int)ChatMaskType.Quick )
+            if ( msgType == ChatMsgTypes.QuickText && (int)( player.Muted ) >= (int)MilkNetworkPlayerBehaviour.MuteLevels.Quick )
                 return;
-            else if ( msgType == ChatMsgTypes.Text && (int)( player.Muted ) >= (int)ChatMaskType.All )
+            else if ( msgType == ChatMsgTypes.Text && (int)( player.Muted ) >= (int)MilkNetworkPlayerBehaviour.MuteLevels.All )
                 return;
 
             // Default to true
@@ -310,7 +310,7 @@ public class WhiteNoiseNetworkLogic
         int secondsLeft;
         if ( UpdateRecentChats( out secondsLeft ) )
         {
-            MilkNetworkManager.singleton.client.Send( NetworkMessages.QuickChatText, new QuickChatNetworkMessage( category, index ) );
+            MilkNetworkManager.singleton.client.Send( WNMsgType.WN_QuickChatMsg, new QuickChatNetworkMessage( category, index ) );
         }
         else
         {
@@ -324,7 +324,7 @@ public class WhiteNoiseNetworkLogic
         int secondsLeft;
         if ( UpdateRecentChats( out secondsLeft ) )
         {
-            MilkNetworkManager.singleton.client.Send( NetworkMessages.ContextualChat, new ContextualChatNetworkMessage( type, subType, index, subIndex ) );
+            MilkNetworkManager.singleton.client.Send( WNMsgType.WN_ContextualChatMsg, new ContextualChatNetworkMessage( type, subType, index, subIndex ) );
         }
         else
         {
@@ -338,7 +338,7 @@ public class WhiteNoiseNetworkLogic
         int secondsLeft;
         if ( UpdateRecentChats( out secondsLeft ) )
         {
-            MilkNetworkManager.singleton.client.Send( NetworkMessages.ChatText, new ChatNetworkMsg( message ) );
+            MilkNetworkManager.singleton.client.Send( WNMsgType.WN_ChatMsg, new ChatNetworkMsg( message ) );
         }
         else
         {
@@ -426,7 +426,7 @@ public class WhiteNoiseNetworkLogic
         // the client put in the message is ignored. Messages from unknown connections are dropped
         // rather than relayed.
         cmsg.slot = sender.slot;
-        NetworkServer.SendToAll( NetworkMessages.ChatText, cmsg );
+        NetworkServer.SendToAll( WNMsgType.WN_ChatMsg, cmsg );
     }
 
     void ServerQuickChatReceived( NetworkMessage msg )
@@ -436,7 +436,7 @@ public class WhiteNoiseNetworkLogic
         if ( sender == null )
             return;
         qchat.slot = sender.slot;
-        NetworkServer.SendToAll( NetworkMessages.QuickChatText, qchat );
+        NetworkServer.SendToAll( WNMsgType.WN_QuickChatMsg, qchat );
     }
 
     void ServerContextualChatReceived( NetworkMessage msg )
@@ -446,14 +446,14 @@ public class WhiteNoiseNetworkLogic
         if ( sender == null )
             return;
         ccm.slot = sender.slot;
-        NetworkServer.SendToAll( NetworkMessages.ContextualChat, ccm );
+        NetworkServer.SendToAll( WNMsgType.WN_ContextualChatMsg, ccm );
     }
 
     public event Action<int> OnStartCountdownMessage;
 
     void ClientStartCountdownReceived( NetworkMessage msg )
     {
-        IntegerMessage im = msg.ReadMessage<NetworkSystem.IntegerMessage>( );
+        IntegerMessage im = msg.ReadMessage<IntegerMessage>( );
         if ( OnStartCountdownMessage != null )
             OnStartCountdownMessage( im.value );
     }
@@ -462,7 +462,7 @@ public class WhiteNoiseNetworkLogic
     {
         Debug.Log( "Sending start countdown" );
 
-        NetworkServer.SendToAll( NetworkMessages.StartCountdown, new IntegerMessage( length ) );
+        NetworkServer.SendToAll( WNMsgType.WN_StartCountdown, new IntegerMessage( length ) );
     }
 
     void ServerGameLoaded( NetworkMessage msg )
@@ -480,7 +480,7 @@ public class WhiteNoiseNetworkLogic
 
         readyPlayers.Add( player );
 
-        NetworkServer.SendToAll( NetworkMessages.ClientLoaded, new IntegerMessage( player.slot ) );
+        NetworkServer.SendToAll( WNMsgType.WN_GameLoaded, new IntegerMessage( player.slot ) );
 
         ServerCheckReadyPlayers( );
     }
@@ -523,7 +523,7 @@ public class WhiteNoiseNetworkLogic
             }
 
             loadingGame = false;
-            NetworkServer.SendToAll( NetworkMessages.StartGame, new NetworkSystem.EmptyMessage( ) );
+            NetworkServer.SendToAll( WNMsgType.WN_StartGame, new EmptyMessage( ) );
 
             if ( BaseStageScript.HasInstance )
             {
@@ -544,7 +544,7 @@ public class WhiteNoiseNetworkLogic
 
     void ClientGameLoaded( NetworkMessage msg )
     {
-        IntegerMessage im = msg.ReadMessage<NetworkSystem.IntegerMessage>( );
+        IntegerMessage im = msg.ReadMessage<IntegerMessage>( );
         // The slot arrives as an int and is cast to byte for the lookup.
         MilkNetworkPlayerBehaviour player = MilkNetworkManager.singleton.GetPlayerFromSlot( (byte)im.value );
 

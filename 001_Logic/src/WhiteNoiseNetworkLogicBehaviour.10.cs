@@ -4,6 +4,8 @@ using UnityEngine.Networking.NetworkSystem;
 
 public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 {
+    private static int kRpcRpcSurvivorEnteredPheromones;
+
     public void CallRpcSurvivorEnteredPheromones(byte survivorSlot)
     {
         if (!NetworkServer.active)
@@ -25,6 +27,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         base.SendRPCInternal(networkWriter, 0, "RpcSurvivorEnteredPheromones");
     }
 
+    private static int kRpcRpcBeginFinale;
+
     public void CallRpcBeginFinale(byte survivorSlot, byte finaleGroup, byte[] finaleIndices)
     {
         if (!NetworkServer.active)
@@ -44,6 +48,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         networkWriter.WriteBytesFull(finaleIndices);
         base.SendRPCInternal(networkWriter, 0, "RpcBeginFinale");
     }
+
+    private static int kRpcRpcSurvivorCairnTeleport;
 
     public void CallRpcSurvivorCairnTeleport(byte survivorSlot, int cairnIndex, Vector3 position, Quaternion rotation)
     {

@@ -2,8 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.Networking.NetworkSystem;
-using Milkshake;
-using Witch;
 
 public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 {

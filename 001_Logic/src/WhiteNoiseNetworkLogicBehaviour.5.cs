@@ -423,6 +423,18 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         ((WhiteNoiseNetworkLogicBehaviour)obj).CmdSurvivorCairnTeleport((byte)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32(), reader.ReadVector3(), reader.ReadQuaternion());
     }
 
+    protected static void InvokeCmdCmdTapeFound(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("Command CmdTapeFound called on client.");
+            return;
+        }
+        ((WhiteNoiseNetworkLogicBehaviour)obj).CmdTapeFound((byte)reader.ReadPackedUInt32(), (byte)reader.ReadPackedUInt32());
+    }
+
+    private static int kCmdCmdTapeFound;
+
     public void CallCmdTapeFound(byte playerSlot, byte tapeIndex)
     {
         if (!NetworkClient.active)
@@ -444,6 +456,18 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         networkWriter.WritePackedUInt32((uint)tapeIndex);
         base.SendCommandInternal(networkWriter, 0, "CmdTapeFound");
     }
+
+    protected static void InvokeCmdCmdCombinationButtonPushed(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("Command CmdCombinationButtonPushed called on client.");
+            return;
+        }
+        ((WhiteNoiseNetworkLogicBehaviour)obj).CmdCombinationButtonPushed((byte)reader.ReadPackedUInt32(), (byte)reader.ReadPackedUInt32(), (byte)reader.ReadPackedUInt32());
+    }
+
+    private static int kCmdCmdCombinationButtonPushed;
 
     public void CallCmdCombinationButtonPushed(byte playerSlot, byte goalIndex, byte subIndex)
     {
@@ -468,6 +492,18 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         base.SendCommandInternal(networkWriter, 0, "CmdCombinationButtonPushed");
     }
 
+    protected static void InvokeCmdCmdCombinationLockOpened(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("Command CmdCombinationLockOpened called on client.");
+            return;
+        }
+        ((WhiteNoiseNetworkLogicBehaviour)obj).CmdCombinationLockOpened((byte)reader.ReadPackedUInt32(), (byte)reader.ReadPackedUInt32(), (byte)reader.ReadPackedUInt32());
+    }
+
+    private static int kCmdCmdCombinationLockOpened;
+
     public void CallCmdCombinationLockOpened(byte playerSlot, byte goalIndex, byte subIndex)
     {
         if (!NetworkClient.active)
@@ -490,6 +526,18 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         networkWriter.WritePackedUInt32((uint)subIndex);
         base.SendCommandInternal(networkWriter, 0, "CmdCombinationLockOpened");
     }
+
+    protected static void InvokeCmdCmdRitualItemPicked(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("Command CmdRitualItemPicked called on client.");
+            return;
+        }
+        ((WhiteNoiseNetworkLogicBehaviour)obj).CmdRitualItemPicked((byte)reader.ReadPackedUInt32(), (byte)reader.ReadPackedUInt32(), (byte)reader.ReadPackedUInt32());
+    }
+
+    private static int kCmdCmdRitualItemPicked;
 
     public void CallCmdRitualItemPicked(byte playerSlot, byte goalIndex, byte subIndex)
     {
@@ -514,6 +562,18 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         base.SendCommandInternal(networkWriter, 0, "CmdRitualItemPicked");
     }
 
+    protected static void InvokeCmdCmdEggBroken(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("Command CmdEggBroken called on client.");
+            return;
+        }
+        ((WhiteNoiseNetworkLogicBehaviour)obj).CmdEggBroken((byte)reader.ReadPackedUInt32(), (byte)reader.ReadPackedUInt32());
+    }
+
+    private static int kCmdCmdEggBroken;
+
     public void CallCmdEggBroken(byte playerSlot, byte eggIndex)
     {
         if (!NetworkClient.active)
@@ -536,6 +596,18 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         base.SendCommandInternal(networkWriter, 0, "CmdEggBroken");
     }
 
+    protected static void InvokeCmdCmdSurvivorUseCompass(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("Command CmdSurvivorUseCompass called on client.");
+            return;
+        }
+        ((WhiteNoiseNetworkLogicBehaviour)obj).CmdSurvivorUseCompass((byte)reader.ReadPackedUInt32());
+    }
+
+    private static int kCmdCmdSurvivorUseCompass;
+
     public void CallCmdSurvivorUseCompass(byte playerSlot)
     {
         if (!NetworkClient.active)
@@ -556,6 +628,18 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         networkWriter.WritePackedUInt32((uint)playerSlot);
         base.SendCommandInternal(networkWriter, 0, "CmdSurvivorUseCompass");
     }
+
+    protected static void InvokeCmdCmdSurvivorCancelAction(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("Command CmdSurvivorCancelAction called on client.");
+            return;
+        }
+        ((WhiteNoiseNetworkLogicBehaviour)obj).CmdSurvivorCancelAction((byte)reader.ReadPackedUInt32());
+    }
+
+    private static int kCmdCmdSurvivorCancelAction;
 
     public void CallCmdSurvivorCancelAction(byte playerSlot)
     {
@@ -578,6 +662,18 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         base.SendCommandInternal(networkWriter, 0, "CmdSurvivorCancelAction");
     }
 
+    protected static void InvokeCmdCmdMonsterCancelAction(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("Command CmdMonsterCancelAction called on client.");
+            return;
+        }
+        ((WhiteNoiseNetworkLogicBehaviour)obj).CmdMonsterCancelAction((byte)reader.ReadPackedUInt32());
+    }
+
+    private static int kCmdCmdMonsterCancelAction;
+
     public void CallCmdMonsterCancelAction(byte monsterSlot)
     {
         if (!NetworkClient.active)
@@ -598,6 +694,18 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         networkWriter.WritePackedUInt32((uint)monsterSlot);
         base.SendCommandInternal(networkWriter, 0, "CmdMonsterCancelAction");
     }
+
+    protected static void InvokeCmdCmdSurvivorDead(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("Command CmdSurvivorDead called on client.");
+            return;
+        }
+        ((WhiteNoiseNetworkLogicBehaviour)obj).CmdSurvivorDead((byte)reader.ReadPackedUInt32());
+    }
+
+    private static int kCmdCmdSurvivorDead;
 
     public void CallCmdSurvivorDead(byte playerSlot)
     {

@@ -10,6 +10,18 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
     /// format. The host-side reader must read them back in exactly this order, so reordering,
     /// adding or removing a field here needs the same change on the receiving side.
     /// </summary>
+    protected static void InvokeCmdCmdSurvivorCrazy(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("Command CmdSurvivorCrazy called on client.");
+            return;
+        }
+        ((WhiteNoiseNetworkLogicBehaviour)obj).CmdSurvivorCrazy((byte)reader.ReadPackedUInt32());
+    }
+
+    private static int kCmdCmdSurvivorCrazy;
+
     public void CallCmdSurvivorCrazy(byte playerSlot)
     {
         // Commands only travel from a client to the host. With no active client this process is a
@@ -49,6 +61,18 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         base.SendCommandInternal(writer, 0, "CmdSurvivorCrazy");
     }
 
+    protected static void InvokeCmdCmdSurvivorScare(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("Command CmdSurvivorScare called on client.");
+            return;
+        }
+        ((WhiteNoiseNetworkLogicBehaviour)obj).CmdSurvivorScare((byte)reader.ReadPackedUInt32(), reader.ReadBoolean());
+    }
+
+    private static int kCmdCmdSurvivorScare;
+
     public void CallCmdSurvivorScare(byte playerSlot, bool shout)
     {
         if (!NetworkClient.active)
@@ -76,6 +100,18 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
     /// Sends both positions as the client saw them, so the host can resolve the capture from the
     /// sender's view rather than from its own copy of the positions.
     /// </summary>
+    protected static void InvokeCmdCmdSurvivorCaught(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("Command CmdSurvivorCaught called on client.");
+            return;
+        }
+        ((WhiteNoiseNetworkLogicBehaviour)obj).CmdSurvivorCaught((byte)reader.ReadPackedUInt32(), (byte)reader.ReadPackedUInt32(), reader.ReadVector3(), reader.ReadVector3());
+    }
+
+    private static int kCmdCmdSurvivorCaught;
+
     public void CallCmdSurvivorCaught(byte monsterSlot, byte playerSlot, Vector3 monsterPos, Vector3 survivorPos)
     {
         if (!NetworkClient.active)
@@ -105,6 +141,18 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         base.SendCommandInternal(writer, 0, "CmdSurvivorCaught");
     }
 
+    protected static void InvokeCmdCmdSurvivorShout(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("Command CmdSurvivorShout called on client.");
+            return;
+        }
+        ((WhiteNoiseNetworkLogicBehaviour)obj).CmdSurvivorShout((byte)reader.ReadPackedUInt32());
+    }
+
+    private static int kCmdCmdSurvivorShout;
+
     public void CallCmdSurvivorShout(byte playerSlot)
     {
         if (!NetworkClient.active)
@@ -130,6 +178,18 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
     /// The position and rotation come from the sender. dropInPlace is sent as the last field and
     /// carries no length of its own.
     /// </summary>
+    protected static void InvokeCmdCmdSurvivorDropLightstick(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("Command CmdSurvivorDropLightstick called on client.");
+            return;
+        }
+        ((WhiteNoiseNetworkLogicBehaviour)obj).CmdSurvivorDropLightstick((byte)reader.ReadPackedUInt32(), reader.ReadVector3(), reader.ReadQuaternion(), reader.ReadBoolean());
+    }
+
+    private static int kCmdCmdSurvivorDropLightstick;
+
     public void CallCmdSurvivorDropLightstick(byte playerSlot, Vector3 position, Quaternion rotation, bool dropInPlace)
     {
         if (!NetworkClient.active)
@@ -154,6 +214,18 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         writer.Write(dropInPlace);
         base.SendCommandInternal(writer, 0, "CmdSurvivorDropLightstick");
     }
+
+    protected static void InvokeCmdCmdSurvivorDropGhostLight(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("Command CmdSurvivorDropGhostLight called on client.");
+            return;
+        }
+        ((WhiteNoiseNetworkLogicBehaviour)obj).CmdSurvivorDropGhostLight((byte)reader.ReadPackedUInt32(), reader.ReadVector3(), reader.ReadQuaternion());
+    }
+
+    private static int kCmdCmdSurvivorDropGhostLight;
 
     public void CallCmdSurvivorDropGhostLight(byte playerSlot, Vector3 position, Quaternion rotation)
     {
@@ -182,6 +254,18 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
     /// Both arguments are slots of the same packed type. Only their order tells the host which one
     /// is the monster and which one is the flash source.
     /// </summary>
+    protected static void InvokeCmdCmdMonsterFlashed(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("Command CmdMonsterFlashed called on client.");
+            return;
+        }
+        ((WhiteNoiseNetworkLogicBehaviour)obj).CmdMonsterFlashed((byte)reader.ReadPackedUInt32(), (byte)reader.ReadPackedUInt32());
+    }
+
+    private static int kCmdCmdMonsterFlashed;
+
     public void CallCmdMonsterFlashed(byte monsterSlot, byte flashSourceSlot)
     {
         if (!NetworkClient.active)
@@ -203,6 +287,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         writer.WritePackedUInt32((uint)flashSourceSlot);
         base.SendCommandInternal(writer, 0, "CmdMonsterFlashed");
     }
+
+    private static int kCmdCmdMonsterStartTeleport;
 
     /// <summary>
     /// Unlike the slots, the reason enum is sent as a fixed four-byte int, not packed.
@@ -231,6 +317,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         base.SendCommandInternal(writer, 0, "CmdMonsterStartTeleport");
     }
 
+    private static int kCmdCmdMonsterTeleport;
+
     /// <summary>
     /// Teleport request carrying the destination pose and the reason. The reason is written after
     /// the pose.
@@ -258,6 +346,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         writer.Write((int)reason);
         base.SendCommandInternal(writer, 0, "CmdMonsterTeleport");
     }
+
+    private static int kCmdCmdMonsterTeleportSwitchPlaces;
 
     /// <summary>
     /// Switch-places teleport. The monster's pose comes first, then the survivor slot and the
@@ -293,6 +383,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         base.SendCommandInternal(writer, 0, "CmdMonsterTeleportSwitchPlaces");
     }
 
+    private static int kCmdCmdMonsterStartPlaceTotem;
+
     /// <summary>
     /// The totem index is an int, but it is packed as uint. A non-negative index round-trips
     /// unchanged.
@@ -321,6 +413,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         base.SendCommandInternal(writer, 0, "CmdMonsterStartPlaceTotem");
     }
 
+    private static int kCmdCmdMonsterPlaceTotem;
+
     /// <summary>
     /// This is the second step of placing a totem, after CmdMonsterStartPlaceTotem. Both steps send
     /// the same slot-then-index layout.
@@ -346,6 +440,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         writer.WritePackedUInt32((uint)totemIndex);
         base.SendCommandInternal(writer, 0, "CmdMonsterPlaceTotem");
     }
+
+    private static int kCmdCmdMonsterStartUsePower;
 
     /// <summary>
     /// The power index enum is sent as a fixed four-byte int, in the same way as the teleport
@@ -373,6 +469,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         base.SendCommandInternal(writer, 0, "CmdMonsterStartUsePower");
     }
 
+    private static int kCmdCmdMonsterUsePower;
+
     /// <summary>
     /// This has the same layout as CmdMonsterStartUsePower. Only the command hash differs, so the
     /// host tells the two commands apart by the hash alone.
@@ -399,6 +497,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         base.SendCommandInternal(writer, 0, "CmdMonsterUsePower");
     }
 
+    private static int kCmdCmdMonsterStopInvisible;
+
     /// <summary>
     /// Carries only the monster slot. The host identifies the monster from this value.
     /// </summary>
@@ -422,6 +522,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         writer.WritePackedUInt32((uint)monsterSlot);
         base.SendCommandInternal(writer, 0, "CmdMonsterStopInvisible");
     }
+
+    private static int kCmdCmdMonsterTrack;
 
     /// <summary>
     /// The monster slot is first and the tracked player slot second. Both are single packed bytes.
@@ -447,6 +549,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         writer.WritePackedUInt32((uint)playerSlot);
         base.SendCommandInternal(writer, 0, "CmdMonsterTrack");
     }
+
+    private static int kCmdCmdMonsterExplodeTotem;
 
     /// <summary>
     /// The list of affected slots is decided by the sender and then sent to the host.
@@ -477,6 +581,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         base.SendCommandInternal(writer, 0, "CmdMonsterExplodeTotem");
     }
 
+    private static int kCmdCmdMonsterSurge;
+
     /// <summary>
     /// The affected slots follow the monster slot and make up the last field of the message.
     /// </summary>
@@ -504,6 +610,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         base.SendCommandInternal(writer, 0, "CmdMonsterSurge");
     }
 
+    private static int kCmdCmdGhostStartDisableTotem;
+
     /// <summary>
     /// A survivor-side command that starts disabling a totem. The index is packed as uint, the same
     /// way as the monster totem commands.
@@ -529,6 +637,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         writer.WritePackedUInt32((uint)totemIndex);
         base.SendCommandInternal(writer, 0, "CmdGhostStartDisableTotem");
     }
+
+    private static int kCmdCmdGhostDisableTotem;
 
     /// <summary>
     /// The completing step of disabling a totem. It has the same layout as the start step and is
@@ -556,6 +666,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         base.SendCommandInternal(writer, 0, "CmdGhostDisableTotem");
     }
 
+    private static int kCmdCmdRemoveDecoy;
+
     /// <summary>
     /// Asks the host to remove a placed decoy by index. The slot identifies the survivor who is
     /// removing it.
@@ -581,6 +693,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         writer.WritePackedUInt32((uint)decoyIndex);
         base.SendCommandInternal(writer, 0, "CmdRemoveDecoy");
     }
+
+    private static int kCmdCmdRemoveCairn;
 
     /// <summary>
     /// Removal request for a cairn. It has the same slot-then-packed-index layout as the other
@@ -608,6 +722,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         base.SendCommandInternal(writer, 0, "CmdRemoveCairn");
     }
 
+    private static int kCmdCmdRemoveSpikes;
+
     /// <summary>
     /// Removal request for spikes. A negative index would be sent as a five-byte packed value.
     /// </summary>
@@ -632,6 +748,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         writer.WritePackedUInt32((uint)spikesIndex);
         base.SendCommandInternal(writer, 0, "CmdRemoveSpikes");
     }
+
+    private static int kCmdCmdRemoveScarecrow;
 
     /// <summary>
     /// Removal request for a scarecrow, identified by survivor slot and scarecrow index.
@@ -658,6 +776,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         base.SendCommandInternal(writer, 0, "CmdRemoveScarecrow");
     }
 
+    private static int kCmdCmdRemoveEMP;
+
     /// <summary>
     /// Removal request for an EMP, identified by survivor slot and EMP index.
     /// </summary>
@@ -683,6 +803,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         base.SendCommandInternal(writer, 0, "CmdRemoveEMP");
     }
 
+    private static int kCmdCmdRemoveMandrake;
+
     /// <summary>
     /// Removal request for a mandrake, identified by survivor slot and mandrake index.
     /// </summary>
@@ -707,6 +829,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         writer.WritePackedUInt32((uint)mandrakeIndex);
         base.SendCommandInternal(writer, 0, "CmdRemoveMandrake");
     }
+
+    private static int kCmdCmdRemoveBait;
 
     /// <summary>
     /// Unlike the other removal commands, this one is keyed by the monster slot rather than a
@@ -734,6 +858,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         base.SendCommandInternal(writer, 0, "CmdRemoveBait");
     }
 
+    private static int kCmdCmdRemoveBeacon;
+
     /// <summary>
     /// Carries no index, only the monster slot. The host has to work out which beacon to remove
     /// from that slot alone.
@@ -758,6 +884,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         writer.WritePackedUInt32((uint)monsterSlot);
         base.SendCommandInternal(writer, 0, "CmdRemoveBeacon");
     }
+
+    private static int kCmdCmdTriggerEMP;
 
     /// <summary>
     /// Triggering an EMP sends the affected slots as the sender computed them. They are appended
@@ -788,6 +916,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         base.SendCommandInternal(writer, 0, "CmdTriggerEMP");
     }
 
+    private static int kCmdCmdTriggerMandrake;
+
     /// <summary>
     /// Triggering a mandrake sends no affected slots. Those are sent separately through
     /// CmdExplodeMandrake.
@@ -813,6 +943,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         writer.WritePackedUInt32((uint)mandrakeIndex);
         base.SendCommandInternal(writer, 0, "CmdTriggerMandrake");
     }
+
+    private static int kCmdCmdExplodeMandrake;
 
     /// <summary>
     /// This is the only command here with no slot argument. The first field after the network id is
@@ -840,6 +972,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         base.SendCommandInternal(writer, 0, "CmdExplodeMandrake");
     }
 
+    private static int kCmdCmdTriggerSpikes;
+
     /// <summary>
     /// Triggering spikes sends only the survivor slot and the index, with no affected-slot list.
     /// </summary>
@@ -864,6 +998,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         writer.WritePackedUInt32((uint)spikesIndex);
         base.SendCommandInternal(writer, 0, "CmdTriggerSpikes");
     }
+
+    private static int kCmdCmdTriggerScarecrow;
 
     /// <summary>
     /// Scarecrow triggers send the slot, the index and then the affected slots, in that order. The

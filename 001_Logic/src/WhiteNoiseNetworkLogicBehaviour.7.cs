@@ -4,6 +4,8 @@ using UnityEngine.Networking;
 
 public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 {
+	private static int kCmdCmdSurvivorStartChargeBattery;
+
 	/// <summary>
 	/// Relays a survivor starting to charge a battery. On the host it runs the command locally; on
 	/// a remote client it sends a Command message.
@@ -48,6 +50,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		base.SendCommandInternal(networkWriter, 0, "CmdSurvivorStartChargeBattery");
 	}
 
+	private static int kCmdCmdSurvivorChargedBattery;
+
 	public void CallCmdSurvivorChargedBattery(byte survivorSlot, byte batteryIndex)
 	{
 		if (!NetworkClient.active)
@@ -69,6 +73,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		networkWriter.WritePackedUInt32((uint)batteryIndex);
 		base.SendCommandInternal(networkWriter, 0, "CmdSurvivorChargedBattery");
 	}
+
+	private static int kCmdCmdSurvivorStartReadingBook;
 
 	public void CallCmdSurvivorStartReadingBook(byte survivorSlot, byte goalIndex, byte bookIndex)
 	{
@@ -93,6 +99,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		base.SendCommandInternal(networkWriter, 0, "CmdSurvivorStartReadingBook");
 	}
 
+	private static int kCmdCmdSurvivorReadBook;
+
 	public void CallCmdSurvivorReadBook(byte survivorSlot, byte bookIndex, byte subIndex)
 	{
 		if (!NetworkClient.active)
@@ -115,6 +123,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		networkWriter.WritePackedUInt32((uint)subIndex);
 		base.SendCommandInternal(networkWriter, 0, "CmdSurvivorReadBook");
 	}
+
+	private static int kCmdCmdSurvivorStartPerformingRitual;
 
 	public void CallCmdSurvivorStartPerformingRitual(byte survivorSlot, byte goalIndex, byte pentagramIndex)
 	{
@@ -139,6 +149,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		base.SendCommandInternal(networkWriter, 0, "CmdSurvivorStartPerformingRitual");
 	}
 
+	private static int kCmdCmdSurvivorFinishedRitual;
+
 	public void CallCmdSurvivorFinishedRitual(byte survivorSlot, byte pentagramIndexIndex, byte subIndex)
 	{
 		if (!NetworkClient.active)
@@ -161,6 +173,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		networkWriter.WritePackedUInt32((uint)subIndex);
 		base.SendCommandInternal(networkWriter, 0, "CmdSurvivorFinishedRitual");
 	}
+
+	private static int kCmdCmdSurvivorStartPickingConsumible;
 
 	/// <summary>
 	/// The consumible index is a short, unlike the byte indices used by the other commands, so it
@@ -191,6 +205,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		base.SendCommandInternal(networkWriter, 0, "CmdSurvivorStartPickingConsumible");
 	}
 
+	private static int kCmdCmdSurvivorPickedConsumible;
+
 	public void CallCmdSurvivorPickedConsumible(byte survivorSlot, short consumibleIndex)
 	{
 		if (!NetworkClient.active)
@@ -212,6 +228,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		networkWriter.WritePackedUInt32((uint)consumibleIndex);
 		base.SendCommandInternal(networkWriter, 0, "CmdSurvivorPickedConsumible");
 	}
+
+	private static int kCmdCmdSurvivorDropConsumible;
 
 	/// <summary>
 	/// The item is sent as its enum value, not as an index into a list.
@@ -240,6 +258,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		base.SendCommandInternal(networkWriter, 0, "CmdSurvivorDropConsumible");
 	}
 
+	private static int kCmdCmdSurvivorStartOpeningFinaleKey;
+
 	public void CallCmdSurvivorStartOpeningFinaleKey(byte survivorSlot, byte keyIndex)
 	{
 		if (!NetworkClient.active)
@@ -261,6 +281,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		networkWriter.WritePackedUInt32((uint)keyIndex);
 		base.SendCommandInternal(networkWriter, 0, "CmdSurvivorStartOpeningFinaleKey");
 	}
+
+	private static int kCmdCmdSurvivorOpenedFinaleKey;
 
 	public void CallCmdSurvivorOpenedFinaleKey(byte survivorSlot, byte keyIndex)
 	{
@@ -284,6 +306,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		base.SendCommandInternal(networkWriter, 0, "CmdSurvivorOpenedFinaleKey");
 	}
 
+	private static int kCmdCmdSurvivorStartUsingConsumible;
+
 	public void CallCmdSurvivorStartUsingConsumible(byte survivorSlot, ConsumibleItems consumible)
 	{
 		if (!NetworkClient.active)
@@ -306,6 +330,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		base.SendCommandInternal(networkWriter, 0, "CmdSurvivorStartUsingConsumible");
 	}
 
+	private static int kCmdCmdSurvivorUsedConsumible;
+
 	public void CallCmdSurvivorUsedConsumible(byte survivorSlot, ConsumibleItems consumible)
 	{
 		if (!NetworkClient.active)
@@ -327,6 +353,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		networkWriter.Write((int)consumible);
 		base.SendCommandInternal(networkWriter, 0, "CmdSurvivorUsedConsumible");
 	}
+
+	private static int kCmdCmdSurvivorEnteredPheromones;
 
 	/// <summary>
 	/// This command sends only the slot, so its message ends right after the netId and the slot.
@@ -351,6 +379,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		networkWriter.WritePackedUInt32((uint)survivorSlot);
 		base.SendCommandInternal(networkWriter, 0, "CmdSurvivorEnteredPheromones");
 	}
+
+	private static int kCmdCmdBeginFinale;
 
 	/// <summary>
 	/// Relays the finale start. The index array goes last, as a length-prefixed block, so the fixed
@@ -381,6 +411,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		networkWriter.WriteBytesFull(finaleIndices);
 		base.SendCommandInternal(networkWriter, 0, "CmdBeginFinale");
 	}
+
+	private static int kCmdCmdSurvivorCairnTeleport;
 
 	/// <summary>
 	/// Relays a cairn teleport with the final position and rotation, which are written after the

@@ -299,6 +299,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour {
     //
     #region RpcCalls
 
+    private static int kRpcRpcTapeFound;
+
     public void CallRpcTapeFound(byte playerSlot, byte tapeIndex) {
         // Senders in this region only act on the server. A client call logs and sends nothing, so
         // gameplay code must not rely on a client-side call reaching anyone.
@@ -329,6 +331,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour {
         SendRPCInternal(networkWriter, 0, "RpcTapeFound");
     }
 
+    private static int kRpcRpcCombinationButtonPushed;
+
     /// <summary>
     /// This takes three packed bytes. The receiving side must read goalIndex before subIndex.
     /// </summary>
@@ -348,6 +352,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour {
         SendRPCInternal(networkWriter, 0, "RpcCombinationButtonPushed");
     }
 
+    private static int kRpcRpcCombinationLockOpened;
+
     public void CallRpcCombinationLockOpened(byte playerSlot, byte goalIndex, byte subIndex) {
         if (!NetworkServer.active) {
             Debug.LogError("RPC Function RpcCombinationLockOpened called on client.");
@@ -363,6 +369,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour {
         networkWriter.WritePackedUInt32((uint)subIndex);
         SendRPCInternal(networkWriter, 0, "RpcCombinationLockOpened");
     }
+
+    private static int kRpcRpcRitualItemPicked;
 
     /// <summary>
     /// The layout matches the combination RPCs: slot, goal, sub. Keep all three in step if the
@@ -384,6 +392,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour {
         SendRPCInternal(networkWriter, 0, "RpcRitualItemPicked");
     }
 
+    private static int kRpcRpcEggBroken;
+
     /// <summary>
     /// The egg index is sent packed. Any byte value fits, because packing only widens the encoding
     /// and never truncates it.
@@ -403,6 +413,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour {
         SendRPCInternal(networkWriter, 0, "RpcEggBroken");
     }
 
+    private static int kRpcRpcSurvivorUseCompass;
+
     /// <summary>
     /// The body is only the slot. A one-byte slot gives the whole call a payload of one byte after
     /// the header.
@@ -421,6 +433,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour {
         SendRPCInternal(networkWriter, 0, "RpcSurvivorUseCompass");
     }
 
+    private static int kRpcRpcSurvivorCancelAction;
+
     public void CallRpcSurvivorCancelAction(byte playerSlot) {
         if (!NetworkServer.active) {
             Debug.LogError("RPC Function RpcSurvivorCancelAction called on client.");
@@ -434,6 +448,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour {
         networkWriter.WritePackedUInt32((uint)playerSlot);
         SendRPCInternal(networkWriter, 0, "RpcSurvivorCancelAction");
     }
+
+    private static int kRpcRpcMonsterCancelAction;
 
     /// <summary>
     /// This carries a monster slot, not a player slot. Clients resolve it against the monster list,
@@ -453,6 +469,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour {
         SendRPCInternal(networkWriter, 0, "RpcMonsterCancelAction");
     }
 
+    private static int kRpcRpcSurvivorDead;
+
     public void CallRpcSurvivorDead(byte playerSlot) {
         if (!NetworkServer.active) {
             Debug.LogError("RPC Function RpcSurvivorDead called on client.");
@@ -467,6 +485,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour {
         SendRPCInternal(networkWriter, 0, "RpcSurvivorDead");
     }
 
+    private static int kRpcRpcSurvivorCrazy;
+
     public void CallRpcSurvivorCrazy(byte playerSlot) {
         if (!NetworkServer.active) {
             Debug.LogError("RPC Function RpcSurvivorCrazy called on client.");
@@ -480,6 +500,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour {
         networkWriter.WritePackedUInt32((uint)playerSlot);
         SendRPCInternal(networkWriter, 0, "RpcSurvivorCrazy");
     }
+
+    private static int kRpcRpcSurvivorScare;
 
     /// <summary>
     /// The bool is written raw as one byte after the packed slot. The reader must use a bool read,
@@ -499,6 +521,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour {
         networkWriter.Write(shout);
         SendRPCInternal(networkWriter, 0, "RpcSurvivorScare");
     }
+
+    private static int kRpcRpcSurvivorCaught;
 
     /// <summary>
     /// The monster slot is written first, then the player slot, the reverse of most calls here. The
@@ -522,6 +546,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour {
         SendRPCInternal(networkWriter, 0, "RpcSurvivorCaught");
     }
 
+    private static int kRpcRpcSurvivorShout;
+
     public void CallRpcSurvivorShout(byte playerSlot) {
         if (!NetworkServer.active) {
             Debug.LogError("RPC Function RpcSurvivorShout called on client.");
@@ -535,6 +561,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour {
         networkWriter.WritePackedUInt32((uint)playerSlot);
         SendRPCInternal(networkWriter, 0, "RpcSurvivorShout");
     }
+
+    private static int kRpcRpcSurvivorDropLightstick;
 
     /// <summary>
     /// Position, rotation and the flag follow the slot in this exact order. The flag is the last
@@ -557,6 +585,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour {
         SendRPCInternal(networkWriter, 0, "RpcSurvivorDropLightstick");
     }
 
+    private static int kRpcRpcSurvivorDropGhostLight;
+
     /// <summary>
     /// This is the same layout as the lightstick drop, but without the trailing flag. The two
     /// readers must not be shared.
@@ -577,6 +607,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour {
         SendRPCInternal(networkWriter, 0, "RpcSurvivorDropGhostLight");
     }
 
+    private static int kRpcRpcMonsterFlashed;
+
     /// <summary>
     /// The flashing player's slot follows the monster's slot. Both are single packed bytes.
     /// </summary>
@@ -594,6 +626,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour {
         networkWriter.WritePackedUInt32((uint)flashSourceSlot);
         SendRPCInternal(networkWriter, 0, "RpcMonsterFlashed");
     }
+
+    private static int kRpcRpcMonsterStartTeleport;
 
     /// <summary>
     /// The enum is sent as a fixed 4-byte int, not packed. The client must cast back from
@@ -615,6 +649,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour {
         networkWriter.Write((int)reason);
         SendRPCInternal(networkWriter, 0, "RpcMonsterStartTeleport");
     }
+
+    private static int kRpcRpcMonsterTeleport;
 
     /// <summary>
     /// Rotation is written before the reason, so the reason int is the last four bytes of the

@@ -3,6 +3,8 @@ using UnityEngine.Networking;
 
 public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 {
+	private static int kRpcRpcMonsterTeleportSwitchPlaces;
+
 	/// <summary>
 	/// Server-only sender for the monster/survivor swap teleport. The write order below is the wire
 	/// format, so the matching receiver must read the fields in exactly this order. Reordering,
@@ -48,6 +50,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		this.SendRPCInternal(networkWriter, 0, "RpcMonsterTeleportSwitchPlaces");
 	}
 
+	private static int kRpcRpcMonsterStartPlaceTotem;
+
 	/// <summary>
 	/// Marks the start of placing a totem. The finished placement is a separate RPC, so receivers
 	/// may see a start with no end if the action is cut off.
@@ -72,6 +76,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		this.SendRPCInternal(networkWriter, 0, "RpcMonsterStartPlaceTotem");
 	}
 
+	private static int kRpcRpcMonsterPlaceTotem;
+
 	/// <summary>
 	/// Completion counterpart of CallRpcMonsterStartPlaceTotem, with the same field layout.
 	/// </summary>
@@ -91,6 +97,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		networkWriter.WritePackedUInt32((uint)totemIndex);
 		this.SendRPCInternal(networkWriter, 0, "RpcMonsterPlaceTotem");
 	}
+
+	private static int kRpcRpcMonsterStartUsePower;
 
 	/// <summary>
 	/// Announces the start of a monster power. The power index is sent as a raw int.
@@ -114,6 +122,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		this.SendRPCInternal(networkWriter, 0, "RpcMonsterStartUsePower");
 	}
 
+	private static int kRpcRpcMonsterUsePower;
+
 	/// <summary>
 	/// Completion counterpart of CallRpcMonsterStartUsePower, with an identical layout.
 	/// </summary>
@@ -134,6 +144,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		this.SendRPCInternal(networkWriter, 0, "RpcMonsterUsePower");
 	}
 
+	private static int kRpcRpcMonsterStopInvisible;
+
 	/// <summary>
 	/// Carries only the monster slot. The receiver knows which effect ends from the RPC hash alone.
 	/// </summary>
@@ -152,6 +164,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		networkWriter.WritePackedUInt32((uint)monsterSlot);
 		this.SendRPCInternal(networkWriter, 0, "RpcMonsterStopInvisible");
 	}
+
+	private static int kRpcRpcMonsterTrack;
 
 	/// <summary>
 	/// The first slot is the monster and the second is the tracked player. Both are packed bytes,
@@ -173,6 +187,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		networkWriter.WritePackedUInt32((uint)playerSlot);
 		this.SendRPCInternal(networkWriter, 0, "RpcMonsterTrack");
 	}
+
+	private static int kRpcRpcMonsterExplodeTotem;
 
 	/// <summary>
 	/// Totem explosion with the list of slots it hit.
@@ -198,6 +214,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		this.SendRPCInternal(networkWriter, 0, "RpcMonsterExplodeTotem");
 	}
 
+	private static int kRpcRpcMonsterSurge;
+
 	/// <summary>
 	/// Surge effect sent to every player. The affected slots use the same length-prefixed byte
 	/// array as the totem explosion.
@@ -218,6 +236,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		networkWriter.WriteBytesFull(affectedSlots);
 		this.SendRPCInternal(networkWriter, 0, "RpcMonsterSurge");
 	}
+
+	private static int kRpcRpcGhostStartDisableTotem;
 
 	/// <summary>
 	/// Survivor-side totem interaction. The first byte is a survivor slot, not a monster slot, even
@@ -240,6 +260,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		this.SendRPCInternal(networkWriter, 0, "RpcGhostStartDisableTotem");
 	}
 
+	private static int kRpcRpcGhostDisableTotem;
+
 	public void CallRpcGhostDisableTotem(byte survivorSlot, int totemIndex)
 	{
 		if (!NetworkServer.active)
@@ -256,6 +278,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		networkWriter.WritePackedUInt32((uint)totemIndex);
 		this.SendRPCInternal(networkWriter, 0, "RpcGhostDisableTotem");
 	}
+
+	private static int kRpcRpcRemoveDecoy;
 
 	/// <summary>
 	/// The Remove* calls below share one layout: a packed slot, then a packed index. Only the hash
@@ -278,6 +302,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		this.SendRPCInternal(networkWriter, 0, "RpcRemoveDecoy");
 	}
 
+	private static int kRpcRpcRemoveCairn;
+
 	public void CallRpcRemoveCairn(byte survivorSlot, int cairnIndex)
 	{
 		if (!NetworkServer.active)
@@ -294,6 +320,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		networkWriter.WritePackedUInt32((uint)cairnIndex);
 		this.SendRPCInternal(networkWriter, 0, "RpcRemoveCairn");
 	}
+
+	private static int kRpcRpcRemoveSpikes;
 
 	public void CallRpcRemoveSpikes(byte survivorSlot, int spikesIndex)
 	{
@@ -312,6 +340,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		this.SendRPCInternal(networkWriter, 0, "RpcRemoveSpikes");
 	}
 
+	private static int kRpcRpcRemoveScarecrow;
+
 	public void CallRpcRemoveScarecrow(byte survivorSlot, int scarecrowIndex)
 	{
 		if (!NetworkServer.active)
@@ -328,6 +358,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		networkWriter.WritePackedUInt32((uint)scarecrowIndex);
 		this.SendRPCInternal(networkWriter, 0, "RpcRemoveScarecrow");
 	}
+
+	private static int kRpcRpcRemoveEMP;
 
 	public void CallRpcRemoveEMP(byte survivorSlot, int empIndex)
 	{
@@ -346,6 +378,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		this.SendRPCInternal(networkWriter, 0, "RpcRemoveEMP");
 	}
 
+	private static int kRpcRpcRemoveMandrake;
+
 	public void CallRpcRemoveMandrake(byte survivorSlot, int mandrakeIndex)
 	{
 		if (!NetworkServer.active)
@@ -362,6 +396,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		networkWriter.WritePackedUInt32((uint)mandrakeIndex);
 		this.SendRPCInternal(networkWriter, 0, "RpcRemoveMandrake");
 	}
+
+	private static int kRpcRpcRemoveBait;
 
 	/// <summary>
 	/// This one carries a monster slot rather than a survivor slot, even though its layout matches
@@ -384,6 +420,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		this.SendRPCInternal(networkWriter, 0, "RpcRemoveBait");
 	}
 
+	private static int kRpcRpcRemoveBeacon;
+
 	/// <summary>
 	/// Sends only the monster slot, so the receiver must find the beacon from that slot alone.
 	/// </summary>
@@ -402,6 +440,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		networkWriter.WritePackedUInt32((uint)monsterSlot);
 		this.SendRPCInternal(networkWriter, 0, "RpcRemoveBeacon");
 	}
+
+	private static int kRpcRpcTriggerEMP;
 
 	/// <summary>
 	/// Trigger calls that carry a slots array write it last, after the index. The receiver reads
@@ -425,6 +465,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		this.SendRPCInternal(networkWriter, 0, "RpcTriggerEMP");
 	}
 
+	private static int kRpcRpcTriggerMandrake;
+
 	public void CallRpcTriggerMandrake(byte survivorSlot, int mandrakeIndex)
 	{
 		if (!NetworkServer.active)
@@ -441,6 +483,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		networkWriter.WritePackedUInt32((uint)mandrakeIndex);
 		this.SendRPCInternal(networkWriter, 0, "RpcTriggerMandrake");
 	}
+
+	private static int kRpcRpcExplodeMandrake;
 
 	/// <summary>
 	/// No acting slot is sent, only the index and the affected slots. The receiver cannot attribute
@@ -463,6 +507,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		this.SendRPCInternal(networkWriter, 0, "RpcExplodeMandrake");
 	}
 
+	private static int kRpcRpcTriggerSpikes;
+
 	public void CallRpcTriggerSpikes(byte survivorSlot, int spikesIndex)
 	{
 		if (!NetworkServer.active)
@@ -479,6 +525,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		networkWriter.WritePackedUInt32((uint)spikesIndex);
 		this.SendRPCInternal(networkWriter, 0, "RpcTriggerSpikes");
 	}
+
+	private static int kRpcRpcTriggerScarecrow;
 
 	public void CallRpcTriggerScarecrow(byte survivorSlot, int scarecrowIndex, byte[] slots)
 	{
@@ -497,6 +545,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		networkWriter.WriteBytesFull(slots);
 		this.SendRPCInternal(networkWriter, 0, "RpcTriggerScarecrow");
 	}
+
+	private static int kRpcRpcSurvivorStartChargeBattery;
 
 	/// <summary>
 	/// The battery index is a byte, so it packs into one byte for values up to 240.
@@ -518,6 +568,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		this.SendRPCInternal(networkWriter, 0, "RpcSurvivorStartChargeBattery");
 	}
 
+	private static int kRpcRpcSurvivorChargedBattery;
+
 	public void CallRpcSurvivorChargedBattery(byte survivorSlot, byte batteryIndex)
 	{
 		if (!NetworkServer.active)
@@ -534,6 +586,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		networkWriter.WritePackedUInt32((uint)batteryIndex);
 		this.SendRPCInternal(networkWriter, 0, "RpcSurvivorChargedBattery");
 	}
+
+	private static int kRpcRpcSurvivorStartReadingBook;
 
 	/// <summary>
 	/// Sends the slot, goal index and book index in that order. The paired read-finished RPC sends
@@ -558,6 +612,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		this.SendRPCInternal(networkWriter, 0, "RpcSurvivorStartReadingBook");
 	}
 
+	private static int kRpcRpcSurvivorReadBook;
+
 	/// <summary>
 	/// The field after the slot is the book index here, not the goal index as in the start message.
 	/// </summary>
@@ -578,6 +634,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		networkWriter.WritePackedUInt32((uint)subIndex);
 		this.SendRPCInternal(networkWriter, 0, "RpcSurvivorReadBook");
 	}
+
+	private static int kRpcRpcSurvivorStartPerformingRitual;
 
 	/// <summary>
 	/// Same three-field shape as the book start message, with a pentagram index as the third field.
@@ -600,6 +658,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		this.SendRPCInternal(networkWriter, 0, "RpcSurvivorStartPerformingRitual");
 	}
 
+	private static int kRpcRpcSurvivorFinishedRitual;
+
 	/// <summary>
 	/// The second field is whatever the caller passes as pentagramIndexIndex. It goes out as a
 	/// packed byte like the others.
@@ -621,6 +681,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		networkWriter.WritePackedUInt32((uint)subIndex);
 		this.SendRPCInternal(networkWriter, 0, "RpcSurvivorFinishedRitual");
 	}
+
+	private static int kRpcRpcSurvivorStartPickingConsumible;
 
 	/// <summary>
 	/// The consumable index is a short. Casting it to uint sign-extends, so a negative value such
@@ -645,6 +707,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		this.SendRPCInternal(networkWriter, 0, "RpcSurvivorStartPickingConsumible");
 	}
 
+	private static int kRpcRpcSurvivorPickedConsumible;
+
 	public void CallRpcSurvivorPickedConsumible(byte survivorSlot, short consumibleIndex)
 	{
 		if (!NetworkServer.active)
@@ -661,6 +725,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		networkWriter.WritePackedUInt32((uint)consumibleIndex);
 		this.SendRPCInternal(networkWriter, 0, "RpcSurvivorPickedConsumible");
 	}
+
+	private static int kRpcRpcSurvivorDropConsumible;
 
 	/// <summary>
 	/// Field order is slot, position, consumable type as a full int, then the packed index. The
@@ -686,6 +752,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		this.SendRPCInternal(networkWriter, 0, "RpcSurvivorDropConsumible");
 	}
 
+	private static int kRpcRpcSurvivorStartOpeningFinaleKey;
+
 	/// <summary>
 	/// Start and finish of opening a finale key share an identical layout: slot, then key index.
 	/// </summary>
@@ -706,6 +774,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		this.SendRPCInternal(networkWriter, 0, "RpcSurvivorStartOpeningFinaleKey");
 	}
 
+	private static int kRpcRpcSurvivorOpenedFinaleKey;
+
 	public void CallRpcSurvivorOpenedFinaleKey(byte survivorSlot, byte keyIndex)
 	{
 		if (!NetworkServer.active)
@@ -722,6 +792,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		networkWriter.WritePackedUInt32((uint)keyIndex);
 		this.SendRPCInternal(networkWriter, 0, "RpcSurvivorOpenedFinaleKey");
 	}
+
+	private static int kRpcRpcSurvivorStartUsingConsumible;
 
 	/// <summary>
 	/// Start of using a held item. The item type is sent as a four-byte int and no index is sent,
@@ -743,6 +815,8 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		networkWriter.Write((int)consumible);
 		this.SendRPCInternal(networkWriter, 0, "RpcSurvivorStartUsingConsumible");
 	}
+
+	private static int kRpcRpcSurvivorUsedConsumible;
 
 	/// <summary>
 	/// Completion counterpart of CallRpcSurvivorStartUsingConsumible, with the same two fields.

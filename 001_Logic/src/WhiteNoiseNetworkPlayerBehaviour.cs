@@ -5,9 +5,8 @@ using UnityEngine.Networking;
 
 using Lorrevia;
 using Lorrevia.GameUtils.Mode;
-using WhiteNoise.Logic.Mode;
-using WhiteNoise.Player;
-using WhiteNoise.Config;
+using Logic.Mode;
+using Config;
 
 class WhiteNoiseNetworkPlayerBehaviour : NetworkBehaviour
 {

@@ -394,8 +394,8 @@ class WhiteNoiseNetworkServerBehaviour : NetworkBehaviour
 
             // Free investigator slots sit in the low 16 bits and the number of women survivors in
             // the high 16 bits. For example, 3 free slots and 1 woman give 3 + (1 << 16) = 65539.
-            MilkNetworkManager.singleton.Session.SessionProperties[SessionProperty.Mode] = freeInvestigatorSlots + (women << 16);
-            MilkNetworkManager.singleton.Session.SessionProperties[SessionProperty.Monster] = freeMonsterSlot;
+            MilkNetworkManager.singleton.Session.SessionProperties[(int)SessionProperties.FreeInvestigatorSlots] = freeInvestigatorSlots + (women << 16);
+            MilkNetworkManager.singleton.Session.SessionProperties[(int)SessionProperties.FreeMonsterSlots] = freeMonsterSlot;
         }
     }
 
@@ -439,7 +439,7 @@ class WhiteNoiseNetworkServerBehaviour : NetworkBehaviour
             // keep only 16 bits of each value.
             int value = ((short)survivorLevel + (((short)monsterLevel) << 16));
             Debug.Log("Value: " + value);
-            MilkNetworkManager.singleton.Session.SessionProperties[SessionProperty.AverageLevel] = value;
+            MilkNetworkManager.singleton.Session.SessionProperties[(int)SessionProperties.AverageRank] = value;
         }
     }
 
@@ -461,12 +461,12 @@ class WhiteNoiseNetworkServerBehaviour : NetworkBehaviour
 
             // The stage status is packed as clues + 100 * alive investigators. For example, 3
             // clues with 2 alive gives 203. This decodes cleanly only while clues stay below 100.
-            MilkNetworkManager.singleton.Session.SessionProperties[SessionProperty.StageStatus] = (foundClues + 100 * aliveInvestigators);
+            MilkNetworkManager.singleton.Session.SessionProperties[(int)SessionProperties.StageState] = (foundClues + 100 * aliveInvestigators);
             // The same status is mirrored onto the invisible session when one exists, so both
             // listings agree.
             if (MilkNetworkManager.singleton.InvisibleSession != null)
             {
-                MilkNetworkManager.singleton.InvisibleSession.SessionProperties[SessionProperty.StageStatus] = (foundClues + 100 * aliveInvestigators);
+                MilkNetworkManager.singleton.InvisibleSession.SessionProperties[(int)SessionProperties.StageState] = (foundClues + 100 * aliveInvestigators);
             }
             CallRpcUpdateStageState(this.foundClues, this.aliveInvestigators, this.totalInvestigators);
         }

@@ -577,7 +577,7 @@ namespace Lorrevia.Game.Steam {
             SteamSignedInGamer gamer = GetGamer(who) as SteamSignedInGamer;
 
             if(gamer != null && !gamer.AllowOnlineSessions)
-                return OnlineRestrictionNotifyResult.YesBlocked;
+                return OnlineRestrictionNotifyResult.Error;
 
             return OnlineRestrictionNotifyResult.None;
         }

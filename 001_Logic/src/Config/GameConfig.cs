@@ -171,7 +171,7 @@ namespace Config
             AddItem(ConfigParameter.CreateBoolParameter(INVERT_X, false));
             AddItem(ConfigParameter.CreateBoolParameter(INVERT_Y, false));
             AddItem(ConfigParameter.CreateIntParameter(LIGHTSTICK_COLOR, (int)LightstickColors.Red));
-            AddItem(ConfigParameter.CreateIntParameter(INGAME_HELP, (int)ContextualHelpHud.TipsLevel.Full));
+            AddItem(ConfigParameter.CreateIntParameter(INGAME_HELP, (int)ContextualHelpHud.TipsLevel.All));
             AddItem(ConfigParameter.CreateBoolParameter(HIDE_LEVEL, false));
             AddItem(ConfigParameter.CreateBoolParameter(SHOW_TOMBS, true));
 

@@ -32,9 +32,9 @@ namespace Config {
             
             // Enum levels are stored as ints; the property getters cast them back, so reordering
             // the enum values changes what saved files mean.
-            AddItem(ConfigParameter.CreateIntParameter(AMBIENT_OCCLUSION, (int)AmbientOcclusionLevel.MEDIUM));
+            AddItem(ConfigParameter.CreateIntParameter(AMBIENT_OCCLUSION, (int)AmbientOcclusionLevel.Low));
             AddItem(ConfigParameter.CreateBoolParameter(ANTIALIASING, true));
-            AddItem(ConfigParameter.CreateIntParameter(DEPTH_OF_FIELD, (int)DepthOfFieldLevel.MEDIUM));
+            AddItem(ConfigParameter.CreateIntParameter(DEPTH_OF_FIELD, (int)DepthOfFieldLevel.Low));
             AddItem(ConfigParameter.CreateBoolParameter(FILM_GRAIN, true));
         }
 

@@ -66,7 +66,10 @@ public enum ChatMsgType
 	PlayerRemoteSurvivor_Alive,
 	PlayerRemoteSurvivor_Dead,
 	PlayerRemoteMonster,
-	PlayerRemoteLobby
+	PlayerRemoteLobby,
+	PlayerLocalAlive,
+	PlayerLocalDead,
+	ContextualCommand
 }
 
 public enum ConnectionError
@@ -123,7 +126,9 @@ public enum ContextualTypes
 	Totem,
 	FinaleKey,
 	CoverMe,
-	TapeNear
+	TapeNear,
+	SurvivorState,
+	SynthesizerWarning
 }
 
 public static class GameAwards

@@ -4,9 +4,7 @@ using Lorrevia;
 using Lorrevia.GameUtils.Mode;
 using Lorrevia.Game.Awards;
 using Lorrevia.Game.Stats;
-using Lorrevia.Network;
 using Lorrevia.Utils;
-using Lorrevia.Game.Stats.EventStats;
 
 namespace Logic.Mode {
 	/// <summary>
@@ -229,7 +227,7 @@ namespace Logic.Mode {
 					if (StageScript.Instance.InitialSurvivorCount == 1 && persistentData.IsOnline) {
 						if (playerTeam == Teams.Monster) {
 							UnlockAward("win_1vs1_monster");
-						} else if (playerTeam == Teams.Survivor) {
+						} else if (playerTeam == Teams.Survivors) {
 							UnlockAward("win_1vs1_survivor");
 						}
 					}
@@ -240,7 +238,7 @@ namespace Logic.Mode {
 						UnlockAward("win_monster_fast");
 					}
 
-					if (playerTeam == Teams.Survivor &&  ((SurvivorController)StageScript.Instance.LocalCharacter).Data.BatteryLife.IsEmpty) {
+					if (playerTeam == Teams.Survivors &&  ((SurvivorController)StageScript.Instance.LocalCharacter).Data.BatteryLife.IsEmpty) {
 						UnlockAward("win_no_battery");
 					}
 
@@ -248,56 +246,56 @@ namespace Logic.Mode {
 					// maps to the ruins awards.
 					switch (StageScript.Instance.CurrentLevelDefinition.Id) {
 					case "Garden":
-						if (playerTeam == Teams.Survivor) {
+						if (playerTeam == Teams.Survivors) {
 							UnlockAward("win_garden_survivor");
 						} else if (playerTeam == Teams.Monster) {
 							UnlockAward("win_garden_monster");
 						}
 						break;
 					case "Abbey":
-						if (playerTeam == Teams.Survivor) {
+						if (playerTeam == Teams.Survivors) {
 							UnlockAward("win_abbey_survivor");
 						} else if (playerTeam == Teams.Monster) {
 							UnlockAward("win_abbey_monster");
 						}
 						break;
 					case "Hospital":
-						if (playerTeam == Teams.Survivor) {
+						if (playerTeam == Teams.Survivors) {
 							UnlockAward("win_hospital_survivor");
 						} else if (playerTeam == Teams.Monster) {
 							UnlockAward("win_hospital_monster");
 						}
 						break;
 					case "Bunker":
-						if (playerTeam == Teams.Survivor) {
+						if (playerTeam == Teams.Survivors) {
 							UnlockAward("win_bunker_survivor");
 						} else if (playerTeam == Teams.Monster) {
 							UnlockAward("win_bunker_monster");
 						}
 						break;
 					case "Island":
-						if (playerTeam == Teams.Survivor) {
+						if (playerTeam == Teams.Survivors) {
 							UnlockAward("win_island_survivor");
 						} else if (playerTeam == Teams.Monster) {
 							UnlockAward("win_island_monster");
 						}
 						break;
 					case "College":
-						if (playerTeam == Teams.Survivor) {
+						if (playerTeam == Teams.Survivors) {
 							UnlockAward("win_college_survivor");
 						} else if (playerTeam == Teams.Monster) {
 							UnlockAward("win_college_monster");
 						}
 						break;
 					case "Ancient":
-						if (playerTeam == Teams.Survivor) {
+						if (playerTeam == Teams.Survivors) {
 							UnlockAward("win_ruins_survivor");
 						} else if (playerTeam == Teams.Monster) {
 							UnlockAward("win_ruins_monster");
 						}
 						break;
 					case "Castle":
-						if (playerTeam == Teams.Survivor) {
+						if (playerTeam == Teams.Survivors) {
 							UnlockAward("win_castle_survivor");
 						} else if (playerTeam == Teams.Monster) {
 							UnlockAward("win_castle_monster");
@@ -340,7 +338,7 @@ namespace Logic.Mode {
 					if (lastRoundScore.WinnerTeam == playerTeam) {
 						if (playerTeam == Teams.Monster) {
 							UnlockAward("win_4vs1_monster");
-						} else if (playerTeam == Teams.Survivor) {
+						} else if (playerTeam == Teams.Survivors) {
 							if (lastRoundScore.GetSurvivorScore (playerSlot).Survived) {
 								// check if alone
 
@@ -433,7 +431,7 @@ namespace Logic.Mode {
 
 			float rank = 0;
 
-			if (team == Teams.Survivor) {
+			if (team == Teams.Survivors) {
 				rank = StageScript.Instance.Monster.Selection.Rank;
 			} else {
 				foreach (var survivor in StageScript.Instance.Survivors) {
@@ -475,7 +473,7 @@ namespace Logic.Mode {
 
 			float rank = 0;
 
-			if (ownTeam == Teams.Survivor) {
+			if (ownTeam == Teams.Survivors) {
 				rank = lastRoundScore.Monster.Rank;
 			} else {
 				foreach (var survivorScore in lastRoundScore.Survivors) {

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using Lorrevia;
 using Lorrevia.GameUtils;
 using Lorrevia.GameUtils.Mode;
-using Lorrevia.Unity.Accelerometer;
 using UnityEngine;
-using Lorrevia.Unity.Window;
 using Lorrevia.Game;
 using Lorrevia.Utils;
 

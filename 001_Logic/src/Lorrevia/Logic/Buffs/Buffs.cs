@@ -136,9 +136,9 @@ namespace Lorrevia.Logic.Buffs
 			{
 				BuffFloat thisBuff = buffs[i];
 
-				// A Never buff overwrites everything accumulated so far, including the base value
+				// A SetValue buff overwrites everything accumulated so far, including the base value
 				// and earlier buffs.
-				if (thisBuff.BuffType == BuffTypes.Never)
+				if (thisBuff.BuffType == BuffTypes.SetValue)
 					finalValue = thisBuff.Value;
 				else if (thisBuff.BuffType == BuffTypes.Additive)
 					finalValue += thisBuff.Value;

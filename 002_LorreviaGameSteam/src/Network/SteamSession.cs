@@ -1,0 +1,247 @@
+// Makers' Steam layer: a session this machine created or joined, as a Steam lobby.
+using System;
+
+using UnityEngine;
+using UnityEngine.Networking;
+
+using Steamworks;
+using Lorrevia.Game.Network;
+using Lorrevia.Game.Network.Transport;
+using Lorrevia.Game.Steam.Network.Transport;
+using Lorrevia.Utils;
+
+namespace Lorrevia.Game.Steam.Network
+{
+    /// <summary>
+    /// One session lobby. The lobby owner is the host: it alone writes the session's lobby data
+    /// and keeps its member count published; the game's traffic goes through a SteamTransport.
+    /// </summary>
+    public class SteamSession : ISession
+    {
+        private readonly CSteamID lobby;
+        private readonly SteamSessionProperties properties;
+        private readonly SteamParty party;
+        private SteamTransport transport;
+        private int? team;
+        private bool left;
+
+        /// <param name="lobby">The lobby, already entered.</param>
+        /// <param name="properties">The session properties, bound to the lobby.</param>
+        /// <param name="party">The party that follows the host once the session opens, or null.</param>
+        public SteamSession(CSteamID lobby, SteamSessionProperties properties, SteamParty party)
+        {
+            this.lobby = lobby;
+            this.properties = properties;
+            this.party = party;
+        }
+
+        public event Action<ISession> OnLeave;
+
+        /// <summary>
+        /// Raised with recorded voice; the Steam SDK stand-in records none, so never here.
+        /// </summary>
+        public event Action<byte[], uint> OnVoiceAvailable;
+
+        public CSteamID Lobby
+        {
+            get { return lobby; }
+        }
+
+        public CSteamID LobbyOwner
+        {
+            get { return SteamMatchmaking.GetLobbyOwner(lobby); }
+        }
+
+        public bool IsHost
+        {
+            get { return !left && LobbyOwner == SteamUser.GetSteamID(); }
+        }
+
+        public ISessionProperties SessionProperties
+        {
+            get { return properties; }
+        }
+
+        public int CurrentGamerCount
+        {
+            get { return SteamMatchmaking.GetNumLobbyMembers(lobby); }
+        }
+
+        public SessionVisibility Visibility
+        {
+            get { return (SessionVisibility)GameMath.ParseInt(GetData(SteamNetworkInterface.KeyVisibility)); }
+        }
+
+        public bool AllowJoinInProgress
+        {
+            get { return GetData(SteamNetworkInterface.KeyJoinInProgress) == "1"; }
+            set { SetData(SteamNetworkInterface.KeyJoinInProgress, value ? "1" : "0"); }
+        }
+
+        public ITransport Transport
+        {
+            get { return transport; }
+        }
+
+        /// <summary>
+        /// The local gamer's team, as last set; null for none.
+        /// </summary>
+        public int? Team
+        {
+            get { return team; }
+        }
+
+        /// <summary>
+        /// Starts the network manager over Steam P2P: the host hosts, the others connect to it.
+        /// </summary>
+        public void InitializeTransport(NetworkManager networkManager)
+        {
+            if (transport != null)
+            {
+                transport.Dispose();
+            }
+
+            transport = new SteamTransport(networkManager, this);
+        }
+
+        /// <summary>
+        /// Notices a lobby that is gone, keeps the host's member count published and pumps the
+        /// transport.
+        /// </summary>
+        public void Update()
+        {
+            if (left)
+            {
+                return;
+            }
+
+            int members = CurrentGamerCount;
+            if (members == 0)
+            {
+                Debug.LogWarning("[Steam] No longer in lobby " + lobby);
+                Left();
+                return;
+            }
+
+            if (IsHost)
+            {
+                SetData(SteamNetworkInterface.KeyMembers, members.IntToString());
+            }
+
+            if (transport != null)
+            {
+                transport.Update();
+            }
+        }
+
+        /// <summary>
+        /// Closes the transport and leaves the lobby; OnLeave is raised once.
+        /// </summary>
+        public void Leave()
+        {
+            if (left)
+            {
+                return;
+            }
+
+            if (transport != null)
+            {
+                transport.Dispose();
+            }
+
+            SteamMatchmaking.LeaveLobby(lobby);
+            Left();
+        }
+
+        /// <summary>
+        /// Opens or closes the session to joins; once open, a party the host leads follows it.
+        /// </summary>
+        public void SetJoinable(bool joinable)
+        {
+            if (!IsHost)
+            {
+                return;
+            }
+
+            SetData(SteamNetworkInterface.KeyJoinable, joinable ? "1" : "0");
+            if (joinable && party != null && party.IsHost)
+            {
+                party.SetGame(lobby);
+            }
+        }
+
+        /// <summary>
+        /// Searches list Public sessions; FriendsOnly and Private ones are reached by invite.
+        /// </summary>
+        public void ChangeVisibility(SessionVisibility visibility)
+        {
+            SetData(SteamNetworkInterface.KeyVisibility, ((int)visibility).IntToString());
+        }
+
+        public void SetTeam(int? team)
+        {
+            this.team = team;
+        }
+
+        public void StartGame()
+        {
+            SetData(SteamNetworkInterface.KeyState, ((int)Lorrevia.Game.Network.SessionState.InProgress).IntToString());
+        }
+
+        public void EndGame()
+        {
+            SetData(SteamNetworkInterface.KeyState, ((int)Lorrevia.Game.Network.SessionState.Waiting).IntToString());
+        }
+
+        /// <summary>
+        /// Nothing to start: the Steam SDK stand-in has no voice recording.
+        /// </summary>
+        public void InitVoice()
+        {
+        }
+
+        /// <summary>
+        /// Nothing to play: the Steam SDK stand-in has no voice decoding.
+        /// </summary>
+        public void PlayVoice(IGamer sender, byte[] data, int length)
+        {
+        }
+
+        public void ShowInviteDialog()
+        {
+            if (SteamPlatformInterface.Instance != null)
+            {
+                SteamPlatformInterface.Instance.ShowGameInvite(this);
+            }
+        }
+
+        private string GetData(string key)
+        {
+            return SteamMatchmaking.GetLobbyData(lobby, key);
+        }
+
+        /// <summary>
+        /// Writes the lobby data if this machine hosts and the value changed.
+        /// </summary>
+        private void SetData(string key, string value)
+        {
+            if (IsHost && GetData(key) != value)
+            {
+                SteamMatchmaking.SetLobbyData(lobby, key, value);
+            }
+        }
+
+        private void Left()
+        {
+            left = true;
+            transport = null;
+            properties.Dispose();
+
+            Action<ISession> handler = OnLeave;
+            if (handler != null)
+            {
+                handler(this);
+            }
+        }
+    }
+}
