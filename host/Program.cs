@@ -6,7 +6,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 
 /// <summary>
-/// Builds the boot scene (GameInit, GameInitScript with its error screen), registers the prefabs
+/// Builds the boot scene (camera, jukebox, GameInit, GameInitScript with its error screen), registers the prefabs
 /// boot loads and runs frames until GameInitScript loads the next scene, the game quits or the
 /// frame count runs out. Exits 0 when the next scene was reached.
 /// </summary>
@@ -39,8 +39,14 @@ public static class Program
 
         EngineLoop.BuildScene(delegate
         {
-            GameObject init = new GameObject("GameInit");
-            init.AddComponent<GameInit>().AudioMixer = new AudioMixer();
+            GameObject camera = new GameObject("Main Camera");
+            camera.tag = "MainCamera";
+            camera.AddComponent<Camera>();
+            camera.AddComponent<AudioListener>();
+
+            AudioMixer mixer = new AudioMixer();
+            new GameObject("Jukebox").AddComponent<JukeboxScript>().MixerGroup = mixer.FindMatchingGroups("Music")[0];
+            new GameObject("GameInit").AddComponent<GameInit>().AudioMixer = mixer;
 
             GameObject error = new GameObject("InitializationError");
             error.SetActive(false);

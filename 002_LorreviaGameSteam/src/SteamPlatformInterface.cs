@@ -510,11 +510,11 @@ namespace Lorrevia.Game.Steam {
         public override void SetPresence(PlayerIndex player, string presenceKey, string presenceStat, params string[] values)
         {
             string value;
-            // The presenceStat string is both the lookup key and the format string; the looked-up
-            // value is not used. Unknown keys set nothing.
+            // The presenceStat string is the key of the format string in the config. Unknown keys
+            // set nothing.
             if (presenceKeys.TryGetValue(presenceStat, out value))
             {
-                string status = string.Format(presenceStat, values);
+                string status = string.Format(value, values);
                 Debug.Log("Setting presence: " + status);
                 SteamFriends.SetRichPresence("status", status);
             }
@@ -527,7 +527,7 @@ namespace Lorrevia.Game.Steam {
                 // A null array becomes a single null argument so the format call still gets an
                 // argument array.
                 object[] args = values != null ? Array.ConvertAll(values, v => (object)v) : new object[] { null };
-                string status = string.Format(presenceStat, args);
+                string status = string.Format(value, args);
                 Debug.Log("Setting presence: " + status);
                 SteamFriends.SetRichPresence("status", status);
             }

@@ -115,16 +115,11 @@ namespace Lorrevia.GameUtils.Mode
         }
 
         /// <summary>
-        /// Throws when no game of type T is started.
+        /// Null when no game of type T is started.
         /// </summary>
         public static T GetPersistentData<T>() where T : class, IPersistentGameData
         {
-            T data;
-            if (!TryGetPersistentData(out data))
-            {
-                throw new InvalidOperationException("No persistent game data of type " + typeof(T).Name + ".");
-            }
-            return data;
+            return persistentData as T;
         }
 
         public static bool TryGetCurrentGame<T>(out T game) where T : class, IGameData
