@@ -171,19 +171,6 @@ namespace Lorrevia.Input.Controller
         }
 
         /// <summary>
-        /// Letter and digit keys follow each other in KeyCode, from A and from Alpha0.
-        /// </summary>
-        static KeyCode Letter(char letter)
-        {
-            return KeyCode.A + (letter - 'A');
-        }
-
-        static KeyCode Digit(int digit)
-        {
-            return KeyCode.Alpha0 + digit;
-        }
-
-        /// <summary>
         /// The game's actions (ids as CharacterInput.InputActions) with their default binds.
         /// </summary>
         static List<GameControllerBinds> CreateDefaultBinds()
@@ -198,24 +185,24 @@ namespace Lorrevia.Input.Controller
             aim.SetBind(new GameControllerBind(Controller.XBox360, GameControllerBind.InputCodeTypes.Stick, (int)Stick.Right));
 
             TriggerDigital(list, 2, "Sprint", Held, Both, KeyCode.LeftShift, null, Trigger.Left);
-            Digital(list, 3, "Interact", Once, Both, Letter('E'), 0, Buttons.A);
-            Digital(list, 4, "Compass", Once, Survivor, Letter('Q'), null, Buttons.Y);
-            TriggerDigital(list, 5, "Flashlight", Once, Survivor, Letter('F'), 1, Trigger.Right);
-            Digital(list, 6, "Shout", Once, Survivor, Letter('R'), null, Buttons.B);
-            Digital(list, 7, "Flare", Once, Survivor, Letter('G'), null, Buttons.X);
-            Digital(list, 8, "Teleport", Once, Monster, Letter('Q'), null, Buttons.Y);
-            TriggerDigital(list, 9, "MonsterPower1", Once, Monster, Letter('F'), 1, Trigger.Right);
-            Digital(list, 10, "MonsterPower2", Once, Monster, Letter('R'), null, Buttons.B);
-            Digital(list, 11, "MonsterPower3", Once, Monster, Letter('G'), null, Buttons.X);
-            Digital(list, 12, "MonsterPower4", Once, Monster, Letter('C'), null, Buttons.RightShoulder);
-            Digital(list, 13, "QuickChat1", Once, Both, Digit(1), null, Buttons.DPadUp);
-            Digital(list, 14, "QuickChat2", Once, Both, Digit(2), null, Buttons.DPadRight);
-            Digital(list, 15, "QuickChat3", Once, Both, Digit(3), null, Buttons.DPadDown);
-            Digital(list, 16, "QuickChat4", Once, Both, Digit(4), null, Buttons.DPadLeft);
-            Digital(list, 17, "TextChat", Once, Both, Letter('T'), null, null);
+            Digital(list, 3, "Interact", Once, Both, KeyCode.E, 0, Buttons.A);
+            Digital(list, 4, "Compass", Once, Survivor, KeyCode.Q, null, Buttons.Y);
+            TriggerDigital(list, 5, "Flashlight", Once, Survivor, KeyCode.F, 1, Trigger.Right);
+            Digital(list, 6, "Shout", Once, Survivor, KeyCode.R, null, Buttons.B);
+            Digital(list, 7, "Flare", Once, Survivor, KeyCode.G, null, Buttons.X);
+            Digital(list, 8, "Teleport", Once, Monster, KeyCode.Q, null, Buttons.Y);
+            TriggerDigital(list, 9, "MonsterPower1", Once, Monster, KeyCode.F, 1, Trigger.Right);
+            Digital(list, 10, "MonsterPower2", Once, Monster, KeyCode.R, null, Buttons.B);
+            Digital(list, 11, "MonsterPower3", Once, Monster, KeyCode.G, null, Buttons.X);
+            Digital(list, 12, "MonsterPower4", Once, Monster, KeyCode.C, null, Buttons.RightShoulder);
+            Digital(list, 13, "QuickChat1", Once, Both, KeyCode.Alpha1, null, Buttons.DPadUp);
+            Digital(list, 14, "QuickChat2", Once, Both, KeyCode.Alpha2, null, Buttons.DPadRight);
+            Digital(list, 15, "QuickChat3", Once, Both, KeyCode.Alpha3, null, Buttons.DPadDown);
+            Digital(list, 16, "QuickChat4", Once, Both, KeyCode.Alpha4, null, Buttons.DPadLeft);
+            Digital(list, 17, "TextChat", Once, Both, KeyCode.T, null, null);
             Digital(list, 18, "VoiceChat", Held, Both, KeyCode.V, null, Buttons.LeftShoulder);
             Digital(list, 19, "ShowPlayers", Held, Both, KeyCode.Tab, null, Buttons.Back);
-            Digital(list, 20, "ConsumibleItem", Once, Survivor, Letter('C'), null, Buttons.RightShoulder);
+            Digital(list, 20, "ConsumibleItem", Once, Survivor, KeyCode.C, null, Buttons.RightShoulder);
             Digital(list, 21, "ContextualChat", Once, Both, KeyCode.Z, null, Buttons.RightStick);
             Digital(list, 22, "Pause", Once, Both, KeyCode.Escape, null, Buttons.Start);
             return list;
