@@ -352,10 +352,6 @@ public class MilkNetworkPlayerBehaviour : NetworkBehaviour
         }
     }
 
-    private void UNetVersion()
-    {
-    }
-
     #endregion
 
     #region RPCCode

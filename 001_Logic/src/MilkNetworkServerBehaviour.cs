@@ -65,8 +65,4 @@ public class MilkNetworkServerBehaviour : NetworkBehaviour
             hostSlot = (byte)reader.ReadPackedUInt32();
         }
     }
-
-    private void UNetVersion()
-    {
-    }
 }

@@ -72,10 +72,5 @@ namespace Lorrevia.Game.Steam
 
             return texture;
         }
-
-        public override string ToString()
-        {
-            return gamertag;
-        }
     }
 }

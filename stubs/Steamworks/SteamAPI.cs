@@ -72,11 +72,8 @@ namespace Steamworks
 
     public static class SteamClient
     {
-        private static SteamAPIWarningMessageHook_t warningHook;
-
         public static void SetWarningMessageHook(SteamAPIWarningMessageHook_t pFunction)
         {
-            warningHook = pFunction;
         }
     }
 
@@ -162,23 +159,12 @@ namespace Steamworks
             return "english";
         }
 
-        /// <summary>Whether the user owns the running app.</summary>
-        public static bool BIsSubscribed()
-        {
-            return BIsSubscribedApp(SteamState.AppId);
-        }
-
-        public static bool BIsSubscribedApp(AppId_t appID)
+        public static bool BIsDlcInstalled(AppId_t appID)
         {
             lock (owned)
             {
                 return owned.Contains(appID.m_AppId);
             }
-        }
-
-        public static bool BIsDlcInstalled(AppId_t appID)
-        {
-            return BIsSubscribedApp(appID);
         }
 
         /// <summary>

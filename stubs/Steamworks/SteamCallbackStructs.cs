@@ -20,7 +20,6 @@ namespace Steamworks
     [StructLayout(LayoutKind.Sequential, Pack = Packsize.value)]
     public struct AvatarImageLoaded_t
     {
-        public CSteamID m_steamID;
         public int m_iImage;
         public int m_iWide;
         public int m_iTall;
@@ -40,7 +39,6 @@ namespace Steamworks
     public struct GameLobbyJoinRequested_t
     {
         public CSteamID m_steamIDLobby;
-        public CSteamID m_steamIDFriend;
     }
 
     /// <summary>Result of SteamUserStats.RequestUserStats.</summary>
@@ -48,20 +46,11 @@ namespace Steamworks
     public struct UserStatsReceived_t
     {
         public const int k_iCallback = 1101;
-        public ulong m_nGameID;
         public EResult m_eResult;
         public CSteamID m_steamIDUser;
     }
 
-    /// <summary>Result of SteamUserStats.StoreStats.</summary>
-    [StructLayout(LayoutKind.Sequential, Pack = Packsize.value)]
-    public struct UserStatsStored_t
-    {
-        public ulong m_nGameID;
-        public EResult m_eResult;
-    }
-
-    /// <summary>Result of SteamUserStats.FindLeaderboard / FindOrCreateLeaderboard.</summary>
+    /// <summary>Result of SteamUserStats.FindOrCreateLeaderboard.</summary>
     [StructLayout(LayoutKind.Sequential, Pack = Packsize.value)]
     public struct LeaderboardFindResult_t
     {
@@ -75,7 +64,6 @@ namespace Steamworks
     public struct LeaderboardScoresDownloaded_t
     {
         public const int k_iCallback = 1105;
-        public SteamLeaderboard_t m_hSteamLeaderboard;
         public SteamLeaderboardEntries_t m_hSteamLeaderboardEntries;
         public int m_cEntryCount;
     }
@@ -86,11 +74,6 @@ namespace Steamworks
     {
         public const int k_iCallback = 1106;
         public byte m_bSuccess;
-        public SteamLeaderboard_t m_hSteamLeaderboard;
-        public int m_nScore;
-        public byte m_bScoreChanged;
-        public int m_nGlobalRankNew;
-        public int m_nGlobalRankPrevious;
     }
 
     /// <summary>One entry read by SteamUserStats.GetDownloadedLeaderboardEntry.</summary>
@@ -112,15 +95,11 @@ namespace Steamworks
         public ulong m_ulSteamIDLobby;
     }
 
-    /// <summary>Result of entering a lobby (SteamMatchmaking.JoinLobby, or after CreateLobby).</summary>
+    /// <summary>Result of SteamMatchmaking.JoinLobby.</summary>
     [StructLayout(LayoutKind.Sequential, Pack = Packsize.value)]
     public struct LobbyEnter_t
     {
         public const int k_iCallback = 504;
-        public ulong m_ulSteamIDLobby;
-        public uint m_rgfChatPermissions;
-        [MarshalAs(UnmanagedType.I1)]
-        public bool m_bLocked;
         public uint m_EChatRoomEnterResponse;
     }
 
@@ -137,18 +116,7 @@ namespace Steamworks
     public struct LobbyDataUpdate_t
     {
         public ulong m_ulSteamIDLobby;
-        public ulong m_ulSteamIDMember;
         public byte m_bSuccess;
-    }
-
-    /// <summary>A user entered or left a lobby the local user is in.</summary>
-    [StructLayout(LayoutKind.Sequential, Pack = Packsize.value)]
-    public struct LobbyChatUpdate_t
-    {
-        public ulong m_ulSteamIDLobby;
-        public ulong m_ulSteamIDUserChanged;
-        public ulong m_ulSteamIDMakingChange;
-        public uint m_rgfChatMemberStateChange;
     }
 
     /// <summary>A user sent the first packet of a P2P session.</summary>
@@ -164,7 +132,5 @@ namespace Steamworks
     {
         public byte m_bConnectionActive;
         public byte m_bConnecting;
-        public byte m_eP2PSessionError;
-        public byte m_bUsingRelay;
     }
 }

@@ -180,10 +180,10 @@ namespace Steamworks
         }
 
         /// <summary>
-        /// Starts an asynchronous call; the result is made on the next RunCallbacks, handed to the
-        /// CallResult set for the call (or kept for GetAPICallResult) and, if asked, broadcast too.
+        /// Starts an asynchronous call; the result is made on the next RunCallbacks and handed to the
+        /// CallResult set for the call (or kept for GetAPICallResult).
         /// </summary>
-        internal static SteamAPICall_t Call<T>(int id, Func<T> complete, bool broadcast)
+        internal static SteamAPICall_t Call<T>(int id, Func<T> complete)
         {
             SteamAPICall_t handle;
             PendingCall pending = new PendingCall { Id = id };
@@ -209,10 +209,6 @@ namespace Steamworks
                 if (target != null)
                 {
                     target.Dispatch(result, false);
-                }
-                if (broadcast)
-                {
-                    Broadcast(result);
                 }
             });
             return handle;

@@ -45,11 +45,6 @@ namespace Steamworks
             return 0;
         }
 
-        public static int GetLargeFriendAvatar(CSteamID steamIDFriend)
-        {
-            return 0;
-        }
-
         /// <summary>Sets (or with an empty value removes) a rich presence key of the local user.</summary>
         public static bool SetRichPresence(string pchKey, string pchValue)
         {
@@ -72,20 +67,6 @@ namespace Steamworks
                 richPresence[pchKey] = pchValue;
                 return true;
             }
-        }
-
-        /// <summary>A rich presence value; only the local user's are known.</summary>
-        public static string GetFriendRichPresence(CSteamID steamIDFriend, string pchKey)
-        {
-            string value;
-            lock (richPresence)
-            {
-                if (steamIDFriend == SteamState.LocalUser && pchKey != null && richPresence.TryGetValue(pchKey, out value))
-                {
-                    return value;
-                }
-            }
-            return string.Empty;
         }
 
         public static void ClearRichPresence()

@@ -35,7 +35,7 @@ namespace Steamworks
         private static List<CSteamID> lastList = new List<CSteamID>();
         private static uint nextLobby = 1;
 
-        /// <summary>Creates a lobby owned and entered by the local user: LobbyCreated_t, then LobbyEnter_t.</summary>
+        /// <summary>Creates a lobby owned and entered by the local user: LobbyCreated_t follows.</summary>
         public static SteamAPICall_t CreateLobby(ELobbyType eLobbyType, int cMaxMembers)
         {
             return Dispatcher.Call(LobbyCreated_t.k_iCallback, () =>
@@ -58,9 +58,8 @@ namespace Steamworks
                     lobby.Members.Add(SteamState.LocalUser);
                     lobbies[lobby.Id.m_SteamID] = lobby;
                 }
-                Dispatcher.Post(Entered(lobby.Id, EChatRoomEnterResponse.k_EChatRoomEnterResponseSuccess));
                 return new LobbyCreated_t { m_eResult = EResult.k_EResultOK, m_ulSteamIDLobby = lobby.Id.m_SteamID };
-            }, true);
+            });
         }
 
         /// <summary>Enters a lobby by id: LobbyEnter_t says whether it worked.</summary>
@@ -94,8 +93,8 @@ namespace Steamworks
                         response = EChatRoomEnterResponse.k_EChatRoomEnterResponseSuccess;
                     }
                 }
-                return Entered(steamIDLobby, response);
-            }, true);
+                return new LobbyEnter_t { m_EChatRoomEnterResponse = (uint)response };
+            });
         }
 
         /// <summary>Leaves a lobby; the last one out closes it, else the next member becomes owner.</summary>
@@ -185,7 +184,7 @@ namespace Steamworks
                     lastList = found;
                 }
                 return new LobbyMatchList_t { m_nLobbiesMatching = (uint)found.Count };
-            }, true);
+            });
         }
 
         /// <summary>A lobby of the last list; Nil out of range.</summary>
@@ -209,7 +208,7 @@ namespace Steamworks
             {
                 exists = lobbies.ContainsKey(steamIDLobby.m_SteamID);
             }
-            Dispatcher.Post(new LobbyDataUpdate_t { m_ulSteamIDLobby = steamIDLobby.m_SteamID, m_ulSteamIDMember = steamIDLobby.m_SteamID, m_bSuccess = (byte)(exists ? 1 : 0) });
+            Dispatcher.Post(new LobbyDataUpdate_t { m_ulSteamIDLobby = steamIDLobby.m_SteamID, m_bSuccess = (byte)(exists ? 1 : 0) });
             return true;
         }
 
@@ -253,7 +252,7 @@ namespace Steamworks
                 }
                 lobby.Data[pchKey] = pchValue;
             }
-            Dispatcher.Post(new LobbyDataUpdate_t { m_ulSteamIDLobby = steamIDLobby.m_SteamID, m_ulSteamIDMember = steamIDLobby.m_SteamID, m_bSuccess = 1 });
+            Dispatcher.Post(new LobbyDataUpdate_t { m_ulSteamIDLobby = steamIDLobby.m_SteamID, m_bSuccess = 1 });
             return true;
         }
 
@@ -320,11 +319,6 @@ namespace Steamworks
             return lobbies.TryGetValue(steamIDLobby.m_SteamID, out lobby) && lobby.Members.Contains(SteamState.LocalUser) ? lobby : null;
         }
 
-        private static LobbyEnter_t Entered(CSteamID lobby, EChatRoomEnterResponse response)
-        {
-            return new LobbyEnter_t { m_ulSteamIDLobby = lobby.m_SteamID, m_EChatRoomEnterResponse = (uint)response };
-        }
-
         private static bool Matches(Lobby lobby, Filter filter)
         {
             string value;
@@ -348,11 +342,7 @@ namespace Steamworks
             }
             switch (filter.Comparison)
             {
-                case ELobbyComparison.k_ELobbyComparisonEqualToOrLessThan: return order <= 0;
-                case ELobbyComparison.k_ELobbyComparisonLessThan: return order < 0;
                 case ELobbyComparison.k_ELobbyComparisonEqual: return order == 0;
-                case ELobbyComparison.k_ELobbyComparisonGreaterThan: return order > 0;
-                case ELobbyComparison.k_ELobbyComparisonEqualToOrGreaterThan: return order >= 0;
                 case ELobbyComparison.k_ELobbyComparisonNotEqual: return order != 0;
                 default: return false;
             }

@@ -68,7 +68,7 @@ namespace Steamworks
                 P2PSessionState_t state;
                 if (sessions.TryGetValue(steamIDRemote.m_SteamID, out state) && state.m_bConnecting != 0)
                 {
-                    sessions[steamIDRemote.m_SteamID] = new P2PSessionState_t { m_eP2PSessionError = (byte)EP2PSessionError.k_EP2PSessionErrorTimeout };
+                    sessions[steamIDRemote.m_SteamID] = new P2PSessionState_t();
                 }
             }
         }

@@ -27,11 +27,6 @@ namespace Steamworks
             return that.m_SteamID;
         }
 
-        public static explicit operator CSteamID(ulong value)
-        {
-            return new CSteamID(value);
-        }
-
         public static bool operator ==(CSteamID x, CSteamID y)
         {
             return x.m_SteamID == y.m_SteamID;
@@ -70,7 +65,7 @@ namespace Steamworks
 
     /// <summary>A Steam application (game or DLC) id.</summary>
     [Serializable]
-    public struct AppId_t : IEquatable<AppId_t>
+    public struct AppId_t
     {
         public static readonly AppId_t Invalid = new AppId_t(0x0);
 
@@ -86,11 +81,6 @@ namespace Steamworks
             return new AppId_t(value);
         }
 
-        public static explicit operator uint(AppId_t that)
-        {
-            return that.m_AppId;
-        }
-
         public static bool operator ==(AppId_t x, AppId_t y)
         {
             return x.m_AppId == y.m_AppId;
@@ -99,11 +89,6 @@ namespace Steamworks
         public static bool operator !=(AppId_t x, AppId_t y)
         {
             return !(x == y);
-        }
-
-        public bool Equals(AppId_t other)
-        {
-            return m_AppId == other.m_AppId;
         }
 
         public override bool Equals(object other)
@@ -124,7 +109,7 @@ namespace Steamworks
 
     /// <summary>Handle of an asynchronous call whose result comes as a call result.</summary>
     [Serializable]
-    public struct SteamAPICall_t : IEquatable<SteamAPICall_t>
+    public struct SteamAPICall_t
     {
         public static readonly SteamAPICall_t Invalid = new SteamAPICall_t(0x0);
 
@@ -133,11 +118,6 @@ namespace Steamworks
         public SteamAPICall_t(ulong value)
         {
             m_SteamAPICall = value;
-        }
-
-        public static explicit operator ulong(SteamAPICall_t that)
-        {
-            return that.m_SteamAPICall;
         }
 
         public static bool operator ==(SteamAPICall_t x, SteamAPICall_t y)
@@ -150,11 +130,6 @@ namespace Steamworks
             return !(x == y);
         }
 
-        public bool Equals(SteamAPICall_t other)
-        {
-            return m_SteamAPICall == other.m_SteamAPICall;
-        }
-
         public override bool Equals(object other)
         {
             return other is SteamAPICall_t && this == (SteamAPICall_t)other;
@@ -164,52 +139,17 @@ namespace Steamworks
         {
             return m_SteamAPICall.GetHashCode();
         }
-
-        public override string ToString()
-        {
-            return m_SteamAPICall.ToString();
-        }
     }
 
     /// <summary>Handle of a leaderboard found or created this run.</summary>
     [Serializable]
-    public struct SteamLeaderboard_t : IEquatable<SteamLeaderboard_t>
+    public struct SteamLeaderboard_t
     {
         public ulong m_SteamLeaderboard;
 
         public SteamLeaderboard_t(ulong value)
         {
             m_SteamLeaderboard = value;
-        }
-
-        public static bool operator ==(SteamLeaderboard_t x, SteamLeaderboard_t y)
-        {
-            return x.m_SteamLeaderboard == y.m_SteamLeaderboard;
-        }
-
-        public static bool operator !=(SteamLeaderboard_t x, SteamLeaderboard_t y)
-        {
-            return !(x == y);
-        }
-
-        public bool Equals(SteamLeaderboard_t other)
-        {
-            return m_SteamLeaderboard == other.m_SteamLeaderboard;
-        }
-
-        public override bool Equals(object other)
-        {
-            return other is SteamLeaderboard_t && this == (SteamLeaderboard_t)other;
-        }
-
-        public override int GetHashCode()
-        {
-            return m_SteamLeaderboard.GetHashCode();
-        }
-
-        public override string ToString()
-        {
-            return m_SteamLeaderboard.ToString();
         }
     }
 
@@ -223,11 +163,6 @@ namespace Steamworks
         {
             m_SteamLeaderboardEntries = value;
         }
-
-        public override string ToString()
-        {
-            return m_SteamLeaderboardEntries.ToString();
-        }
     }
 
     /// <summary>Called with the SDK's warning messages; severity 1 is a warning.</summary>
@@ -237,7 +172,6 @@ namespace Steamworks
     {
         k_EResultOK = 1,
         k_EResultFail = 2,
-        k_EResultNoConnection = 3,
     }
 
     [Flags]
@@ -263,12 +197,6 @@ namespace Steamworks
         k_EP2PSendReliable = 2,
     }
 
-    public enum EP2PSessionError
-    {
-        k_EP2PSessionErrorNone = 0,
-        k_EP2PSessionErrorTimeout = 4,
-    }
-
     public enum ELobbyType
     {
         k_ELobbyTypePrivate = 0,
@@ -280,11 +208,7 @@ namespace Steamworks
     /// <summary>How a lobby's value compares with a list filter's value.</summary>
     public enum ELobbyComparison
     {
-        k_ELobbyComparisonEqualToOrLessThan = -2,
-        k_ELobbyComparisonLessThan = -1,
         k_ELobbyComparisonEqual = 0,
-        k_ELobbyComparisonGreaterThan = 1,
-        k_ELobbyComparisonEqualToOrGreaterThan = 2,
         k_ELobbyComparisonNotEqual = 3,
     }
 
@@ -297,32 +221,18 @@ namespace Steamworks
         k_EChatRoomEnterResponseError = 5,
     }
 
-    [Flags]
-    public enum EChatMemberStateChange
-    {
-        k_EChatMemberStateChangeEntered = 0x0001,
-        k_EChatMemberStateChangeLeft = 0x0002,
-        k_EChatMemberStateChangeDisconnected = 0x0004,
-    }
-
     public enum ELeaderboardSortMethod
     {
-        k_ELeaderboardSortMethodNone = 0,
-        k_ELeaderboardSortMethodAscending = 1,
         k_ELeaderboardSortMethodDescending = 2,
     }
 
     public enum ELeaderboardDisplayType
     {
-        k_ELeaderboardDisplayTypeNone = 0,
         k_ELeaderboardDisplayTypeNumeric = 1,
-        k_ELeaderboardDisplayTypeTimeSeconds = 2,
-        k_ELeaderboardDisplayTypeTimeMilliSeconds = 3,
     }
 
     public enum ELeaderboardUploadScoreMethod
     {
-        k_ELeaderboardUploadScoreMethodNone = 0,
         k_ELeaderboardUploadScoreMethodKeepBest = 1,
         k_ELeaderboardUploadScoreMethodForceUpdate = 2,
     }

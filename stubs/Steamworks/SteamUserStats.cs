@@ -13,7 +13,6 @@ namespace Steamworks
         {
             public SteamLeaderboard_t Handle;
             public string Name;
-            public ELeaderboardSortMethod Sort;
             public readonly List<Entry> Entries = new List<Entry>();
         }
 
@@ -51,7 +50,6 @@ namespace Steamworks
             {
                 UserStatsReceived_t result = new UserStatsReceived_t
                 {
-                    m_nGameID = SteamState.AppId.m_AppId,
                     m_steamIDUser = steamIDUser,
                     m_eResult = EResult.k_EResultFail,
                 };
@@ -66,7 +64,7 @@ namespace Steamworks
                     result.m_eResult = EResult.k_EResultOK;
                 }
                 return result;
-            }, true);
+            });
         }
 
         /// <summary>A stat's current value; a stat never set reads 0. False before the stats are received.</summary>
@@ -78,22 +76,9 @@ namespace Steamworks
             return ok;
         }
 
-        public static bool GetStat(string pchName, out float pData)
-        {
-            double value;
-            bool ok = ReadStat(pchName, out value);
-            pData = (float)value;
-            return ok;
-        }
-
         public static bool SetStat(string pchName, int nData)
         {
             return WriteStat(pchName, nData);
-        }
-
-        public static bool SetStat(string pchName, float fData)
-        {
-            return WriteStat(pchName, fData);
         }
 
         public static bool GetAchievement(string pchName, out bool pbAchieved)
@@ -112,15 +97,18 @@ namespace Steamworks
 
         public static bool SetAchievement(string pchName)
         {
-            return WriteAchievement(pchName, true);
+            lock (sync)
+            {
+                if (!received || string.IsNullOrEmpty(pchName))
+                {
+                    return false;
+                }
+                achievements[pchName] = true;
+                return true;
+            }
         }
 
-        public static bool ClearAchievement(string pchName)
-        {
-            return WriteAchievement(pchName, false);
-        }
-
-        /// <summary>Sends the changed stats and achievements to the server: UserStatsStored_t follows.</summary>
+        /// <summary>Sends the changed stats and achievements to the server.</summary>
         public static bool StoreStats()
         {
             lock (sync)
@@ -132,20 +120,33 @@ namespace Steamworks
                 Copy(stats, storedStats);
                 Copy(achievements, storedAchievements);
             }
-            Dispatcher.Post(new UserStatsStored_t { m_nGameID = SteamState.AppId.m_AppId, m_eResult = EResult.k_EResultOK });
             return true;
         }
 
-        /// <summary>Finds a leaderboard made earlier this run: LeaderboardFindResult_t follows.</summary>
-        public static SteamAPICall_t FindLeaderboard(string pchLeaderboardName)
-        {
-            return Find(pchLeaderboardName, false, ELeaderboardSortMethod.k_ELeaderboardSortMethodNone);
-        }
-
-        /// <summary>Finds a leaderboard or makes it with the given sort: LeaderboardFindResult_t follows.</summary>
+        /// <summary>Finds a leaderboard or makes it (higher scores first): LeaderboardFindResult_t follows.</summary>
         public static SteamAPICall_t FindOrCreateLeaderboard(string pchLeaderboardName, ELeaderboardSortMethod eLeaderboardSortMethod, ELeaderboardDisplayType eLeaderboardDisplayType)
         {
-            return Find(pchLeaderboardName, true, eLeaderboardSortMethod);
+            return Dispatcher.Call(LeaderboardFindResult_t.k_iCallback, () =>
+            {
+                LeaderboardFindResult_t result = new LeaderboardFindResult_t();
+                if (!SteamState.Initialized || string.IsNullOrEmpty(pchLeaderboardName) || pchLeaderboardName.Length > MaxLeaderboardNameLength)
+                {
+                    return result;
+                }
+                lock (sync)
+                {
+                    Board board;
+                    if (!boards.TryGetValue(pchLeaderboardName, out board))
+                    {
+                        board = new Board { Handle = new SteamLeaderboard_t((ulong)boardList.Count + 1), Name = pchLeaderboardName };
+                        boards[pchLeaderboardName] = board;
+                        boardList.Add(board);
+                    }
+                    result.m_hSteamLeaderboard = board.Handle;
+                    result.m_bLeaderboardFound = 1;
+                }
+                return result;
+            });
         }
 
         public static string GetLeaderboardName(SteamLeaderboard_t hSteamLeaderboard)
@@ -167,8 +168,8 @@ namespace Steamworks
         }
 
         /// <summary>
-        /// Uploads the local user's score: KeepBest keeps the better of the old and new score (by
-        /// the board's sort), ForceUpdate replaces it. LeaderboardScoreUploaded_t follows.
+        /// Uploads the local user's score: KeepBest keeps the better of the old and new score,
+        /// ForceUpdate replaces it. LeaderboardScoreUploaded_t follows.
         /// </summary>
         public static SteamAPICall_t UploadLeaderboardScore(SteamLeaderboard_t hSteamLeaderboard, ELeaderboardUploadScoreMethod eLeaderboardUploadScoreMethod, int nScore, int[] pScoreDetails, int cScoreDetailsCount)
         {
@@ -180,21 +181,19 @@ namespace Steamworks
             }
             return Dispatcher.Call(LeaderboardScoreUploaded_t.k_iCallback, () =>
             {
-                LeaderboardScoreUploaded_t result = new LeaderboardScoreUploaded_t { m_hSteamLeaderboard = hSteamLeaderboard, m_nScore = nScore };
+                LeaderboardScoreUploaded_t result = new LeaderboardScoreUploaded_t();
                 lock (sync)
                 {
                     Board board = BoardOf(hSteamLeaderboard);
-                    if (board == null || !SteamState.Initialized || eLeaderboardUploadScoreMethod == ELeaderboardUploadScoreMethod.k_ELeaderboardUploadScoreMethodNone)
+                    if (board == null || !SteamState.Initialized)
                     {
                         return result;
                     }
                     result.m_bSuccess = 1;
                     Entry entry = board.Entries.Find(e => e.User == SteamState.LocalUser);
-                    result.m_nGlobalRankPrevious = entry != null ? board.Entries.IndexOf(entry) + 1 : 0;
                     if (entry != null && eLeaderboardUploadScoreMethod == ELeaderboardUploadScoreMethod.k_ELeaderboardUploadScoreMethodKeepBest
-                        && Compare(board, entry.Score, nScore) <= 0)
+                        && Compare(entry.Score, nScore) <= 0)
                     {
-                        result.m_nGlobalRankNew = result.m_nGlobalRankPrevious;
                         return result;
                     }
                     if (entry == null)
@@ -206,11 +205,9 @@ namespace Steamworks
                     entry.Details = details;
                     entry.Order = nextOrder++;
                     Rank(board);
-                    result.m_bScoreChanged = 1;
-                    result.m_nGlobalRankNew = board.Entries.IndexOf(entry) + 1;
                 }
                 return result;
-            }, true);
+            });
         }
 
         /// <summary>
@@ -222,7 +219,7 @@ namespace Steamworks
         {
             return Dispatcher.Call(LeaderboardScoresDownloaded_t.k_iCallback, () =>
             {
-                LeaderboardScoresDownloaded_t result = new LeaderboardScoresDownloaded_t { m_hSteamLeaderboard = hSteamLeaderboard };
+                LeaderboardScoresDownloaded_t result = new LeaderboardScoresDownloaded_t();
                 lock (sync)
                 {
                     Board board = BoardOf(hSteamLeaderboard);
@@ -261,7 +258,7 @@ namespace Steamworks
                     result.m_cEntryCount = picked.Count;
                 }
                 return result;
-            }, true);
+            });
         }
 
         /// <summary>One downloaded entry; its details are copied into pDetails up to cDetailsMax.</summary>
@@ -300,45 +297,16 @@ namespace Steamworks
             }
         }
 
-        private static SteamAPICall_t Find(string name, bool create, ELeaderboardSortMethod sort)
-        {
-            return Dispatcher.Call(LeaderboardFindResult_t.k_iCallback, () =>
-            {
-                LeaderboardFindResult_t result = new LeaderboardFindResult_t();
-                if (!SteamState.Initialized || string.IsNullOrEmpty(name) || name.Length > MaxLeaderboardNameLength)
-                {
-                    return result;
-                }
-                lock (sync)
-                {
-                    Board board;
-                    if (!boards.TryGetValue(name, out board))
-                    {
-                        if (!create)
-                        {
-                            return result;
-                        }
-                        board = new Board { Handle = new SteamLeaderboard_t((ulong)boardList.Count + 1), Name = name, Sort = sort };
-                        boards[name] = board;
-                        boardList.Add(board);
-                    }
-                    result.m_hSteamLeaderboard = board.Handle;
-                    result.m_bLeaderboardFound = 1;
-                }
-                return result;
-            }, true);
-        }
-
         private static Board BoardOf(SteamLeaderboard_t handle)
         {
             ulong index = handle.m_SteamLeaderboard;
             return index >= 1 && index <= (ulong)boardList.Count ? boardList[(int)(index - 1)] : null;
         }
 
-        /// <summary>Negative when score a ranks above score b on the board.</summary>
-        private static int Compare(Board board, int a, int b)
+        /// <summary>Negative when score a ranks above score b: higher scores first.</summary>
+        private static int Compare(int a, int b)
         {
-            return board.Sort == ELeaderboardSortMethod.k_ELeaderboardSortMethodAscending ? a.CompareTo(b) : b.CompareTo(a);
+            return b.CompareTo(a);
         }
 
         /// <summary>Orders the board by score; of equal scores the earlier one ranks higher.</summary>
@@ -346,7 +314,7 @@ namespace Steamworks
         {
             board.Entries.Sort((x, y) =>
             {
-                int order = Compare(board, x.Score, y.Score);
+                int order = Compare(x.Score, y.Score);
                 return order != 0 ? order : x.Order.CompareTo(y.Order);
             });
         }
@@ -374,19 +342,6 @@ namespace Steamworks
                     return false;
                 }
                 stats[name] = value;
-                return true;
-            }
-        }
-
-        private static bool WriteAchievement(string name, bool achieved)
-        {
-            lock (sync)
-            {
-                if (!received || string.IsNullOrEmpty(name))
-                {
-                    return false;
-                }
-                achievements[name] = achieved;
                 return true;
             }
         }

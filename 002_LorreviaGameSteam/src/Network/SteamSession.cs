@@ -22,7 +22,6 @@ namespace Lorrevia.Game.Steam.Network
         private readonly SteamSessionProperties properties;
         private readonly SteamParty party;
         private SteamTransport transport;
-        private int? team;
         private bool left;
 
         /// <param name="lobby">The lobby, already entered.</param>
@@ -81,14 +80,6 @@ namespace Lorrevia.Game.Steam.Network
         public ITransport Transport
         {
             get { return transport; }
-        }
-
-        /// <summary>
-        /// The local gamer's team, as last set; null for none.
-        /// </summary>
-        public int? Team
-        {
-            get { return team; }
         }
 
         /// <summary>
@@ -180,7 +171,6 @@ namespace Lorrevia.Game.Steam.Network
 
         public void SetTeam(int? team)
         {
-            this.team = team;
         }
 
         public void StartGame()

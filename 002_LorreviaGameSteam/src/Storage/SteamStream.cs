@@ -57,16 +57,6 @@ namespace Lorrevia.Game.Steam.Storage
             changed = data == null || fileMode == FileMode.Create || fileMode == FileMode.Truncate;
         }
 
-        public string Filename
-        {
-            get { return filename; }
-        }
-
-        public bool IsMachine
-        {
-            get { return isMachine; }
-        }
-
         public override void Write(byte[] buffer, int offset, int count)
         {
             base.Write(buffer, offset, count);

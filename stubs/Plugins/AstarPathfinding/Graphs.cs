@@ -35,8 +35,6 @@ namespace Pathfinding
             return new Vector3(o.x / (float)Precision, o.y / (float)Precision, o.z / (float)Precision);
         }
 
-        public static Int3 operator +(Int3 a, Int3 b) { return new Int3(a.x + b.x, a.y + b.y, a.z + b.z); }
-
         public static Int3 operator -(Int3 a, Int3 b) { return new Int3(a.x - b.x, a.y - b.y, a.z - b.z); }
     }
 

@@ -16,8 +16,6 @@ namespace Pathfinding
         /// <summary>Runs when the search is done, before the seeker's callbacks.</summary>
         public OnPathDelegate callback;
 
-        public string errorLog = "";
-
         public PathCompleteState CompleteState { get; protected set; }
 
         /// <summary>True when the search failed.</summary>
@@ -54,7 +52,6 @@ namespace Pathfinding
             else
             {
                 vectorPath.Clear();
-                errorLog = "No path found from " + startPoint + " to " + endPoint;
                 CompleteState = PathCompleteState.Error;
             }
         }

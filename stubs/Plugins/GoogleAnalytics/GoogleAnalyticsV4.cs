@@ -1,4 +1,4 @@
-// Google Analytics plug-in stand-in: the tracker keeps nothing and sends nothing; hit builders hold what is set.
+// Google Analytics plug-in stand-in: the tracker keeps nothing and sends nothing; hit builders hold their custom metrics.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -24,46 +24,21 @@ public class GoogleAnalyticsV4 : MonoBehaviour
 }
 
 /// <summary>
-/// Builds an event hit: category, action, label, value and custom dimensions and metrics.
+/// Builds an event hit; only the custom metrics are kept, as the tracker sends nothing.
 /// </summary>
 public class EventHitBuilder
 {
-    readonly Dictionary<int, string> customDimensions = new Dictionary<int, string>();
     readonly Dictionary<int, string> customMetrics = new Dictionary<int, string>();
-    string eventCategory = "";
-    string eventAction = "";
-    string eventLabel = "";
-    long eventValue;
 
-    public EventHitBuilder SetEventCategory(string category)
-    {
-        eventCategory = category;
-        return this;
-    }
+    public EventHitBuilder SetEventCategory(string category) { return this; }
 
-    public EventHitBuilder SetEventAction(string action)
-    {
-        eventAction = action;
-        return this;
-    }
+    public EventHitBuilder SetEventAction(string action) { return this; }
 
-    public EventHitBuilder SetEventLabel(string label)
-    {
-        eventLabel = label;
-        return this;
-    }
+    public EventHitBuilder SetEventLabel(string label) { return this; }
 
-    public EventHitBuilder SetEventValue(long value)
-    {
-        eventValue = value;
-        return this;
-    }
+    public EventHitBuilder SetEventValue(long value) { return this; }
 
-    public EventHitBuilder SetCustomDimension(int index, string value)
-    {
-        customDimensions[index] = value;
-        return this;
-    }
+    public EventHitBuilder SetCustomDimension(int index, string value) { return this; }
 
     public EventHitBuilder SetCustomMetric(int index, string value)
     {

@@ -1,4 +1,4 @@
-// HighlightingSystem replacement: highlighters keep their constant/flashing state and colours; drawing is plain.
+// HighlightingSystem replacement: highlighters and renderers keep their settings; drawing is plain.
 using UnityEngine;
 
 namespace HighlightingSystem
@@ -8,34 +8,13 @@ namespace HighlightingSystem
     /// </summary>
     public class Highlighter : MonoBehaviour
     {
-        /// <summary>True while the constant highlight is on.</summary>
-        public bool constantly;
+        public void ConstantOn(Color color, float time) { }
 
-        /// <summary>True while flashing.</summary>
-        public bool flashing;
+        public void ConstantOff(float time) { }
 
-        public Color constantColor = Color.yellow;
-        public Color flashingColorMin = new Color(0f, 1f, 1f, 0f);
-        public Color flashingColorMax = new Color(0f, 1f, 1f, 1f);
-        public float flashingFreq = 2f;
+        public void FlashingOn(Color color1, Color color2, float freq) { }
 
-        public void ConstantOn(Color color, float time)
-        {
-            constantColor = color;
-            constantly = true;
-        }
-
-        public void ConstantOff(float time) { constantly = false; }
-
-        public void FlashingOn(Color color1, Color color2, float freq)
-        {
-            flashingColorMin = color1;
-            flashingColorMax = color2;
-            flashingFreq = freq;
-            flashing = true;
-        }
-
-        public void FlashingOff() { flashing = false; }
+        public void FlashingOff() { }
     }
 
     /// <summary>

@@ -8,7 +8,7 @@ public class UIWidgetContainer : MonoBehaviour
 }
 
 /// <summary>
-/// A button's visual state; colours are plain, so only the state is kept.
+/// A button's visual state; colours are plain, so setting it changes nothing.
 /// </summary>
 public class UIButtonColor : UIWidgetContainer
 {
@@ -16,13 +16,10 @@ public class UIButtonColor : UIWidgetContainer
     {
         Normal,
         Hover,
-        Pressed,
         Disabled,
     }
 
-    protected State mState = State.Normal;
-
-    public virtual void SetState(State state, bool instant) { mState = state; }
+    public virtual void SetState(State state, bool instant) { }
 }
 
 /// <summary>
@@ -116,18 +113,13 @@ public class UISlider : UIProgressBar
 }
 
 /// <summary>
-/// A check box: takes startsActive when it starts; toggles of one non-zero group switch each other
-/// off; changing the value runs onChange; a click flips it (a grouped toggle that is on stays on).
+/// A check box: takes startsActive when it starts; changing the value runs onChange; a click flips it.
 /// </summary>
 public class UIToggle : UIWidgetContainer
 {
-    /// <summary>The enabled toggles.</summary>
-    public static List<UIToggle> list = new List<UIToggle>();
-
     /// <summary>The toggle whose onChange list is running.</summary>
     public static UIToggle current;
 
-    public int group;
     public bool startsActive;
     public List<EventDelegate> onChange = new List<EventDelegate>();
 
@@ -147,23 +139,12 @@ public class UIToggle : UIWidgetContainer
     void Set(bool state)
     {
         if (mIsActive == state) return;
-        if (state && group != 0)
-        {
-            foreach (UIToggle other in list.ToArray())
-            {
-                if (other != this && other.group == group) other.Set(false);
-            }
-        }
         mIsActive = state;
         if (current != null) return;
         current = this;
         EventDelegate.Execute(onChange);
         current = null;
     }
-
-    protected void OnEnable() { list.Add(this); }
-
-    protected void OnDisable() { list.Remove(this); }
 
     protected void Start()
     {
@@ -175,26 +156,22 @@ public class UIToggle : UIWidgetContainer
 
     protected void OnClick()
     {
-        if (enabled && !(group != 0 && value)) value = !value;
+        if (enabled) value = !value;
     }
 }
 
 /// <summary>
 /// A text field: its value (cut to characterLimit when set) shows on its label, or defaultText when
-/// empty, and runs onChange when it changes; Submit runs onSubmit.
+/// empty, and runs onChange when it changes.
 /// </summary>
 public class UIInput : MonoBehaviour
 {
     /// <summary>The input being typed in.</summary>
     public static UIInput selection;
 
-    /// <summary>The input whose onChange or onSubmit list is running.</summary>
-    public static UIInput current;
-
     public UILabel label;
     public string defaultText = "";
     public int characterLimit;
-    public List<EventDelegate> onSubmit = new List<EventDelegate>();
     public List<EventDelegate> onChange = new List<EventDelegate>();
 
     string mValue = "";
@@ -209,9 +186,7 @@ public class UIInput : MonoBehaviour
             if (mValue == val) return;
             mValue = val;
             if (label != null) label.text = mValue.Length > 0 ? mValue : defaultText;
-            current = this;
             EventDelegate.Execute(onChange);
-            current = null;
         }
     }
 
@@ -226,42 +201,22 @@ public class UIInput : MonoBehaviour
         }
     }
 
-    public void Submit()
-    {
-        current = this;
-        EventDelegate.Execute(onSubmit);
-        current = null;
-    }
-
     protected void OnDisable() { isSelected = false; }
 }
 
 /// <summary>
-/// Turns the messages its object receives (click, submit, hover, press, select) into delegates.
+/// Turns the click message its object receives into a delegate.
 /// </summary>
 public class UIEventListener : MonoBehaviour
 {
     public delegate void VoidDelegate(GameObject go);
-    public delegate void BoolDelegate(GameObject go, bool state);
 
     public VoidDelegate onClick;
-    public VoidDelegate onSubmit;
-    public BoolDelegate onHover;
-    public BoolDelegate onPress;
-    public BoolDelegate onSelect;
 
     /// <summary>The listener of the object, added when missing.</summary>
     public static UIEventListener Get(GameObject go) => go.AddMissingComponent<UIEventListener>();
 
     void OnClick() { onClick?.Invoke(gameObject); }
-
-    void OnSubmit() { onSubmit?.Invoke(gameObject); }
-
-    void OnHover(bool isOver) { onHover?.Invoke(gameObject, isOver); }
-
-    void OnPress(bool isPressed) { onPress?.Invoke(gameObject, isPressed); }
-
-    void OnSelect(bool selected) { onSelect?.Invoke(gameObject, selected); }
 }
 
 /// <summary>Plays its clip on request; audio is plain.</summary>

@@ -14,8 +14,6 @@ public class EventDelegate
     /// <summary>Removed from its list after it has run once.</summary>
     public bool oneShot;
 
-    public EventDelegate() { }
-
     public EventDelegate(Callback call) { mCallback = call; }
 
     /// <summary>Runs the callback; false when none is set.</summary>

@@ -3,34 +3,16 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Lays its children out in cells of cellWidth x cellHeight, in rows (Horizontal) or columns
-/// (Vertical) of at most maxPerLine (0 = no limit), starting at its origin and going right and down.
+/// Lays its children out in cells of cellWidth x cellHeight, in rows of at most maxPerLine
+/// (0 = no limit), starting at its origin and going right and down.
 /// </summary>
 public class UIGrid : UIWidgetContainer
 {
-    public enum Arrangement
-    {
-        Horizontal,
-        Vertical,
-    }
-
-    public enum Sorting
-    {
-        None,
-        Alphabetic,
-        Custom,
-    }
-
-    public Arrangement arrangement = Arrangement.Horizontal;
-    public Sorting sorting = Sorting.None;
     public int maxPerLine;
     public float cellWidth = 200f;
     public float cellHeight = 200f;
 
-    /// <summary>Leaves inactive children out of the layout.</summary>
-    public bool hideInactive;
-
-    /// <summary>Orders the children when set and sorting is not Alphabetic.</summary>
+    /// <summary>Orders the children when set.</summary>
     public System.Comparison<Transform> onCustomSort;
 
     protected void Start() { Reposition(); }
@@ -40,13 +22,8 @@ public class UIGrid : UIWidgetContainer
     {
         Transform t = transform;
         List<Transform> list = new List<Transform>();
-        for (int i = 0; i < t.childCount; ++i)
-        {
-            Transform child = t.GetChild(i);
-            if (!hideInactive || child.gameObject.activeSelf) list.Add(child);
-        }
-        if (sorting == Sorting.Alphabetic) list.Sort((a, b) => string.CompareOrdinal(a.name, b.name));
-        else if (onCustomSort != null) list.Sort(onCustomSort);
+        for (int i = 0; i < t.childCount; ++i) list.Add(t.GetChild(i));
+        if (onCustomSort != null) list.Sort(onCustomSort);
         return list;
     }
 
@@ -65,9 +42,7 @@ public class UIGrid : UIWidgetContainer
         foreach (Transform child in GetChildList())
         {
             float z = child.localPosition.z;
-            child.localPosition = arrangement == Arrangement.Horizontal
-                ? new Vector3(cellWidth * x, -cellHeight * y, z)
-                : new Vector3(cellWidth * y, -cellHeight * x, z);
+            child.localPosition = new Vector3(cellWidth * x, -cellHeight * y, z);
             if (++x >= maxPerLine && maxPerLine > 0)
             {
                 x = 0;
@@ -140,14 +115,10 @@ public class UICenterOnChild : MonoBehaviour
 {
     public float springStrength = 8f;
 
-    /// <summary>The object last centred on.</summary>
-    public GameObject centeredObject;
-
     /// <summary>Springs the enclosing panel so the target sits at the centre of its clip region.</summary>
     public void CenterOn(Transform target)
     {
         if (target == null) return;
-        centeredObject = target.gameObject;
         UIPanel panel = NGUITools.FindInParents<UIPanel>(gameObject);
         if (panel == null) return;
         Transform pt = panel.cachedTransform;
@@ -173,13 +144,6 @@ public class UITextList : MonoBehaviour
     {
         mParagraphs.Add(text);
         while (mParagraphs.Count > paragraphHistory && mParagraphs.Count > 0) mParagraphs.RemoveAt(0);
-        UpdateLabel();
-    }
-
-    /// <summary>Removes every line.</summary>
-    public void Clear()
-    {
-        mParagraphs.Clear();
         UpdateLabel();
     }
 
@@ -214,17 +178,6 @@ public class TypewriterEffect : MonoBehaviour
     {
         mReset = true;
         mActive = true;
-    }
-
-    /// <summary>Shows the whole text at once.</summary>
-    public void Finish()
-    {
-        if (mActive)
-        {
-            mActive = false;
-            mCurrentOffset = mFullText.Length;
-            SetText(mFullText);
-        }
     }
 
     protected void Update()

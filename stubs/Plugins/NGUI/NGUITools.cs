@@ -81,16 +81,11 @@ public static class NGUITools
     /// <summary>The camera that draws the layer; cameras keep no layer masks here, so the main camera.</summary>
     public static Camera FindCameraForLayer(int layer) { return Camera.main; }
 
-    /// <summary>Raises the depth of every widget and panel under the object by adjustment; returns 1 for panels, 2 for widgets only, 0 for none.</summary>
+    /// <summary>Raises the depth of every widget under the object by adjustment, unless the object is a panel; returns 1 for a panel, 2 for widgets, 0 for none.</summary>
     public static int AdjustDepth(GameObject go, int adjustment)
     {
         if (go == null) return 0;
-        UIPanel panel = go.GetComponent<UIPanel>();
-        if (panel != null)
-        {
-            foreach (UIPanel p in go.GetComponentsInChildren<UIPanel>(true)) p.depth += adjustment;
-            return 1;
-        }
+        if (go.GetComponent<UIPanel>() != null) return 1;
         UIWidget[] widgets = go.GetComponentsInChildren<UIWidget>(true);
         foreach (UIWidget w in widgets) w.depth += adjustment;
         return widgets.Length > 0 ? 2 : 0;

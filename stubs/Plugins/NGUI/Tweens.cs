@@ -4,25 +4,13 @@ using UnityEngine;
 
 /// <summary>
 /// Base of the tweens: each frame while enabled (after the delay) the factor moves by the frame's
-/// time over the duration, forward or in reverse, and the value follows it linearly. A Once tween
-/// that reaches its end runs onFinished and disables itself; Loop restarts, PingPong turns back.
+/// real time over the duration, forward or in reverse, and the value follows it linearly. A tween
+/// that reaches its end runs onFinished and disables itself.
 /// </summary>
 public abstract class UITweener : MonoBehaviour
 {
-    public enum Style
-    {
-        Once,
-        Loop,
-        PingPong,
-    }
-
     /// <summary>The tween whose onFinished list is running.</summary>
     public static UITweener current;
-
-    public Style style = Style.Once;
-
-    /// <summary>Uses real time, so the tween runs while the game is paused.</summary>
-    public bool ignoreTimeScale = true;
 
     public float delay;
     public float duration = 1f;
@@ -51,8 +39,8 @@ public abstract class UITweener : MonoBehaviour
 
     protected void Update()
     {
-        float delta = ignoreTimeScale ? Time.unscaledDeltaTime : Time.deltaTime;
-        float time = ignoreTimeScale ? Time.unscaledTime : Time.time;
+        float delta = Time.unscaledDeltaTime;
+        float time = Time.unscaledTime;
         if (!mStarted)
         {
             delta = 0f;
@@ -63,26 +51,7 @@ public abstract class UITweener : MonoBehaviour
         mAmountPerDelta = amountPerDelta;
         mFactor += duration == 0f ? (mAmountPerDelta < 0f ? -1f : 1f) : mAmountPerDelta * delta;
 
-        if (style == Style.Loop)
-        {
-            if (mFactor > 1f || mFactor < 0f) mFactor -= Mathf.Floor(mFactor);
-        }
-        else if (style == Style.PingPong)
-        {
-            if (mFactor > 1f)
-            {
-                mFactor = 1f - (mFactor - Mathf.Floor(mFactor));
-                mAmountPerDelta = -mAmountPerDelta;
-            }
-            else if (mFactor < 0f)
-            {
-                mFactor = -mFactor;
-                mFactor -= Mathf.Floor(mFactor);
-                mAmountPerDelta = -mAmountPerDelta;
-            }
-        }
-
-        if (style == Style.Once && (duration == 0f || mFactor > 1f || mFactor < 0f))
+        if (duration == 0f || mFactor > 1f || mFactor < 0f)
         {
             mFactor = Mathf.Clamp01(mFactor);
             Sample(mFactor, true);
@@ -121,8 +90,6 @@ public abstract class UITweener : MonoBehaviour
 
     public void PlayForward() { Play(true); }
 
-    public void PlayReverse() { Play(false); }
-
     /// <summary>Puts the tween back at its start for the current direction (from when forward, to when reversed).</summary>
     public void ResetToBeginning()
     {
@@ -137,19 +104,6 @@ public abstract class UITweener : MonoBehaviour
     public void AddOnFinished(EventDelegate del) { EventDelegate.Add(onFinished, del); }
 
     public void RemoveOnFinished(EventDelegate del) { EventDelegate.Remove(onFinished, del); }
-
-    /// <summary>The tween of this type on the object (added when missing), set to play forward over the duration from its start.</summary>
-    public static T Begin<T>(GameObject go, float duration) where T : UITweener
-    {
-        T comp = go.AddMissingComponent<T>();
-        comp.mStarted = false;
-        comp.duration = duration;
-        comp.mFactor = 0f;
-        comp.mAmountPerDelta = Mathf.Abs(comp.amountPerDelta);
-        comp.style = Style.Once;
-        comp.enabled = true;
-        return comp;
-    }
 
     /// <summary>Applies the value for the factor.</summary>
     protected abstract void OnUpdate(float factor, bool isFinished);
@@ -198,52 +152,24 @@ public class TweenColor : UITweener
     public Color from = Color.white;
     public Color to = Color.white;
 
-    Color mValue = Color.white;
-
-    /// <summary>The colour of the object's widget (kept here when it has none).</summary>
-    public Color value
-    {
-        get
-        {
-            UIWidget widget = GetComponent<UIWidget>();
-            return widget != null ? widget.color : mValue;
-        }
-        set
-        {
-            mValue = value;
-            UIWidget widget = GetComponent<UIWidget>();
-            if (widget != null) widget.color = value;
-        }
-    }
-
     protected override void OnUpdate(float factor, bool isFinished)
     {
-        value = new Color(Blend(from.r, to.r, factor), Blend(from.g, to.g, factor), Blend(from.b, to.b, factor), Blend(from.a, to.a, factor));
+        UIWidget widget = GetComponent<UIWidget>();
+        if (widget != null) widget.color = new Color(Blend(from.r, to.r, factor), Blend(from.g, to.g, factor), Blend(from.b, to.b, factor), Blend(from.a, to.a, factor));
     }
 }
 
 /// <summary>
-/// Tweens the object's local position (world position when worldSpace).
+/// Tweens the object's local position.
 /// </summary>
 public class TweenPosition : UITweener
 {
     public Vector3 from;
     public Vector3 to;
-    public bool worldSpace;
-
-    public Vector3 value
-    {
-        get { return worldSpace ? transform.position : transform.localPosition; }
-        set
-        {
-            if (worldSpace) transform.position = value;
-            else transform.localPosition = value;
-        }
-    }
 
     protected override void OnUpdate(float factor, bool isFinished)
     {
-        value = new Vector3(Blend(from.x, to.x, factor), Blend(from.y, to.y, factor), Blend(from.z, to.z, factor));
+        transform.localPosition = new Vector3(Blend(from.x, to.x, factor), Blend(from.y, to.y, factor), Blend(from.z, to.z, factor));
     }
 }
 
@@ -255,14 +181,8 @@ public class TweenScale : UITweener
     public Vector3 from = Vector3.one;
     public Vector3 to = Vector3.one;
 
-    public Vector3 value
-    {
-        get { return transform.localScale; }
-        set { transform.localScale = value; }
-    }
-
     protected override void OnUpdate(float factor, bool isFinished)
     {
-        value = new Vector3(Blend(from.x, to.x, factor), Blend(from.y, to.y, factor), Blend(from.z, to.z, factor));
+        transform.localScale = new Vector3(Blend(from.x, to.x, factor), Blend(from.y, to.y, factor), Blend(from.z, to.z, factor));
     }
 }

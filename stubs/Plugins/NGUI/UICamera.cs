@@ -12,7 +12,6 @@ public class UICamera : MonoBehaviour
     public enum ControlScheme
     {
         Mouse,
-        Touch,
         Controller,
     }
 
@@ -21,9 +20,7 @@ public class UICamera : MonoBehaviour
     {
         public GameObject pressed;
         public GameObject current;
-        public GameObject last;
         public bool pressStarted;
-        public Vector2 pos;
     }
 
     /// <summary>The enabled event cameras.</summary>
@@ -41,8 +38,6 @@ public class UICamera : MonoBehaviour
     public static Vector3 lastWorldPosition = Vector3.zero;
 
     public bool useMouse = true;
-    public bool useKeyboard = true;
-    public bool useController = true;
 
     /// <summary>The camera of the first event camera.</summary>
     public static Camera mainCamera

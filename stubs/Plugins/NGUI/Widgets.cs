@@ -8,12 +8,11 @@ using UnityEngine;
 /// </summary>
 public abstract class UIRect : MonoBehaviour
 {
-    /// <summary>One side's anchor: a target and a relative/absolute offset from it.</summary>
+    /// <summary>One side's anchor: a target and a relative offset from it.</summary>
     public class AnchorPoint
     {
         public Transform target;
         public float relative;
-        public int absolute;
 
         public AnchorPoint(float relative) { this.relative = relative; }
     }
@@ -114,7 +113,7 @@ public class UITexture : UIBasicSprite
 }
 
 /// <summary>
-/// A text widget: keeps its text (null kept as empty), font size and effect settings.
+/// A text widget: keeps its text (null kept as empty) and effect settings.
 /// </summary>
 public class UILabel : UIWidget
 {
@@ -126,7 +125,6 @@ public class UILabel : UIWidget
         set { mText = value ?? ""; }
     }
 
-    public int fontSize = 16;
     public Vector2 effectDistance = Vector2.one;
 
     /// <summary>The link under a world position; text is not laid out here, so none.</summary>
@@ -134,13 +132,12 @@ public class UILabel : UIWidget
 }
 
 /// <summary>
-/// Groups widgets: alpha, depth and clipping region.
+/// Groups widgets: alpha and clipping region.
 /// </summary>
 public class UIPanel : UIRect
 {
     float mAlpha = 1f;
 
-    public int depth;
     public UIDrawCall.Clipping clipping = UIDrawCall.Clipping.None;
 
     /// <summary>Clip region: centre x, y and size z, w, in the panel's space.</summary>
@@ -176,7 +173,6 @@ public class UIPanel : UIRect
 /// <summary>One sprite of an atlas.</summary>
 public class UISpriteData
 {
-    public string name;
 }
 
 /// <summary>A sprite sheet: its sprites, material and pixel size.</summary>
@@ -200,8 +196,6 @@ public class UIDrawCall : MonoBehaviour
     public enum Clipping
     {
         None = 0,
-        TextureMask = 1,
-        SoftClip = 3,
         ConstrainButDontClip = 4,
     }
 

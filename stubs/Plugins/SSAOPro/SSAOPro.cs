@@ -8,11 +8,8 @@ public class SSAOPro : MonoBehaviour
 {
     public enum SampleCount
     {
-        VeryLow,
         Low,
         Medium,
-        High,
-        Ultra,
     }
 
     public enum BlurMode

@@ -26,7 +26,6 @@ namespace UnityStandardAssets.CinematicEffects
         public enum QualityPreset
         {
             Low,
-            Medium,
             High,
         }
 

@@ -7,18 +7,14 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class AddComponentMenu : Attribute
     {
-        public AddComponentMenu(string menuName) { componentMenu = menuName; }
-
-        public string componentMenu { get; }
+        public AddComponentMenu(string menuName) { }
     }
 
     /// <summary>Adds a method to the editor's context menu of a script.</summary>
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
     public sealed class ContextMenu : Attribute
     {
-        public ContextMenu(string itemName) { menuItem = itemName; }
-
-        public string menuItem { get; }
+        public ContextMenu(string itemName) { }
     }
 
     /// <summary>Lets the editor create assets of a scriptable object type.</summary>
@@ -56,23 +52,14 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field, Inherited = true)]
     public sealed class RangeAttribute : PropertyAttribute
     {
-        public readonly float min;
-        public readonly float max;
-
-        public RangeAttribute(float min, float max)
-        {
-            this.min = min;
-            this.max = max;
-        }
+        public RangeAttribute(float min, float max) { }
     }
 
     /// <summary>A field's tooltip in the inspector.</summary>
     [AttributeUsage(AttributeTargets.Field, Inherited = true)]
     public sealed class TooltipAttribute : PropertyAttribute
     {
-        public readonly string tooltip;
-
-        public TooltipAttribute(string tooltip) { this.tooltip = tooltip; }
+        public TooltipAttribute(string tooltip) { }
     }
 
     /// <summary>Adds the named component types when the script is added (AddComponent does).</summary>

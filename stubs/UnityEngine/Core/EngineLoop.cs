@@ -18,7 +18,6 @@ namespace UnityEngine.StandIn
         private static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         private static readonly List<Coroutine> coroutines = new List<Coroutine>();
         private static readonly List<KeyValuePair<Object, float>> destroys = new List<KeyValuePair<Object, float>>();
-        private static readonly List<string> resourceRoots = new List<string>();
         internal static readonly Dictionary<string, Object> Registered = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
         internal static readonly List<KeyValuePair<string, Action>> Scenes = new List<KeyValuePair<string, Action>>();
 
@@ -34,7 +33,6 @@ namespace UnityEngine.StandIn
             behaviours.Clear();
             coroutines.Clear();
             destroys.Clear();
-            resourceRoots.Clear();
             Registered.Clear();
             Scenes.Clear();
             Resources.Reset();
@@ -49,13 +47,6 @@ namespace UnityEngine.StandIn
 
         /// <summary>Makes Resources.Load(path) return the asset (a prefab, a scriptable object, ...).</summary>
         public static void RegisterResource(string path, Object asset) { Registered[ResourceKey(path)] = asset; }
-
-        /// <summary>Adds a folder whose Resources folders Resources.Load reads files from.</summary>
-        public static void AddResourceRoot(string folder)
-        {
-            resourceRoots.Add(Path.GetFullPath(folder));
-            Resources.Reset();
-        }
 
         /// <summary>Names a scene of the build (its build index is the order of these calls); build, when given,
         /// makes the scene's objects when it loads.</summary>
@@ -76,19 +67,6 @@ namespace UnityEngine.StandIn
 
         /// <summary>Set while BuildScene runs: activation waits.</summary>
         internal static bool Deferring { get; private set; }
-
-        /// <summary>Runs frames until Application.Quit is called (then shuts down) or maxFrames ran; returns the frames run.</summary>
-        public static int RunUntilQuit(int maxFrames)
-        {
-            int frames = 0;
-            while (!QuitRequested && frames < maxFrames)
-            {
-                Step();
-                frames++;
-            }
-            if (QuitRequested) Shutdown();
-            return frames;
-        }
 
         /// <summary>Sends OnApplicationQuit to every script, then destroys the scenes' objects.</summary>
         public static void Shutdown()
@@ -186,10 +164,10 @@ namespace UnityEngine.StandIn
         /// <summary>A resource path as a key: forward slashes, no leading or trailing slash.</summary>
         internal static string ResourceKey(string path) => (path ?? string.Empty).Replace('\\', '/').Trim('/');
 
-        /// <summary>The driver's folders, then the UNITY_RESOURCES ones; else the program's folder.</summary>
+        /// <summary>The UNITY_RESOURCES folders; else the program's folder.</summary>
         internal static IEnumerable<string> ResourceRoots()
         {
-            var roots = new List<string>(resourceRoots);
+            var roots = new List<string>();
             string env = Environment.GetEnvironmentVariable("UNITY_RESOURCES");
             if (!string.IsNullOrEmpty(env)) roots.AddRange(env.Split(new[] { Path.PathSeparator }, StringSplitOptions.RemoveEmptyEntries));
             if (roots.Count == 0) roots.Add(AppDomain.CurrentDomain.BaseDirectory);

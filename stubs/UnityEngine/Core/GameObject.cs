@@ -1,7 +1,6 @@
 // Engine stand-in: game objects, their components, activation and messages.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine.StandIn;
 
 namespace UnityEngine

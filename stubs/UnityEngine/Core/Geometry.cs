@@ -58,16 +58,9 @@ namespace UnityEngine
     [Serializable]
     public struct Ray
     {
-        private Vector3 m_Direction;
-
         public Ray(Vector3 origin, Vector3 direction)
         {
-            this.origin = origin;
-            m_Direction = direction.normalized;
         }
-
-        public Vector3 origin { get; set; }
-        public Vector3 direction { get { return m_Direction; } set { m_Direction = value.normalized; } }
     }
 
     /// <summary>A bit mask of layers. The built-in layers have their fixed numbers; other names get

@@ -1,7 +1,6 @@
 // Engine stand-in: scripts (their life cycle messages and coroutines) and scriptable objects.
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using UnityEngine.StandIn;
 
 namespace UnityEngine

@@ -1,4 +1,4 @@
-// Engine stand-in: random numbers from one seedable generator.
+// Engine stand-in: random numbers from one generator.
 using System;
 
 namespace UnityEngine
@@ -7,9 +7,6 @@ namespace UnityEngine
     public static class Random
     {
         private static System.Random generator = new System.Random();
-
-        /// <summary>Restarts the sequence from a seed.</summary>
-        public static void InitState(int seed) { generator = new System.Random(seed); }
 
         /// <summary>A float in [0, 1].</summary>
         public static float value => (float)generator.NextDouble();

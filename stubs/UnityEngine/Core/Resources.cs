@@ -13,10 +13,6 @@ namespace UnityEngine
     {
         private readonly byte[] m_Bytes;
 
-        private TextAsset() : this(string.Empty) { }
-
-        public TextAsset(string text) { m_Bytes = Encoding.UTF8.GetBytes(text ?? string.Empty); }
-
         internal TextAsset(string name, byte[] bytes)
         {
             this.name = name;
@@ -38,8 +34,8 @@ namespace UnityEngine
 
     /// <summary>Loads assets by path inside a Resources folder, without extension ("Config/Global").
     /// The host's registered objects come first; then the files under each folder named Resources in
-    /// the resource roots (the driver's AddResourceRoot, the UNITY_RESOURCES environment variable, a
-    /// list of folders, else the program's folder) load as TextAssets.</summary>
+    /// the resource roots (the UNITY_RESOURCES environment variable, a list of folders, else the
+    /// program's folder) load as TextAssets.</summary>
     public static class Resources
     {
         private static readonly Dictionary<string, TextAsset> files = new Dictionary<string, TextAsset>(StringComparer.OrdinalIgnoreCase);

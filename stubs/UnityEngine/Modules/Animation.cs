@@ -1,4 +1,4 @@
-// Engine stand-in: the animator keeps its parameters and the state it was told to play.
+// Engine stand-in: the animator keeps the state it was told to play.
 using System.Collections.Generic;
 using System.Text;
 
@@ -29,16 +29,10 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>A state machine animator: parameters are kept, nothing is animated.</summary>
+    /// <summary>A state machine animator: nothing is animated.</summary>
     public class Animator : Behaviour
     {
-        [System.NonSerialized] private readonly Dictionary<int, int> integers = new Dictionary<int, int>();
-        [System.NonSerialized] private readonly Dictionary<int, float> floats = new Dictionary<int, float>();
-        [System.NonSerialized] private readonly HashSet<string> triggers = new HashSet<string>();
-        [System.NonSerialized] private readonly Dictionary<int, float> layerWeights = new Dictionary<int, float>();
         [System.NonSerialized] private readonly Dictionary<int, AnimatorStateInfo> states = new Dictionary<int, AnimatorStateInfo>();
-        private Vector3 lookAtPosition;
-        private float lookAtWeight, lookAtBodyWeight, lookAtHeadWeight;
 
         /// <summary>When the animator animates.</summary>
         public AnimatorCullingMode cullingMode { get; set; }
@@ -60,34 +54,26 @@ namespace UnityEngine
 
         public void SetInteger(int id, int value)
         {
-            integers[id] = value;
         }
 
         public void SetFloat(int id, float value)
         {
-            floats[id] = value;
         }
 
         public void SetTrigger(string name)
         {
-            triggers.Add(name);
         }
 
         public void SetLayerWeight(int layerIndex, float weight)
         {
-            layerWeights[layerIndex] = weight;
         }
 
         public void SetLookAtPosition(Vector3 lookAtPosition)
         {
-            this.lookAtPosition = lookAtPosition;
         }
 
         public void SetLookAtWeight(float weight, float bodyWeight, float headWeight)
         {
-            lookAtWeight = weight;
-            lookAtBodyWeight = bodyWeight;
-            lookAtHeadWeight = headWeight;
         }
 
         /// <summary>Enters the state at the given normalised time on a layer.</summary>

@@ -1,18 +1,13 @@
-// Engine stand-in: audio mixers keep their exposed values and answer for the groups and snapshots asked.
+// Engine stand-in: audio mixers answer for the groups and snapshots asked.
 using System.Collections.Generic;
 
 namespace UnityEngine.Audio
 {
-    /// <summary>A mixer asset. Its groups and snapshots are made on first request by name;
-    /// exposed parameters keep what SetFloat stored.</summary>
+    /// <summary>A mixer asset. Its groups and snapshots are made on first request by name.</summary>
     public class AudioMixer : Object
     {
-        private readonly Dictionary<string, float> parameters = new Dictionary<string, float>();
         private readonly List<AudioMixerGroup> groups = new List<AudioMixerGroup>();
         private readonly Dictionary<string, AudioMixerSnapshot> snapshots = new Dictionary<string, AudioMixerSnapshot>();
-
-        /// <summary>The snapshot last transitioned to.</summary>
-        internal AudioMixerSnapshot m_Current;
 
         /// <summary>Groups whose path matches (the last part of the path is the group's name).</summary>
         public AudioMixerGroup[] FindMatchingGroups(string subPath)
@@ -37,7 +32,7 @@ namespace UnityEngine.Audio
             AudioMixerSnapshot snapshot;
             if (!snapshots.TryGetValue(name ?? string.Empty, out snapshot))
             {
-                snapshot = new AudioMixerSnapshot { name = name, m_Mixer = this };
+                snapshot = new AudioMixerSnapshot { name = name };
                 snapshots[name ?? string.Empty] = snapshot;
             }
             return snapshot;
@@ -46,14 +41,7 @@ namespace UnityEngine.Audio
         /// <summary>Sets an exposed parameter.</summary>
         public bool SetFloat(string name, float value)
         {
-            parameters[name] = value;
             return true;
-        }
-
-        /// <summary>Reads an exposed parameter: false if it was never set.</summary>
-        public bool GetFloat(string name, out float value)
-        {
-            return parameters.TryGetValue(name, out value);
         }
     }
 
@@ -71,15 +59,9 @@ namespace UnityEngine.Audio
     /// <summary>A stored state of a mixer.</summary>
     public class AudioMixerSnapshot : Object
     {
-        internal AudioMixer m_Mixer;
-
-        /// <summary>Makes this the mixer's current snapshot (at once; the stand-in does not fade).</summary>
+        /// <summary>Makes this the mixer's current snapshot; the stand-in mixes nothing.</summary>
         public void TransitionTo(float timeToReach)
         {
-            if (m_Mixer != null)
-            {
-                m_Mixer.m_Current = this;
-            }
         }
     }
 }

@@ -40,27 +40,19 @@ namespace UnityEngine
     /// <summary>One level of a LOD group: the renderers shown above a screen height.</summary>
     public struct LOD
     {
-        public float screenRelativeTransitionHeight;
-        public Renderer[] renderers;
-
         public LOD(float screenRelativeTransitionHeight, Renderer[] renderers)
         {
-            this.screenRelativeTransitionHeight = screenRelativeTransitionHeight;
-            this.renderers = renderers;
         }
     }
 
-    /// <summary>Switches renderers by screen size; keeps its levels.</summary>
+    /// <summary>Switches renderers by screen size.</summary>
     public class LODGroup : Component
     {
-        private LOD[] lods = new LOD[0];
-
         public bool animateCrossFading { get; set; }
         public LODFadeMode fadeMode { get; set; }
 
         public void SetLODs(LOD[] lods)
         {
-            this.lods = lods == null ? new LOD[0] : (LOD[])lods.Clone();
         }
     }
 }

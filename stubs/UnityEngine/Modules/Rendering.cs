@@ -9,7 +9,6 @@ namespace UnityEngine
     {
         private static readonly Dictionary<string, int> propertyIds = new Dictionary<string, int>();
         private static readonly Dictionary<string, Shader> shaders = new Dictionary<string, Shader>();
-        private static readonly Dictionary<int, float> globalFloats = new Dictionary<int, float>();
 
         /// <summary>False: the stand-in can run no shader.</summary>
         public bool isSupported
@@ -49,22 +48,16 @@ namespace UnityEngine
 
         public static void SetGlobalFloat(int nameID, float value)
         {
-            lock (globalFloats)
-            {
-                globalFloats[nameID] = value;
-            }
         }
     }
 
-    /// <summary>A material: keeps its colours, numbers, textures, keywords and tags.</summary>
+    /// <summary>A material: keeps its colours, numbers and textures.</summary>
     public class Material : Object
     {
         private static readonly int ColorId = Shader.PropertyToID("_Color");
         private readonly Dictionary<int, Color> colors = new Dictionary<int, Color>();
         private readonly Dictionary<int, float> floats = new Dictionary<int, float>();
         private readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
-        private readonly HashSet<string> keywords = new HashSet<string>();
-        private readonly Dictionary<string, string> tags = new Dictionary<string, string>();
 
         public Material(Shader shader)
         {
@@ -81,8 +74,6 @@ namespace UnityEngine
             colors = new Dictionary<int, Color>(source.colors);
             floats = new Dictionary<int, float>(source.floats);
             textures = new Dictionary<string, Texture>(source.textures);
-            keywords = new HashSet<string>(source.keywords);
-            tags = new Dictionary<string, string>(source.tags);
         }
 
         public Shader shader { get; set; }
@@ -157,17 +148,14 @@ namespace UnityEngine
 
         public void EnableKeyword(string keyword)
         {
-            keywords.Add(keyword);
         }
 
         public void DisableKeyword(string keyword)
         {
-            keywords.Remove(keyword);
         }
 
         public void SetOverrideTag(string tag, string val)
         {
-            tags[tag] = val;
         }
     }
 
@@ -298,15 +286,11 @@ namespace UnityEngine.Rendering
         On = 1
     }
 
-    /// <summary>Project graphics settings: values are kept.</summary>
+    /// <summary>Project graphics settings; the stand-in uses none.</summary>
     public static class GraphicsSettings
     {
-        private static readonly System.Collections.Generic.Dictionary<BuiltinShaderType, BuiltinShaderMode> modes =
-            new System.Collections.Generic.Dictionary<BuiltinShaderType, BuiltinShaderMode>();
-
         public static void SetShaderMode(BuiltinShaderType type, BuiltinShaderMode mode)
         {
-            modes[type] = mode;
         }
     }
 }

@@ -1,4 +1,4 @@
-// Engine stand-in: textures keep their size, format and data; nothing is uploaded or drawn.
+// Engine stand-in: textures keep their size; nothing is uploaded or drawn.
 namespace UnityEngine
 {
     /// <summary>How texels are filtered.</summary>
@@ -47,23 +47,18 @@ namespace UnityEngine
         public int anisoLevel { get; set; } = 1;
     }
 
-    /// <summary>A texture with texels kept in memory.</summary>
+    /// <summary>A texture whose texels the stand-in does not keep.</summary>
     public class Texture2D : Texture
     {
-        private TextureFormat format;
-        private byte[] data;
-
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
         {
             m_Width = width;
             m_Height = height;
-            format = textureFormat;
         }
 
         /// <summary>Fills the texels from raw bytes in the texture's format.</summary>
         public void LoadRawTextureData(byte[] data)
         {
-            this.data = data == null ? null : (byte[])data.Clone();
         }
 
         /// <summary>Uploads the texels; nothing to do in the stand-in.</summary>
@@ -75,8 +70,6 @@ namespace UnityEngine
         {
             m_Width = width;
             m_Height = height;
-            this.format = format;
-            data = null;
             return true;
         }
     }

@@ -18,9 +18,7 @@ namespace UnityEngine.Networking
         public static NetworkConnection readyConnection { get; private set; }
         public static bool ready { get; private set; }
         public static int reconnectId { get; private set; } = ReconnectIdInvalid;
-        public static List<PlayerController> localPlayers { get { return players; } }
         public static Dictionary<NetworkInstanceId, NetworkIdentity> objects { get { return clientObjects; } }
-        public static Dictionary<NetworkHash128, GameObject> prefabs { get { return registeredPrefabs; } }
 
         /// <summary>Lets the client make this prefab when the server spawns one; its asset id comes from its name when unset.</summary>
         public static void RegisterPrefab(GameObject prefab)

@@ -17,13 +17,11 @@ namespace UnityEngine.Networking
         }
     }
 
-    /// <summary>A received message: its type, the connection it came on and a reader over its body.</summary>
+    /// <summary>A received message: the connection it came on and a reader over its body.</summary>
     public class NetworkMessage
     {
-        public short msgType;
         public NetworkConnection conn;
         public NetworkReader reader;
-        public int channelId;
 
         public TMsg ReadMessage<TMsg>() where TMsg : MessageBase, new()
         {

@@ -38,10 +38,8 @@ namespace UnityEngine.Networking
         }
 
         public bool isServer { get { return myView != null && myView.isServer; } }
-        public bool isClient { get { return myView != null && myView.isClient; } }
         public bool isLocalPlayer { get { return myView != null && myView.isLocalPlayer; } }
         public bool hasAuthority { get { return myView != null && myView.hasAuthority; } }
-        public bool localPlayerAuthority { get { return myView != null && myView.localPlayerAuthority; } }
         public NetworkInstanceId netId { get { return myView == null ? NetworkInstanceId.Zero : myView.netId; } }
         public NetworkConnection connectionToServer { get { return myView == null ? null : myView.connectionToServer; } }
         public NetworkConnection connectionToClient { get { return myView == null ? null : myView.connectionToClient; } }

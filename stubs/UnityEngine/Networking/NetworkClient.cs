@@ -1,5 +1,4 @@
 // UNET stand-in: the client side: its connection, handlers, and the in-process network update.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -14,18 +13,13 @@ namespace UnityEngine.Networking
         private static readonly List<NetworkClient> clients = new List<NetworkClient>();
         private readonly Dictionary<short, NetworkMessageDelegate> messageHandlers = new Dictionary<short, NetworkMessageDelegate>();
         private NetworkConnection conn;
-        private Type connectionClass = typeof(NetworkConnection);
         private bool connected;
 
-        public static List<NetworkClient> allClients { get { return clients; } }
         public static bool active { get; private set; }
 
-        public string serverIp { get; private set; } = string.Empty;
-        public int serverPort { get; private set; }
         public NetworkConnection connection { get { return conn; } }
         public Dictionary<short, NetworkMessageDelegate> handlers { get { return messageHandlers; } }
         public bool isConnected { get { return connected; } }
-        public Type networkConnectionClass { get { return connectionClass; } }
 
         public NetworkClient()
         {
@@ -49,17 +43,9 @@ namespace UnityEngine.Networking
             NetworkUpdater.Ensure();
         }
 
+        /// <summary>The stand-in makes no connections of its own, so the class is not used.</summary>
         public void SetNetworkConnectionClass<T>() where T : NetworkConnection
         {
-            connectionClass = typeof(T);
-        }
-
-        /// <summary>Keeps the address; there are no sockets here, so only in-process and custom links ever connect.</summary>
-        public void Connect(string serverIp, int serverPort)
-        {
-            this.serverIp = serverIp;
-            this.serverPort = serverPort;
-            active = true;
         }
 
         public void RegisterHandler(short msgType, NetworkMessageDelegate handler)
@@ -67,19 +53,9 @@ namespace UnityEngine.Networking
             messageHandlers[msgType] = handler;
         }
 
-        public void UnregisterHandler(short msgType)
-        {
-            messageHandlers.Remove(msgType);
-        }
-
         public bool Send(short msgType, MessageBase msg)
         {
             return SendByChannel(msgType, msg, 0);
-        }
-
-        public bool SendUnreliable(short msgType, MessageBase msg)
-        {
-            return SendByChannel(msgType, msg, 1);
         }
 
         public bool SendByChannel(short msgType, MessageBase msg, int channelId)
@@ -90,16 +66,6 @@ namespace UnityEngine.Networking
                 return false;
             }
             return conn.SendByChannel(msgType, msg, channelId);
-        }
-
-        public bool SendWriter(NetworkWriter writer, int channelId)
-        {
-            if (conn == null || !connected)
-            {
-                Debug.LogError("NetworkClient SendWriter when not connected to a server");
-                return false;
-            }
-            return conn.SendWriter(writer, channelId);
         }
 
         /// <summary>Round trip to the server in milliseconds, as the transport measures it.</summary>

@@ -19,11 +19,7 @@ namespace UnityEngine.Networking
         public int connectionId = -1;
         public bool isReady;
         public string address;
-        public float lastMessageTime;
         public NetworkError lastError;
-
-        /// <summary>The send delay the game asks for; sends are not delayed here.</summary>
-        internal float maxDelay = 0.01f;
 
         public List<PlayerController> playerControllers { get { return players; } }
 
@@ -43,11 +39,6 @@ namespace UnityEngine.Networking
             this.handlers = handlers;
         }
 
-        public bool CheckHandler(short msgType)
-        {
-            return handlers.ContainsKey(msgType);
-        }
-
         public bool InvokeHandlerNoData(short msgType)
         {
             return InvokeHandler(msgType, null, 0);
@@ -64,13 +55,13 @@ namespace UnityEngine.Networking
                 }
                 return false;
             }
-            handler(new NetworkMessage { msgType = msgType, conn = this, reader = reader, channelId = channelId });
+            handler(new NetworkMessage { conn = this, reader = reader });
             return true;
         }
 
+        /// <summary>The send delay the game asks for; sends are not delayed here.</summary>
         public void SetMaxDelay(float seconds)
         {
-            maxDelay = seconds;
         }
 
         /// <summary>Sends are never buffered here, so there is nothing to flush.</summary>
@@ -88,11 +79,6 @@ namespace UnityEngine.Networking
         public virtual bool Send(short msgType, MessageBase msg)
         {
             return SendByChannel(msgType, msg, 0);
-        }
-
-        public virtual bool SendUnreliable(short msgType, MessageBase msg)
-        {
-            return SendByChannel(msgType, msg, 1);
         }
 
         public virtual bool SendByChannel(short msgType, MessageBase msg, int channelId)
@@ -139,7 +125,6 @@ namespace UnityEngine.Networking
                 ushort size = reader.ReadUInt16();
                 short msgType = reader.ReadInt16();
                 byte[] body = reader.ReadBytes(size);
-                lastMessageTime = Time.time;
                 InvokeHandler(msgType, new NetworkReader(body), channelId);
             }
         }

@@ -30,17 +30,6 @@ namespace UnityEngine.Networking
 
         internal NetworkBehaviour[] Behaviours { get { return GetComponents<NetworkBehaviour>(); } }
 
-        /// <summary>The spawned object with this id: the client's view when a client runs, else the server's.</summary>
-        internal static NetworkIdentity Find(NetworkInstanceId netId)
-        {
-            NetworkIdentity found;
-            if (ClientScene.objects.TryGetValue(netId, out found) && found != null)
-            {
-                return found;
-            }
-            return NetworkServer.objects.TryGetValue(netId, out found) ? found : null;
-        }
-
         /// <summary>The observers are every ready connection (no visibility rules here).</summary>
         public void RebuildObservers(bool initialize)
         {

@@ -1,5 +1,4 @@
 // UNET stand-in: the manager that starts the server, the host's own client or an external client, and calls back.
-using System;
 using UnityEngine.Networking.Match;
 
 namespace UnityEngine.Networking
@@ -15,8 +14,6 @@ namespace UnityEngine.Networking
         public static NetworkManager singleton { get; private set; }
 
         public NetworkClient client { get; private set; }
-        public bool isNetworkActive { get; private set; }
-        public string networkAddress { get; set; } = "localhost";
         public int networkPort { get; set; } = 7777;
         public int maxConnections { get; set; } = 4;
         public bool runInBackground { get; set; } = true;
@@ -79,7 +76,6 @@ namespace UnityEngine.Networking
             NetworkServer.RegisterHandler(MsgType.Ready, msg => OnServerReady(msg.conn));
             NetworkServer.RegisterHandler(MsgType.AddPlayer, OnServerAddPlayerMessage);
             NetworkServer.RegisterHandler(MsgType.RemovePlayer, OnServerRemovePlayerMessage);
-            isNetworkActive = true;
             OnStartServer();
             return true;
         }
@@ -101,16 +97,6 @@ namespace UnityEngine.Networking
             return localClient;
         }
 
-        /// <summary>A client toward networkAddress; with no sockets here it only connects through a custom transport.</summary>
-        public NetworkClient StartClient()
-        {
-            NetworkClient newClient = new NetworkClient();
-            UseClient(newClient);
-            OnStartClient(newClient);
-            newClient.Connect(networkAddress, networkPort);
-            return newClient;
-        }
-
         /// <summary>Takes a client made around an open connection (a custom transport's), or stops the client for null.</summary>
         public void UseExternalClient(NetworkClient externalClient)
         {
@@ -126,7 +112,6 @@ namespace UnityEngine.Networking
         private void UseClient(NetworkClient newClient)
         {
             client = newClient;
-            isNetworkActive = true;
             newClient.RegisterHandler(MsgType.Connect, msg => OnClientConnect(msg.conn));
             newClient.RegisterHandler(MsgType.Disconnect, OnClientDisconnectMessage);
             if (migrationManager != null)
@@ -150,7 +135,6 @@ namespace UnityEngine.Networking
             }
             OnStopServer();
             NetworkServer.Shutdown();
-            isNetworkActive = false;
         }
 
         public void StopClient()
@@ -163,7 +147,6 @@ namespace UnityEngine.Networking
                 client = null;
             }
             ClientScene.DestroyAllClientObjects();
-            isNetworkActive = false;
         }
 
         private void OnServerConnectMessage(NetworkConnection conn)

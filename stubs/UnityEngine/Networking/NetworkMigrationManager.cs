@@ -20,11 +20,9 @@ namespace UnityEngine.Networking
         private bool disconnectedFromHost;
 
         public PeerInfoMessage[] peers { get; private set; } = new PeerInfoMessage[0];
-        public MatchInfo matchInfo { get; private set; }
 
         public void Initialize(NetworkClient newClient, MatchInfo newMatchInfo)
         {
-            matchInfo = newMatchInfo;
             disconnectedFromHost = false;
             newClient.RegisterHandler(MsgType.NetworkInfo, OnPeerInfo);
         }

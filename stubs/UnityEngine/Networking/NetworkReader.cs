@@ -11,19 +11,8 @@ namespace UnityEngine.Networking
         private readonly int length;
         private int position;
 
-        public NetworkReader()
-            : this(new byte[0])
-        {
-        }
-
         public NetworkReader(byte[] buffer)
             : this(buffer, buffer.Length)
-        {
-        }
-
-        /// <summary>Reads what the writer has written so far.</summary>
-        public NetworkReader(NetworkWriter writer)
-            : this(writer.AsArray(), writer.Position)
         {
         }
 
@@ -34,10 +23,6 @@ namespace UnityEngine.Networking
         }
 
         public uint Position { get { return (uint)position; } }
-
-        public int Length { get { return length; } }
-
-        public void SeekZero() { position = 0; }
 
         private ulong ReadLittleEndian(int count)
         {
@@ -54,17 +39,12 @@ namespace UnityEngine.Networking
         }
 
         public byte ReadByte() { return (byte)ReadLittleEndian(1); }
-        public sbyte ReadSByte() { return (sbyte)ReadLittleEndian(1); }
         public bool ReadBoolean() { return ReadLittleEndian(1) != 0; }
-        public char ReadChar() { return (char)ReadLittleEndian(2); }
         public short ReadInt16() { return (short)ReadLittleEndian(2); }
         public ushort ReadUInt16() { return (ushort)ReadLittleEndian(2); }
         public int ReadInt32() { return (int)ReadLittleEndian(4); }
-        public uint ReadUInt32() { return (uint)ReadLittleEndian(4); }
         public long ReadInt64() { return (long)ReadLittleEndian(8); }
-        public ulong ReadUInt64() { return ReadLittleEndian(8); }
         public float ReadSingle() { return new FloatBits { u = (uint)ReadLittleEndian(4) }.f; }
-        public double ReadDouble() { return new FloatBits { ul = ReadLittleEndian(8) }.d; }
 
         public string ReadString()
         {
@@ -116,29 +96,12 @@ namespace UnityEngine.Networking
             return ReadLittleEndian(lead - 247);
         }
 
-        public Vector2 ReadVector2() { return new Vector2(ReadSingle(), ReadSingle()); }
         public Vector3 ReadVector3() { return new Vector3(ReadSingle(), ReadSingle(), ReadSingle()); }
-        public Vector4 ReadVector4() { return new Vector4(ReadSingle(), ReadSingle(), ReadSingle(), ReadSingle()); }
         public Quaternion ReadQuaternion() { return new Quaternion(ReadSingle(), ReadSingle(), ReadSingle(), ReadSingle()); }
-        public Color ReadColor() { return new Color(ReadSingle(), ReadSingle(), ReadSingle(), ReadSingle()); }
-        public Color32 ReadColor32() { return new Color32(ReadByte(), ReadByte(), ReadByte(), ReadByte()); }
 
         public NetworkInstanceId ReadNetworkId() { return new NetworkInstanceId(ReadPackedUInt32()); }
 
         public NetworkHash128 ReadNetworkHash128() { return new NetworkHash128(ReadBytes(16)); }
-
-        /// <summary>The spawned object with the net id read (the client's view when a client runs), or null.</summary>
-        public NetworkIdentity ReadNetworkIdentity()
-        {
-            NetworkInstanceId netId = ReadNetworkId();
-            return netId.IsEmpty() ? null : NetworkIdentity.Find(netId);
-        }
-
-        public GameObject ReadGameObject()
-        {
-            NetworkIdentity identity = ReadNetworkIdentity();
-            return identity == null ? null : identity.gameObject;
-        }
 
         public TMsg ReadMessage<TMsg>() where TMsg : MessageBase, new()
         {

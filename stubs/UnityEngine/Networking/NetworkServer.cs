@@ -23,8 +23,6 @@ namespace UnityEngine.Networking
         public static HostTopology hostTopology { get; private set; }
         public static ReadOnlyCollection<NetworkConnection> connections { get { return connectionView; } }
         public static List<NetworkConnection> localConnections { get { return localConnectionList; } }
-        public static Dictionary<NetworkInstanceId, NetworkIdentity> objects { get { return spawned; } }
-        public static Dictionary<short, NetworkMessageDelegate> handlers { get { return messageHandlers; } }
         public static bool localClientActive { get { return localConnection != null; } }
 
         /// <summary>The server's end of the link to the host's own client.</summary>
@@ -58,11 +56,6 @@ namespace UnityEngine.Networking
         public static void RegisterHandler(short msgType, NetworkMessageDelegate handler)
         {
             messageHandlers[msgType] = handler;
-        }
-
-        public static void UnregisterHandler(short msgType)
-        {
-            messageHandlers.Remove(msgType);
         }
 
         private static void SetConnectionAt(int index, NetworkConnection conn)

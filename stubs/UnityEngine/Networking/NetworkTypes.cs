@@ -81,9 +81,7 @@ namespace UnityEngine.Networking
         public const short LocalClientAuthority = 15;
         public const short Connect = 32;
         public const short Disconnect = 33;
-        public const short Error = 34;
         public const short Ready = 35;
-        public const short NotReady = 36;
         public const short AddPlayer = 37;
         public const short RemovePlayer = 38;
         public const short LobbyReadyToBegin = 43;
@@ -100,12 +98,7 @@ namespace UnityEngine.Networking
         Unreliable = 0,
         UnreliableFragmented = 1,
         UnreliableSequenced = 2,
-        Reliable = 3,
-        ReliableFragmented = 4,
         ReliableSequenced = 5,
-        StateUpdate = 6,
-        ReliableStateUpdate = 7,
-        AllCostDelivery = 8,
     }
 
     [Serializable]
@@ -149,12 +142,7 @@ namespace UnityEngine.Networking
     {
         public HostTopology(ConnectionConfig defaultConfig, int maxDefaultConnections)
         {
-            DefaultConfig = defaultConfig;
-            MaxDefaultConnections = maxDefaultConnections;
         }
-
-        public ConnectionConfig DefaultConfig { get; private set; }
-        public int MaxDefaultConnections { get; private set; }
     }
 
     /// <summary>Which UNET log lines show; kept as set.</summary>
@@ -175,16 +163,11 @@ namespace UnityEngine.Networking
         }
     }
 
-    /// <summary>The script names and channels registered for the CRC check, kept.</summary>
+    /// <summary>The script names and channels registered for the CRC check; the stand-in checks nothing.</summary>
     public class NetworkCRC
     {
-        private static readonly Dictionary<string, int> registered = new Dictionary<string, int>();
-
-        public static Dictionary<string, int> scripts { get { return registered; } }
-
         public static void RegisterBehaviour(string name, int channel)
         {
-            registered[name] = channel;
         }
     }
 
@@ -194,10 +177,6 @@ namespace UnityEngine.Networking
         public short playerControllerId = -1;
         public NetworkIdentity unetView;
         public GameObject gameObject;
-
-        public PlayerController()
-        {
-        }
 
         internal PlayerController(GameObject go, short playerControllerId)
         {
@@ -218,7 +197,6 @@ namespace UnityEngine.Networking
     [AttributeUsage(AttributeTargets.Method)]
     public class ClientRpcAttribute : Attribute
     {
-        public int channel = 0;
     }
 
     [AttributeUsage(AttributeTargets.Method)]
@@ -230,13 +208,11 @@ namespace UnityEngine.Networking
     [AttributeUsage(AttributeTargets.Field)]
     public class SyncVarAttribute : Attribute
     {
-        public string hook;
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public class NetworkSettingsAttribute : Attribute
     {
-        public int channel = 0;
         public float sendInterval = 0.1f;
     }
 }

@@ -5,14 +5,12 @@ using System.Text;
 
 namespace UnityEngine.Networking
 {
-    /// <summary>Same bits read as float/uint or double/ulong (little-endian on every target Mono runs on).</summary>
+    /// <summary>Same bits read as float or uint (little-endian on every target Mono runs on).</summary>
     [StructLayout(LayoutKind.Explicit)]
     internal struct FloatBits
     {
         [FieldOffset(0)] public float f;
         [FieldOffset(0)] public uint u;
-        [FieldOffset(0)] public double d;
-        [FieldOffset(0)] public ulong ul;
     }
 
     /// <summary>
@@ -27,11 +25,6 @@ namespace UnityEngine.Networking
         public NetworkWriter()
         {
             buffer = new byte[64];
-        }
-
-        public NetworkWriter(byte[] buffer)
-        {
-            this.buffer = buffer;
         }
 
         /// <summary>Bytes written so far.</summary>
@@ -86,17 +79,12 @@ namespace UnityEngine.Networking
         }
 
         public void Write(byte value) { WriteLittleEndian(value, 1); }
-        public void Write(sbyte value) { WriteLittleEndian((byte)value, 1); }
         public void Write(bool value) { WriteLittleEndian(value ? 1UL : 0UL, 1); }
-        public void Write(char value) { WriteLittleEndian(value, 2); }
         public void Write(short value) { WriteLittleEndian((ushort)value, 2); }
         public void Write(ushort value) { WriteLittleEndian(value, 2); }
         public void Write(int value) { WriteLittleEndian((uint)value, 4); }
-        public void Write(uint value) { WriteLittleEndian(value, 4); }
         public void Write(long value) { WriteLittleEndian((ulong)value, 8); }
-        public void Write(ulong value) { WriteLittleEndian(value, 8); }
         public void Write(float value) { WriteLittleEndian(new FloatBits { f = value }.u, 4); }
-        public void Write(double value) { WriteLittleEndian(new FloatBits { d = value }.ul, 8); }
 
         /// <summary>UTF-8 bytes behind their ushort count; null is written as "".</summary>
         public void Write(string value)
@@ -177,12 +165,8 @@ namespace UnityEngine.Networking
             }
         }
 
-        public void Write(Vector2 value) { Write(value.x); Write(value.y); }
         public void Write(Vector3 value) { Write(value.x); Write(value.y); Write(value.z); }
-        public void Write(Vector4 value) { Write(value.x); Write(value.y); Write(value.z); Write(value.w); }
         public void Write(Quaternion value) { Write(value.x); Write(value.y); Write(value.z); Write(value.w); }
-        public void Write(Color value) { Write(value.r); Write(value.g); Write(value.b); Write(value.a); }
-        public void Write(Color32 value) { Write(value.r); Write(value.g); Write(value.b); Write(value.a); }
 
         public void Write(NetworkInstanceId value) { WritePackedUInt32(value.Value); }
 
@@ -190,22 +174,6 @@ namespace UnityEngine.Networking
         {
             byte[] bytes = value.ToBytes();
             Write(bytes, bytes.Length);
-        }
-
-        /// <summary>The object's net id, 0 for none.</summary>
-        public void Write(NetworkIdentity value)
-        {
-            Write(value == null ? NetworkInstanceId.Zero : value.netId);
-        }
-
-        public void Write(GameObject value)
-        {
-            Write(value == null ? null : value.GetComponent<NetworkIdentity>());
-        }
-
-        public void Write(MessageBase msg)
-        {
-            msg.Serialize(this);
         }
     }
 }

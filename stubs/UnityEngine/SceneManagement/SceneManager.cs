@@ -13,7 +13,7 @@ namespace UnityEngine.SceneManagement
     }
 
     /// <summary>A handle to a loaded (or once loaded) scene.</summary>
-    public struct Scene : IEquatable<Scene>
+    public struct Scene
     {
         internal readonly int m_Handle;
 
@@ -22,15 +22,6 @@ namespace UnityEngine.SceneManagement
         private SceneManager.SceneData Data => SceneManager.Find(m_Handle);
 
         public string name => Data?.Name;
-        public int buildIndex => Data?.BuildIndex ?? -1;
-        public bool isLoaded => Data != null && Data.Loaded;
-        public bool IsValid() => Data != null;
-
-        public static bool operator ==(Scene a, Scene b) => a.m_Handle == b.m_Handle;
-        public static bool operator !=(Scene a, Scene b) => a.m_Handle != b.m_Handle;
-        public bool Equals(Scene other) => m_Handle == other.m_Handle;
-        public override bool Equals(object other) => other is Scene s && Equals(s);
-        public override int GetHashCode() => m_Handle;
     }
 
     /// <summary>Loads and unloads scenes. A load takes effect at the start of the next frame.</summary>
@@ -40,7 +31,6 @@ namespace UnityEngine.SceneManagement
         {
             public int Handle;
             public string Name;
-            public int BuildIndex;
             public bool Loaded;
         }
 
@@ -161,7 +151,6 @@ namespace UnityEngine.SceneManagement
             {
                 Handle = nextHandle++,
                 Name = name,
-                BuildIndex = EngineLoop.Scenes.FindIndex(s => s.Key == name),
                 Loaded = true,
             };
             all.Add(scene);

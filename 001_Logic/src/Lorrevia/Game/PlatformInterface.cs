@@ -27,26 +27,16 @@ namespace Lorrevia.Game
         /// </summary>
         protected LeaderboardManager leaderboardManager;
 
-        private readonly MonoBehaviour monoBehaviour;
         private readonly Dictionary<PlayerIndex, ISignedInGamer> gamers = new Dictionary<PlayerIndex, ISignedInGamer>();
 
         /// <param name="monoBehaviour">Any MonoBehaviour from within the game.</param>
         protected PlatformInterface(MonoBehaviour monoBehaviour)
         {
-            this.monoBehaviour = monoBehaviour;
         }
 
         public static PlatformInterface Instance
         {
             get { return instance; }
-        }
-
-        /// <summary>
-        /// The MonoBehaviour given at creation.
-        /// </summary>
-        protected MonoBehaviour MonoBehaviour
-        {
-            get { return monoBehaviour; }
         }
 
         public LeaderboardManager LeaderboardManager

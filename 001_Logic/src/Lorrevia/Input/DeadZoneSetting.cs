@@ -9,13 +9,11 @@ namespace Lorrevia.Input
     /// </summary>
     public class DeadZoneSetting
     {
-        public DeadZoneTypes Type { get; private set; }
         public float Inner { get; private set; }
         public float Outer { get; private set; }
 
         public DeadZoneSetting(DeadZoneTypes type, float inner, float outer)
         {
-            Type = type;
             Inner = inner;
             Outer = outer;
         }
@@ -39,16 +37,12 @@ namespace Lorrevia.Input
         /// </summary>
         public Vector2 Apply(Vector2 raw)
         {
-            if (Type == DeadZoneTypes.Circular)
+            float magnitude = raw.magnitude;
+            if (magnitude <= Inner)
             {
-                float magnitude = raw.magnitude;
-                if (magnitude <= Inner)
-                {
-                    return Vector2.zero;
-                }
-                return raw * (Rescale(magnitude) / magnitude);
+                return Vector2.zero;
             }
-            return new Vector2(Mathf.Sign(raw.x) * Rescale(Mathf.Abs(raw.x)), Mathf.Sign(raw.y) * Rescale(Mathf.Abs(raw.y)));
+            return raw * (Rescale(magnitude) / magnitude);
         }
     }
 }

@@ -80,11 +80,10 @@ namespace Lorrevia.Input
     }
 
     /// <summary>
-    /// Shape of a stick's dead zone: per axis, or on the stick's distance from its centre.
+    /// Shape of a stick's dead zone: on the stick's distance from its centre.
     /// </summary>
     public enum DeadZoneTypes
     {
-        Axial,
         Circular
     }
 }

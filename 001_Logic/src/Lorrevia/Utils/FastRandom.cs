@@ -47,13 +47,6 @@ namespace Lorrevia.Utils {
         }
 
         /// <summary>
-        /// A non-negative int.
-        /// </summary>
-        public int Next( ) {
-            return (int)( NextULong( ) >> 33 );
-        }
-
-        /// <summary>
         /// From 0 to max, max excluded; 0 when max is 0 or less.
         /// </summary>
         public int Next( int max ) {

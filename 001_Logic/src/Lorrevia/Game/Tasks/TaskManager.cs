@@ -40,14 +40,6 @@ namespace Lorrevia.Game.Tasks
         }
 
         /// <summary>
-        /// Number of tasks still running.
-        /// </summary>
-        public int TaskCount
-        {
-            get { return tasks.Count; }
-        }
-
-        /// <summary>
         /// Adds a task; its first step runs on the next frame.
         /// </summary>
         public void AddTask(IEnumerator task)

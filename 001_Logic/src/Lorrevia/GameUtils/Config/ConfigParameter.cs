@@ -29,11 +29,6 @@ namespace Lorrevia.GameUtils.Config
 
         public T Value { get; set; }
 
-        public T DefaultValue
-        {
-            get { return defaultValue; }
-        }
-
         public void FromXml(XElement xe)
         {
             Value = parser.Parse(xe, defaultValue);
