@@ -82,7 +82,7 @@ public static class CharacterManager
     }
 
     /// <summary>
-    /// Only the level requirement can make an item unavailable here; both DLC branches return true.
+    /// An item is unavailable below its required level or when its DLC is not owned.
     /// </summary>
     public static Boolean IsItemAvailable(ItemDefinition id, Int32 playerLevel)
     {
@@ -91,7 +91,7 @@ public static class CharacterManager
 
         if (!String.IsNullOrEmpty(id.RequiredDLC) && !DLCManager.Instance.OwnsDLC(PlayerProgressManager.Instance.PlayerIndex, id.RequiredDLC))
         {
-            return true;
+            return false;
         }
 
         return true;

@@ -150,7 +150,7 @@ public class EndGameProgress : MonoBehaviour
             {
                 if (gameData.LastRoundScore.WinnerTeam == Teams.Monster)
                 {
-                    events.Add(getEventString("ScoreVictory", 750));
+                    events.Add(getEventString("ScoreVictory", 400));
                 }
 
                 int value = 0;

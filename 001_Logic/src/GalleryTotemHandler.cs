@@ -36,9 +36,8 @@ public class GalleryTotemHandler : GalleryItemHandler<TotemDefinition>
 
     public override int GetDefaultSkinVariation(int selectedIndex)
     {
-        // This guard only catches indexes above Count; an index equal to Count still reaches
-        // items[selectedIndex].
-        if (items.Count < selectedIndex)
+        // An index past the list gives skin 0 rather than throwing.
+        if (items.Count <= selectedIndex)
         {
             return 0;
         }

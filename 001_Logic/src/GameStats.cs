@@ -250,14 +250,12 @@ public class GameStats
     public void EndMonsterGame(MonsterData monster, float walkDistance, LevelDefinition level, float time, bool isOnline,
                                int numberOfSurvivors, StageScript.EndStageReasons endReason)
     {
-        // Disconnected_SurvivorWon also counts as a monster win here, and EndSurvivorGame counts
-        // it as a survivor win as well. A change to one of these checks probably needs the
-        // matching change in the other.
+        // Mirrors EndSurvivorGame: a win by the other side's disconnect counts as a win.
         bool monsterWon = endReason == StageScript.EndStageReasons.MonsterWon ||
-                          endReason == StageScript.EndStageReasons.Disconnected_SurvivorWon;
+                          endReason == StageScript.EndStageReasons.Disconnected_MonsterWon;
 
         // LevelStats takes a "survivors won" flag, so the monster result is negated. Any end
-        // reason outside MonsterWon and Disconnected_SurvivorWon is recorded on the level as a
+        // reason outside MonsterWon and Disconnected_MonsterWon is recorded on the level as a
         // survivor win.
         GetLevelStats(level.Id).EndGame(time, !monsterWon);
         GetCharacterStats(monster.CharacterDefinition.Id).EndGame(monsterWon);

@@ -54,7 +54,7 @@ internal class IntroScript : UnityEngine.MonoBehaviour
 		StartCoroutine( Intro() );
 	}
 
-	private void Destroy()
+	private void OnDestroy()
 	{
 		InputManager.Instance.RemoveGroup( inputGroup );
 		inputGroup = null;

@@ -98,9 +98,8 @@ public class IntroSlideScript : MonoBehaviour
 			}
 			while ( Time.time - startTime <= FadeInTime );
 		}
-		// A negative FadeInTime skips FadeIn altogether, since Show only calls it when FadeInTime
-		// is 0 or more.
-		if ( FadeInTime < 0f )
+		// Ends fully faded in, as FadeOut ends fully faded out.
+		if ( FadeInTime >= 0f )
 		{
 			if ( introScript.FadeHandler != null )
 			{

@@ -134,11 +134,11 @@ internal class LeaderboardScript : MonoBehaviour
 
 			if (PlatformInterface.Instance.LeaderboardManager.SupportsScoreDetails)
 			{
-				// Extra data holds total matches at index 0 and losses at index 1, so wins are
-				// derived: 10 total and 4 lost gives 6 won.
+				// Extra data holds total matches at index 0 and wins at index 1 (as submitted), so
+				// losses are derived: 10 total and 6 won gives 4 lost.
 				int totalMatches = GetEntryData(entry, 0);
-				int lostMatches = GetEntryData(entry, 1);
-				int wonMatches = totalMatches - lostMatches;
+				int wonMatches = GetEntryData(entry, 1);
+				int lostMatches = totalMatches - wonMatches;
 
 
 

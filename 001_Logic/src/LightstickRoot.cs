@@ -14,7 +14,7 @@ internal class LightstickRoot : MonoBehaviour
 			if (LightstickRoot.instance == null)
 			{
 				LightstickRoot.instance = new GameObject("Lightsticks");
-				LightstickRoot.instance.AddComponent<FootprintsRoot>();
+				LightstickRoot.instance.AddComponent<LightstickRoot>();
 			}
 			return LightstickRoot.instance;
 		}

@@ -323,10 +323,8 @@ class MonsterCameraEffects : CameraEffects
             {
                 float dis;
                 SurvivorController sc = StageScript.Instance.GetNearestSurvivor(monsterPos, true, out dis);
-                if (sc != null && dis < 6f)
+                if (sc != null && dis < 8f)
                 {
-                    // The check is dis < 6 but the ramp starts at 8, so InverseLerp is already 1
-                    // at any passing distance and contrast jumps straight to 3.
                     contrast = Mathf.Lerp(1.5f, 3f, Mathf.InverseLerp(8, 6f, dis));
                 }
             }

@@ -214,7 +214,7 @@ public class MonsterController : EntityController
 	}
 	
 	/// <summary>
-	/// The log event comes from PowerOne plus the power index, so the power log events must stay in
+	/// The log event comes from MonsterPower1 plus the power index, so the power log events must stay in
 	/// index order.
 	/// </summary>
 	private void md_OnUsePower( MonsterPowerIndices index, MonsterPowers obj )

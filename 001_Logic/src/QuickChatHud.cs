@@ -197,7 +197,7 @@ public class QuickChatHud : MonoBehaviour
 
                 WhiteNoisePersistentGameData d;
                 if (GameManager.TryGetPersistentData<WhiteNoisePersistentGameData>(out d)) {
-                    d.NetworkLogic.SendContextualChat((short)ContextualTypes.SurvivorState, (short)s.Data.State, subType, 0);
+                    d.NetworkLogic.SendContextualChat((short)ContextualTypes.CoverMe, (short)s.Data.State, subType, 0);
                 }
 
                 // Return stops the item scan so only one contextual message goes out per press.
@@ -286,7 +286,7 @@ public class QuickChatHud : MonoBehaviour
                     if (Vector3.Distance(c.transform.position, goal.transform.position) < ((TapeInstance)goal).HearRadius(s)*0.9f) {
                         WhiteNoisePersistentGameData data;
                         if (GameManager.TryGetPersistentData<WhiteNoisePersistentGameData>(out data)) {
-                            data.NetworkLogic.SendContextualChat((int)ContextualTypes.SynthesizerWarning, 0, 0, 0);
+                            data.NetworkLogic.SendContextualChat((int)ContextualTypes.TapeNear, 0, 0, 0);
                         }
                         return;
                     }
@@ -298,7 +298,7 @@ public class QuickChatHud : MonoBehaviour
                     if (Vector3.Distance(nearestDecoy.transform.position, c.transform.position) < nearestDecoy.HearRadius(s)) {
                         WhiteNoisePersistentGameData data;
                         if (GameManager.TryGetPersistentData<WhiteNoisePersistentGameData>(out data)) {
-                            data.NetworkLogic.SendContextualChat((int)ContextualTypes.SynthesizerWarning, 0, 0, 0);
+                            data.NetworkLogic.SendContextualChat((int)ContextualTypes.TapeNear, 0, 0, 0);
                         }
                         return;
                     }

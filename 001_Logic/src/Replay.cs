@@ -116,8 +116,8 @@ public class Replay : MonoBehaviour
     {
         currentStat++;
 
-        // Classic modes cycle the stats from Playername up to just before Skill. Other modes go up
-        // to just before CustomKills.
+        // Classic modes cycle the stats from LocalLevel up to just before LightsticksTotems. Other
+        // modes go up to just before Count.
         if (gameData != null && gameData.LastRoundScore != null && GameModesHelper.IsClassic(gameData.LastRoundScore.GameMode))
         {
             if (currentStat >= (int)PlayerTag.PlayerTagInfo.LightsticksTotems)

@@ -1115,10 +1115,10 @@ public class SurvivorController : EntityController
 
 	void updateNoise()
 	{
-		// Running emits noise at most once a second. lastNoiseEmission is only set when the game
-		// starts, so after the first second noise is sent every frame while running.
+		// Running emits noise at most once a second.
 		if (Movement.IsRunning && Time.time - lastNoiseEmission > 1)
 		{
+			lastNoiseEmission = Time.time;
 			EmitNoise(NoiseTypes.Run, Data.RunningNoiseFactor);
 		}
 	}

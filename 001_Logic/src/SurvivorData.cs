@@ -1638,7 +1638,7 @@ public class SurvivorData : EntityData
     {
         if (finaleKeyBeingOpened == null || finaleKeyBeingOpened.IsPicked)
         {
-            ChangeState(SurvivorStates.Standard);
+            ChangeState(isGhost ? SurvivorStates.Ghost_Standard : SurvivorStates.Standard);
             return;
         }
 

@@ -31,7 +31,7 @@ public class UIAutoHide : MonoBehaviour
             widget.gameObject.SetActive(widget.alpha > 0);
 
         var tweenEvents = GetComponentsInChildren<MilkUIPlayTween>(true);
-        if (this.tweens != null && tweenEvents.Length > 0)
+        if (tweenEvents != null && tweenEvents.Length > 0)
         {
             milkTween = tweenEvents[0];
         }

@@ -11,7 +11,7 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         Debug.Log("CmdRemoveCairn " + survivorSlot + "," + spikesIndex);
 
         _RpcRemoveSpikes(survivorSlot, spikesIndex);
-        RpcRemoveSpikes(survivorSlot, spikesIndex);
+        CallRpcRemoveSpikes(survivorSlot, spikesIndex);
     }
 
 	[ClientRpc]
@@ -45,11 +45,11 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         if (MilkNetworkManager.singleton.IsHost)
         {
             _RpcRemoveScarecrow(survivor.PlayerSlot, scarecrow.Index);
-			RpcRemoveScarecrow(survivor.PlayerSlot, scarecrow.Index);
+			CallRpcRemoveScarecrow(survivor.PlayerSlot, scarecrow.Index);
         }
         else
         {
-			CmdRemoveScarecrow(survivor.PlayerSlot, scarecrow.Index);
+			CallCmdRemoveScarecrow(survivor.PlayerSlot, scarecrow.Index);
         }
     }
 
@@ -59,7 +59,7 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		Debug.Log("CmdRemoveScarecrow " + survivorSlot + "," + scarecrowIndex);
 
 		_RpcRemoveScarecrow(survivorSlot, scarecrowIndex);
-		RpcRemoveScarecrow(survivorSlot, scarecrowIndex);
+		CallRpcRemoveScarecrow(survivorSlot, scarecrowIndex);
 	}
 
 	[ClientRpc]
@@ -94,11 +94,11 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         if (MilkNetworkManager.singleton.IsHost)
         {
 			_RpcRemoveEMP(survivor.PlayerSlot, emp.Index);
-			RpcRemoveEMP(survivor.PlayerSlot, emp.Index);
+			CallRpcRemoveEMP(survivor.PlayerSlot, emp.Index);
         }
         else
         {
-			CmdRemoveEMP(survivor.PlayerSlot, emp.Index);
+			CallCmdRemoveEMP(survivor.PlayerSlot, emp.Index);
         }
     }
 
@@ -108,7 +108,7 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		Debug.Log("CmdRemoveEMP " + survivorSlot + "," + empIndex);
 
 		_RpcRemoveEMP(survivorSlot, empIndex);
-		RpcRemoveEMP(survivorSlot, empIndex);
+		CallRpcRemoveEMP(survivorSlot, empIndex);
 	}
 
 	[ClientRpc]
@@ -142,11 +142,11 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		if (MilkNetworkManager.singleton.IsHost)
 		{
 			_RpcRemoveMandrake(survivor.PlayerSlot, mandrake.Index);
-			RpcRemoveMandrake(survivor.PlayerSlot, mandrake.Index);
+			CallRpcRemoveMandrake(survivor.PlayerSlot, mandrake.Index);
 		}
 		else
 		{
-			CmdRemoveMandrake(survivor.PlayerSlot, mandrake.Index);
+			CallCmdRemoveMandrake(survivor.PlayerSlot, mandrake.Index);
 		}
 	}
 
@@ -156,7 +156,7 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		Debug.Log("CmdRemoveMandrake " + survivorSlot + "," + mandrakeIndex);
 
 		_RpcRemoveMandrake(survivorSlot, mandrakeIndex);
-		RpcRemoveMandrake(survivorSlot, mandrakeIndex);
+		CallRpcRemoveMandrake(survivorSlot, mandrakeIndex);
 	}
 
 	[ClientRpc]
@@ -190,11 +190,11 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		if (MilkNetworkManager.singleton.IsHost)
 		{
 			_RpcRemoveBait(monster.PlayerSlot, bait.Index);
-			RpcRemoveBait(monster.PlayerSlot, bait.Index);
+			CallRpcRemoveBait(monster.PlayerSlot, bait.Index);
 		}
 		else
 		{
-			CmdRemoveBait(monster.PlayerSlot, bait.Index);
+			CallCmdRemoveBait(monster.PlayerSlot, bait.Index);
 		}
 	}
 
@@ -204,7 +204,7 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		Debug.Log("CmdRemoveBait " + monsterSlot + "," + baitIndex);
 
 		_RpcRemoveBait(monsterSlot, baitIndex);
-		RpcRemoveBait(monsterSlot, baitIndex);
+		CallRpcRemoveBait(monsterSlot, baitIndex);
 	}
 
 	[ClientRpc]
@@ -238,11 +238,11 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		if (MilkNetworkManager.singleton.IsHost)
 		{
 			_RpcRemoveBeacon(monster.PlayerSlot);
-			RpcRemoveBeacon(monster.PlayerSlot);
+			CallRpcRemoveBeacon(monster.PlayerSlot);
 		}
 		else
 		{
-			CmdRemoveBeacon(monster.PlayerSlot);
+			CallCmdRemoveBeacon(monster.PlayerSlot);
 		}
 	}
 
@@ -252,7 +252,7 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		Debug.Log("CmdRemoveBait " + monsterSlot);
 
 		_RpcRemoveBeacon(monsterSlot);
-		RpcRemoveBeacon(monsterSlot);
+		CallRpcRemoveBeacon(monsterSlot);
 	}
 
 	[ClientRpc]
@@ -287,11 +287,11 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         if (MilkNetworkManager.singleton.IsHost)
         {
             _RpcTriggerEMP(survivor.PlayerSlot, emp.Index, array);
-			RpcTriggerEMP(survivor.PlayerSlot, emp.Index, array);
+			CallRpcTriggerEMP(survivor.PlayerSlot, emp.Index, array);
         }
         else
         {
-			CmdTriggerEMP(survivor.PlayerSlot, emp.Index, array);
+			CallCmdTriggerEMP(survivor.PlayerSlot, emp.Index, array);
         }
     }
 
@@ -300,7 +300,7 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 	{
 		Debug.Log("CmdTriggerEMP " + survivorSlot + "," + empIndex);
 		_RpcTriggerEMP(survivorSlot, empIndex, slots);
-		RpcTriggerEMP(survivorSlot, empIndex, slots);
+		CallRpcTriggerEMP(survivorSlot, empIndex, slots);
 	}
 
 	[ClientRpc]
@@ -348,11 +348,11 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		if (MilkNetworkManager.singleton.IsHost)
 		{
 			_RpcTriggerMandrake(survivor.PlayerSlot, mandrake.Index);
-			RpcTriggerMandrake(survivor.PlayerSlot, mandrake.Index);
+			CallRpcTriggerMandrake(survivor.PlayerSlot, mandrake.Index);
 		}
 		else
 		{
-			CmdTriggerMandrake(survivor.PlayerSlot, mandrake.Index);
+			CallCmdTriggerMandrake(survivor.PlayerSlot, mandrake.Index);
 		}
 	}
 
@@ -361,7 +361,7 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 	{
 		Debug.Log("CmdTriggerMandrake " + survivorSlot + "," + mandrakeIndex);
 		_RpcTriggerMandrake(survivorSlot, mandrakeIndex);
-		RpcTriggerMandrake(survivorSlot, mandrakeIndex);
+		CallRpcTriggerMandrake(survivorSlot, mandrakeIndex);
 	}
 
 	[ClientRpc]
@@ -401,11 +401,11 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		if (MilkNetworkManager.singleton.IsHost)
 		{
 			_RpcExplodeMandrake(mandrake.Index, array);
-			RpcExplodeMandrake(mandrake.Index, array);
+			CallRpcExplodeMandrake(mandrake.Index, array);
 		}
 		else
 		{
-			CmdExplodeMandrake(mandrake.Index, array);
+			CallCmdExplodeMandrake(mandrake.Index, array);
 		}
 	}
 
@@ -414,7 +414,7 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 	{
 		Debug.Log("CmdTriggerEMP " + mandrakeIndex);
 		_RpcExplodeMandrake(mandrakeIndex, slots);
-		RpcExplodeMandrake(mandrakeIndex, slots);
+		CallRpcExplodeMandrake(mandrakeIndex, slots);
 	}
 
 	[ClientRpc]
@@ -459,11 +459,11 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         if (MilkNetworkManager.singleton.IsHost)
         {
 			_RpcTriggerSpikes(survivor.PlayerSlot, spikes.Index);
-			RpcTriggerSpikes(survivor.PlayerSlot, spikes.Index);
+			CallRpcTriggerSpikes(survivor.PlayerSlot, spikes.Index);
         }
         else
         {
-			CmdTriggerSpikes(survivor.PlayerSlot, spikes.Index);
+			CallCmdTriggerSpikes(survivor.PlayerSlot, spikes.Index);
         }
     }
 
@@ -473,7 +473,7 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		Debug.Log("CmdTriggerSpikes " + survivorSlot + "," + spikesIndex);
 
 		_RpcTriggerSpikes(survivorSlot, spikesIndex);
-		RpcTriggerSpikes(survivorSlot, spikesIndex);
+		CallRpcTriggerSpikes(survivorSlot, spikesIndex);
 	}
 
 	[ClientRpc]
@@ -513,11 +513,11 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
         if (MilkNetworkManager.singleton.IsHost)
         {
             _RpcTriggerScarecrow(survivor.PlayerSlot, scarecrow.Index, array);
-			RpcTriggerScarecrow(survivor.PlayerSlot, scarecrow.Index, array);
+			CallRpcTriggerScarecrow(survivor.PlayerSlot, scarecrow.Index, array);
         }
         else
         {
-			CmdTriggerScarecrow(survivor.PlayerSlot, scarecrow.Index, array);
+			CallCmdTriggerScarecrow(survivor.PlayerSlot, scarecrow.Index, array);
         }
     }
 
@@ -527,7 +527,7 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		Debug.Log("CmdTriggerScarecrow " + survivorSlot + "," + scarecrowIndex);
 
 		_RpcTriggerScarecrow(survivorSlot, scarecrowIndex, slots);
-		RpcTriggerScarecrow(survivorSlot, scarecrowIndex, slots);
+		CallRpcTriggerScarecrow(survivorSlot, scarecrowIndex, slots);
 	}
 
 	[ClientRpc]
@@ -575,11 +575,11 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		if (MilkNetworkManager.singleton.IsHost)
 		{
 			_RpcSurvivorStartChargeBattery(survivor.PlayerSlot, battery.BatteryIndex);
-			RpcSurvivorStartChargeBattery(survivor.PlayerSlot, battery.BatteryIndex);
+			CallRpcSurvivorStartChargeBattery(survivor.PlayerSlot, battery.BatteryIndex);
 		}
 		else
 		{
-			CmdSurvivorStartChargeBattery(survivor.PlayerSlot, battery.BatteryIndex);
+			CallCmdSurvivorStartChargeBattery(survivor.PlayerSlot, battery.BatteryIndex);
 		}
 	}
 
@@ -589,7 +589,7 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		Debug.Log("CmdSurvivorStartChargeBattery " + survivorSlot + "," + batteryIndex);
 
 		_RpcSurvivorStartChargeBattery(survivorSlot, batteryIndex);
-		RpcSurvivorStartChargeBattery(survivorSlot, batteryIndex);
+		CallRpcSurvivorStartChargeBattery(survivorSlot, batteryIndex);
 	}
 
 	[ClientRpc]
@@ -623,11 +623,11 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 			var flag = _RpcSurvivorChargedBattery(survivor.PlayerSlot, battery.BatteryIndex);
 			Debug.Log("SendSurvivorChargedBattery : " + flag);
 			if (flag)
-				RpcSurvivorChargedBattery(survivor.PlayerSlot, battery.BatteryIndex);
+				CallRpcSurvivorChargedBattery(survivor.PlayerSlot, battery.BatteryIndex);
 		}
 		else
 		{
-			CmdSurvivorChargedBattery(survivor.PlayerSlot, battery.BatteryIndex);
+			CallCmdSurvivorChargedBattery(survivor.PlayerSlot, battery.BatteryIndex);
 		}
 	}
 
@@ -637,7 +637,7 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		var flag = _RpcSurvivorChargedBattery(survivorSlot, batteryIndex);
 		Debug.Log("CmdSurvivorChargedBattery " + survivorSlot + "," + batteryIndex + " : " + flag);
 		if (flag)
-			RpcSurvivorChargedBattery(survivorSlot, batteryIndex);
+			CallRpcSurvivorChargedBattery(survivorSlot, batteryIndex);
 	}
 
 	[ClientRpc]
@@ -668,11 +668,11 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		if (MilkNetworkManager.singleton.IsHost)
 		{
 			_RpcSurvivorStartReadingBook(survivor.PlayerSlot, book.GoalIndex, book.SubIndex);
-			RpcSurvivorStartReadingBook(survivor.PlayerSlot, book.GoalIndex, book.SubIndex);
+			CallRpcSurvivorStartReadingBook(survivor.PlayerSlot, book.GoalIndex, book.SubIndex);
 		}
 		else
 		{
-			CmdSurvivorStartReadingBook(survivor.PlayerSlot, book.GoalIndex, book.SubIndex);
+			CallCmdSurvivorStartReadingBook(survivor.PlayerSlot, book.GoalIndex, book.SubIndex);
 		}
 	}
 
@@ -682,7 +682,7 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		Debug.Log("CmdSurvivorStartReadingBook " + survivorSlot + "," + goalIndex + "," + bookIndex);
 
 		_RpcSurvivorStartReadingBook(survivorSlot, goalIndex, bookIndex);
-		RpcSurvivorStartReadingBook(survivorSlot, goalIndex, bookIndex);
+		CallRpcSurvivorStartReadingBook(survivorSlot, goalIndex, bookIndex);
 	}
 
 	[ClientRpc]
@@ -713,11 +713,11 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		if (MilkNetworkManager.singleton.IsHost)
 		{
 			_RpcSurvivorReadBook(survivor.PlayerSlot, book.GoalIndex, book.SubIndex);
-			RpcSurvivorReadBook(survivor.PlayerSlot, book.GoalIndex, book.SubIndex);
+			CallRpcSurvivorReadBook(survivor.PlayerSlot, book.GoalIndex, book.SubIndex);
 		}
 		else
 		{
-			CmdSurvivorReadBook(survivor.PlayerSlot, book.GoalIndex, book.SubIndex);
+			CallCmdSurvivorReadBook(survivor.PlayerSlot, book.GoalIndex, book.SubIndex);
 		}
 	}
 
@@ -727,7 +727,7 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		Debug.Log("CmdSurvivorReadBook " + survivorSlot + "," + bookIndex +"," + subIndex);
 
 		_RpcSurvivorReadBook(survivorSlot, bookIndex, subIndex);
-		RpcSurvivorReadBook(survivorSlot, bookIndex, subIndex);
+		CallRpcSurvivorReadBook(survivorSlot, bookIndex, subIndex);
 	}
 
 	[ClientRpc]
@@ -757,11 +757,11 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		if (MilkNetworkManager.singleton.IsHost)
 		{
 			_RpcSurvivorStartPerformingRitual(survivor.PlayerSlot, pentagram.GoalIndex, pentagram.SubIndex);
-			RpcSurvivorStartPerformingRitual(survivor.PlayerSlot, pentagram.GoalIndex, pentagram.SubIndex);
+			CallRpcSurvivorStartPerformingRitual(survivor.PlayerSlot, pentagram.GoalIndex, pentagram.SubIndex);
 		}
 		else
 		{
-			CmdSurvivorStartPerformingRitual(survivor.PlayerSlot, pentagram.GoalIndex, pentagram.SubIndex);
+			CallCmdSurvivorStartPerformingRitual(survivor.PlayerSlot, pentagram.GoalIndex, pentagram.SubIndex);
 		}
 	}
 
@@ -771,7 +771,7 @@ public partial class WhiteNoiseNetworkLogicBehaviour : NetworkBehaviour
 		Debug.Log("CmdSurvivorStartPerformingRitual " + survivorSlot + "," + goalIndex + "," + pentagramIndex);
 
 		_RpcSurvivorStartPerformingRitual(survivorSlot, goalIndex, pentagramIndex);
-		RpcSurvivorStartPerformingRitual(survivorSlot, goalIndex, pentagramIndex);
+		CallRpcSurvivorStartPerformingRitual(survivorSlot, goalIndex, pentagramIndex);
 	}
 
 	[ClientRpc]

@@ -126,9 +126,7 @@ public enum ContextualTypes
 	Totem,
 	FinaleKey,
 	CoverMe,
-	TapeNear,
-	SurvivorState,
-	SynthesizerWarning
+	TapeNear
 }
 
 public static class GameAwards

@@ -213,10 +213,11 @@ namespace Lorrevia.Game.Steam.Network
         {
             result.Value = null;
 
+            // A title-wide search sees every session of the title, title sessions included.
             bool title = range == SearchRange.TitleSessions || type == SessionType.TitleSession;
-            SteamMatchmaking.AddRequestLobbyListStringFilter(KeyTitle, title ? "1" : "0", ELobbyComparison.k_ELobbyComparisonEqual);
             if (!title)
             {
+                SteamMatchmaking.AddRequestLobbyListStringFilter(KeyTitle, "0", ELobbyComparison.k_ELobbyComparisonEqual);
                 SteamMatchmaking.AddRequestLobbyListNumericalFilter(KeyVisibility, (int)SessionVisibility.Private, ELobbyComparison.k_ELobbyComparisonNotEqual);
                 SteamMatchmaking.AddRequestLobbyListNumericalFilter(KeyVisibility, (int)SessionVisibility.FriendsOnly, ELobbyComparison.k_ELobbyComparisonNotEqual);
                 // Invisible sessions are left to matchmaking: the browsing search doesn't list them.

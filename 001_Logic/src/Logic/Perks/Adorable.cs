@@ -57,11 +57,9 @@ namespace Logic.Perks
                         s.Data.Sanity.Value = 0;
                     }
 
-                    // A new buff is added to the dying survivor's own stat once for each other
-                    // survivor, so the multipliers compound. With 3 others and 0.9, the stat ends
-                    // at 0.9³ ≈ 0.73.
+                    // Each other survivor gets its own buff on the stat.
                     var newBuff = new BuffFloat(BuffTypes.Multiplicative, definition.Multiplier);
-                    var buffedFloat = survivor.GetBuffedStat(definition.Stat);
+                    var buffedFloat = s.Data.GetBuffedStat(definition.Stat);
                     buffedFloat.AddBuff(newBuff);
                 }
             }

@@ -40,9 +40,9 @@ namespace Logic.Perks.Monster {
 
 			void monster_OnFlashed (SurvivorData obj) {
 				// The value comes from the monster's own flash count, so stuns before this
-				// instance existed also count. MaxStuns is not applied here, so 30 flashes at 0.05
-				// give 2.5.
-				this.buff.Value = 1 + monster.TimesFlashed * definition.MultiplierPerStun;
+				// instance existed also count. Capped at MaxStuns, so with the defaults 30 flashes
+				// at 0.05 give 2.
+				this.buff.Value = 1 + Math.Min(definition.MaxStuns, monster.TimesFlashed) * definition.MultiplierPerStun;
 				this.buffedFloat.UpdateFinalValue ();
 			}
 		}
