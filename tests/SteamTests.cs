@@ -95,22 +95,28 @@ public class SteamTests
     }
 
     [Fact]
-    public void DlcIsOwnedOnlyWhenSteamSaysSo()
+    public void ADlcItemIsAvailableOnlyWhenSteamSaysTheDlcIsOwned()
     {
         SteamPlatformInterface platform = TestGame.StartPlatform();
         platform.InitDLCManager();
-        Assert.False(DLCManager.Instance.OwnsDLC(PlayerIndex.One, "640640"));
+        PlayerProgressManager.ClearInstance();
+        PlayerProgressManager.InitInstance(PlayerIndex.One);
+        FlashlightDefinition flashlight = ScriptableObject.CreateInstance<FlashlightDefinition>();
+        flashlight.RequiredDLC = "640640";
+        Assert.False(CharacterManager.IsItemAvailable(flashlight, 99));
+        Assert.True(PlayerProgressManager.Instance.IsLockedDLC(flashlight));
 
         SteamApps.StandInSetOwned(new AppId_t(640640));
         try
         {
-            Assert.True(DLCManager.Instance.OwnsDLC(PlayerIndex.One, "640640"));
+            Assert.True(CharacterManager.IsItemAvailable(flashlight, 99));
+            Assert.False(CharacterManager.IsItemAvailable(flashlight, 0));
             Assert.False(DLCManager.Instance.OwnsDLC(PlayerIndex.One, "halloween"));
-            Assert.False(DLCManager.Instance.OwnsDLC(PlayerIndex.One, "0"));
         }
         finally
         {
             SteamApps.StandInSetOwned(new AppId_t(640640), false);
+            PlayerProgressManager.ClearInstance();
         }
     }
 
