@@ -215,6 +215,32 @@ public class NetworkTests : IDisposable
         Assert.Equal(2, Regex.Matches(log, "RpcTapeFound 3,7").Count);
     }
 
+    [Fact]
+    public void ALobbyChoiceOnARemoteClientReachesTheServerAndItsAnswerReachesTheClient()
+    {
+        TestGame.Stop();
+        new GameObject("MilkNetworkManager").AddComponent<MilkNetworkManager>();
+        GameObject prefab = EngineLoop.NewPrefab("NetworkPlayer");
+        prefab.AddComponent<NetworkIdentity>();
+        prefab.AddComponent<WhiteNoiseNetworkPlayerBehaviour>();
+        ClientScene.RegisterPrefab(prefab);
+        Loopback atServer = new Loopback { Peer = new Loopback() };
+        atServer.Peer.Peer = atServer;
+        atServer.Initialize("client", 1, 1, null);
+        NetworkServer.Listen(7777);
+        NetworkServer.AddExternalConnection(atServer);
+        new NetworkClient(atServer.Peer);
+        ClientScene.Ready(atServer.Peer);
+        GameObject onServer = UnityEngine.Object.Instantiate(prefab);
+        NetworkServer.SpawnWithClientAuthority(onServer, atServer);
+        var onClient = ClientScene.objects.Values.Single().GetComponent<WhiteNoiseNetworkPlayerBehaviour>();
+
+        onClient.SelectFlashlight(null, 3);
+
+        Assert.Equal(3, onServer.GetComponent<WhiteNoiseNetworkPlayerBehaviour>().SelectedFlashlightSkin);
+        Assert.Equal(3, onClient.SelectedFlashlightSkin);
+    }
+
     private static T RoundTrip<T>(T sent) where T : MessageBase, new()
     {
         NetworkWriter writer = new NetworkWriter();

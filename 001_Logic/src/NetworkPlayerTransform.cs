@@ -157,13 +157,13 @@ public class NetworkPlayerTransform : MilkNetworkBehaviour {
             for (int i = 0; i < numConnections; ++i) {
                 NetworkConnection conn = NetworkServer.connections[i];
                 if (conn != null && conn != owner && conn.isReady) {
-                    TargetReceiveTransform(conn, snapshot, 0);
+                    CallTargetReceiveTransform(conn, snapshot, 0);
                 }
             }
         }
         else {
             // Client
-            CmdSetTransform(snapshot);
+            CallCmdSetTransform(snapshot);
         }
     }
 
@@ -194,7 +194,7 @@ public class NetworkPlayerTransform : MilkNetworkBehaviour {
         for (int i = 0; i < numConnections; ++i) {
             NetworkConnection conn = NetworkServer.connections[i];
             if (conn != null && conn != owner && conn.isReady) {
-                TargetReceiveTransform(conn, snapshot, rtt);
+                CallTargetReceiveTransform(conn, snapshot, rtt);
             }
         }
     }
@@ -254,6 +254,68 @@ public class NetworkPlayerTransform : MilkNetworkBehaviour {
             monster.Data.Endurance.Value = snapshot.flashlightPower;
             monster.Data.SetDizzy(snapshot.flashlight_dizzy, snapshot.running_directLight);
         }
+    }
+    #endregion
+
+    #region Generated network code
+    private static int kCmdCmdSetTransform;
+
+    public void CallCmdSetTransform(PlayerSnapshot snapshot) {
+        if (!NetworkClient.active) {
+            Debug.LogError("Command function CmdSetTransform called on server.");
+            return;
+        }
+        if (isServer) {
+            CmdSetTransform(snapshot);
+            return;
+        }
+        NetworkWriter writer = new NetworkWriter();
+        writer.Write((short)0);
+        writer.Write((short)5);
+        writer.WritePackedUInt32((uint)kCmdCmdSetTransform);
+        writer.Write(GetComponent<NetworkIdentity>().netId);
+        Unity.GeneratedNetworkCode._WritePlayerSnapshot_NetworkPlayerTransform(writer, snapshot);
+        SendCommandInternal(writer, 1, "CmdSetTransform");
+    }
+
+    protected static void InvokeCmdCmdSetTransform(NetworkBehaviour obj, NetworkReader reader) {
+        if (!NetworkServer.active) {
+            Debug.LogError("Command CmdSetTransform called on client.");
+            return;
+        }
+        ((NetworkPlayerTransform)obj).CmdSetTransform(Unity.GeneratedNetworkCode._ReadPlayerSnapshot_NetworkPlayerTransform(reader));
+    }
+
+    private static int kTargetRpcTargetReceiveTransform;
+
+    public void CallTargetReceiveTransform(NetworkConnection target, PlayerSnapshot snapshot, int clientRTT) {
+        if (!NetworkServer.active) {
+            Debug.LogError("TargetRPC Function TargetReceiveTransform called on client.");
+            return;
+        }
+        NetworkWriter writer = new NetworkWriter();
+        writer.Write((short)0);
+        writer.Write((short)2);
+        writer.WritePackedUInt32((uint)kTargetRpcTargetReceiveTransform);
+        writer.Write(GetComponent<NetworkIdentity>().netId);
+        Unity.GeneratedNetworkCode._WritePlayerSnapshot_NetworkPlayerTransform(writer, snapshot);
+        writer.WritePackedUInt32((uint)clientRTT);
+        SendTargetRPCInternal(target, writer, 1, "TargetReceiveTransform");
+    }
+
+    protected static void InvokeRpcTargetReceiveTransform(NetworkBehaviour obj, NetworkReader reader) {
+        if (!NetworkClient.active) {
+            Debug.LogError("TargetRPC TargetReceiveTransform called on server.");
+            return;
+        }
+        ((NetworkPlayerTransform)obj).TargetReceiveTransform(ClientScene.readyConnection, Unity.GeneratedNetworkCode._ReadPlayerSnapshot_NetworkPlayerTransform(reader), (int)reader.ReadPackedUInt32());
+    }
+
+    static NetworkPlayerTransform() {
+        kCmdCmdSetTransform = -1353916676;
+        NetworkBehaviour.RegisterCommandDelegate(typeof(NetworkPlayerTransform), kCmdCmdSetTransform, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdSetTransform));
+        kTargetRpcTargetReceiveTransform = 1105957833;
+        NetworkBehaviour.RegisterRpcDelegate(typeof(NetworkPlayerTransform), kTargetRpcTargetReceiveTransform, new NetworkBehaviour.CmdDelegate(InvokeRpcTargetReceiveTransform));
     }
     #endregion
 }

@@ -56,11 +56,11 @@ class WhiteNoiseNetworkPlayerBehaviour : NetworkBehaviour
         survivorRank = PlayerProgressManager.Instance.SurvivorRank;
         monsterRank = PlayerProgressManager.Instance.MonsterRank;
         lightstickColor = GameConfig.GameConfigSection.LightstickColor;
-        CmdSetPlayerLevel(level, lightstickColor, survivorRank, monsterRank);
+        CallCmdSetPlayerLevel(level, lightstickColor, survivorRank, monsterRank);
 
         if (MilkNetworkManager.singleton.ServerBehaviour != null && MilkNetworkManager.singleton.ServerBehaviour.GetComponent<WhiteNoiseNetworkServerBehaviour>().IsCoop)
         {
-            CmdSelectTeam(Teams.Survivors);
+            CallCmdSelectTeam(Teams.Survivors);
         }
     }
 
@@ -74,7 +74,7 @@ class WhiteNoiseNetworkPlayerBehaviour : NetworkBehaviour
             )
         );
 
-        CmdSelectTeam(newTeam);
+        CallCmdSelectTeam(newTeam);
     }
     [Command]
     void CmdSetPlayerLevel(int level, LightstickColors color, int survivorRank, int monsterRank)
@@ -87,7 +87,7 @@ class WhiteNoiseNetworkPlayerBehaviour : NetworkBehaviour
             this.survivorRank = survivorRank;
             this.monsterRank = monsterRank;
         }
-        RpcSetPlayerLevel(level, color, survivorRank, monsterRank);
+        CallRpcSetPlayerLevel(level, color, survivorRank, monsterRank);
     }
     [ClientRpc]
     void RpcSetPlayerLevel(int level, LightstickColors color, int survivorRank, int monsterRank)
@@ -114,7 +114,7 @@ class WhiteNoiseNetworkPlayerBehaviour : NetworkBehaviour
 
         bool allowed = data.NetworkLogic.SelectTeam(player.slot, newTeam);
         _RpcTeamSelected(newTeam, allowed);
-        RpcTeamSelected(newTeam, allowed);
+        CallRpcTeamSelected(newTeam, allowed);
     }
     public void AutoSelectTeam(System.Action<Teams, bool> callback)
     {
@@ -126,7 +126,7 @@ class WhiteNoiseNetworkPlayerBehaviour : NetworkBehaviour
             )
         );
 
-        CmdAutoSelectTeam();
+        CallCmdAutoSelectTeam();
     }
     [Command]
     void CmdAutoSelectTeam()
@@ -138,7 +138,7 @@ class WhiteNoiseNetworkPlayerBehaviour : NetworkBehaviour
 
         Teams newTeam = data.NetworkLogic.AutoSelectTeam(player.slot);
         _RpcTeamSelected(newTeam, true);
-        RpcTeamSelected(newTeam, true);
+        CallRpcTeamSelected(newTeam, true);
     }
     [ClientRpc]
     void RpcTeamSelected(Teams newTeam, bool allowed)
@@ -181,7 +181,7 @@ class WhiteNoiseNetworkPlayerBehaviour : NetworkBehaviour
     }
     public void ClearTeam()
     {
-        CmdClearTeam();
+        CallCmdClearTeam();
     }
     [Command]
     void CmdClearTeam()
@@ -192,7 +192,7 @@ class WhiteNoiseNetworkPlayerBehaviour : NetworkBehaviour
             return;
 
         _RpcTeamCleared();
-        RpcTeamCleared();
+        CallRpcTeamCleared();
     }
     [ClientRpc]
     void RpcTeamCleared()
@@ -257,7 +257,7 @@ class WhiteNoiseNetworkPlayerBehaviour : NetworkBehaviour
             )
         );
 
-        CmdSelectCharacter(character != null ? character.Id : string.Empty);
+        CallCmdSelectCharacter(character != null ? character.Id : string.Empty);
     }
     [Command]
     void CmdSelectCharacter(string id)
@@ -271,7 +271,7 @@ class WhiteNoiseNetworkPlayerBehaviour : NetworkBehaviour
         bool allowed = data.NetworkLogic.SelectCharacter(player.slot, character);
 
         _RpcCharacterSelected(id, allowed);
-        RpcCharacterSelected(id, allowed);
+        CallRpcCharacterSelected(id, allowed);
     }
     [ClientRpc]
     void RpcCharacterSelected(string id, bool allowed)
@@ -308,7 +308,7 @@ class WhiteNoiseNetworkPlayerBehaviour : NetworkBehaviour
     }
     public void ClearCharacter()
     {
-        CmdClearCharacter();
+        CallCmdClearCharacter();
     }
     [Command]
     void CmdClearCharacter()
@@ -319,7 +319,7 @@ class WhiteNoiseNetworkPlayerBehaviour : NetworkBehaviour
             return;
 
         _RpcCharacterCleared();
-        RpcCharacterCleared();
+        CallRpcCharacterCleared();
     }
     [ClientRpc]
     void RpcCharacterCleared()
@@ -350,7 +350,7 @@ class WhiteNoiseNetworkPlayerBehaviour : NetworkBehaviour
             )
         );
 
-        CmdSelectClothing(clothing != null ? clothing.Id : string.Empty);
+        CallCmdSelectClothing(clothing != null ? clothing.Id : string.Empty);
     }
     [Command]
     void CmdSelectClothing(string id)
@@ -364,7 +364,7 @@ class WhiteNoiseNetworkPlayerBehaviour : NetworkBehaviour
         bool allowed = data.NetworkLogic.SelectClothing(player.slot, clothing);
 
         _RpcClothingSelected(id, allowed);
-        RpcClothingSelected(id, allowed);
+        CallRpcClothingSelected(id, allowed);
     }
     [ClientRpc]
     void RpcClothingSelected(string id, bool allowed)
@@ -394,7 +394,7 @@ class WhiteNoiseNetworkPlayerBehaviour : NetworkBehaviour
     }
     public void ClearClothing()
     {
-        CmdClearClothing();
+        CallCmdClearClothing();
     }
     [Command]
     void CmdClearClothing()
@@ -405,7 +405,7 @@ class WhiteNoiseNetworkPlayerBehaviour : NetworkBehaviour
             return;
 
         _RpcClothingCleared();
-        RpcClothingCleared();
+        CallRpcClothingCleared();
     }
     [ClientRpc]
     void RpcClothingCleared()
@@ -426,7 +426,7 @@ class WhiteNoiseNetworkPlayerBehaviour : NetworkBehaviour
     }
     public void SelectFlashlight(FlashlightDefinition flashlight, int skin)
     {
-        CmdSelectFlashlight(flashlight != null ? flashlight.Id : string.Empty, skin);
+        CallCmdSelectFlashlight(flashlight != null ? flashlight.Id : string.Empty, skin);
     }
     [Command]
     void CmdSelectFlashlight(string id, int skin)
@@ -434,7 +434,7 @@ class WhiteNoiseNetworkPlayerBehaviour : NetworkBehaviour
         Debug.Log("CmdSelectFlashlight " + id);
 
         _RpcFlashlightSelected(id, skin);
-        RpcFlashlightSelected(id, skin);
+        CallRpcFlashlightSelected(id, skin);
     }
     [ClientRpc]
     void RpcFlashlightSelected(string id, int skin)
@@ -452,7 +452,7 @@ class WhiteNoiseNetworkPlayerBehaviour : NetworkBehaviour
     }
     public void SelectTotem(TotemDefinition totem, int skin)
     {
-        CmdSelectTotem(totem != null ? totem.Id : string.Empty, skin);
+        CallCmdSelectTotem(totem != null ? totem.Id : string.Empty, skin);
     }
     [Command]
     void CmdSelectTotem(string id, int skin)
@@ -460,7 +460,7 @@ class WhiteNoiseNetworkPlayerBehaviour : NetworkBehaviour
         Debug.Log("CmdSelectTotem " + id);
 
         _RpcTotemSelected(id, skin);
-        RpcTotemSelected(id, skin);
+        CallRpcTotemSelected(id, skin);
     }
     [ClientRpc]
     void RpcTotemSelected(string id, int skin)
@@ -491,7 +491,7 @@ class WhiteNoiseNetworkPlayerBehaviour : NetworkBehaviour
                 this.lightstickColor = lsColor;
                 this.survivorRank = sRank;
                 this.monsterRank = mRank;
-                CmdSetPlayerLevel(lvl, lsColor, sRank, mRank);
+                CallCmdSetPlayerLevel(lvl, lsColor, sRank, mRank);
             }
         }
     }
@@ -580,4 +580,662 @@ class WhiteNoiseNetworkPlayerBehaviour : NetworkBehaviour
         }
         Debug.Log("WhiteNoiseNetworkPlayerBehaviour::OnDeserialize " + l + " " + selectedTeam + " " + selectedCharacter + " " + selectedFlashlight + " " + selectedTotem);
     }
+
+    #region RPCCode
+
+    private static int kCmdCmdSetPlayerLevel;
+
+    public void CallCmdSetPlayerLevel(int level, LightstickColors color, int survivorRank, int monsterRank)
+    {
+        if (!NetworkClient.active)
+        {
+            Debug.LogError("Command function CmdSetPlayerLevel called on server.");
+            return;
+        }
+        if (this.isServer)
+        {
+            this.CmdSetPlayerLevel(level, color, survivorRank, monsterRank);
+            return;
+        }
+        NetworkWriter networkWriter = new NetworkWriter();
+        networkWriter.Write((short)0);
+        networkWriter.Write((short)5);
+        networkWriter.WritePackedUInt32((uint)WhiteNoiseNetworkPlayerBehaviour.kCmdCmdSetPlayerLevel);
+        networkWriter.Write(this.GetComponent<NetworkIdentity>().netId);
+        networkWriter.WritePackedUInt32((uint)level);
+        networkWriter.Write((int)color);
+        networkWriter.WritePackedUInt32((uint)survivorRank);
+        networkWriter.WritePackedUInt32((uint)monsterRank);
+        base.SendCommandInternal(networkWriter, 0, "CmdSetPlayerLevel");
+    }
+
+    protected static void InvokeCmdCmdSetPlayerLevel(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("Command CmdSetPlayerLevel called on client.");
+            return;
+        }
+        ((WhiteNoiseNetworkPlayerBehaviour)obj).CmdSetPlayerLevel((int)reader.ReadPackedUInt32(), (LightstickColors)reader.ReadInt32(), (int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
+    }
+
+    private static int kCmdCmdSelectTeam;
+
+    public void CallCmdSelectTeam(Teams newTeam)
+    {
+        if (!NetworkClient.active)
+        {
+            Debug.LogError("Command function CmdSelectTeam called on server.");
+            return;
+        }
+        if (this.isServer)
+        {
+            this.CmdSelectTeam(newTeam);
+            return;
+        }
+        NetworkWriter networkWriter = new NetworkWriter();
+        networkWriter.Write((short)0);
+        networkWriter.Write((short)5);
+        networkWriter.WritePackedUInt32((uint)WhiteNoiseNetworkPlayerBehaviour.kCmdCmdSelectTeam);
+        networkWriter.Write(this.GetComponent<NetworkIdentity>().netId);
+        networkWriter.Write((int)newTeam);
+        base.SendCommandInternal(networkWriter, 0, "CmdSelectTeam");
+    }
+
+    protected static void InvokeCmdCmdSelectTeam(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("Command CmdSelectTeam called on client.");
+            return;
+        }
+        ((WhiteNoiseNetworkPlayerBehaviour)obj).CmdSelectTeam((Teams)reader.ReadInt32());
+    }
+
+    private static int kCmdCmdAutoSelectTeam;
+
+    public void CallCmdAutoSelectTeam()
+    {
+        if (!NetworkClient.active)
+        {
+            Debug.LogError("Command function CmdAutoSelectTeam called on server.");
+            return;
+        }
+        if (this.isServer)
+        {
+            this.CmdAutoSelectTeam();
+            return;
+        }
+        NetworkWriter networkWriter = new NetworkWriter();
+        networkWriter.Write((short)0);
+        networkWriter.Write((short)5);
+        networkWriter.WritePackedUInt32((uint)WhiteNoiseNetworkPlayerBehaviour.kCmdCmdAutoSelectTeam);
+        networkWriter.Write(this.GetComponent<NetworkIdentity>().netId);
+        base.SendCommandInternal(networkWriter, 0, "CmdAutoSelectTeam");
+    }
+
+    protected static void InvokeCmdCmdAutoSelectTeam(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("Command CmdAutoSelectTeam called on client.");
+            return;
+        }
+        ((WhiteNoiseNetworkPlayerBehaviour)obj).CmdAutoSelectTeam();
+    }
+
+    private static int kCmdCmdClearTeam;
+
+    public void CallCmdClearTeam()
+    {
+        if (!NetworkClient.active)
+        {
+            Debug.LogError("Command function CmdClearTeam called on server.");
+            return;
+        }
+        if (this.isServer)
+        {
+            this.CmdClearTeam();
+            return;
+        }
+        NetworkWriter networkWriter = new NetworkWriter();
+        networkWriter.Write((short)0);
+        networkWriter.Write((short)5);
+        networkWriter.WritePackedUInt32((uint)WhiteNoiseNetworkPlayerBehaviour.kCmdCmdClearTeam);
+        networkWriter.Write(this.GetComponent<NetworkIdentity>().netId);
+        base.SendCommandInternal(networkWriter, 0, "CmdClearTeam");
+    }
+
+    protected static void InvokeCmdCmdClearTeam(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("Command CmdClearTeam called on client.");
+            return;
+        }
+        ((WhiteNoiseNetworkPlayerBehaviour)obj).CmdClearTeam();
+    }
+
+    private static int kCmdCmdSelectCharacter;
+
+    public void CallCmdSelectCharacter(string id)
+    {
+        if (!NetworkClient.active)
+        {
+            Debug.LogError("Command function CmdSelectCharacter called on server.");
+            return;
+        }
+        if (this.isServer)
+        {
+            this.CmdSelectCharacter(id);
+            return;
+        }
+        NetworkWriter networkWriter = new NetworkWriter();
+        networkWriter.Write((short)0);
+        networkWriter.Write((short)5);
+        networkWriter.WritePackedUInt32((uint)WhiteNoiseNetworkPlayerBehaviour.kCmdCmdSelectCharacter);
+        networkWriter.Write(this.GetComponent<NetworkIdentity>().netId);
+        networkWriter.Write(id);
+        base.SendCommandInternal(networkWriter, 0, "CmdSelectCharacter");
+    }
+
+    protected static void InvokeCmdCmdSelectCharacter(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("Command CmdSelectCharacter called on client.");
+            return;
+        }
+        ((WhiteNoiseNetworkPlayerBehaviour)obj).CmdSelectCharacter(reader.ReadString());
+    }
+
+    private static int kCmdCmdClearCharacter;
+
+    public void CallCmdClearCharacter()
+    {
+        if (!NetworkClient.active)
+        {
+            Debug.LogError("Command function CmdClearCharacter called on server.");
+            return;
+        }
+        if (this.isServer)
+        {
+            this.CmdClearCharacter();
+            return;
+        }
+        NetworkWriter networkWriter = new NetworkWriter();
+        networkWriter.Write((short)0);
+        networkWriter.Write((short)5);
+        networkWriter.WritePackedUInt32((uint)WhiteNoiseNetworkPlayerBehaviour.kCmdCmdClearCharacter);
+        networkWriter.Write(this.GetComponent<NetworkIdentity>().netId);
+        base.SendCommandInternal(networkWriter, 0, "CmdClearCharacter");
+    }
+
+    protected static void InvokeCmdCmdClearCharacter(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("Command CmdClearCharacter called on client.");
+            return;
+        }
+        ((WhiteNoiseNetworkPlayerBehaviour)obj).CmdClearCharacter();
+    }
+
+    private static int kCmdCmdSelectClothing;
+
+    public void CallCmdSelectClothing(string id)
+    {
+        if (!NetworkClient.active)
+        {
+            Debug.LogError("Command function CmdSelectClothing called on server.");
+            return;
+        }
+        if (this.isServer)
+        {
+            this.CmdSelectClothing(id);
+            return;
+        }
+        NetworkWriter networkWriter = new NetworkWriter();
+        networkWriter.Write((short)0);
+        networkWriter.Write((short)5);
+        networkWriter.WritePackedUInt32((uint)WhiteNoiseNetworkPlayerBehaviour.kCmdCmdSelectClothing);
+        networkWriter.Write(this.GetComponent<NetworkIdentity>().netId);
+        networkWriter.Write(id);
+        base.SendCommandInternal(networkWriter, 0, "CmdSelectClothing");
+    }
+
+    protected static void InvokeCmdCmdSelectClothing(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("Command CmdSelectClothing called on client.");
+            return;
+        }
+        ((WhiteNoiseNetworkPlayerBehaviour)obj).CmdSelectClothing(reader.ReadString());
+    }
+
+    private static int kCmdCmdClearClothing;
+
+    public void CallCmdClearClothing()
+    {
+        if (!NetworkClient.active)
+        {
+            Debug.LogError("Command function CmdClearClothing called on server.");
+            return;
+        }
+        if (this.isServer)
+        {
+            this.CmdClearClothing();
+            return;
+        }
+        NetworkWriter networkWriter = new NetworkWriter();
+        networkWriter.Write((short)0);
+        networkWriter.Write((short)5);
+        networkWriter.WritePackedUInt32((uint)WhiteNoiseNetworkPlayerBehaviour.kCmdCmdClearClothing);
+        networkWriter.Write(this.GetComponent<NetworkIdentity>().netId);
+        base.SendCommandInternal(networkWriter, 0, "CmdClearClothing");
+    }
+
+    protected static void InvokeCmdCmdClearClothing(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("Command CmdClearClothing called on client.");
+            return;
+        }
+        ((WhiteNoiseNetworkPlayerBehaviour)obj).CmdClearClothing();
+    }
+
+    private static int kCmdCmdSelectFlashlight;
+
+    public void CallCmdSelectFlashlight(string id, int skin)
+    {
+        if (!NetworkClient.active)
+        {
+            Debug.LogError("Command function CmdSelectFlashlight called on server.");
+            return;
+        }
+        if (this.isServer)
+        {
+            this.CmdSelectFlashlight(id, skin);
+            return;
+        }
+        NetworkWriter networkWriter = new NetworkWriter();
+        networkWriter.Write((short)0);
+        networkWriter.Write((short)5);
+        networkWriter.WritePackedUInt32((uint)WhiteNoiseNetworkPlayerBehaviour.kCmdCmdSelectFlashlight);
+        networkWriter.Write(this.GetComponent<NetworkIdentity>().netId);
+        networkWriter.Write(id);
+        networkWriter.WritePackedUInt32((uint)skin);
+        base.SendCommandInternal(networkWriter, 0, "CmdSelectFlashlight");
+    }
+
+    protected static void InvokeCmdCmdSelectFlashlight(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("Command CmdSelectFlashlight called on client.");
+            return;
+        }
+        ((WhiteNoiseNetworkPlayerBehaviour)obj).CmdSelectFlashlight(reader.ReadString(), (int)reader.ReadPackedUInt32());
+    }
+
+    private static int kCmdCmdSelectTotem;
+
+    public void CallCmdSelectTotem(string id, int skin)
+    {
+        if (!NetworkClient.active)
+        {
+            Debug.LogError("Command function CmdSelectTotem called on server.");
+            return;
+        }
+        if (this.isServer)
+        {
+            this.CmdSelectTotem(id, skin);
+            return;
+        }
+        NetworkWriter networkWriter = new NetworkWriter();
+        networkWriter.Write((short)0);
+        networkWriter.Write((short)5);
+        networkWriter.WritePackedUInt32((uint)WhiteNoiseNetworkPlayerBehaviour.kCmdCmdSelectTotem);
+        networkWriter.Write(this.GetComponent<NetworkIdentity>().netId);
+        networkWriter.Write(id);
+        networkWriter.WritePackedUInt32((uint)skin);
+        base.SendCommandInternal(networkWriter, 0, "CmdSelectTotem");
+    }
+
+    protected static void InvokeCmdCmdSelectTotem(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("Command CmdSelectTotem called on client.");
+            return;
+        }
+        ((WhiteNoiseNetworkPlayerBehaviour)obj).CmdSelectTotem(reader.ReadString(), (int)reader.ReadPackedUInt32());
+    }
+
+    private static int kRpcRpcSetPlayerLevel;
+
+    public void CallRpcSetPlayerLevel(int level, LightstickColors color, int survivorRank, int monsterRank)
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("RPC Function RpcSetPlayerLevel called on client.");
+            return;
+        }
+        NetworkWriter networkWriter = new NetworkWriter();
+        networkWriter.Write((short)0);
+        networkWriter.Write((short)2);
+        networkWriter.WritePackedUInt32((uint)WhiteNoiseNetworkPlayerBehaviour.kRpcRpcSetPlayerLevel);
+        networkWriter.Write(this.GetComponent<NetworkIdentity>().netId);
+        networkWriter.WritePackedUInt32((uint)level);
+        networkWriter.Write((int)color);
+        networkWriter.WritePackedUInt32((uint)survivorRank);
+        networkWriter.WritePackedUInt32((uint)monsterRank);
+        base.SendRPCInternal(networkWriter, 0, "RpcSetPlayerLevel");
+    }
+
+    protected static void InvokeRpcRpcSetPlayerLevel(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkClient.active)
+        {
+            Debug.LogError("RPC RpcSetPlayerLevel called on server.");
+            return;
+        }
+        ((WhiteNoiseNetworkPlayerBehaviour)obj).RpcSetPlayerLevel((int)reader.ReadPackedUInt32(), (LightstickColors)reader.ReadInt32(), (int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
+    }
+
+    private static int kRpcRpcTeamSelected;
+
+    public void CallRpcTeamSelected(Teams newTeam, bool allowed)
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("RPC Function RpcTeamSelected called on client.");
+            return;
+        }
+        NetworkWriter networkWriter = new NetworkWriter();
+        networkWriter.Write((short)0);
+        networkWriter.Write((short)2);
+        networkWriter.WritePackedUInt32((uint)WhiteNoiseNetworkPlayerBehaviour.kRpcRpcTeamSelected);
+        networkWriter.Write(this.GetComponent<NetworkIdentity>().netId);
+        networkWriter.Write((int)newTeam);
+        networkWriter.Write(allowed);
+        base.SendRPCInternal(networkWriter, 0, "RpcTeamSelected");
+    }
+
+    protected static void InvokeRpcRpcTeamSelected(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkClient.active)
+        {
+            Debug.LogError("RPC RpcTeamSelected called on server.");
+            return;
+        }
+        ((WhiteNoiseNetworkPlayerBehaviour)obj).RpcTeamSelected((Teams)reader.ReadInt32(), reader.ReadBoolean());
+    }
+
+    private static int kRpcRpcTeamCleared;
+
+    public void CallRpcTeamCleared()
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("RPC Function RpcTeamCleared called on client.");
+            return;
+        }
+        NetworkWriter networkWriter = new NetworkWriter();
+        networkWriter.Write((short)0);
+        networkWriter.Write((short)2);
+        networkWriter.WritePackedUInt32((uint)WhiteNoiseNetworkPlayerBehaviour.kRpcRpcTeamCleared);
+        networkWriter.Write(this.GetComponent<NetworkIdentity>().netId);
+        base.SendRPCInternal(networkWriter, 0, "RpcTeamCleared");
+    }
+
+    protected static void InvokeRpcRpcTeamCleared(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkClient.active)
+        {
+            Debug.LogError("RPC RpcTeamCleared called on server.");
+            return;
+        }
+        ((WhiteNoiseNetworkPlayerBehaviour)obj).RpcTeamCleared();
+    }
+
+    private static int kRpcRpcCharacterSelected;
+
+    public void CallRpcCharacterSelected(string id, bool allowed)
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("RPC Function RpcCharacterSelected called on client.");
+            return;
+        }
+        NetworkWriter networkWriter = new NetworkWriter();
+        networkWriter.Write((short)0);
+        networkWriter.Write((short)2);
+        networkWriter.WritePackedUInt32((uint)WhiteNoiseNetworkPlayerBehaviour.kRpcRpcCharacterSelected);
+        networkWriter.Write(this.GetComponent<NetworkIdentity>().netId);
+        networkWriter.Write(id);
+        networkWriter.Write(allowed);
+        base.SendRPCInternal(networkWriter, 0, "RpcCharacterSelected");
+    }
+
+    protected static void InvokeRpcRpcCharacterSelected(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkClient.active)
+        {
+            Debug.LogError("RPC RpcCharacterSelected called on server.");
+            return;
+        }
+        ((WhiteNoiseNetworkPlayerBehaviour)obj).RpcCharacterSelected(reader.ReadString(), reader.ReadBoolean());
+    }
+
+    private static int kRpcRpcCharacterCleared;
+
+    public void CallRpcCharacterCleared()
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("RPC Function RpcCharacterCleared called on client.");
+            return;
+        }
+        NetworkWriter networkWriter = new NetworkWriter();
+        networkWriter.Write((short)0);
+        networkWriter.Write((short)2);
+        networkWriter.WritePackedUInt32((uint)WhiteNoiseNetworkPlayerBehaviour.kRpcRpcCharacterCleared);
+        networkWriter.Write(this.GetComponent<NetworkIdentity>().netId);
+        base.SendRPCInternal(networkWriter, 0, "RpcCharacterCleared");
+    }
+
+    protected static void InvokeRpcRpcCharacterCleared(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkClient.active)
+        {
+            Debug.LogError("RPC RpcCharacterCleared called on server.");
+            return;
+        }
+        ((WhiteNoiseNetworkPlayerBehaviour)obj).RpcCharacterCleared();
+    }
+
+    private static int kRpcRpcClothingSelected;
+
+    public void CallRpcClothingSelected(string id, bool allowed)
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("RPC Function RpcClothingSelected called on client.");
+            return;
+        }
+        NetworkWriter networkWriter = new NetworkWriter();
+        networkWriter.Write((short)0);
+        networkWriter.Write((short)2);
+        networkWriter.WritePackedUInt32((uint)WhiteNoiseNetworkPlayerBehaviour.kRpcRpcClothingSelected);
+        networkWriter.Write(this.GetComponent<NetworkIdentity>().netId);
+        networkWriter.Write(id);
+        networkWriter.Write(allowed);
+        base.SendRPCInternal(networkWriter, 0, "RpcClothingSelected");
+    }
+
+    protected static void InvokeRpcRpcClothingSelected(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkClient.active)
+        {
+            Debug.LogError("RPC RpcClothingSelected called on server.");
+            return;
+        }
+        ((WhiteNoiseNetworkPlayerBehaviour)obj).RpcClothingSelected(reader.ReadString(), reader.ReadBoolean());
+    }
+
+    private static int kRpcRpcClothingCleared;
+
+    public void CallRpcClothingCleared()
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("RPC Function RpcClothingCleared called on client.");
+            return;
+        }
+        NetworkWriter networkWriter = new NetworkWriter();
+        networkWriter.Write((short)0);
+        networkWriter.Write((short)2);
+        networkWriter.WritePackedUInt32((uint)WhiteNoiseNetworkPlayerBehaviour.kRpcRpcClothingCleared);
+        networkWriter.Write(this.GetComponent<NetworkIdentity>().netId);
+        base.SendRPCInternal(networkWriter, 0, "RpcClothingCleared");
+    }
+
+    protected static void InvokeRpcRpcClothingCleared(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkClient.active)
+        {
+            Debug.LogError("RPC RpcClothingCleared called on server.");
+            return;
+        }
+        ((WhiteNoiseNetworkPlayerBehaviour)obj).RpcClothingCleared();
+    }
+
+    private static int kRpcRpcFlashlightSelected;
+
+    public void CallRpcFlashlightSelected(string id, int skin)
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("RPC Function RpcFlashlightSelected called on client.");
+            return;
+        }
+        NetworkWriter networkWriter = new NetworkWriter();
+        networkWriter.Write((short)0);
+        networkWriter.Write((short)2);
+        networkWriter.WritePackedUInt32((uint)WhiteNoiseNetworkPlayerBehaviour.kRpcRpcFlashlightSelected);
+        networkWriter.Write(this.GetComponent<NetworkIdentity>().netId);
+        networkWriter.Write(id);
+        networkWriter.WritePackedUInt32((uint)skin);
+        base.SendRPCInternal(networkWriter, 0, "RpcFlashlightSelected");
+    }
+
+    protected static void InvokeRpcRpcFlashlightSelected(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkClient.active)
+        {
+            Debug.LogError("RPC RpcFlashlightSelected called on server.");
+            return;
+        }
+        ((WhiteNoiseNetworkPlayerBehaviour)obj).RpcFlashlightSelected(reader.ReadString(), (int)reader.ReadPackedUInt32());
+    }
+
+    private static int kRpcRpcTotemSelected;
+
+    public void CallRpcTotemSelected(string id, int skin)
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("RPC Function RpcTotemSelected called on client.");
+            return;
+        }
+        NetworkWriter networkWriter = new NetworkWriter();
+        networkWriter.Write((short)0);
+        networkWriter.Write((short)2);
+        networkWriter.WritePackedUInt32((uint)WhiteNoiseNetworkPlayerBehaviour.kRpcRpcTotemSelected);
+        networkWriter.Write(this.GetComponent<NetworkIdentity>().netId);
+        networkWriter.Write(id);
+        networkWriter.WritePackedUInt32((uint)skin);
+        base.SendRPCInternal(networkWriter, 0, "RpcTotemSelected");
+    }
+
+    protected static void InvokeRpcRpcTotemSelected(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkClient.active)
+        {
+            Debug.LogError("RPC RpcTotemSelected called on server.");
+            return;
+        }
+        ((WhiteNoiseNetworkPlayerBehaviour)obj).RpcTotemSelected(reader.ReadString(), (int)reader.ReadPackedUInt32());
+    }
+
+    /// <summary>
+    /// Links the commands and RPCs to their invokers. Each id is the hash of its method's name,
+    /// set before it is registered.
+    /// </summary>
+    static WhiteNoiseNetworkPlayerBehaviour()
+    {
+        kCmdCmdSetPlayerLevel = 114556377;
+        NetworkBehaviour.RegisterCommandDelegate(typeof(WhiteNoiseNetworkPlayerBehaviour), kCmdCmdSetPlayerLevel, new NetworkBehaviour.CmdDelegate(WhiteNoiseNetworkPlayerBehaviour.InvokeCmdCmdSetPlayerLevel));
+
+        kCmdCmdSelectTeam = -1108014969;
+        NetworkBehaviour.RegisterCommandDelegate(typeof(WhiteNoiseNetworkPlayerBehaviour), kCmdCmdSelectTeam, new NetworkBehaviour.CmdDelegate(WhiteNoiseNetworkPlayerBehaviour.InvokeCmdCmdSelectTeam));
+
+        kCmdCmdAutoSelectTeam = 1381256214;
+        NetworkBehaviour.RegisterCommandDelegate(typeof(WhiteNoiseNetworkPlayerBehaviour), kCmdCmdAutoSelectTeam, new NetworkBehaviour.CmdDelegate(WhiteNoiseNetworkPlayerBehaviour.InvokeCmdCmdAutoSelectTeam));
+
+        kCmdCmdClearTeam = 118027971;
+        NetworkBehaviour.RegisterCommandDelegate(typeof(WhiteNoiseNetworkPlayerBehaviour), kCmdCmdClearTeam, new NetworkBehaviour.CmdDelegate(WhiteNoiseNetworkPlayerBehaviour.InvokeCmdCmdClearTeam));
+
+        kCmdCmdSelectCharacter = -733327254;
+        NetworkBehaviour.RegisterCommandDelegate(typeof(WhiteNoiseNetworkPlayerBehaviour), kCmdCmdSelectCharacter, new NetworkBehaviour.CmdDelegate(WhiteNoiseNetworkPlayerBehaviour.InvokeCmdCmdSelectCharacter));
+
+        kCmdCmdClearCharacter = 1884389607;
+        NetworkBehaviour.RegisterCommandDelegate(typeof(WhiteNoiseNetworkPlayerBehaviour), kCmdCmdClearCharacter, new NetworkBehaviour.CmdDelegate(WhiteNoiseNetworkPlayerBehaviour.InvokeCmdCmdClearCharacter));
+
+        kCmdCmdSelectClothing = 2095397294;
+        NetworkBehaviour.RegisterCommandDelegate(typeof(WhiteNoiseNetworkPlayerBehaviour), kCmdCmdSelectClothing, new NetworkBehaviour.CmdDelegate(WhiteNoiseNetworkPlayerBehaviour.InvokeCmdCmdSelectClothing));
+
+        kCmdCmdClearClothing = 1274030779;
+        NetworkBehaviour.RegisterCommandDelegate(typeof(WhiteNoiseNetworkPlayerBehaviour), kCmdCmdClearClothing, new NetworkBehaviour.CmdDelegate(WhiteNoiseNetworkPlayerBehaviour.InvokeCmdCmdClearClothing));
+
+        kCmdCmdSelectFlashlight = -1500118787;
+        NetworkBehaviour.RegisterCommandDelegate(typeof(WhiteNoiseNetworkPlayerBehaviour), kCmdCmdSelectFlashlight, new NetworkBehaviour.CmdDelegate(WhiteNoiseNetworkPlayerBehaviour.InvokeCmdCmdSelectFlashlight));
+
+        kCmdCmdSelectTotem = 1771013427;
+        NetworkBehaviour.RegisterCommandDelegate(typeof(WhiteNoiseNetworkPlayerBehaviour), kCmdCmdSelectTotem, new NetworkBehaviour.CmdDelegate(WhiteNoiseNetworkPlayerBehaviour.InvokeCmdCmdSelectTotem));
+
+        kRpcRpcSetPlayerLevel = -328019556;
+        NetworkBehaviour.RegisterRpcDelegate(typeof(WhiteNoiseNetworkPlayerBehaviour), kRpcRpcSetPlayerLevel, new NetworkBehaviour.CmdDelegate(WhiteNoiseNetworkPlayerBehaviour.InvokeRpcRpcSetPlayerLevel));
+
+        kRpcRpcTeamSelected = -523295929;
+        NetworkBehaviour.RegisterRpcDelegate(typeof(WhiteNoiseNetworkPlayerBehaviour), kRpcRpcTeamSelected, new NetworkBehaviour.CmdDelegate(WhiteNoiseNetworkPlayerBehaviour.InvokeRpcRpcTeamSelected));
+
+        kRpcRpcTeamCleared = 1333577486;
+        NetworkBehaviour.RegisterRpcDelegate(typeof(WhiteNoiseNetworkPlayerBehaviour), kRpcRpcTeamCleared, new NetworkBehaviour.CmdDelegate(WhiteNoiseNetworkPlayerBehaviour.InvokeRpcRpcTeamCleared));
+
+        kRpcRpcCharacterSelected = -1865061362;
+        NetworkBehaviour.RegisterRpcDelegate(typeof(WhiteNoiseNetworkPlayerBehaviour), kRpcRpcCharacterSelected, new NetworkBehaviour.CmdDelegate(WhiteNoiseNetworkPlayerBehaviour.InvokeRpcRpcCharacterSelected));
+
+        kRpcRpcCharacterCleared = 1559009373;
+        NetworkBehaviour.RegisterRpcDelegate(typeof(WhiteNoiseNetworkPlayerBehaviour), kRpcRpcCharacterCleared, new NetworkBehaviour.CmdDelegate(WhiteNoiseNetworkPlayerBehaviour.InvokeRpcRpcCharacterCleared));
+
+        kRpcRpcClothingSelected = 2064688787;
+        NetworkBehaviour.RegisterRpcDelegate(typeof(WhiteNoiseNetworkPlayerBehaviour), kRpcRpcClothingSelected, new NetworkBehaviour.CmdDelegate(WhiteNoiseNetworkPlayerBehaviour.InvokeRpcRpcClothingSelected));
+
+        kRpcRpcClothingCleared = -1370722338;
+        NetworkBehaviour.RegisterRpcDelegate(typeof(WhiteNoiseNetworkPlayerBehaviour), kRpcRpcClothingCleared, new NetworkBehaviour.CmdDelegate(WhiteNoiseNetworkPlayerBehaviour.InvokeRpcRpcClothingCleared));
+
+        kRpcRpcFlashlightSelected = -15505339;
+        NetworkBehaviour.RegisterRpcDelegate(typeof(WhiteNoiseNetworkPlayerBehaviour), kRpcRpcFlashlightSelected, new NetworkBehaviour.CmdDelegate(WhiteNoiseNetworkPlayerBehaviour.InvokeRpcRpcFlashlightSelected));
+
+        kRpcRpcTotemSelected = 1298150515;
+        NetworkBehaviour.RegisterRpcDelegate(typeof(WhiteNoiseNetworkPlayerBehaviour), kRpcRpcTotemSelected, new NetworkBehaviour.CmdDelegate(WhiteNoiseNetworkPlayerBehaviour.InvokeRpcRpcTotemSelected));
+
+        NetworkCRC.RegisterBehaviour("WhiteNoiseNetworkPlayerBehaviour", 0);
+    }
+
+    #endregion
 }
