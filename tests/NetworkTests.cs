@@ -193,21 +193,8 @@ public class NetworkTests : IDisposable
     [Fact]
     public void ALogicCommandFromAClientRunsOnTheServerAndItsRpcReachesTheClient()
     {
-        TestGame.Stop();
-        new GameObject("MilkNetworkManager").AddComponent<MilkNetworkManager>();
-        GameObject prefab = EngineLoop.NewPrefab("NetworkLogic");
-        prefab.AddComponent<NetworkIdentity>();
-        prefab.AddComponent<WhiteNoiseNetworkLogicBehaviour>();
-        ClientScene.RegisterPrefab(prefab);
-        Loopback atServer = new Loopback { Peer = new Loopback() };
-        atServer.Peer.Peer = atServer;
-        atServer.Initialize("client", 1, 1, null);
-        NetworkServer.Listen(7777);
-        NetworkServer.AddExternalConnection(atServer);
-        new NetworkClient(atServer.Peer);
-        ClientScene.Ready(atServer.Peer);
-        NetworkServer.SpawnWithClientAuthority(UnityEngine.Object.Instantiate(prefab), atServer);
-        var onClient = ClientScene.objects.Values.Single().GetComponent<WhiteNoiseNetworkLogicBehaviour>();
+        WhiteNoiseNetworkLogicBehaviour onServer;
+        var onClient = SpawnForRemoteClient(out onServer);
 
         string log = CaptureLog(() => onClient.CallCmdTapeFound(3, 7));
 
@@ -218,11 +205,26 @@ public class NetworkTests : IDisposable
     [Fact]
     public void ALobbyChoiceOnARemoteClientReachesTheServerAndItsAnswerReachesTheClient()
     {
+        WhiteNoiseNetworkPlayerBehaviour onServer;
+        var onClient = SpawnForRemoteClient(out onServer);
+
+        onClient.SelectFlashlight(null, 3);
+
+        Assert.Equal(3, onServer.SelectedFlashlightSkin);
+        Assert.Equal(3, onClient.SelectedFlashlightSkin);
+    }
+
+    /// <summary>
+    /// A server with one remote client over a loopback connection, and an object with T spawned
+    /// with the client's authority; returns the client's copy.
+    /// </summary>
+    private static T SpawnForRemoteClient<T>(out T onServer) where T : NetworkBehaviour
+    {
         TestGame.Stop();
         new GameObject("MilkNetworkManager").AddComponent<MilkNetworkManager>();
-        GameObject prefab = EngineLoop.NewPrefab("NetworkPlayer");
+        GameObject prefab = EngineLoop.NewPrefab(typeof(T).Name);
         prefab.AddComponent<NetworkIdentity>();
-        prefab.AddComponent<WhiteNoiseNetworkPlayerBehaviour>();
+        prefab.AddComponent<T>();
         ClientScene.RegisterPrefab(prefab);
         Loopback atServer = new Loopback { Peer = new Loopback() };
         atServer.Peer.Peer = atServer;
@@ -231,14 +233,10 @@ public class NetworkTests : IDisposable
         NetworkServer.AddExternalConnection(atServer);
         new NetworkClient(atServer.Peer);
         ClientScene.Ready(atServer.Peer);
-        GameObject onServer = UnityEngine.Object.Instantiate(prefab);
-        NetworkServer.SpawnWithClientAuthority(onServer, atServer);
-        var onClient = ClientScene.objects.Values.Single().GetComponent<WhiteNoiseNetworkPlayerBehaviour>();
-
-        onClient.SelectFlashlight(null, 3);
-
-        Assert.Equal(3, onServer.GetComponent<WhiteNoiseNetworkPlayerBehaviour>().SelectedFlashlightSkin);
-        Assert.Equal(3, onClient.SelectedFlashlightSkin);
+        GameObject spawned = UnityEngine.Object.Instantiate(prefab);
+        NetworkServer.SpawnWithClientAuthority(spawned, atServer);
+        onServer = spawned.GetComponent<T>();
+        return ClientScene.objects.Values.Single().GetComponent<T>();
     }
 
     private static T RoundTrip<T>(T sent) where T : MessageBase, new()
