@@ -28,7 +28,7 @@ public class NetworkTests : IDisposable
     {
     }
 
-    private sealed class Loopback : NetworkConnection
+    internal sealed class Loopback : NetworkConnection
     {
         public Loopback Peer;
 
@@ -248,7 +248,7 @@ public class NetworkTests : IDisposable
         return read;
     }
 
-    private static ISignedInGamer StartOnline()
+    internal static ISignedInGamer StartOnline()
     {
         TestGame.StartPlatform();
         SteamNetworkInterface.Init();
@@ -302,7 +302,7 @@ public class NetworkTests : IDisposable
         return found.Value;
     }
 
-    private static MilkNetworkManager HostSession()
+    internal static MilkNetworkManager HostSession()
     {
         ISession session = CreateSession(GameModes.Standard);
         GameObject player = EngineLoop.NewPrefab("NetworkPlayer");

@@ -1,4 +1,4 @@
-// Steam SDK stand-in: start-up, the one local user, utilities and app ownership.
+// Steam SDK stand-in: start-up, the one local user and its voice, utilities and app ownership.
 using System;
 using System.Collections.Generic;
 
@@ -59,6 +59,7 @@ namespace Steamworks
 
         internal static volatile bool Initialized;
         internal static AppId_t AppId;
+        internal static bool RecordingVoice;
 
         internal static string PersonaName
         {
@@ -87,6 +88,48 @@ namespace Steamworks
         public static bool BLoggedOn()
         {
             return SteamState.Initialized;
+        }
+
+        /// <summary>The machine has no microphone, so recording is kept as on or off and never yields voice.</summary>
+        public static void StartVoiceRecording()
+        {
+            SteamState.RecordingVoice = true;
+        }
+
+        public static void StopVoiceRecording()
+        {
+            SteamState.RecordingVoice = false;
+        }
+
+        public static EVoiceResult GetAvailableVoice(out uint pcbCompressed)
+        {
+            pcbCompressed = 0;
+            return SteamState.RecordingVoice ? EVoiceResult.k_EVoiceResultNoData : EVoiceResult.k_EVoiceResultNotRecording;
+        }
+
+        public static EVoiceResult GetVoice(bool bWantCompressed, byte[] pDestBuffer, uint cbDestBufferSize, out uint nBytesWritten)
+        {
+            return GetAvailableVoice(out nBytesWritten);
+        }
+
+        /// <summary>
+        /// The stand-in's voice data is already 16-bit mono PCM at the optimal rate, so it is copied;
+        /// a buffer too small gets the size it needs in nBytesWritten.
+        /// </summary>
+        public static EVoiceResult DecompressVoice(byte[] pCompressed, uint cbCompressed, byte[] pDestBuffer, uint cbDestBufferSize, out uint nBytesWritten, uint nDesiredSampleRate)
+        {
+            nBytesWritten = cbCompressed;
+            if (cbDestBufferSize < cbCompressed)
+            {
+                return EVoiceResult.k_EVoiceResultBufferTooSmall;
+            }
+            Buffer.BlockCopy(pCompressed, 0, pDestBuffer, 0, (int)cbCompressed);
+            return EVoiceResult.k_EVoiceResultOK;
+        }
+
+        public static uint GetVoiceOptimalSampleRate()
+        {
+            return 11025;
         }
     }
 

@@ -174,6 +174,14 @@ namespace Steamworks
         k_EResultFail = 2,
     }
 
+    public enum EVoiceResult
+    {
+        k_EVoiceResultOK = 0,
+        k_EVoiceResultNotRecording = 2,
+        k_EVoiceResultNoData = 3,
+        k_EVoiceResultBufferTooSmall = 4,
+    }
+
     [Flags]
     public enum EFriendFlags
     {

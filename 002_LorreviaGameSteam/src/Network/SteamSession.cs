@@ -1,5 +1,6 @@
 // Makers' Steam layer: a session this machine created or joined, as a Steam lobby.
 using System;
+using System.Collections.Generic;
 
 using UnityEngine;
 using UnityEngine.Networking;
@@ -23,6 +24,9 @@ namespace Lorrevia.Game.Steam.Network
         private readonly SteamParty party;
         private SteamTransport transport;
         private bool left;
+        private bool recordingVoice;
+        private byte[] voiceBuffer = new byte[22050];
+        private readonly Dictionary<string, AudioSource> voiceSources = new Dictionary<string, AudioSource>();
 
         /// <param name="lobby">The lobby, already entered.</param>
         /// <param name="properties">The session properties, bound to the lobby.</param>
@@ -37,7 +41,7 @@ namespace Lorrevia.Game.Steam.Network
         public event Action<ISession> OnLeave;
 
         /// <summary>
-        /// Raised with recorded voice; the Steam SDK stand-in records none, so never here.
+        /// Raised with the voice Steam recorded, while recording.
         /// </summary>
         public event Action<byte[], uint> OnVoiceAvailable;
 
@@ -96,8 +100,8 @@ namespace Lorrevia.Game.Steam.Network
         }
 
         /// <summary>
-        /// Notices a lobby that is gone, keeps the host's member count published and pumps the
-        /// transport.
+        /// Notices a lobby that is gone, keeps the host's member count published, pumps the
+        /// transport and hands on recorded voice.
         /// </summary>
         public void Update()
         {
@@ -122,6 +126,11 @@ namespace Lorrevia.Game.Steam.Network
             if (transport != null)
             {
                 transport.Update();
+            }
+
+            if (recordingVoice)
+            {
+                UpdateVoice();
             }
         }
 
@@ -184,17 +193,58 @@ namespace Lorrevia.Game.Steam.Network
         }
 
         /// <summary>
-        /// Nothing to start: the Steam SDK stand-in has no voice recording.
+        /// Starts recording the local voice until the session is left.
         /// </summary>
         public void InitVoice()
         {
+            if (left)
+            {
+                return;
+            }
+
+            SteamUser.StartVoiceRecording();
+            recordingVoice = true;
         }
 
         /// <summary>
-        /// Nothing to play: the Steam SDK stand-in has no voice decoding.
+        /// Decompresses the sender's voice and plays it on the sender's own audio source.
         /// </summary>
         public void PlayVoice(IGamer sender, byte[] data, int length)
         {
+            uint sampleRate = SteamUser.GetVoiceOptimalSampleRate();
+            uint written;
+            EVoiceResult result = SteamUser.DecompressVoice(data, (uint)length, voiceBuffer, (uint)voiceBuffer.Length, out written, sampleRate);
+            if (result == EVoiceResult.k_EVoiceResultBufferTooSmall)
+            {
+                voiceBuffer = new byte[written];
+                result = SteamUser.DecompressVoice(data, (uint)length, voiceBuffer, (uint)voiceBuffer.Length, out written, sampleRate);
+            }
+            if (result != EVoiceResult.k_EVoiceResultOK)
+            {
+                Debug.LogWarning("[Steam] Voice of " + sender.Gamertag + " not decompressed: " + result);
+                return;
+            }
+
+            // 16-bit little-endian mono PCM
+            float[] samples = new float[written / 2];
+            for (int i = 0; i < samples.Length; i++)
+            {
+                samples[i] = (short)(voiceBuffer[2 * i] | voiceBuffer[2 * i + 1] << 8) / 32768f;
+            }
+            AudioClip clip = AudioClip.Create("Voice", samples.Length, 1, (int)sampleRate, false);
+            clip.SetData(samples, 0);
+
+            AudioSource source;
+            if (!voiceSources.TryGetValue(sender.UniqueId, out source) || source == null)
+            {
+                GameObject voice = new GameObject("Voice " + sender.Gamertag);
+                UnityEngine.Object.DontDestroyOnLoad(voice);
+                source = voice.AddComponent<AudioSource>();
+                voiceSources[sender.UniqueId] = source;
+            }
+            source.volume = NetworkInterface.Instance.VoiceVolume;
+            source.clip = clip;
+            source.Play();
         }
 
         public void ShowInviteDialog()
@@ -221,11 +271,45 @@ namespace Lorrevia.Game.Steam.Network
             }
         }
 
+        /// <summary>
+        /// Raises OnVoiceAvailable with the voice recorded since the last frame, if any.
+        /// </summary>
+        private void UpdateVoice()
+        {
+            uint available;
+            if (SteamUser.GetAvailableVoice(out available) != EVoiceResult.k_EVoiceResultOK || available == 0)
+            {
+                return;
+            }
+
+            byte[] data = new byte[available];
+            uint written;
+            Action<byte[], uint> handler = OnVoiceAvailable;
+            if (SteamUser.GetVoice(true, data, available, out written) == EVoiceResult.k_EVoiceResultOK && handler != null)
+            {
+                handler(data, written);
+            }
+        }
+
         private void Left()
         {
             left = true;
             transport = null;
             properties.Dispose();
+
+            if (recordingVoice)
+            {
+                SteamUser.StopVoiceRecording();
+                recordingVoice = false;
+            }
+            foreach (AudioSource source in voiceSources.Values)
+            {
+                if (source != null)
+                {
+                    UnityEngine.Object.Destroy(source.gameObject);
+                }
+            }
+            voiceSources.Clear();
 
             Action<ISession> handler = OnLeave;
             if (handler != null)

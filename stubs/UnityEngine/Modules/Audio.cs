@@ -1,4 +1,4 @@
-// Engine stand-in: audio sources keep their settings; clips have no samples, so nothing sounds.
+// Engine stand-in: audio sources keep their settings; clips hold only the samples set on them, and nothing sounds.
 using UnityEngine.Audio;
 
 namespace UnityEngine
@@ -15,12 +15,44 @@ namespace UnityEngine
     {
     }
 
-    /// <summary>A sound asset; the stand-in's clips hold no samples.</summary>
+    /// <summary>A sound asset; only clips made by Create hold samples.</summary>
     public class AudioClip : Object
     {
         internal int m_Samples;
         internal int m_Channels = 1;
         internal int m_Frequency = 44100;
+        private float[] m_Data = new float[0];
+
+        /// <summary>A silent clip of lengthSamples samples a channel, to be filled by SetData.</summary>
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
+        {
+            AudioClip clip = new AudioClip { m_Samples = lengthSamples, m_Channels = channels, m_Frequency = frequency };
+            clip.name = name;
+            clip.m_Data = new float[lengthSamples * channels];
+            return clip;
+        }
+
+        /// <summary>Writes interleaved samples from offsetSamples on; false when they do not fit.</summary>
+        public bool SetData(float[] data, int offsetSamples)
+        {
+            if (offsetSamples < 0 || offsetSamples * m_Channels + data.Length > m_Data.Length)
+            {
+                return false;
+            }
+            System.Array.Copy(data, 0, m_Data, offsetSamples * m_Channels, data.Length);
+            return true;
+        }
+
+        /// <summary>Reads interleaved samples from offsetSamples on, as many as data holds or the clip has.</summary>
+        public bool GetData(float[] data, int offsetSamples)
+        {
+            if (offsetSamples < 0 || offsetSamples * m_Channels > m_Data.Length)
+            {
+                return false;
+            }
+            System.Array.Copy(m_Data, offsetSamples * m_Channels, data, 0, System.Math.Min(data.Length, m_Data.Length - offsetSamples * m_Channels));
+            return true;
+        }
 
         /// <summary>Length in seconds.</summary>
         public float length
