@@ -1,0 +1,169 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Lorrevia.GameUtils.Mode;
+using Lorrevia.Input;
+using Lorrevia.Utils;
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityStandardAssets.CinematicEffects;
+using Xunit;
+
+/// <summary>
+/// The settings menus and the game's atmosphere, driven from the main menu as clicks and frames would.
+/// </summary>
+public class SettingsTests : IDisposable
+{
+    /// <summary>
+    /// A pad the test plugs in: connected, and it records each motor speed the game sends it.
+    /// </summary>
+    private class RumblePad : GamepadManager
+    {
+        public readonly List<float> Sent = new List<float>();
+
+        public RumblePad()
+        {
+            Pads.Add(new Gamepad(new Lorrevia.GamepadIndex(0)));
+            Poll();
+        }
+
+        public override void Poll()
+        {
+            Pads[0].SetState(true, null, Vector2.zero, Vector2.zero, 0f, 0f);
+        }
+
+        public override void SetVibration(Gamepad pad, float leftMotor, float rightMotor)
+        {
+            Sent.Add(leftMotor);
+        }
+    }
+
+    public SettingsTests()
+    {
+        Localization.LoadCSV("KEY,English\nYes,Yes\nNo,No\nResetProgress,Reset progress\nResetProgressText,Back to level 1?\n");
+        Localization.language = "English";
+    }
+
+    public void Dispose()
+    {
+        TestGame.Stop();
+        DummyGamepadManager.Init();
+        GameManager.Clear();
+        GameManager.ClearMainPlayer();
+    }
+
+    private static GameObject OpenSettings(Action<SettingsMenu> which)
+    {
+        MenuScene.TopPanel.GetComponent<MainMenu>().SettingsButtonClick();
+        MenuScene.SettleMenu();
+        which(MenuScene.TopPanel.GetComponent<SettingsMenu>());
+        MenuScene.SettleMenu();
+        return MenuScene.TopPanel;
+    }
+
+    private static MilkUISelector Selector(GameObject panel, string name)
+    {
+        return panel.GetChild("Settings_" + name).GetComponent<MilkUISelector>();
+    }
+
+    private static UIToggle Toggle(GameObject panel, string name)
+    {
+        return panel.GetChild("Settings_" + name).GetComponent<UIToggle>();
+    }
+
+    [Fact]
+    public void GameSettingsChangedInTheMenuAreSavedAndComeBackAfterAFreshStart()
+    {
+        string storage = TestGame.NewFolder();
+        File.WriteAllText(Path.Combine(storage, "player_progress.xml"), "<Player level=\"7\" level_progress=\"300\" />");
+        MenuScene.MenuWithPlayerOne(storage);
+        GameObject game = OpenSettings(menu => menu.GameSettings());
+        Assert.Equal(2, Selector(game, "GameHelp").CurrentOptionIndex);
+        Assert.Equal(5, Selector(game, "LightstickColor").CurrentOptionIndex);
+        Assert.True(Toggle(game, "ShowTombs").value);
+
+        game.GetComponent<SettingsGameMenu>().ResetProgress();
+        MenuScene.SettleMenu();
+        Assert.Equal("Back to level 1?", MenuScene.TopPanel.GetChild("Dialog_Body").GetComponent<UILabel>().text);
+        MenuScene.TopPanel.GetChild("Dialog_No").SendMessage("OnClick");
+        MenuScene.SettleMenu();
+        Assert.Equal(7, PlayerProgressManager.Instance.PlayerLevel);
+
+        Selector(game, "GameHelp").SelectPrev();
+        Selector(game, "LightstickColor").SelectNext();
+        Toggle(game, "ShowTombs").gameObject.SendMessage("OnClick");
+        game.GetComponent<SettingsGameMenu>().Back();
+        TestGame.StepUntil(() => MenuScene.SavedValue("config.xml", "Game/ShowTombs") == "false");
+        Assert.Equal("1", MenuScene.SavedValue("config.xml", "Game/IngameHelp"));
+        Assert.Equal("6", MenuScene.SavedValue("config.xml", "Game/LightstickColor"));
+
+        MenuScene.MenuWithPlayerOne(storage);
+        game = OpenSettings(menu => menu.GameSettings());
+        Assert.Equal(1, Selector(game, "GameHelp").CurrentOptionIndex);
+        Assert.Equal(6, Selector(game, "LightstickColor").CurrentOptionIndex);
+        Assert.False(Toggle(game, "ShowTombs").value);
+        Assert.Equal(7, PlayerProgressManager.Instance.PlayerLevel);
+    }
+
+    [Fact]
+    public void VideoSettingsChosenAreSavedAndAppliedToQualityAndTheCamera()
+    {
+        MenuScene.MenuWithPlayerOne();
+        GameObject camera = GameObject.Find("MenuCamera");
+        GameObject video = OpenSettings(menu => menu.VideoSettings());
+        MilkUISelector quality = Selector(video, "Quality");
+        Assert.Equal(QualitySettings.GetQualityLevel(), quality.CurrentOptionIndex);
+        Assert.True(Toggle(video, "Antialiasing").value);
+        Assert.Equal(1, Selector(video, "DepthOfField").CurrentOptionIndex);
+
+        quality.SelectPrev();
+        quality.SelectPrev();
+        Toggle(video, "Antialiasing").gameObject.SendMessage("OnClick");
+        Selector(video, "DepthOfField").SelectPrev();
+        video.GetComponent<SettingsVideoMenu>().Back();
+        TestGame.StepUntil(() => MenuScene.SavedValue("global_config.xml", "DepthOfField") == "0");
+
+        Assert.Equal(quality.CurrentOptionIndex.ToString(), MenuScene.SavedValue("global_config.xml", "Graphics/Quality"));
+        Assert.Equal("false", MenuScene.SavedValue("global_config.xml", "Antialiasing"));
+        Assert.Equal(quality.CurrentOptionIndex, QualitySettings.GetQualityLevel());
+        Assert.False(camera.GetComponent<TemporalAntiAliasing>().enabled);
+        Assert.False(camera.GetComponent<DepthOfField>().enabled);
+    }
+
+    [Fact]
+    public void SwitchingVibrationOnInTheInputMenuRumblesThePadAndOffDoesNot()
+    {
+        MenuScene.MenuWithPlayerOne();
+        RumblePad pad = new RumblePad();
+        GameObject input = OpenSettings(menu => menu.InputSettings());
+        UIToggle vibration = Toggle(input, "Vibration");
+        Assert.True(vibration.value);
+
+        vibration.gameObject.SendMessage("OnClick");
+        Assert.Empty(pad.Sent);
+        vibration.gameObject.SendMessage("OnClick");
+        Assert.Equal(new[] { 0.7f }, pad.Sent);
+    }
+
+    [Fact]
+    public void AmbienceGoingFromCalmToChaseFadesTheMusicOverToTheChaseClip()
+    {
+        MenuScene.MenuWithPlayerOne();
+        AudioClip calm = new AudioClip { name = "Calm" };
+        AudioClip chase = new AudioClip { name = "Chase" };
+        GameAmbience ambience = new GameObject("Ambience").AddComponent<GameAmbience>();
+        ambience.Calm = new[] { calm };
+        ambience.Chase = new[] { chase };
+        TestGame.Step(150);
+        AudioSource[] channels = JukeboxScript.Instance.GetComponentsInChildren<AudioSource>();
+        AudioSource calmChannel = Array.Find(channels, channel => channel.clip == calm);
+        Assert.Equal(1f, calmChannel.volume);
+
+        ambience.PlayChase();
+        TestGame.Step(150);
+        AudioSource chaseChannel = Array.Find(channels, channel => channel.clip == chase);
+        Assert.NotSame(calmChannel, chaseChannel);
+        Assert.Equal(1f, chaseChannel.volume);
+        Assert.Equal(0f, calmChannel.volume);
+    }
+}
