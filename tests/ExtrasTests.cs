@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Lorrevia.GameUtils.Mode;
-using Lorrevia.Utils;
 using Steamworks;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -96,6 +95,7 @@ public class ExtrasTests : IDisposable
     public void AnEmptyLeaderboardSaysSo()
     {
         MenuScene.MenuWithPlayerOne();
+        // The ranked board of the monsters, to which no ranked match has posted.
         PanelManager.Instance.Push("UI/Menu/RankedLeaderboard", true);
         MenuScene.SettleMenu();
         LeaderboardScript board = MenuScene.TopPanel.GetComponent<LeaderboardScript>();

@@ -12,7 +12,6 @@ using Lorrevia.Game.Storage;
 using Lorrevia.GameUtils.Mode;
 using Lorrevia.Input;
 using Lorrevia.Input.Controller;
-using Lorrevia.Utils;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.StandIn;

@@ -5,7 +5,6 @@ using Lorrevia.GameUtils.Mode;
 using Lorrevia.Input;
 using Lorrevia.Utils;
 using UnityEngine;
-using UnityEngine.StandIn;
 using UnityStandardAssets.CinematicEffects;
 using Xunit;
 
