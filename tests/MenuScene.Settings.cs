@@ -22,8 +22,8 @@ public static partial class MenuScene
 {
     /// <summary>
     /// The platform up as GameInit leaves it (Steam storage in the given folder, else a new one; global_config.xml
-    /// loaded), player One chosen as PressAToStart.PlayerChosen does it, then the menu scene on the main menu
-    /// (MenuScreenScript.StartPanel MainMenu) with every settings and extras panel registered.
+    /// loaded; the analytics tracker there), player One chosen as PressAToStart.PlayerChosen does it, then the menu
+    /// scene on the main menu (MenuScreenScript.StartPanel MainMenu) with every settings and extras panel registered.
     /// </summary>
     public static PanelManager MenuWithPlayerOne(string storage = null)
     {
@@ -46,6 +46,11 @@ public static partial class MenuScene
         if (storage != null)
         {
             Environment.SetEnvironmentVariable("STEAM_STORAGE_DIR", storage);
+        }
+        if (GoogleAnalyticsV4.getInstance() == null)
+        {
+            // The tracker GameInit made at boot, kept across scene loads.
+            new GameObject("GoogleAnalytics").AddComponent<GoogleAnalyticsV4>();
         }
         platform.InitStatManager();
         platform.InitAwardManager();
