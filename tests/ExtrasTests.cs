@@ -26,9 +26,7 @@ public class ExtrasTests : IDisposable
 
     public void Dispose()
     {
-        TestGame.Stop();
-        GameManager.Clear();
-        GameManager.ClearMainPlayer();
+        MenuScene.CloseMenuWithPlayerOne();
     }
 
     private static T Definition<T>(string path, Action<T> setup) where T : ScriptableObject

@@ -100,6 +100,19 @@ public static partial class MenuScene
         return panels;
     }
 
+    /// <summary>
+    /// Saves and drops player One's profile, as the title does, then shuts the platform down.
+    /// </summary>
+    public static void CloseMenuWithPlayerOne()
+    {
+        GameConfig.ClearInstance();
+        GameStats.ClearInstance();
+        PlayerProgressManager.ClearInstance();
+        TestGame.Stop();
+        GameManager.Clear();
+        GameManager.ClearMainPlayer();
+    }
+
     public static GameObject TopPanel
     {
         get { return PanelManager.Instance.CurrentPanel.gameObject; }

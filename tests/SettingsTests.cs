@@ -45,10 +45,8 @@ public class SettingsTests : IDisposable
 
     public void Dispose()
     {
-        TestGame.Stop();
+        MenuScene.CloseMenuWithPlayerOne();
         DummyGamepadManager.Init();
-        GameManager.Clear();
-        GameManager.ClearMainPlayer();
     }
 
     private static GameObject OpenSettings(Action<SettingsMenu> which)
