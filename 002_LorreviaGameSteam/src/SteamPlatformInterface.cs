@@ -533,6 +533,12 @@ namespace Lorrevia.Game.Steam {
             }
         }
 
+        /// <summary>Clears the local user's rich presence.</summary>
+        public override void ClearPresence(PlayerIndex player)
+        {
+            SteamFriends.ClearRichPresence();
+        }
+
         #endregion
 
         /// <summary>

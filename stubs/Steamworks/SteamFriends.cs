@@ -77,6 +77,16 @@ namespace Steamworks
             }
         }
 
+        /// <summary>A rich presence value of the local user, as set; empty for other users and unset keys.</summary>
+        public static string GetFriendRichPresence(CSteamID steamIDFriend, string pchKey)
+        {
+            string value;
+            lock (richPresence)
+            {
+                return steamIDFriend == SteamState.LocalUser && pchKey != null && richPresence.TryGetValue(pchKey, out value) ? value : string.Empty;
+            }
+        }
+
         /// <summary>There is no overlay, so the overlay calls do nothing.</summary>
         public static void ActivateGameOverlayToUser(string pchDialog, CSteamID steamID)
         {

@@ -117,7 +117,7 @@ public class UITexture : UIBasicSprite
 /// </summary>
 public class UILabel : UIWidget
 {
-    string mText = "";
+    [SerializeField] string mText = "";
 
     public string text
     {

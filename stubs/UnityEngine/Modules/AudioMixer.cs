@@ -1,4 +1,4 @@
-// Engine stand-in: audio mixers answer for the groups and snapshots asked.
+// Engine stand-in: audio mixers answer for the groups and snapshots asked and keep the parameters set.
 using System.Collections.Generic;
 
 namespace UnityEngine.Audio
@@ -8,6 +8,7 @@ namespace UnityEngine.Audio
     {
         private readonly List<AudioMixerGroup> groups = new List<AudioMixerGroup>();
         private readonly Dictionary<string, AudioMixerSnapshot> snapshots = new Dictionary<string, AudioMixerSnapshot>();
+        private readonly Dictionary<string, float> parameters = new Dictionary<string, float>();
 
         /// <summary>Groups whose path matches (the last part of the path is the group's name).</summary>
         public AudioMixerGroup[] FindMatchingGroups(string subPath)
@@ -41,7 +42,14 @@ namespace UnityEngine.Audio
         /// <summary>Sets an exposed parameter.</summary>
         public bool SetFloat(string name, float value)
         {
+            parameters[name] = value;
             return true;
+        }
+
+        /// <summary>An exposed parameter's value; false while it was never set.</summary>
+        public bool GetFloat(string name, out float value)
+        {
+            return parameters.TryGetValue(name, out value);
         }
     }
 

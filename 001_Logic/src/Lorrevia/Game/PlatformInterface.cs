@@ -269,7 +269,7 @@ namespace Lorrevia.Game
         }
 
         /// <summary>Clears the gamer's presence.</summary>
-        public void ClearPresence(PlayerIndex player)
+        public virtual void ClearPresence(PlayerIndex player)
         {
             SetPresence(player, string.Empty, string.Empty);
         }

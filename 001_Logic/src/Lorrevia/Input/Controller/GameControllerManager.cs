@@ -96,6 +96,7 @@ namespace Lorrevia.Input.Controller
                     using (Stream stream = container.OpenFile(FileName, FileMode.Open))
                     {
                         controller.Load(XDocument.Load(XmlReader.Create(stream)));
+                        ControllerBindsText.Reset();
                     }
                 }
                 catch (Exception e)

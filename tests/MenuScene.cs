@@ -1,0 +1,216 @@
+// Test helper: the boot and menu scenes and the menu's panel prefabs, as the scenes and Resources hold them.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Lorrevia.Input.Controller;
+using Lorrevia.Utils;
+using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
+using Xunit;
+
+public static partial class MenuScene
+{
+    /// <summary>The scenes loaded since the boot, in order.</summary>
+    public static readonly List<string> LoadedScenes = new List<string>();
+
+    /// <summary>The game's audio mixer asset, which every scene's jukebox plays through.</summary>
+    public static AudioMixer Mixer { get; private set; }
+
+    public static PanelManager Panels
+    {
+        get { return PanelManager.Instance; }
+    }
+
+    /// <summary>The panel on top, or null.</summary>
+    public static GameObject TopPanel
+    {
+        get { return Panels == null || Panels.CurrentPanel == null ? null : Panels.CurrentPanel.gameObject; }
+    }
+
+    /// <summary>
+    /// Starts as a new process does: the boot scene (GameInit, its jukebox and GameInitScript) runs
+    /// GameInit's one-time setup, with Steam storage in the folder given or a new one, until GameInitScript has
+    /// loaded the next scene. The menu scene, the loading scene and the common panels are registered.
+    /// </summary>
+    public static void BootTo(string nextScene, string storage = null)
+    {
+        TestGame.Stop();
+        Environment.SetEnvironmentVariable("SteamAppId", TestGame.AppId.ToString());
+        Environment.SetEnvironmentVariable("STEAM_STORAGE_DIR", storage ?? TestGame.NewFolder());
+        // What a new process starts with: GameInit not set up yet, no binds read yet.
+        typeof(GameInit).GetField("initialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        typeof(GameControllerManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        ControllerBindsText.Reset();
+        MenuScreenScript.StartPanel = MenuScreenScript.MainMenuStartPanels.Default;
+        LoadedScenes.Clear();
+        Mixer = new AudioMixer();
+        SceneManager.sceneLoaded -= SceneLoaded;
+        SceneManager.sceneLoaded += SceneLoaded;
+        Localization.LoadCSV("KEY,English\nOK,OK\nYes,Yes\nNo,No\n");
+        Localization.language = "English";
+
+        EngineLoop.RegisterScene("GameInit", null);
+        EngineLoop.RegisterScene("MainMenu", BuildMenuScene);
+        EngineLoop.RegisterScene("LoadStage", () => new GameObject("LoadStage").AddComponent<StageLoader>());
+        GameObject analytics = EngineLoop.NewPrefab("GoogleAnalytics");
+        analytics.AddComponent<GoogleAnalyticsV4>();
+        analytics.SetActive(false);
+        EngineLoop.RegisterResource("GoogleAnalytics", analytics);
+        MenuPanel<PressAToStart>("UI/Menu/PressAToStart");
+        MenuPanel<LoadingPlayerScript>("UI/Menu/LoadingPlayer");
+        MainMenu main = MenuPanel<MainMenu>("UI/Menu/MainMenu");
+        main.exitButtonSuffix = "Exit";
+        main.changeUserButtonSuffix = "ChangeUser";
+        PanelPart(main.gameObject, "Button_Exit").AddComponent<UIButton>();
+        PanelPart(main.gameObject, "Button_ChangeUser").AddComponent<UIButton>();
+        UIMessageBoxContainer dialog = MenuPanel<UIMessageBoxContainer>(PanelManager.DefaultDialog);
+        PanelPart(dialog.gameObject, "Dialog_Title").AddComponent<UILabel>();
+        PanelPart(dialog.gameObject, "Dialog_Body").AddComponent<UILabel>();
+        foreach (string button in new[] { "Dialog_Ok", "Dialog_Yes", "Dialog_No" })
+        {
+            GameObject part = PanelPart(dialog.gameObject, button);
+            part.AddComponent<UIButton>();
+            PanelPart(part, "Label").AddComponent<UILabel>();
+        }
+
+        EngineLoop.BuildScene(delegate
+        {
+            SceneSound();
+            new GameObject("GameInit").AddComponent<GameInit>().AudioMixer = Mixer;
+            GameObject error = new GameObject("InitializationError");
+            error.SetActive(false);
+            GameInitScript script = new GameObject("GameInitScript").AddComponent<GameInitScript>();
+            script.NextScene = nextScene;
+            script.ErrorObject = error;
+            script.Text = error.AddComponent<UILabel>();
+        });
+        TestGame.StepUntil(() => LoadedScenes.Contains(nextScene));
+        Assert.False(GameInit.Instance.InitializationError);
+    }
+
+    private static void SceneLoaded(Scene scene, LoadSceneMode mode)
+    {
+        LoadedScenes.Add(scene.name);
+    }
+
+    /// <summary>What each scene holds for sound: the main camera with the listener, and its jukebox on the mixer's music group.</summary>
+    private static void SceneSound()
+    {
+        GameObject camera = new GameObject("Main Camera");
+        camera.tag = "MainCamera";
+        camera.AddComponent<Camera>();
+        camera.AddComponent<AudioListener>();
+        new GameObject("Jukebox").AddComponent<JukeboxScript>().MixerGroup = Mixer.FindMatchingGroups("Music")[0];
+    }
+
+    /// <summary>The MainMenu scene: its sound, the UI camera and the UI root with PanelManager and MenuScreenScript.</summary>
+    private static void BuildMenuScene()
+    {
+        SceneSound();
+        GameObject camera = new GameObject("UICamera");
+        camera.AddComponent<Camera>();
+        camera.AddComponent<UICamera>();
+        GameObject root = new GameObject("UI Root");
+        root.AddComponent<UIRoot>();
+        root.AddComponent<PanelManager>();
+        root.AddComponent<MenuScreenScript>();
+    }
+
+    /// <summary>
+    /// Boots to the menu scene and presses "A" on the title with the mouse, which chooses player One
+    /// and loads the profile; a first start's tutorial prompt is answered No.
+    /// </summary>
+    public static void BootAndChoosePlayerOne(string storage = null)
+    {
+        BootTo("MainMenu", storage);
+        SettleOn("UI/Menu/PressAToStart");
+        TopPanel.GetComponent<PressAToStart>().OnClick();
+        TestGame.StepUntil(() => TopPanel != null && TopPanel.name == "UI/Menu/MainMenu");
+        TestGame.Step(3);
+        if (TopPanel.name == PanelManager.DefaultDialog)
+        {
+            ClickPanelButton("Dialog_No");
+        }
+        SettleOn("UI/Menu/MainMenu");
+    }
+
+    /// <summary>A panel prefab registered under its Resources path, with its script.</summary>
+    public static T MenuPanel<T>(string path) where T : Component
+    {
+        GameObject panel = EngineLoop.NewPrefab(path);
+        panel.AddComponent<UIPanel>();
+        EngineLoop.RegisterResource(path, panel);
+        return panel.AddComponent<T>();
+    }
+
+    /// <summary>A named child of a prefab.</summary>
+    public static GameObject PanelPart(GameObject parent, string name)
+    {
+        GameObject part = EngineLoop.NewPrefab(name);
+        part.transform.parent = parent.transform;
+        return part;
+    }
+
+    /// <summary>Runs frames until the panel is on top and no fade runs.</summary>
+    public static void SettleOn(string path)
+    {
+        TestGame.StepUntil(() => TopPanel != null && TopPanel.name == path && !Panels.IsFading);
+        TestGame.Step(2);
+    }
+
+    /// <summary>The click on a named button of the panel on top.</summary>
+    public static void ClickPanelButton(string name)
+    {
+        TopPanel.GetChild(name, true).SendMessage("OnClick");
+    }
+
+    /// <summary>The text of the label at or under a named part of the panel on top.</summary>
+    public static string PanelText(string part)
+    {
+        return TopPanel.GetChild(part, true).GetComponentInChildren<UILabel>(true).text;
+    }
+
+    /// <summary>The settings menu and its audio panel: sound, music and voice sliders, the voice mode selector.</summary>
+    public static void RegisterAudioSettingsPanels()
+    {
+        MenuPanel<SettingsMenu>("UI/Menu/Settings");
+        GameObject audio = MenuPanel<SettingsAudioMenu>("UI/Menu/SettingsAudio").gameObject;
+        foreach (string slider in new[] { "Settings_Sound", "Settings_Music", "Settings_Chat" })
+        {
+            PanelPart(audio, slider).AddComponent<UISlider>();
+        }
+        MilkUISelector mode = PanelPart(audio, "Settings_ChatSettings").AddComponent<MilkUISelector>();
+        mode.Options = new List<string>();
+        mode.label = PanelPart(mode.gameObject, "Label").AddComponent<UILabel>();
+    }
+
+    /// <summary>The tutorials menu, its video list (one local video) and the video panel.</summary>
+    public static void RegisterTutorialVideoPanels()
+    {
+        MenuPanel<TutorialMenu>("UI/Menu/Tutorials");
+        GameObject list = EngineLoop.NewPrefab("UI/Menu/TutorialVideos");
+        list.AddComponent<UIPanel>();
+        PanelPart(list, "Videos_List").AddComponent<UIGrid>();
+        GameObject button = EngineLoop.NewPrefab("VideoButton");
+        button.AddComponent<UIButton>();
+        PanelPart(button, "Label").AddComponent<UILabel>();
+        TutorialVideos videos = list.AddComponent<TutorialVideos>();
+        videos.ListButton = button.GetComponent<UIButton>();
+        videos.Videos = new[] { new TutorialVideos.Video { Name = "VideoBasics", LocalPath = "Videos/basics", URL = "https://videos.example/basics" } };
+        EngineLoop.RegisterResource("UI/Menu/TutorialVideos", list);
+        PanelPart(MenuPanel<MilkVideoPanel>("UI/Menu/VideoPanel").gameObject, "VideoCamera").AddComponent<Camera>();
+    }
+
+    /// <summary>The extras menu and the credits panel, whose label holds the credits text with its title keys.</summary>
+    public static void RegisterCreditsPanels(string creditsText)
+    {
+        PanelPart(MenuPanel<ExtrasMenu>("UI/Menu/Extras").gameObject, "Extras_Leaderboards").AddComponent<UIButton>();
+        GameObject label = PanelPart(MenuPanel<Credits>("UI/Menu/Credits").gameObject, "CreditsLabel");
+        label.AddComponent<UILabel>().text = creditsText;
+        TweenPosition scroll = label.AddComponent<TweenPosition>();
+        scroll.from = new Vector3(0f, -250f, 0f);
+        scroll.to = new Vector3(0f, 250f, 0f);
+    }
+}
