@@ -2,7 +2,10 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using Lorrevia;
+using Lorrevia.Input;
 using Lorrevia.Input.Controller;
+using Lorrevia.Scripts.Behaviours;
 using Lorrevia.Utils;
 using UnityEngine;
 using UnityEngine.Audio;
@@ -12,6 +15,28 @@ using Xunit;
 
 public static partial class MenuScene
 {
+    /// <summary>The pad device: pads whose plug and A button a test sets, read when the frame polls.</summary>
+    private class MenuPads : GamepadManager
+    {
+        public readonly Dictionary<Gamepad, bool> Plugged = new Dictionary<Gamepad, bool>();
+        public readonly Dictionary<Gamepad, bool> HoldingA = new Dictionary<Gamepad, bool>();
+
+        public override void Poll()
+        {
+            foreach (Gamepad pad in Pads)
+            {
+                bool[] buttons = new bool[(int)Buttons.Count];
+                buttons[(int)Buttons.A] = HoldingA[pad];
+                pad.SetState(Plugged[pad], buttons, Vector2.zero, Vector2.zero, 0f, 0f);
+            }
+        }
+    }
+
+    private static MenuPads menuPads;
+
+    /// <summary>The intro's slides, by id, as IntroScript shows them.</summary>
+    public static readonly List<string> IntroSlidesShown = new List<string>();
+
     /// <summary>The scenes loaded since the boot, in order.</summary>
     public static readonly List<string> LoadedScenes = new List<string>();
 
@@ -45,6 +70,7 @@ public static partial class MenuScene
         ControllerBindsText.Reset();
         MenuScreenScript.StartPanel = MenuScreenScript.MainMenuStartPanels.Default;
         LoadedScenes.Clear();
+        IntroSlidesShown.Clear();
         Mixer = new AudioMixer();
         SceneManager.sceneLoaded -= SceneLoaded;
         SceneManager.sceneLoaded += SceneLoaded;
@@ -52,6 +78,7 @@ public static partial class MenuScene
         Localization.language = "English";
 
         EngineLoop.RegisterScene("GameInit", null);
+        EngineLoop.RegisterScene("Intro", BuildIntroScene);
         EngineLoop.RegisterScene("MainMenu", BuildMenuScene);
         EngineLoop.RegisterScene("LoadStage", () => new GameObject("LoadStage").AddComponent<StageLoader>());
         GameObject analytics = EngineLoop.NewPrefab("GoogleAnalytics");
@@ -119,14 +146,78 @@ public static partial class MenuScene
     }
 
     /// <summary>
-    /// Boots to the menu scene and presses "A" on the title with the mouse, which chooses player One
-    /// and loads the profile; a first start's tutorial prompt is answered No.
+    /// The Intro scene: IntroScript with its skip label and five short slides (Warning alone
+    /// unskippable), the widget fade and IntroLoadScript, which loads MainMenu.
     /// </summary>
-    public static void BootAndChoosePlayerOne(string storage = null)
+    private static void BuildIntroScene()
+    {
+        SceneSound();
+        GameObject intro = new GameObject("Intro");
+        IntroScript script = intro.AddComponent<IntroScript>();
+        script.SkipLabel = new GameObject("SkipLabel").AddComponent<UILabel>();
+        foreach (string id in new[] { "Logo", "Studio", "Team", "Warning", "End" })
+        {
+            IntroSlideScript slide = intro.AddComponent<IntroSlideScript>();
+            slide.Id = id;
+            slide.SkipMode = id == "Warning" ? IntroSlideScript.SkipModes.Unskippable : IntroSlideScript.SkipModes.Skippable;
+            slide.Scene = new GameObject("Scene_" + id);
+            slide.Scene.AddComponent<UIWidget>();
+            slide.Label = new GameObject("Label_" + id).AddComponent<UILabel>();
+            slide.Texts = new[] { "Intro_" + id };
+            slide.FadeInTime = slide.FadeOutTime = 0.2f;
+            slide.StartWaitTime = slide.TextFadeTime = slide.BetweenTextsWaitTime = slide.EndWaitTime = 0.1f;
+            slide.TextVisibleTime = 0.4f;
+        }
+        intro.AddComponent<WidgetIntroFadeHandler>();
+        intro.AddComponent<IntroLoadScript>().SceneName = "MainMenu";
+        script.OnSlideChange += slide => IntroSlidesShown.Add(slide.Id);
+    }
+
+    /// <summary>A pad plugged in, on a pad device the test drives.</summary>
+    public static Gamepad PlugPad(int index)
+    {
+        if (menuPads == null || GamepadManager.Instance != menuPads)
+        {
+            menuPads = new MenuPads();
+        }
+        Gamepad pad = new Gamepad(new GamepadIndex(index));
+        menuPads.Pads.Add(pad);
+        menuPads.Plugged[pad] = true;
+        menuPads.HoldingA[pad] = false;
+        return pad;
+    }
+
+    public static void UnplugPad(Gamepad pad)
+    {
+        menuPads.Plugged[pad] = false;
+    }
+
+    /// <summary>A press of the pad's A button: down for a frame, then up for a frame.</summary>
+    public static void PressA(Gamepad pad)
+    {
+        menuPads.HoldingA[pad] = true;
+        TestGame.Step();
+        menuPads.HoldingA[pad] = false;
+        TestGame.Step();
+    }
+
+    /// <summary>
+    /// Boots to the menu scene and presses "A" on the title with the mouse (or pad 0's A), which
+    /// chooses player One and loads the profile; a first start's tutorial prompt is answered No.
+    /// </summary>
+    public static Gamepad BootAndChoosePlayerOne(string storage = null, bool withPad = false)
     {
         BootTo("MainMenu", storage);
         SettleOn("UI/Menu/PressAToStart");
-        TopPanel.GetComponent<PressAToStart>().OnClick();
+        Gamepad pad = withPad ? PlugPad(0) : null;
+        if (withPad)
+        {
+            PressA(pad);
+        }
+        else
+        {
+            TopPanel.GetComponent<PressAToStart>().OnClick();
+        }
         TestGame.StepUntil(() => TopPanel != null && TopPanel.name == "UI/Menu/MainMenu");
         TestGame.Step(3);
         if (TopPanel.name == PanelManager.DefaultDialog)
@@ -134,6 +225,7 @@ public static partial class MenuScene
             ClickPanelButton("Dialog_No");
         }
         SettleOn("UI/Menu/MainMenu");
+        return pad;
     }
 
     /// <summary>A panel prefab registered under its Resources path, with its script.</summary>
@@ -142,7 +234,7 @@ public static partial class MenuScene
         GameObject panel = EngineLoop.NewPrefab(path);
         panel.AddComponent<UIPanel>();
         EngineLoop.RegisterResource(path, panel);
-        return panel.AddComponent<T>();
+        return typeof(T) == typeof(UIPanel) ? panel.GetComponent<T>() : panel.AddComponent<T>();
     }
 
     /// <summary>A named child of a prefab.</summary>
@@ -212,5 +304,43 @@ public static partial class MenuScene
         TweenPosition scroll = label.AddComponent<TweenPosition>();
         scroll.from = new Vector3(0f, -250f, 0f);
         scroll.to = new Vector3(0f, 250f, 0f);
+    }
+
+    /// <summary>The play menu (quick and solo buttons) and the solo team picker.</summary>
+    public static void RegisterPlayMenuPanels()
+    {
+        PlayMenu play = MenuPanel<PlayMenu>("UI/Menu/PlayMenuOld");
+        play.Grid = PanelPart(play.gameObject, "Grid");
+        PanelPart(play.Grid, "Button_Quick").AddComponent<UISprite>();
+        PanelPart(play.Grid, "Button_Solo").AddComponent<UISprite>();
+        GameObject team = MenuPanel<MilkUIButtonController>("UI/Menu/SinglePlayerSelectTeam").gameObject;
+        team.GetComponent<MilkUIButtonController>().ButtonActions = new List<MilkUIButtonController.ButtonData>();
+        team.AddComponent<SinglePlayerSelectTeam>();
+        PanelPart(PanelPart(team, "Side_Monster"), "Label_Subtitle").AddComponent<UILabel>();
+        PanelPart(PanelPart(team, "Side_Survivor"), "Label_Subtitle").AddComponent<UILabel>();
+    }
+
+    /// <summary>
+    /// The loading panel (StageLoader, the artwork with LoadScreen, the tip with LoadingTip), the
+    /// end-game panel, one tip and the level's loading artwork; gives the artwork.
+    /// </summary>
+    public static Texture2D[] RegisterLoadingPanels(string levelId, string tip)
+    {
+        GameObject loading = MenuPanel<StageLoader>("UI/Menu/Loading").gameObject;
+        GameObject artwork = PanelPart(loading, "Artwork");
+        artwork.AddComponent<UITexture>();
+        artwork.AddComponent<LoadScreen>();
+        GameObject tipLabel = PanelPart(loading, "Tip");
+        tipLabel.AddComponent<UILabel>();
+        tipLabel.AddComponent<LoadingTip>();
+        MenuPanel<UIPanel>("UI/Menu/EndGame");
+        GameTips tips = ScriptableObject.CreateInstance<GameTips>();
+        tips.SurvivorTips = new List<string> { tip };
+        tips.MonsterTips = new List<string> { tip };
+        EngineLoop.RegisterResource("GameTips", tips);
+        TextureGroup art = ScriptableObject.CreateInstance<TextureGroup>();
+        art.Textures = new[] { new Texture2D(4, 4, TextureFormat.RGBA32, false, false), new Texture2D(4, 4, TextureFormat.RGBA32, false, false) };
+        EngineLoop.RegisterResource("Loading/" + levelId, art);
+        return art.Textures;
     }
 }

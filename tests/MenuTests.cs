@@ -1,11 +1,15 @@
 using System;
+using Logic.Mode;
 using Lorrevia;
+using Lorrevia.Game;
+using Lorrevia.Input;
 using Lorrevia.GameUtils.Mode;
 using Lorrevia.Input.Controller;
 using Lorrevia.Utils;
 using Steamworks;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
 using Xunit;
 
 /// <summary>
@@ -17,6 +21,7 @@ public class MenuTests : IDisposable
     public void Dispose()
     {
         TestGame.Stop();
+        DummyGamepadManager.Init();
         GameManager.Clear();
         GameManager.ClearMainPlayer();
         Config.GameConfig.ClearInstance();
@@ -109,5 +114,115 @@ public class MenuTests : IDisposable
         Assert.Equal("{Key_Q}", ControllerBindsText.Get("{ActionCompass}"));
         TestGame.Step(5);
         Assert.Equal("{Key_H}", ControllerBindsText.Get("{ActionCompass}"));
+    }
+
+    [Fact]
+    public void IntroShowsItsSlidesInOrderThenLoadsTheMenuAndADoublePressSkipsOnlySkippableSlides()
+    {
+        MenuScene.BootTo("Intro");
+        Gamepad pad = MenuScene.PlugPad(0);
+        TestGame.StepUntil(() => MenuScene.IntroSlidesShown.Contains("Studio"));
+        MenuScene.PressA(pad);
+        TestGame.Step(6);
+        MenuScene.PressA(pad);
+
+        TestGame.StepUntil(() => MenuScene.LoadedScenes.Contains("MainMenu"), 1200);
+        Assert.Equal(new[] { "Logo", "Studio", "Warning", "End" }, MenuScene.IntroSlidesShown);
+    }
+
+    [Theory]
+    [InlineData("<Config><Game><MouseSensitivity>0.8</MouseSensitivity></Game></Config>", "<Stats><BannedPlayers><Player id=\"76561190000000042\" /></BannedPlayers></Stats>",
+        "<Player level=\"7\" level_progress=\"300\" />", 0.8f, 1, 7)]
+    [InlineData("<Config><Game>oops", "garbage", "<Player level=", 0.5f, 0, 1)]
+    public void TitlePressChoosesPlayerOneReadsTheSavedProfileAndOpensTheMainMenu(string config, string stats, string progress, float mouse, int bans, int level)
+    {
+        string storage = TestGame.NewFolder();
+        System.IO.File.WriteAllText(System.IO.Path.Combine(storage, "config.xml"), config);
+        System.IO.File.WriteAllText(System.IO.Path.Combine(storage, "game_stats.xml"), stats);
+        System.IO.File.WriteAllText(System.IO.Path.Combine(storage, "player_progress.xml"), progress);
+
+        Gamepad pad = MenuScene.BootAndChoosePlayerOne(storage, withPad: true);
+        Assert.Equal(PlayerIndex.One, GameManager.MainPlayerIndex);
+        Assert.Equal(pad.Index, PlatformInterface.Instance.GetGamer(PlayerIndex.One).MainGamepad);
+        Assert.Equal(mouse, Config.GameConfig.GameConfigSection.MouseSensitivity);
+        Assert.Equal(bans, GameStats.Instance.BannedPlayers.Count);
+        Assert.Equal(level, PlayerProgressManager.Instance.PlayerLevel);
+        Assert.Equal(1, MenuScene.Panels.PanelCount);
+    }
+
+    [Fact]
+    public void MainMenuOpensAsAskedAndPlaySoloBackAndExitNoKeepItUp()
+    {
+        MenuScene.BootAndChoosePlayerOne();
+        MenuScene.RegisterPlayMenuPanels();
+        MenuScreenScript.StartPanel = MenuScreenScript.MainMenuStartPanels.MainMenu;
+        SceneManager.LoadScene("MainMenu");
+        MenuScene.SettleOn("UI/Menu/MainMenu");
+
+        MenuScene.TopPanel.GetComponent<MainMenu>().PlayButtonClick();
+        MenuScene.SettleOn("UI/Menu/PlayMenuOld");
+        MenuScene.TopPanel.GetComponent<PlayMenu>().StartSoloGameButtonClick();
+        MenuScene.SettleOn("UI/Menu/SinglePlayerSelectTeam");
+        Assert.NotNull(GameManager.CurrentSetup);
+        MenuScene.TopPanel.GetComponent<SinglePlayerSelectTeam>().OnBack();
+        MenuScene.SettleOn("UI/Menu/PlayMenuOld");
+        MenuScene.TopPanel.GetComponent<PlayMenu>().Back();
+        MenuScene.SettleOn("UI/Menu/MainMenu");
+        Assert.Equal(1, MenuScene.Panels.PanelCount);
+
+        MenuScene.TopPanel.GetComponent<MainMenu>().ExitButtonClick();
+        MenuScene.SettleOn(PanelManager.DefaultDialog);
+        Assert.Equal("ExitGame", MenuScene.PanelText("Dialog_Title"));
+        MenuScene.ClickPanelButton("Dialog_No");
+        MenuScene.SettleOn("UI/Menu/MainMenu");
+        Assert.False(EngineLoop.QuitRequested);
+    }
+
+    [Fact]
+    public void LoadingScreenShowsTheLevelsArtAndATipThenReloadsTheMenuOnTheAskedPanel()
+    {
+        MenuScene.BootAndChoosePlayerOne();
+        Texture2D[] forest = MenuScene.RegisterLoadingPanels("Forest", "TipStayTogether");
+        LevelDefinition level = ScriptableObject.CreateInstance<LevelDefinition>();
+        level.Id = "Forest";
+        GameManager.SetSetup(new WhiteNoiseGameSetup(PlayerIndex.One));
+        GameManager.StartGame();
+        GameManager.GetPersistentData<WhiteNoisePersistentGameData>().SetSinglePlayerLevel(level);
+
+        MenuScreenScript.StartPanel = MenuScreenScript.MainMenuStartPanels.MainMenu;
+        StageLoader.LoadSection = StageLoader.Sections.MainMenu;
+        MenuScene.Panels.Push("UI/Menu/Loading");
+        MenuScene.SettleOn("UI/Menu/Loading");
+        Assert.Contains(MenuScene.TopPanel.GetComponentInChildren<UITexture>().mainTexture, forest);
+        Assert.Equal("TipStayTogether", MenuScene.PanelText("Tip"));
+        MenuScene.SettleOn("UI/Menu/MainMenu");
+        Assert.Null(GameManager.CurrentSetup);
+
+        MenuScene.RegisterLoadingPanels("Forest", "TipStayTogether");
+        StageLoader.LoadSection = StageLoader.Sections.EndGame;
+        MenuScene.Panels.Push("UI/Menu/Loading");
+        MenuScene.SettleOn("UI/Menu/EndGame");
+        Assert.Equal(new[] { "MainMenu", "MainMenu", "MainMenu" }, MenuScene.LoadedScenes);
+    }
+
+    [Fact]
+    public void UnpluggedPadAsksForAnotherPadAndSigningOutReturnsToTheTitle()
+    {
+        Gamepad first = MenuScene.BootAndChoosePlayerOne(withPad: true);
+        MenuScene.MenuPanel<GamepadDisconnectedScript>("UI/Menu/GamepadDisconnected");
+        Gamepad second = MenuScene.PlugPad(1);
+
+        MenuScene.UnplugPad(first);
+        MenuScene.SettleOn("UI/Menu/GamepadDisconnected");
+        MenuScene.PressA(second);
+        MenuScene.SettleOn("UI/Menu/MainMenu");
+        Assert.Equal(second.Index, PlatformInterface.Instance.GetGamer(PlayerIndex.One).MainGamepad);
+
+        Lorrevia.Game.Steam.SteamPlatformInterface.Instance.SignOut(PlayerIndex.One);
+        MenuScene.SettleOn(PanelManager.DefaultDialog);
+        Assert.Null(GameManager.MainPlayerIndex);
+        Assert.Equal(new[] { "SIGNEDOUTTITLE", "SignedOutText" }, new[] { MenuScene.PanelText("Dialog_Title"), MenuScene.PanelText("Dialog_Body") });
+        MenuScene.ClickPanelButton("Dialog_Ok");
+        MenuScene.SettleOn("UI/Menu/PressAToStart");
     }
 }
