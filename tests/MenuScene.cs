@@ -56,8 +56,9 @@ public static partial class MenuScene
 
     /// <summary>
     /// Starts as a new process does: the boot scene (GameInit, its jukebox and GameInitScript) runs
-    /// GameInit's one-time setup, with Steam storage in the folder given or a new one, until GameInitScript has
-    /// loaded the next scene. The menu scene, the loading scene and the common panels are registered.
+    /// GameInit's one-time setup, with Steam storage in the folder given or a new one, until
+    /// GameInitScript has loaded the next scene. The intro, menu and loading scenes and the title,
+    /// main menu and dialog panels are registered.
     /// </summary>
     public static void BootTo(string nextScene, string storage = null)
     {

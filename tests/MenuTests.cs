@@ -1,9 +1,11 @@
 using System;
+using System.IO;
 using Logic.Mode;
 using Lorrevia;
 using Lorrevia.Game;
-using Lorrevia.Input;
+using Lorrevia.Game.Steam;
 using Lorrevia.GameUtils.Mode;
+using Lorrevia.Input;
 using Lorrevia.Input.Controller;
 using Lorrevia.Utils;
 using Steamworks;
@@ -137,9 +139,9 @@ public class MenuTests : IDisposable
     public void TitlePressChoosesPlayerOneReadsTheSavedProfileAndOpensTheMainMenu(string config, string stats, string progress, float mouse, int bans, int level)
     {
         string storage = TestGame.NewFolder();
-        System.IO.File.WriteAllText(System.IO.Path.Combine(storage, "config.xml"), config);
-        System.IO.File.WriteAllText(System.IO.Path.Combine(storage, "game_stats.xml"), stats);
-        System.IO.File.WriteAllText(System.IO.Path.Combine(storage, "player_progress.xml"), progress);
+        File.WriteAllText(Path.Combine(storage, "config.xml"), config);
+        File.WriteAllText(Path.Combine(storage, "game_stats.xml"), stats);
+        File.WriteAllText(Path.Combine(storage, "player_progress.xml"), progress);
 
         Gamepad pad = MenuScene.BootAndChoosePlayerOne(storage, withPad: true);
         Assert.Equal(PlayerIndex.One, GameManager.MainPlayerIndex);
@@ -198,7 +200,6 @@ public class MenuTests : IDisposable
         MenuScene.SettleOn("UI/Menu/MainMenu");
         Assert.Null(GameManager.CurrentSetup);
 
-        MenuScene.RegisterLoadingPanels("Forest", "TipStayTogether");
         StageLoader.LoadSection = StageLoader.Sections.EndGame;
         MenuScene.Panels.Push("UI/Menu/Loading");
         MenuScene.SettleOn("UI/Menu/EndGame");
@@ -218,7 +219,7 @@ public class MenuTests : IDisposable
         MenuScene.SettleOn("UI/Menu/MainMenu");
         Assert.Equal(second.Index, PlatformInterface.Instance.GetGamer(PlayerIndex.One).MainGamepad);
 
-        Lorrevia.Game.Steam.SteamPlatformInterface.Instance.SignOut(PlayerIndex.One);
+        SteamPlatformInterface.Instance.SignOut(PlayerIndex.One);
         MenuScene.SettleOn(PanelManager.DefaultDialog);
         Assert.Null(GameManager.MainPlayerIndex);
         Assert.Equal(new[] { "SIGNEDOUTTITLE", "SignedOutText" }, new[] { MenuScene.PanelText("Dialog_Title"), MenuScene.PanelText("Dialog_Body") });
