@@ -113,11 +113,6 @@ public static partial class MenuScene
         GameManager.ClearMainPlayer();
     }
 
-    public static GameObject TopPanel
-    {
-        get { return PanelManager.Instance.CurrentPanel.gameObject; }
-    }
-
     /// <summary>
     /// Runs frames until the panels have stopped fading, and a few more for the panels' own Start and coroutines.
     /// </summary>
