@@ -57,6 +57,7 @@ class WhiteNoiseNetworkServerBehaviour : NetworkBehaviour
         {
             this.gameMode = gameMode;
             this.difficulty = difficulty;
+            this.UpdateFreeSlots();
 
             CallRpcSetMode(gameMode, difficulty);
         }
