@@ -1,5 +1,8 @@
 using System.Linq;
+using Logic.Mode;
 using Lorrevia.Game;
+using Lorrevia.Game.Network;
+using Lorrevia.Game.Steam.Network;
 using Lorrevia.GameUtils.Mode;
 using UnityEngine;
 using Xunit;
@@ -31,5 +34,32 @@ public class OnlineTests : System.IDisposable
         Assert.True(manager.IsHost);
         Assert.Equal(((int)mode).ToString(), OnlineScene.LobbyData(manager.Session, 6));
         Assert.Equal(freeMonster, OnlineScene.LobbyData(manager.Session, 2));
+    }
+
+    [Fact]
+    public void QuickMatchHostsALobbyWhenNoneIsFoundAndElseJoinsOneWithASlotForTheChosenTeam()
+    {
+        OnlineScene.StartPlayMenu().QuickPlayButtonClick();
+        OnlineScene.MenuPanelOnTop().GetComponent<QuickJoinSelectTeam>().SelectRandom();
+        GameObject quick = PanelManager.Instance.CurrentPanel.gameObject;
+        OnlineScene.StepMenusUntil(() => PanelManager.Instance.CurrentPanel.name == "UI/Menu/MatchLobby");
+
+        ISession hosted = MilkNetworkManager.singleton.Session;
+        Assert.Equal("Game created", OnlineScene.MenuLabel(quick, "Text"));
+        Assert.Equal(new[] { "89", "4", "1", "0", "0", "0" }, new[] { 0, 1, 2, 3, 4, 6 }.Select(i => OnlineScene.LobbyData(hosted, i)));
+
+        GameManager.GetPersistentData<WhiteNoisePersistentGameData>().StopOnline();
+        ISession noMonsterSlot = OnlineScene.PublishOtherLobby(GameModes.Standard, 89, 0);
+        noMonsterSlot.SessionProperties[5] = 1000 << 16;
+        ISession open = OnlineScene.PublishOtherLobby(GameModes.Standard, 89, 1);
+        OnlineScene.PublishOtherLobby(GameModes.Standard, 88, 1);
+        PanelManager.Instance.Switch("UI/Menu/PlayMenu", true, true);
+        OnlineScene.MenuPanelOnTop().GetComponent<PlayMenu>().QuickPlayButtonClick();
+        OnlineScene.MenuPanelOnTop().GetComponent<QuickJoinSelectTeam>().SelectMonster();
+        quick = PanelManager.Instance.CurrentPanel.gameObject;
+        OnlineScene.StepMenusUntil(() => MilkNetworkManager.singleton != null && MilkNetworkManager.singleton.LocalPlayer != null);
+
+        Assert.Equal(((SteamSession)open).Lobby, ((SteamSession)MilkNetworkManager.singleton.Session).Lobby);
+        Assert.Equal("JoiningGame 2/2", OnlineScene.MenuLabel(quick, "Text"));
     }
 }
