@@ -1,5 +1,8 @@
+using System;
+using System.IO;
 using System.Linq;
 using Logic.Mode;
+using Lorrevia;
 using Lorrevia.Game;
 using Lorrevia.Game.Network;
 using Lorrevia.Game.Steam.Network;
@@ -11,7 +14,7 @@ using Xunit;
 /// Online play from the menus: quick match, ranked, custom and found games, parties and invites,
 /// and a lost lobby, each entered through the handler a click reaches.
 /// </summary>
-public class OnlineTests : System.IDisposable
+public class OnlineTests : IDisposable
 {
     public void Dispose()
     {
@@ -61,5 +64,26 @@ public class OnlineTests : System.IDisposable
 
         Assert.Equal(((SteamSession)open).Lobby, ((SteamSession)MilkNetworkManager.singleton.Session).Lobby);
         Assert.Equal("JoiningGame 2/2", OnlineScene.MenuLabel(quick, "Text"));
+    }
+
+    [Fact]
+    public void ARankedWinAndLossMoveTheRatingsByTheirEloChangeAndTheRatingsAreSaved()
+    {
+        OnlineScene.StartPlayMenu();
+        PlayerProgressManager progress = PlayerProgressManager.Instance;
+
+        progress.StartRankedMatch(Teams.Survivors, 1000);
+        Assert.Equal(1000 - 3 * 12, progress.GetRank(Teams.Survivors));
+        progress.EndRankedMatch(Teams.Survivors, 1000, 1f, true, true, false);
+        progress.StartRankedMatch(Teams.Monster, 1100);
+        progress.EndRankedMatch(Teams.Monster, 1100, -1f, true, true, false);
+        PlayerProgressManager.ClearInstance();
+        PlayerProgressManager.InitInstance(PlayerIndex.One);
+        OnlineScene.StepMenusUntil(() => PlayerProgressManager.Initialized);
+
+        // Equal ranks expect 0.5, so a win gives round(12.5) = 12; 100 points below expects 0.36, a loss -9.
+        Assert.Equal(1012, PlayerProgressManager.Instance.GetRank(Teams.Survivors));
+        Assert.Equal(991, PlayerProgressManager.Instance.GetRank(Teams.Monster));
+        Assert.Single(Directory.GetFiles(Environment.GetEnvironmentVariable("STEAM_STORAGE_DIR"), PlayerProgressManager.SAVE_FILE, SearchOption.AllDirectories));
     }
 }
