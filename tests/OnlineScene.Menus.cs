@@ -91,7 +91,7 @@ public static partial class OnlineScene
     }
 
     /// <summary>A lobby published as another host's would be, with its network version and free slots.</summary>
-    public static ISession PublishOtherLobby(GameModes mode, int version, int freeMonster, SessionVisibility visibility = SessionVisibility.Public)
+    public static ISession PublishOtherLobby(GameModes mode, int version, int freeMonster, SessionVisibility visibility = SessionVisibility.Public, string host = null)
     {
         ISessionProperties properties = NetworkInterface.Instance.CreateSessionProperties();
         properties[0] = version;
@@ -107,6 +107,10 @@ public static partial class OnlineScene
         new GameObject("Runner").AddComponent<MenuRunner>().StartCoroutine(NetworkInterface.Instance.Create(SessionType.Online, visibility, gamers, GameGlobals.MaxPlayerCount(mode), properties, false, created).ThenForMenus(() => done = true));
         StepMenusUntil(() => done);
         created.Value.SetJoinable(true);
+        if (host != null)
+        {
+            SteamMatchmaking.SetLobbyData(((SteamSession)created.Value).Lobby, "host", host);
+        }
         return created.Value;
     }
 
@@ -193,6 +197,20 @@ public static partial class OnlineScene
         {
             MenuPart(custom, "Selector_" + selector).AddComponent<MilkUISelector>().Options = new List<string>();
         }
+
+        GameObject find = MenuPanelPrefab("UI/Menu/FindGames");
+        MenuPart(find, "Grid").AddComponent<UIGrid>();
+        GameObject info = MenuPart(find, "Info");
+        MenuPart(info, "Label").AddComponent<UILabel>();
+        GameObject found = EngineLoop.NewPrefab("GameFound");
+        found.AddComponent<UIButton>();
+        foreach (string label in new[] { "Text", "Mode", "Key", "Ping" })
+        {
+            MenuPart(found, "Label_" + label).AddComponent<UILabel>();
+        }
+        FindGames findGames = find.AddComponent<FindGames>();
+        findGames.infoLabel = info;
+        findGames.GameFoundButtonPrefab = found;
 
         // Network/MilkNetworkManager as its prefab holds it, with the player and server prefabs it spawns.
         GameObject player = NetworkPrefab<MilkNetworkPlayerBehaviour>("NetworkPlayer");

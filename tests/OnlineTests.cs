@@ -86,4 +86,27 @@ public class OnlineTests : IDisposable
         Assert.Equal(991, PlayerProgressManager.Instance.GetRank(Teams.Monster));
         Assert.Single(Directory.GetFiles(Environment.GetEnvironmentVariable("STEAM_STORAGE_DIR"), PlayerProgressManager.SAVE_FILE, SearchOption.AllDirectories));
     }
+
+    [Fact]
+    public void BrowseListsTheFoundGamesWithModeAndSlotsButNotAPrivateOneAndJoinsNoneThatIsPlaying()
+    {
+        PlayMenu play = OnlineScene.StartPlayMenu();
+        OnlineScene.PublishOtherLobby(GameModes.Standard, 89, 0, SessionVisibility.Public, "Alice");
+        OnlineScene.PublishOtherLobby(GameModes.Coop, 89, 0, SessionVisibility.Public, "Bob");
+        OnlineScene.PublishOtherLobby(GameModes.Standard, 89, 1, SessionVisibility.Public, "Carol").StartGame();
+        OnlineScene.PublishOtherLobby(GameModes.Standard, 89, 1, SessionVisibility.Private, "Dave");
+
+        play.FindGamesButtonClick();
+        GameObject find = OnlineScene.MenuPanelOnTop();
+        Transform grid = find.GetComponentInChildren<UIGrid>(true).transform;
+        OnlineScene.StepMenusUntil(() => grid.childCount > 0);
+
+        string[] rows = Enumerable.Range(0, grid.childCount).Select(i => string.Join("|", new[] { "Text", "Mode", "Key" }.Select(part => OnlineScene.MenuLabel(grid.GetChild(i).gameObject, part)))).ToArray();
+        Assert.Equal(new[] { "Alice|GameMode_Standard|{Monster}", "Bob|GameMode_Coop|{Random}" }, rows.Take(2).Select(row => row.Substring(3)).OrderBy(row => row));
+        Assert.Equal("3. Carol|NOT JOINABLE|{Random}", rows[2]);
+
+        grid.GetChild(2).gameObject.SendMessage("OnClick");
+        Assert.Same(find, OnlineScene.MenuPanelOnTop());
+        Assert.Null(MilkNetworkManager.singleton);
+    }
 }
