@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Config;
 using Lorrevia;
 using Lorrevia.Game;
@@ -34,12 +35,15 @@ public static partial class OnlineScene
         Environment.SetEnvironmentVariable("STEAM_STORAGE_DIR", TestGame.NewFolder());
         Localization.LoadCSV("KEY,English\nOK,OK\nYes,Yes\nNo,No\n");
         Localization.language = "English";
-        typeof(GameInit).GetField("initialized", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+        // A new process starts with GameInit's one-time setup not done and no network interface
+        // (the last one's Steam callbacks went with the last Steam shutdown).
+        typeof(GameInit).GetField("initialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        typeof(NetworkInterface).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         EngineLoop.RegisterScene("GameInit", null);
         EngineLoop.RegisterScene("MainMenu", BuildMainMenu);
         EngineLoop.RegisterScene("LoadStage", () => new GameObject("StageLoader").AddComponent<StageLoader>());
         RegisterMenuPrefabs();
-        EngineLoop.BuildScene(() => new GameObject("GameInit").AddComponent<GameInit>().AudioMixer = new AudioMixer());
+        EngineLoop.BuildScene(() => new GameObject("GameInit").AddComponent<GameInit>().AudioMixer = AddJukebox());
         SceneManager.LoadScene("MainMenu");
         GameManager.SetMainPlayer(PlayerIndex.One);
         GameConfig.InitInstance(PlayerIndex.One);
@@ -120,9 +124,18 @@ public static partial class OnlineScene
         finished();
     }
 
+    private static AudioMixer AddJukebox()
+    {
+        AudioMixer mixer = new AudioMixer();
+        new GameObject("Jukebox").AddComponent<JukeboxScript>().MixerGroup = mixer.FindMatchingGroups("Music")[0];
+        return mixer;
+    }
+
     private static void BuildMainMenu()
     {
+        AddJukebox();
         GameObject camera = new GameObject("UICamera");
+        camera.tag = "MainCamera";
         camera.AddComponent<Camera>();
         camera.AddComponent<UICamera>();
         GameObject root = new GameObject("UIRoot");
@@ -211,6 +224,12 @@ public static partial class OnlineScene
         FindGames findGames = find.AddComponent<FindGames>();
         findGames.infoLabel = info;
         findGames.GameFoundButtonPrefab = found;
+
+        GameObject party = MenuPanelPrefab("UI/Menu/Party");
+        party.AddComponent<MilkUIAutoButtonKeys>();
+        party.AddComponent<PartyMembers>();
+        MenuPart(party, "Group_PartyOff");
+        MenuPart(MenuPart(party, "Group_PartyOn"), "Grid").AddComponent<UIGrid>();
 
         // Network/MilkNetworkManager as its prefab holds it, with the player and server prefabs it spawns.
         GameObject player = NetworkPrefab<MilkNetworkPlayerBehaviour>("NetworkPlayer");

@@ -7,6 +7,8 @@ using Lorrevia.Game;
 using Lorrevia.Game.Network;
 using Lorrevia.Game.Steam.Network;
 using Lorrevia.GameUtils.Mode;
+using Lorrevia.Utils;
+using Steamworks;
 using UnityEngine;
 using Xunit;
 
@@ -107,6 +109,33 @@ public class OnlineTests : IDisposable
 
         grid.GetChild(2).gameObject.SendMessage("OnClick");
         Assert.Same(find, OnlineScene.MenuPanelOnTop());
-        Assert.Null(MilkNetworkManager.singleton);
+        Assert.True(MilkNetworkManager.singleton == null);
+    }
+
+    [Fact]
+    public void APartyIsCreatedAndLeftAndAnInviteToAnotherNetworkVersionShowsTheJoinErrorThenTheMainMenu()
+    {
+        OnlineScene.StartPlayMenu();
+        PanelManager.Instance.Push("UI/Menu/Party", true);
+        GameObject panel = OnlineScene.MenuPanelOnTop();
+        panel.GetComponent<PartyMembers>().CreateParty();
+        OnlineScene.StepMenusUntil(() => MilkParty.HasParty && panel.GetChild("Group_PartyOn", true).activeSelf);
+        SteamParty party = (SteamParty)MilkParty.Instance.Party;
+        Assert.True(party.IsHost);
+        Assert.Equal("1", SteamMatchmaking.GetLobbyData(party.Lobby, "party"));
+
+        panel.GetComponent<PartyMembers>().LeaveParty();
+        OnlineScene.MenuPanelOnTop().GetChild("Dialog_Yes").SendMessage("OnClick");
+        Assert.False(MilkParty.HasParty);
+        Assert.Equal("", SteamMatchmaking.GetLobbyData(party.Lobby, "party"));
+
+        ISession oldVersion = OnlineScene.PublishOtherLobby(GameModes.Standard, 88, 1);
+        SteamMatchmaking.StandInAcceptInvite(((SteamSession)oldVersion).Lobby);
+        OnlineScene.StepMenusUntil(() => PanelManager.Instance != null && PanelManager.Instance.CurrentPanel != null && PanelManager.Instance.CurrentPanel.name == PanelManager.DefaultDialog);
+        GameObject box = OnlineScene.MenuPanelOnTop();
+        Assert.Equal("JOINERRORTITLE", OnlineScene.MenuLabel(box, "Title"));
+        box.GetChild("Dialog_Ok").SendMessage("OnClick");
+        Assert.Equal("UI/Menu/MainMenu", OnlineScene.MenuPanelOnTop().name);
+        Assert.True(MilkNetworkManager.singleton == null);
     }
 }

@@ -137,6 +137,15 @@ namespace Steamworks
             }
         }
 
+        /// <summary>
+        /// STAND-IN ONLY, for tests: the user accepts an invite to the lobby in the overlay, so
+        /// GameLobbyJoinRequested_t follows. The game and host never call it.
+        /// </summary>
+        public static void StandInAcceptInvite(CSteamID steamIDLobby)
+        {
+            Dispatcher.Post(new GameLobbyJoinRequested_t { m_steamIDLobby = steamIDLobby });
+        }
+
         /// <summary>Only lobbies whose string value compares so with keyToMatch's are listed by the next request.</summary>
         public static void AddRequestLobbyListStringFilter(string pchKeyToMatch, string pchValueToMatch, ELobbyComparison eComparisonType)
         {
