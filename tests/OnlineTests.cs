@@ -138,4 +138,23 @@ public class OnlineTests : IDisposable
         Assert.Equal("UI/Menu/MainMenu", OnlineScene.MenuPanelOnTop().name);
         Assert.True(MilkNetworkManager.singleton == null);
     }
+
+    [Fact]
+    public void AHostThatLosesItsLobbySavesItsStatsAndReturnsToTheMainMenuWithTheDisconnectedBox()
+    {
+        OnlineScene.StartPlayMenu().QuickPlayButtonClick();
+        OnlineScene.MenuPanelOnTop().GetComponent<QuickJoinSelectTeam>().SelectRandom();
+        OnlineScene.StepMenusUntil(() => PanelManager.Instance.CurrentPanel.name == "UI/Menu/MatchLobby");
+        string storage = Environment.GetEnvironmentVariable("STEAM_STORAGE_DIR");
+        Assert.Empty(Directory.GetFiles(storage, GameStats.SAVE_FILE, SearchOption.AllDirectories));
+
+        SteamMatchmaking.LeaveLobby(((SteamSession)MilkNetworkManager.singleton.Session).Lobby);
+        OnlineScene.StepMenusUntil(() => PanelManager.Instance != null && PanelManager.Instance.CurrentPanel != null && PanelManager.Instance.CurrentPanel.name == PanelManager.DefaultDialog);
+
+        GameObject box = OnlineScene.MenuPanelOnTop();
+        Assert.Equal("DisconnectedTitle", OnlineScene.MenuLabel(box, "Title"));
+        Assert.Equal("MainMenu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.True(MilkNetworkManager.singleton == null);
+        OnlineScene.StepMenusUntil(() => Directory.GetFiles(storage, GameStats.SAVE_FILE, SearchOption.AllDirectories).Length == 1);
+    }
 }
