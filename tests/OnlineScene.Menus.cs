@@ -1,7 +1,6 @@
 // Test helper: the boot and main menu scenes and the prefabs the online menu handlers load, as the game's scenes hold them.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Reflection;
 using Config;
 using Lorrevia;
@@ -33,13 +32,10 @@ public static partial class OnlineScene
         TestGame.Stop();
         Environment.SetEnvironmentVariable("SteamAppId", TestGame.AppId.ToString());
         Environment.SetEnvironmentVariable("STEAM_STORAGE_DIR", TestGame.NewFolder());
-        Localization.LoadCSV("KEY,English\nOK,OK\nYes,Yes\nNo,No\n");
-        Localization.language = "English";
         // A new process starts with GameInit's one-time setup not done and no network interface
         // (the last one's Steam callbacks went with the last Steam shutdown).
         typeof(GameInit).GetField("initialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
         typeof(NetworkInterface).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-        EngineLoop.RegisterScene("GameInit", null);
         EngineLoop.RegisterScene("MainMenu", BuildMainMenu);
         EngineLoop.RegisterScene("LoadStage", () => new GameObject("StageLoader").AddComponent<StageLoader>());
         RegisterMenuPrefabs();

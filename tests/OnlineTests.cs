@@ -30,7 +30,7 @@ public class OnlineTests : IDisposable
     {
         OnlineScene.StartPlayMenu().CustomGameButtonClick();
         GameObject panel = OnlineScene.MenuPanelOnTop();
-        panel.GetComponentsInChildren<MilkUISelector>(true)[0].CurrentOptionIndex = (int)mode;
+        panel.GetChild("Selector_Mode").GetComponent<MilkUISelector>().CurrentOptionIndex = (int)mode;
 
         panel.GetComponent<CustomGame>().StartGameButtonClick();
         OnlineScene.StepMenusUntil(() => PanelManager.Instance.CurrentPanel.name == lobbyPanel);
