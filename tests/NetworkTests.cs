@@ -28,18 +28,6 @@ public class NetworkTests : IDisposable
     {
     }
 
-    private sealed class Loopback : NetworkConnection
-    {
-        public Loopback Peer;
-
-        public override bool TransportSend(byte[] bytes, int numBytes, int channelId, out byte error)
-        {
-            error = 0;
-            Peer.TransportReceive(bytes, numBytes, channelId);
-            return true;
-        }
-    }
-
     public void Dispose()
     {
         NetworkClient.ShutdownAll();
@@ -196,7 +184,7 @@ public class NetworkTests : IDisposable
         WhiteNoiseNetworkLogicBehaviour onServer;
         var onClient = SpawnForRemoteClient(out onServer);
 
-        string log = CaptureLog(() => onClient.CallCmdTapeFound(3, 7));
+        string log = OnlineScene.CaptureLog(() => onClient.CallCmdTapeFound(3, 7));
 
         Assert.Contains("CmdTapeFound 3,7", log);
         Assert.Equal(2, Regex.Matches(log, "RpcTapeFound 3,7").Count);
@@ -226,9 +214,7 @@ public class NetworkTests : IDisposable
         prefab.AddComponent<NetworkIdentity>();
         prefab.AddComponent<T>();
         ClientScene.RegisterPrefab(prefab);
-        Loopback atServer = new Loopback { Peer = new Loopback() };
-        atServer.Peer.Peer = atServer;
-        atServer.Initialize("client", 1, 1, null);
+        OnlineScene.Loopback atServer = OnlineScene.NewConnection(false);
         NetworkServer.Listen(7777);
         NetworkServer.AddExternalConnection(atServer);
         new NetworkClient(atServer.Peer);
@@ -319,21 +305,5 @@ public class NetworkTests : IDisposable
         session.SetJoinable(true);
         TestGame.StepUntil(() => manager.LocalPlayer != null && manager.ServerBehaviour != null);
         return manager;
-    }
-
-    private static string CaptureLog(Action action)
-    {
-        TextWriter standard = Console.Out;
-        StringWriter log = new StringWriter();
-        Console.SetOut(log);
-        try
-        {
-            action();
-        }
-        finally
-        {
-            Console.SetOut(standard);
-        }
-        return log.ToString();
     }
 }

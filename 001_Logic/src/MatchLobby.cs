@@ -655,7 +655,7 @@ public class MatchLobby : MonoBehaviour
                 }
 
                 // Changes label    
-                this.setAsReadyButton.GetComponentInChildren<UILabel>().text = Localization.Get(behaviour.readyToBegin ? "STATUS: READY" : "STATUS: NOT READY");
+                this.setAsReadyButton.GetComponentInChildren<UILabel>(true).text = Localization.Get(behaviour.readyToBegin ? "STATUS: READY" : "STATUS: NOT READY");
             }
 
 
