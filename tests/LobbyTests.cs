@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Logic.Mode;
 using Lorrevia.GameUtils.Mode;
 using Lorrevia.Utils;
 using UnityEngine;
@@ -48,5 +49,36 @@ public class LobbyTests : IDisposable
         Assert.Equal(2, manager.PlayerList.Count);
         Assert.DoesNotContain("Exception", log);
         Assert.True(banner.activeSelf);
+    }
+
+    [Fact]
+    public void AfterTheCountdownTheStartMessageCarriesTheHostsMatchAndTheMatchBeginsWithBothPlayers()
+    {
+        MilkNetworkManager manager;
+        OnlineScene.Loopback remote;
+        MatchLobby lobby = HostLobby(out manager, out remote);
+        LevelDefinition manor = OnlineScene.RegisterStage();
+        manager.ServerBehaviour.GetComponent<WhiteNoiseNetworkServerBehaviour>().SetLevel(manor);
+        remote.Send(MsgType.LobbyReadyToBegin, new LobbyReadyToBeginMessage { slotId = 1, readyState = true });
+        TestGame.StepUntil(() => manager.ReadyToBegin);
+        MilkNetworkPlayerBehaviour[] players = manager.PlayerList.ToArray();
+
+        lobby.StartCountdown();
+        TestGame.Step(3);
+        Assert.True(LobbyCountdown.Instance.IsCountdown);
+        TestGame.StepUntil(() => remote.Received(MsgType.Highest + 1).Any(), 60 * 8);
+
+        StartGameMessage sent = new StartGameMessage();
+        sent.Deserialize(remote.Received(MsgType.Highest + 1).Single());
+        TestGame.StepUntil(() => StageScript.Instance != null && StageScript.Instance.Loaded, 900);
+        WhiteNoisePersistentGameData data = GameManager.GetPersistentData<WhiteNoisePersistentGameData>();
+        Assert.Equal(new object[] { GameModes.Standard, manor, data.AudioRandSeed }, new object[] { sent.GameMode, sent.Level, sent.AudioRandSeed });
+        Assert.Equal(new[] { 0, 1 }, sent.SpawnList.Select(p => (int)p.Slot).OrderBy(slot => slot));
+        Assert.Equal(data.SpawnList.Select(p => p.Slot + ":" + p.Team), sent.SpawnList.Select(p => p.Slot + ":" + p.Team));
+        remote.Send(WNMsgType.WN_GameLoaded, new EmptyMessage());
+        TestGame.StepUntil(() => StageScript.Instance.State == StageScript.StageState.Playing, 600);
+
+        Assert.Equal(players, manager.PlayerList);
+        Assert.All(players, player => Assert.True(player != null));
     }
 }

@@ -9,6 +9,7 @@ using Lorrevia;
 using Lorrevia.Game;
 using Lorrevia.Game.Steam.Network;
 using Lorrevia.Input.Controller;
+using RootMotion.FinalIK;
 using Lorrevia.GameUtils.Mode;
 using UnityEngine;
 using UnityEngine.Audio;
@@ -94,9 +95,9 @@ public static partial class OnlineScene
         return atServer.Peer;
     }
 
-    private static void Add(GameObject target, Type type)
+    private static Component Add(GameObject target, Type type)
     {
-        typeof(GameObject).GetMethod("AddComponent", Type.EmptyTypes).MakeGenericMethod(type).Invoke(target, null);
+        return (Component)typeof(GameObject).GetMethod("AddComponent", Type.EmptyTypes).MakeGenericMethod(type).Invoke(target, null);
     }
 
     private static GameObject Part(GameObject parent, string name, params Type[] components)
@@ -232,6 +233,264 @@ public static partial class OnlineScene
         PanelManager.Instance.Push("UI/Menu/QuickJoin", true).GetComponent<QuickJoinScript>().SetMode(QuickJoinScript.Mode.CreatePublicGame, null, mode, AIDifficulties.Normal);
         TestGame.StepUntil(() => IsShown("UI/Menu/LobbySelectTeam"), 900);
         return MilkNetworkManager.singleton;
+    }
+
+    /// <summary>A scriptable asset at that path.</summary>
+    private static T Asset<T>(string path) where T : ScriptableObject
+    {
+        T asset = ScriptableObject.CreateInstance<T>();
+        asset.name = Path.GetFileName(path);
+        if (asset is ItemDefinition)
+        {
+            // Unlocked from the start, for a remote player whose level the host doesn't know.
+            (asset as ItemDefinition).RequiredPlayerLevel = 0;
+        }
+        EngineLoop.RegisterResource(path, asset);
+        return asset;
+    }
+
+    /// <summary>A child of the level prefab at that spot, with its spawn definition.</summary>
+    private static Vector3 Spot<T>(GameObject parent, Vector3 position) where T : Component
+    {
+        GameObject spot = Part(parent, typeof(T).Name, typeof(T));
+        spot.transform.position = position;
+        return position;
+    }
+
+    /// <summary>
+    /// The level: its definition (spawn groups for every goal kind, players, monster, totems,
+    /// batteries, finale) and the prefab its resources hold, with the same spots as children.
+    /// </summary>
+    private static LevelDefinition RegisterLevel(string id)
+    {
+        LevelDefinition level = Asset<LevelDefinition>("Levels/" + id);
+        level.Id = id;
+        level.PreviewObject = EngineLoop.NewPrefab(id + "Preview");
+        level.BatterySpawnCount = 10;
+        GameObject prefab = EngineLoop.NewPrefab(id + "Level");
+        Asset<LevelResources>("LevelResources/" + id).Prefab = prefab.AddComponent<LevelScript>();
+        level.GoalSpawnGroups = new LevelDefinition.GoalSpawnGroup[13];
+        for (int g = 0; g < level.GoalSpawnGroups.Length; g++)
+        {
+            var group = new LevelDefinition.GoalSpawnGroup { IsLandmark = g < 8, GoalSpawns = new LevelDefinition.SpawnGroup[(int)LandmarkGoalSpawns.Count] };
+            GameObject groupObject = Part(prefab, "Group" + g, typeof(TapeGroupDefinition));
+            for (int kind = 0; kind < (int)LandmarkGoalSpawns.Count; kind++)
+            {
+                group.GoalSpawns[kind] = new LevelDefinition.SpawnGroup { Spawns = new Vector3[9] };
+                for (int i = 0; i < 9; i++)
+                {
+                    group.GoalSpawns[kind].Spawns[i] = Spot<GoalSpawnDefinition>(groupObject, new Vector3(g * 100f + i * 5f, 0f, 300f + kind * 8f));
+                    groupObject.transform.GetChild(groupObject.transform.childCount - 1).GetComponent<GoalSpawnDefinition>().Goal = (LandmarkGoalSpawns)kind;
+                }
+            }
+            level.GoalSpawnGroups[g] = group;
+        }
+        GameObject players = Part(prefab, "PlayerSpawns", typeof(PlayerSpawnPointGroupDefinition));
+        level.PlayerSpawnGroups = new[] { new LevelDefinition.SpawnGroup { Spawns = Enumerable.Range(0, 4).Select(i => Spot<SpawnPointDefinition>(players, new Vector3(i * 2f, 0f, -50f))).ToArray() } };
+        level.MonsterSpawns = new[] { Spot<MonsterSpawnPointDefinition>(prefab, Vector3.zero) };
+        level.TotemSpawns = new[] { new LevelDefinition.SpawnPoint(new Vector3(50f, 0f, 0f), Quaternion.identity), new LevelDefinition.SpawnPoint(new Vector3(-50f, 0f, 0f), Quaternion.identity) };
+        level.BatterySpawns = Enumerable.Range(0, 48).Select(i => new LevelDefinition.SpawnPoint(Spot<BatterySpawnDefinition>(prefab, new Vector3(-300f + i * 6f, 0f, -300f)), Quaternion.identity)).ToArray();
+        level.FinaleSpawnGroups = new LevelDefinition.FinaleGroup[2];
+        for (int f = 0; f < 2; f++)
+        {
+            GameObject finale = Part(prefab, "Finale" + f, typeof(FinaleGroupDefinition));
+            Vector3 portal = Spot<FinalePortalSpawnDefinition>(finale, new Vector3(-150f + f * 300f, 0f, 20f));
+            level.FinaleSpawnGroups[f] = new LevelDefinition.FinaleGroup { PortalSpawn = portal, Spawns = Enumerable.Range(0, 6).Select(k => Spot<FinaleKeySpawnDefinition>(finale, portal + new Vector3(k * 6f, 0f, 5f))).ToArray() };
+        }
+        return level;
+    }
+
+    /// <summary>A character's body: animator, IK rig, bones, mesh.</summary>
+    private static GameObject Body(string name)
+    {
+        GameObject body = EngineLoop.NewPrefab(name);
+        Add(body, typeof(Animator));
+        Add(body, typeof(SurvivorAnimation));
+        Add(body, typeof(FullBodyBipedIK));
+        Add(body, typeof(GrounderFBBIK));
+        GameObject hips = Part(body, "Bip Hips");
+        foreach (string bone in Bones)
+        {
+            Part(hips, "Bip " + bone);
+        }
+        Part(body, "Mesh", typeof(SkinnedMeshRenderer));
+        return body;
+    }
+
+    private static readonly string[] Bones = { "Head", "RightHand", "LeftHand", "Chest", "LeftKnee", "RightKnee" };
+
+    /// <summary>A character prefab of the stage: controller, camera, input and movement of its kind, body rig.</summary>
+    private static void Character(string path, bool survivor, Type input, Type movement)
+    {
+        GameObject character = Prefab(path, typeof(CharacterController), typeof(MilkFirstPersonController), input, typeof(MilkFirstPersonCamera), movement, survivor ? typeof(SurvivorController) : typeof(MonsterController));
+        Part(character, "Camera", typeof(Camera));
+        CharacterBody body = character.AddComponent<CharacterBody>();
+        body.RightHandIK = Part(character, "RightHandIK");
+        body.LeftHandIK = Part(character, "LeftHandIK");
+        body.LookAtIK = Part(character, "LookAtIK");
+        body.InteractionNode = Part(character, "InteractionNode");
+        if (survivor)
+        {
+            Part(character, "AliveLight", typeof(Light));
+            Part(character, "GhostLight", typeof(Light));
+            Part(Part(character, "Hand_ItemSlot"), "ItemRoot");
+        }
+    }
+
+    /// <summary>One survivor (Anna), one monster, a flashlight and a totem, and the stage's character prefabs.</summary>
+    private static void RegisterCharacters()
+    {
+        Asset<BoneNameDefinition>("BoneNames").BoneNameList = Bones.Select(b => new BoneNameDefinition.BoneName { BoneId = b, BoneNames = new[] { "Bip " + b } }).ToArray();
+        Asset<SurvivorDefinition>("Characters/Bodies/Anna").Perks = new SurvivorPerk[0];
+        Asset<SurvivorClothingDefinition>("Characters/Clothings/AnnaCasual").CharacterId = "Anna";
+        ClothingResources anna = Asset<ClothingResources>("Characters/ClothingResources/Anna/AnnaCasual");
+        anna.Prefab = Body("AnnaBody");
+        anna.VoicePack = EngineLoop.NewPrefab("AnnaVoice");
+        anna.VoicePack.AddComponent<AudioSource>();
+        SurvivorSounds sounds = anna.VoicePack.AddComponent<SurvivorSounds>();
+        sounds.Cough = sounds.Strangled = sounds.Scream = sounds.Shout = sounds.GhostShout = sounds.Pickup = sounds.Emote = sounds.GhostEmote = sounds.Contextual = new AudioClip[0];
+        MonsterDefinition wraith = Asset<MonsterDefinition>("Characters/Bodies/Wraith");
+        wraith.Perks = new MonsterPerk[0];
+        wraith.Powers = new[] { MonsterPowers.Decoy, MonsterPowers.SpeedBoost, MonsterPowers.Scream, MonsterPowers.Track };
+        Asset<MonsterClothingDefinition>("Characters/Clothings/WraithShroud").CharacterId = "Wraith";
+        Asset<ClothingResources>("Characters/ClothingResources/Wraith/WraithShroud").Prefab = Body("WraithBody");
+        Asset<FlashlightDefinition>("Characters/Flashlights/Lantern").ColorVariations = 1;
+        FlashlightResources lantern = Asset<FlashlightResources>("Characters/FlashlightResources/Lantern");
+        lantern.Prefab = EngineLoop.NewPrefab("LanternModel");
+        lantern.Prefab.AddComponent<FlashlightScript>();
+        Part(lantern.Prefab, "Beam", typeof(Light));
+        lantern.ColorVariations = new[] { new Material(Shader.Find("Standard")) };
+        Asset<TotemDefinition>("Characters/Totems/Idol").Perks = new TotemPerk[0];
+        TotemResources idol = Asset<TotemResources>("Characters/TotemResources/Idol");
+        idol.Prefab = EngineLoop.NewPrefab("IdolTotem");
+        idol.Prefab.AddComponent<Totem>();
+        idol.PreviewPrefab = EngineLoop.NewPrefab("IdolPreview");
+        idol.ColorVariations = new[] { new Material(Shader.Find("Standard")) };
+        Character("Characters/PlayerLocal", true, typeof(WhiteNoiseLocalFirstPersonInput), typeof(LocalEntityMovement));
+        Character("Characters/PlayerRemote", true, typeof(RemoteFirstPersonInput), typeof(RemoteEntityMovement));
+        Character("Characters/MonsterLocal", false, typeof(WhiteNoiseLocalFirstPersonInput), typeof(LocalEntityMovement));
+        Character("Characters/MonsterRemote", false, typeof(RemoteFirstPersonInput), typeof(RemoteEntityMovement));
+    }
+
+    /// <summary>The items the stage places: goals, batteries, consumables.</summary>
+    private static void RegisterItems()
+    {
+        var items = new Dictionary<string, Type[]>
+        {
+            { "Items/Tape", new Type[0] }, { "Items/Book", new[] { typeof(BookInstance) } }, { "Items/Egg", new[] { typeof(EggInstance) } },
+            { "Items/Lock_Lock", new[] { typeof(AudioSource), typeof(CombinationLockInstance) } }, { "Items/Lock_Button", new[] { typeof(AudioSource), typeof(CombinationLockButtonInstance) } },
+            { "Items/Ritual_Item", new[] { typeof(RitualItemInstance) } }, { "Items/Ritual_Pentagram", new[] { typeof(RitualPentagramInstance) } },
+            { "Items/Survivor/Battery", new Type[0] }, { "Items/FinaleKey", new Type[0] }, { "Items/FinalePortal", new Type[0] },
+        };
+        foreach (string consumible in new[] { "Medkit", "Transmitter", "Painkillers", "Bait", "Incense", "Flashbang", "EnergyBar" })
+        {
+            items["Items/Survivor/" + consumible] = new Type[0];
+            Prefab("Items/Survivor/Models/" + consumible);
+        }
+        foreach (var item in items)
+        {
+            GameObject prefab = Prefab(item.Key, item.Value);
+            Part(prefab, "Mesh", typeof(MeshRenderer));
+            Part(prefab, "Audio", typeof(AudioSource), typeof(AudioLoopHelper));
+            Part(prefab, "Light", typeof(Light));
+            Add(prefab, typeof(Collider));
+        }
+        Resources.Load<GameObject>("Items/Ritual_Pentagram").GetComponent<RitualPentagramInstance>().RitualItems = Enumerable.Range(0, 6).Select(i => Part(Resources.Load<GameObject>("Items/Ritual_Pentagram"), "Piece" + i, typeof(MeshRenderer))).ToArray();
+        Resources.Load<GameObject>("Items/Lock_Lock").GetComponent<CombinationLockInstance>().Glyphs = Enumerable.Range(0, 6).Select(i => Part(Resources.Load<GameObject>("Items/Lock_Lock"), "Glyph" + i, typeof(MeshRenderer)).GetComponent<MeshRenderer>()).ToList();
+        foreach (string path in items.Keys)
+        {
+            Inspector(Resources.Load<GameObject>(path));
+        }
+        Prefab("Items/Survivor/Lightstick", typeof(Lightstick));
+        Prefab("Items/Survivor/GhostLight", typeof(Lightstick));
+        Prefab("FX/Footprint", typeof(Footprint));
+        Prefab("FX/SurvivorCaught", typeof(ParticleSystem));
+        EngineLoop.RegisterResource("Materials/Ghost", new Material(Shader.Find("Standard")));
+    }
+
+    /// <summary>
+    /// What the editor's serializer leaves on the game's scripts of a prefab: arrays empty, and the
+    /// placeholder objects, renderers, lights and materials the scripts are wired to.
+    /// </summary>
+    private static void Inspector(GameObject prefab)
+    {
+        foreach (MonoBehaviour script in prefab.GetComponentsInChildren<MonoBehaviour>(true).Where(b => b.GetType().Assembly == typeof(StageScript).Assembly))
+        {
+            foreach (var field in script.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public))
+            {
+                object value = field.GetValue(script);
+                if (value != null && !(value is UnityEngine.Object && (UnityEngine.Object)value == null))
+                {
+                    continue;
+                }
+                Type type = field.FieldType;
+                if (type.IsArray)
+                {
+                    field.SetValue(script, Array.CreateInstance(type.GetElementType(), 0));
+                }
+                else if (type == typeof(GameObject))
+                {
+                    field.SetValue(script, Part(script.gameObject, field.Name));
+                }
+                else if (type == typeof(Renderer) || (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type != typeof(Transform) && !typeof(MonoBehaviour).IsAssignableFrom(type)))
+                {
+                    field.SetValue(script, Add(Part(script.gameObject, field.Name), type == typeof(Renderer) ? typeof(MeshRenderer) : type));
+                }
+                else if (type == typeof(Material))
+                {
+                    field.SetValue(script, new Material(Shader.Find("Standard")));
+                }
+                else if (type.IsClass && type.IsSerializable && !type.IsGenericType && !typeof(UnityEngine.Object).IsAssignableFrom(type) && type != typeof(string) && type.GetConstructor(Type.EmptyTypes) != null)
+                {
+                    field.SetValue(script, Activator.CreateInstance(type));
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// The Stage scene (the stage with its pathfinding, the level camera) and the assets it loads:
+    /// the level, characters, items, HUD panels and cameras. Returns the level.
+    /// </summary>
+    public static LevelDefinition RegisterStage()
+    {
+        EngineLoop.RegisterScene("Stage", () =>
+        {
+            StageScript stage = new GameObject("Stage").AddComponent<StageScript>();
+            stage.Mixer = GameInit.Instance.AudioMixer;
+            new GameObject("Pathfinding").transform.parent = stage.transform;
+            stage.transform.Find("Pathfinding").gameObject.AddComponent<AstarPath>();
+            GameObject camera = new GameObject("Level Camera");
+            camera.tag = "MainCamera";
+            camera.AddComponent<Camera>();
+        });
+        LevelDefinition level = RegisterLevel("Manor");
+        RegisterCharacters();
+        RegisterItems();
+        Prefab("UI/HUD/UI Root", typeof(UIRoot), typeof(PanelManager));
+        Part(Resources.Load<GameObject>("UI/HUD/UI Root"), "HUD Camera", typeof(Camera), typeof(UICamera));
+        Prefab("UI/HUD/Game", typeof(UIPanel));
+        Prefab("UI/HUD/WaitingForPlayers", typeof(UIPanel));
+        LevelIntroCamera intro = Prefab("LevelIntroCamera", typeof(Camera), typeof(LevelIntroCamera)).GetComponent<LevelIntroCamera>();
+        intro.Duration = 1f;
+        intro.Duration2 = 0.5f;
+        Part(intro.gameObject, "IntroLight", typeof(Light));
+        Prefab("Characters/EmptyCamera", typeof(Camera));
+        foreach (string path in new[] { "Characters/PlayerLocal", "Characters/PlayerRemote", "Characters/MonsterLocal", "Characters/MonsterRemote", "LevelIntroCamera" })
+        {
+            Inspector(Resources.Load<GameObject>(path));
+        }
+        foreach (string path in new[] { "Characters/ClothingResources/Anna/AnnaCasual", "Characters/ClothingResources/Wraith/WraithShroud" })
+        {
+            Inspector(Resources.Load<ClothingResources>(path).Prefab);
+        }
+        Inspector(Resources.Load<ClothingResources>("Characters/ClothingResources/Anna/AnnaCasual").VoicePack);
+        Inspector(Resources.Load<FlashlightResources>("Characters/FlashlightResources/Lantern").Prefab);
+        Inspector(Resources.Load<TotemResources>("Characters/TotemResources/Idol").Prefab);
+        Inspector(Resources.Load<LevelResources>("LevelResources/Manor").Prefab.gameObject);
+        LevelDefinitionManager.RefreshCollection();
+        CharacterManager.RefreshCollection();
+        return level;
     }
 
     /// <summary>Whether that panel is on top and done fading.</summary>

@@ -136,6 +136,7 @@ public class MilkNetworkPlayerBehaviour : NetworkBehaviour
 
     public override void OnStartServer()
     {
+        DontDestroyOnLoad(gameObject);
         // A dedicated server has no client to start the object, so it registers the player here.
         if (!NetworkClient.active)
         {
@@ -145,6 +146,7 @@ public class MilkNetworkPlayerBehaviour : NetworkBehaviour
 
     public override void OnStartClient()
     {
+        DontDestroyOnLoad(gameObject);
         readyToBegin = false;
         Register();
     }

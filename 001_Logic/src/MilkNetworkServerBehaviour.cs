@@ -20,8 +20,14 @@ public class MilkNetworkServerBehaviour : NetworkBehaviour
         NetworkhostSlot = slot;
     }
 
+    public override void OnStartServer()
+    {
+        DontDestroyOnLoad(gameObject);
+    }
+
     public override void OnStartClient()
     {
+        DontDestroyOnLoad(gameObject);
         // On the host this also gives the host slot when the local player came first.
         MilkNetworkManager.singleton.SetServerBehaviour(this);
     }
