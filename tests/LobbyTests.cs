@@ -81,4 +81,75 @@ public class LobbyTests : IDisposable
         Assert.Equal(players, manager.PlayerList);
         Assert.All(players, player => Assert.True(player != null));
     }
+
+    /// <summary>Opens the details of a lobby player, as a click on its name does.</summary>
+    private static LobbyPlayerDetails Details(MilkNetworkPlayerBehaviour player)
+    {
+        LobbyPlayerDetails details = PanelManager.Instance.Push("UI/Menu/LobbyPlayerDetails", true).GetComponent<LobbyPlayerDetails>();
+        details.SetPlayer(player);
+        TestGame.StepUntil(() => OnlineScene.IsShown("UI/Menu/LobbyPlayerDetails"));
+        return details;
+    }
+
+    private static void Confirm()
+    {
+        TestGame.StepUntil(() => OnlineScene.IsShown(PanelManager.DefaultDialog));
+        PanelManager.Instance.CurrentPanel.gameObject.GetChild("Dialog_Yes", true).SendMessage("OnClick");
+        TestGame.StepUntil(() => OnlineScene.IsShown("UI/Menu/MatchLobby"));
+    }
+
+    [Fact]
+    public void TheMuteChosenInDetailsIsAppliedOnBackAndAKickedPlayerIsDisconnectedAndABannedOneKeptOut()
+    {
+        MilkNetworkManager manager;
+        OnlineScene.Loopback remote;
+        HostLobby(out manager, out remote);
+        const string RemoteGamer = "76561197960287930";
+        OnlineScene.SendGamer(remote, manager.GetPlayerFromSlot(1), RemoteGamer);
+
+        LobbyPlayerDetails details = Details(manager.GetPlayerFromSlot(1));
+        details.gameObject.GetChild("Mute", true).GetComponent<MilkUISelector>().CurrentOptionIndex = (int)MilkNetworkPlayerBehaviour.MuteLevels.Quick;
+        Assert.Equal(MilkNetworkPlayerBehaviour.MuteLevels.None, manager.GetPlayerFromSlot(1).Muted);
+        details.Back();
+        TestGame.StepUntil(() => OnlineScene.IsShown("UI/Menu/MatchLobby"));
+        Assert.Equal(MilkNetworkPlayerBehaviour.MuteLevels.Quick, manager.GetPlayerFromSlot(1).Muted);
+
+        Details(manager.GetPlayerFromSlot(1)).Kick();
+        Confirm();
+        Assert.Single(remote.Received(MsgType.Disconnect));
+        Assert.Single(manager.PlayerList);
+
+        remote = OnlineScene.JoinRemoteClient();
+        OnlineScene.SendGamer(remote, manager.GetPlayerFromSlot(1), RemoteGamer);
+        Details(manager.GetPlayerFromSlot(1)).Ban();
+        Confirm();
+        Assert.Single(manager.PlayerList);
+        remote = OnlineScene.JoinRemoteClient();
+        Assert.Equal(2, manager.PlayerList.Count);
+        OnlineScene.SendGamer(remote, manager.GetPlayerFromSlot(1), RemoteGamer);
+
+        Assert.Single(remote.Received(MsgType.Disconnect));
+        Assert.Single(manager.PlayerList);
+    }
+
+    [Fact]
+    public void AQuickChatLineAndAContextualPingAreShownInTheChatWithTheSendersName()
+    {
+        MilkNetworkManager manager;
+        OnlineScene.Loopback remote;
+        HostLobby(out manager, out remote);
+        Localization.LoadCSV("KEY,English\nEmote_0_1,Over here!\nEmote_Auto,Found: {0}\nContextual_Battery,a battery\n");
+        Localization.language = "English";
+        UILabel chat = UiTests.OpenChat();
+        WhiteNoiseNetworkLogic network = GameManager.GetPersistentData<WhiteNoisePersistentGameData>().NetworkLogic;
+        string sender = "[ff6600]" + manager.LocalPlayer.Gamer.Gamertag + "[-]: ";
+
+        network.SendQuickChat(0, 1);
+        network.SendContextualChat((short)ContextualTypes.Battery, 0, 0, 0);
+        TestGame.Step(3);
+
+        Assert.EndsWith("\n" + sender + "Over here!\n" + sender + "Found: a battery", chat.text);
+        Assert.Single(remote.Received(WNMsgType.WN_QuickChatMsg));
+        Assert.Single(remote.Received(WNMsgType.WN_ContextualChatMsg));
+    }
 }

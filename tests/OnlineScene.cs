@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Config;
 using Logic.Mode;
 using Lorrevia;
@@ -95,6 +96,19 @@ public static partial class OnlineScene
         return atServer.Peer;
     }
 
+    /// <summary>The remote client's player sends its gamer (CmdSetGamer), as its OnStartLocalPlayer does.</summary>
+    public static void SendGamer(Loopback remote, MilkNetworkPlayerBehaviour player, string gamerData)
+    {
+        NetworkWriter writer = new NetworkWriter();
+        writer.StartMessage(MsgType.Command);
+        writer.WritePackedUInt32((uint)(int)typeof(MilkNetworkPlayerBehaviour).GetField("kCmdCmdSetGamer", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
+        writer.Write(player.netId);
+        writer.Write(gamerData);
+        writer.FinishMessage();
+        remote.SendWriter(writer, 0);
+        TestGame.Step(2);
+    }
+
     private static Component Add(GameObject target, Type type)
     {
         return (Component)typeof(GameObject).GetMethod("AddComponent", Type.EmptyTypes).MakeGenericMethod(type).Invoke(target, null);
@@ -161,7 +175,7 @@ public static partial class OnlineScene
             Part(Part(grid, button, typeof(UIButton)), button + "_Label", typeof(UILabel));
         }
         GameObject details = Prefab("UI/Menu/LobbyPlayerDetails", typeof(UIPanel), typeof(LobbyPlayerDetails));
-        Part(details, "Mute", typeof(MilkUISelector));
+        Part(details, "Mute", typeof(MilkUISelector)).GetComponent<MilkUISelector>().Options = new List<string>();
         Part(details, "Kick", typeof(UIButton));
         Part(details, "Ban", typeof(UIButton));
         details.GetComponent<LobbyPlayerDetails>().SectionTitle = Part(details, "Title", typeof(UILabel)).GetComponent<UILabel>();
@@ -416,7 +430,7 @@ public static partial class OnlineScene
     {
         foreach (MonoBehaviour script in prefab.GetComponentsInChildren<MonoBehaviour>(true).Where(b => b.GetType().Assembly == typeof(StageScript).Assembly))
         {
-            foreach (var field in script.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public))
+            foreach (var field in script.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
             {
                 object value = field.GetValue(script);
                 if (value != null && !(value is UnityEngine.Object && (UnityEngine.Object)value == null))

@@ -197,7 +197,7 @@ public class UiTests : IDisposable
         return data.NetworkLogic;
     }
 
-    private static UILabel OpenChat()
+    internal static UILabel OpenChat()
     {
         UILabel log = null;
         EngineLoop.BuildScene(() =>
