@@ -16,17 +16,17 @@ public class LobbyTests : IDisposable
 {
     public void Dispose()
     {
-        OnlineScene.Stop();
+        OnlineScene.StopSession();
     }
 
     /// <summary>The host's lobby, from the team screen's Random button, with a remote client in slot 1.</summary>
     private static MatchLobby HostLobby(out MilkNetworkManager manager, out OnlineScene.Loopback remote)
     {
-        OnlineScene.StartMenu();
-        manager = OnlineScene.HostGame(GameModes.Standard);
+        OnlineScene.StartLobbyMenu();
+        manager = OnlineScene.HostCustomGame(GameModes.Standard);
         remote = OnlineScene.JoinRemoteClient();
         PanelManager.Instance.CurrentPanel.GetComponent<LobbySelectTeam>().SelectRandom();
-        TestGame.StepUntil(() => OnlineScene.IsShown("UI/Menu/MatchLobby"));
+        TestGame.StepUntil(() => OnlineScene.IsPanelShown("UI/Menu/MatchLobby"));
         return PanelManager.Instance.CurrentPanel.GetComponent<MatchLobby>();
     }
 
@@ -57,7 +57,7 @@ public class LobbyTests : IDisposable
         MilkNetworkManager manager;
         OnlineScene.Loopback remote;
         MatchLobby lobby = HostLobby(out manager, out remote);
-        LevelDefinition manor = OnlineScene.RegisterStage();
+        LevelDefinition manor = OnlineScene.RegisterStageScene();
         manager.ServerBehaviour.GetComponent<WhiteNoiseNetworkServerBehaviour>().SetLevel(manor);
         remote.Send(MsgType.LobbyReadyToBegin, new LobbyReadyToBeginMessage { slotId = 1, readyState = true });
         TestGame.StepUntil(() => manager.ReadyToBegin);
@@ -87,15 +87,15 @@ public class LobbyTests : IDisposable
     {
         LobbyPlayerDetails details = PanelManager.Instance.Push("UI/Menu/LobbyPlayerDetails", true).GetComponent<LobbyPlayerDetails>();
         details.SetPlayer(player);
-        TestGame.StepUntil(() => OnlineScene.IsShown("UI/Menu/LobbyPlayerDetails"));
+        TestGame.StepUntil(() => OnlineScene.IsPanelShown("UI/Menu/LobbyPlayerDetails"));
         return details;
     }
 
     private static void Confirm()
     {
-        TestGame.StepUntil(() => OnlineScene.IsShown(PanelManager.DefaultDialog));
+        TestGame.StepUntil(() => OnlineScene.IsPanelShown(PanelManager.DefaultDialog));
         PanelManager.Instance.CurrentPanel.gameObject.GetChild("Dialog_Yes", true).SendMessage("OnClick");
-        TestGame.StepUntil(() => OnlineScene.IsShown("UI/Menu/MatchLobby"));
+        TestGame.StepUntil(() => OnlineScene.IsPanelShown("UI/Menu/MatchLobby"));
     }
 
     [Fact]
@@ -105,13 +105,13 @@ public class LobbyTests : IDisposable
         OnlineScene.Loopback remote;
         HostLobby(out manager, out remote);
         const string RemoteGamer = "76561197960287930";
-        OnlineScene.SendGamer(remote, manager.GetPlayerFromSlot(1), RemoteGamer);
+        OnlineScene.SendRemoteGamer(remote, manager.GetPlayerFromSlot(1), RemoteGamer);
 
         LobbyPlayerDetails details = Details(manager.GetPlayerFromSlot(1));
         details.gameObject.GetChild("Mute", true).GetComponent<MilkUISelector>().CurrentOptionIndex = (int)MilkNetworkPlayerBehaviour.MuteLevels.Quick;
         Assert.Equal(MilkNetworkPlayerBehaviour.MuteLevels.None, manager.GetPlayerFromSlot(1).Muted);
         details.Back();
-        TestGame.StepUntil(() => OnlineScene.IsShown("UI/Menu/MatchLobby"));
+        TestGame.StepUntil(() => OnlineScene.IsPanelShown("UI/Menu/MatchLobby"));
         Assert.Equal(MilkNetworkPlayerBehaviour.MuteLevels.Quick, manager.GetPlayerFromSlot(1).Muted);
 
         Details(manager.GetPlayerFromSlot(1)).Kick();
@@ -120,13 +120,13 @@ public class LobbyTests : IDisposable
         Assert.Single(manager.PlayerList);
 
         remote = OnlineScene.JoinRemoteClient();
-        OnlineScene.SendGamer(remote, manager.GetPlayerFromSlot(1), RemoteGamer);
+        OnlineScene.SendRemoteGamer(remote, manager.GetPlayerFromSlot(1), RemoteGamer);
         Details(manager.GetPlayerFromSlot(1)).Ban();
         Confirm();
         Assert.Single(manager.PlayerList);
         remote = OnlineScene.JoinRemoteClient();
         Assert.Equal(2, manager.PlayerList.Count);
-        OnlineScene.SendGamer(remote, manager.GetPlayerFromSlot(1), RemoteGamer);
+        OnlineScene.SendRemoteGamer(remote, manager.GetPlayerFromSlot(1), RemoteGamer);
 
         Assert.Single(remote.Received(MsgType.Disconnect));
         Assert.Single(manager.PlayerList);

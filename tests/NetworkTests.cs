@@ -214,7 +214,7 @@ public class NetworkTests : IDisposable
         prefab.AddComponent<NetworkIdentity>();
         prefab.AddComponent<T>();
         ClientScene.RegisterPrefab(prefab);
-        OnlineScene.Loopback atServer = OnlineScene.NewConnection(false);
+        OnlineScene.Loopback atServer = OnlineScene.NewLoopback(false);
         NetworkServer.Listen(7777);
         NetworkServer.AddExternalConnection(atServer);
         new NetworkClient(atServer.Peer);

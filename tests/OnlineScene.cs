@@ -1,4 +1,4 @@
-// Test helper: the menu scene with the network prefabs and lobby panels its handlers load, and a remote client.
+// Test helper: the menu scene with the network prefabs and lobby panels its handlers load, a remote client, and the Stage scene.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -9,9 +9,9 @@ using Logic.Mode;
 using Lorrevia;
 using Lorrevia.Game;
 using Lorrevia.Game.Steam.Network;
+using Lorrevia.GameUtils.Mode;
 using Lorrevia.Input.Controller;
 using RootMotion.FinalIK;
-using Lorrevia.GameUtils.Mode;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.Networking;
@@ -73,7 +73,7 @@ public static partial class OnlineScene
     }
 
     /// <summary>Both ends of a new connection; the server's end is returned, its Peer is the client's.</summary>
-    public static Loopback NewConnection(bool clientRecords)
+    public static Loopback NewLoopback(bool clientRecords)
     {
         Loopback atServer = new Loopback { Peer = new Loopback { Records = clientRecords } };
         atServer.Peer.Peer = atServer;
@@ -88,7 +88,7 @@ public static partial class OnlineScene
     /// </summary>
     public static Loopback JoinRemoteClient()
     {
-        Loopback atServer = NewConnection(true);
+        Loopback atServer = NewLoopback(true);
         NetworkServer.AddExternalConnection(atServer);
         atServer.Peer.Send(MsgType.Ready, new EmptyMessage());
         atServer.Peer.Send(MsgType.AddPlayer, new AddPlayerRequest());
@@ -97,7 +97,7 @@ public static partial class OnlineScene
     }
 
     /// <summary>The remote client's player sends its gamer (CmdSetGamer), as its OnStartLocalPlayer does.</summary>
-    public static void SendGamer(Loopback remote, MilkNetworkPlayerBehaviour player, string gamerData)
+    public static void SendRemoteGamer(Loopback remote, MilkNetworkPlayerBehaviour player, string gamerData)
     {
         NetworkWriter writer = new NetworkWriter();
         writer.StartMessage(MsgType.Command);
@@ -109,28 +109,28 @@ public static partial class OnlineScene
         TestGame.Step(2);
     }
 
-    private static Component Add(GameObject target, Type type)
+    private static Component AddScript(GameObject target, Type type)
     {
         return (Component)typeof(GameObject).GetMethod("AddComponent", Type.EmptyTypes).MakeGenericMethod(type).Invoke(target, null);
     }
 
-    private static GameObject Part(GameObject parent, string name, params Type[] components)
+    private static GameObject ScenePart(GameObject parent, string name, params Type[] components)
     {
         GameObject part = EngineLoop.NewPrefab(name);
         part.transform.parent = parent.transform;
         foreach (Type type in components)
         {
-            Add(part, type);
+            AddScript(part, type);
         }
         return part;
     }
 
-    private static GameObject Prefab(string path, params Type[] components)
+    private static GameObject PrefabAt(string path, params Type[] components)
     {
         GameObject prefab = EngineLoop.NewPrefab(Path.GetFileName(path));
         foreach (Type type in components)
         {
-            Add(prefab, type);
+            AddScript(prefab, type);
         }
         EngineLoop.RegisterResource(path, prefab);
         return prefab;
@@ -147,67 +147,67 @@ public static partial class OnlineScene
         server.AddComponent<NetworkIdentity>();
         server.AddComponent<MilkNetworkServerBehaviour>();
         server.AddComponent<WhiteNoiseNetworkServerBehaviour>();
-        MilkNetworkManager manager = Prefab("Network/MilkNetworkManager", typeof(MilkNetworkManager)).GetComponent<MilkNetworkManager>();
+        MilkNetworkManager manager = PrefabAt("Network/MilkNetworkManager", typeof(MilkNetworkManager)).GetComponent<MilkNetworkManager>();
         manager.playerPrefab = player;
         manager.ServerObjectPrefab = server;
-        Prefab("Network/ServerNetworkLogic", typeof(NetworkIdentity), typeof(WhiteNoiseNetworkLogicBehaviour));
-        Prefab("Network/NetworkPlayerTransform", typeof(NetworkIdentity), typeof(NetworkPlayerTransform), typeof(WhiteNoiseNetworkLogicBehaviour));
-        Prefab("Network/NetworkBotTransform", typeof(NetworkIdentity), typeof(NetworkPlayerTransform), typeof(WhiteNoiseNetworkLogicBehaviour));
+        PrefabAt("Network/ServerNetworkLogic", typeof(NetworkIdentity), typeof(WhiteNoiseNetworkLogicBehaviour));
+        PrefabAt("Network/NetworkPlayerTransform", typeof(NetworkIdentity), typeof(NetworkPlayerTransform), typeof(WhiteNoiseNetworkLogicBehaviour));
+        PrefabAt("Network/NetworkBotTransform", typeof(NetworkIdentity), typeof(NetworkPlayerTransform), typeof(WhiteNoiseNetworkLogicBehaviour));
     }
 
     /// <summary>The lobby's panels as their prefabs hold them.</summary>
     private static void RegisterLobbyPanels()
     {
-        Part(Prefab("UI/Menu/QuickJoin", typeof(UIPanel), typeof(QuickJoinScript)), "QuickJoin_Text", typeof(UILabel));
-        Part(Prefab("UI/Menu/LobbyCountdown", typeof(UIPanel), typeof(LobbyCountdown)), "Timeout", typeof(UILabel), typeof(TweenColor));
-        GameObject team = Prefab("UI/Menu/LobbySelectTeam", typeof(UIPanel), typeof(LobbySelectTeam));
-        Part(Part(team, "Monster", typeof(UIButton)), "Monster_Subtitle", typeof(UILabel));
-        Part(Part(team, "Survivor", typeof(UIButton)), "Survivor_Subtitle", typeof(UILabel));
-        Part(team, "Random", typeof(UIButton));
-        GameObject lobby = Prefab("UI/Menu/MatchLobby", typeof(UIPanel), typeof(MatchLobby), typeof(MilkUIAutoButtonKeys), typeof(MilkUIButtonController));
+        ScenePart(PrefabAt("UI/Menu/QuickJoin", typeof(UIPanel), typeof(QuickJoinScript)), "QuickJoin_Text", typeof(UILabel));
+        ScenePart(PrefabAt("UI/Menu/LobbyCountdown", typeof(UIPanel), typeof(LobbyCountdown)), "Timeout", typeof(UILabel), typeof(TweenColor));
+        GameObject team = PrefabAt("UI/Menu/LobbySelectTeam", typeof(UIPanel), typeof(LobbySelectTeam));
+        ScenePart(ScenePart(team, "Monster", typeof(UIButton)), "Monster_Subtitle", typeof(UILabel));
+        ScenePart(ScenePart(team, "Survivor", typeof(UIButton)), "Survivor_Subtitle", typeof(UILabel));
+        ScenePart(team, "Random", typeof(UIButton));
+        GameObject lobby = PrefabAt("UI/Menu/MatchLobby", typeof(UIPanel), typeof(MatchLobby), typeof(MilkUIAutoButtonKeys), typeof(MilkUIButtonController));
         lobby.GetComponent<MilkUIButtonController>().ButtonActions = new List<MilkUIButtonController.ButtonData>();
-        Part(lobby, "Level", typeof(UILabel));
-        Part(lobby, "GameMode", typeof(UILabel));
-        Part(lobby, "Lobby_PlayersReady", typeof(UIWidget));
-        GameObject grid = Part(lobby, "MenuGrid", typeof(UIGrid));
+        ScenePart(lobby, "Level", typeof(UILabel));
+        ScenePart(lobby, "GameMode", typeof(UILabel));
+        ScenePart(lobby, "Lobby_PlayersReady", typeof(UIWidget));
+        GameObject grid = ScenePart(lobby, "MenuGrid", typeof(UIGrid));
         foreach (string button in new[] { "StartGame", "SelectLevel", "ChangeVisibility", "SetAsReady", "SelectCreature", "Invite" })
         {
-            Part(Part(grid, button, typeof(UIButton)), button + "_Label", typeof(UILabel));
+            ScenePart(ScenePart(grid, button, typeof(UIButton)), button + "_Label", typeof(UILabel));
         }
-        GameObject details = Prefab("UI/Menu/LobbyPlayerDetails", typeof(UIPanel), typeof(LobbyPlayerDetails));
-        Part(details, "Mute", typeof(MilkUISelector)).GetComponent<MilkUISelector>().Options = new List<string>();
-        Part(details, "Kick", typeof(UIButton));
-        Part(details, "Ban", typeof(UIButton));
-        details.GetComponent<LobbyPlayerDetails>().SectionTitle = Part(details, "Title", typeof(UILabel)).GetComponent<UILabel>();
-        GameObject dialog = Prefab(PanelManager.DefaultDialog, typeof(UIPanel), typeof(UIMessageBoxContainer));
-        Part(dialog, "Dialog_Title", typeof(UILabel));
-        Part(dialog, "Dialog_Body", typeof(UILabel));
+        GameObject details = PrefabAt("UI/Menu/LobbyPlayerDetails", typeof(UIPanel), typeof(LobbyPlayerDetails));
+        ScenePart(details, "Mute", typeof(MilkUISelector)).GetComponent<MilkUISelector>().Options = new List<string>();
+        ScenePart(details, "Kick", typeof(UIButton));
+        ScenePart(details, "Ban", typeof(UIButton));
+        details.GetComponent<LobbyPlayerDetails>().SectionTitle = ScenePart(details, "Title", typeof(UILabel)).GetComponent<UILabel>();
+        GameObject dialog = PrefabAt(PanelManager.DefaultDialog, typeof(UIPanel), typeof(UIMessageBoxContainer));
+        ScenePart(dialog, "Dialog_Title", typeof(UILabel));
+        ScenePart(dialog, "Dialog_Body", typeof(UILabel));
         foreach (string button in new[] { "Dialog_Ok", "Dialog_Yes", "Dialog_No" })
         {
-            Part(Part(dialog, button, typeof(UIButton)), "Label", typeof(UILabel));
+            ScenePart(ScenePart(dialog, button, typeof(UIButton)), "Label", typeof(UILabel));
         }
-        Prefab("UI/Menu/Loading", typeof(UIPanel), typeof(StageLoader));
-        Part(Prefab("UI/Menu/LobbyPlayerName", typeof(MilkUIFollowTarget)), "Name_Label", typeof(UILabel));
-        Part(Prefab("UI/Menu/LobbyPlayerStats", typeof(MilkUIFollowTarget)), "Stats_Label", typeof(UILabel));
-        Prefab("LobbyCharacterLight", typeof(Light));
+        PrefabAt("UI/Menu/Loading", typeof(UIPanel), typeof(StageLoader));
+        ScenePart(PrefabAt("UI/Menu/LobbyPlayerName", typeof(MilkUIFollowTarget)), "Name_Label", typeof(UILabel));
+        ScenePart(PrefabAt("UI/Menu/LobbyPlayerStats", typeof(MilkUIFollowTarget)), "Stats_Label", typeof(UILabel));
+        PrefabAt("LobbyCharacterLight", typeof(Light));
         foreach (string preview in new[] { "RandomSurvivorPreview", "RandomMonsterPreview", "RandomFlashlightPreview" })
         {
-            Prefab("Characters/" + preview);
+            PrefabAt("Characters/" + preview);
         }
-        Prefab("UI/Menu/MainMenu", typeof(UIPanel));
+        PrefabAt("UI/Menu/MainMenu", typeof(UIPanel));
     }
 
     /// <summary>
     /// The menu scene (boot object, camera, panel manager, lobby pivots) with the network prefabs
     /// and lobby panels registered, and player One's profile loaded as PressAToStart leaves it.
     /// </summary>
-    public static void StartMenu()
+    public static void StartLobbyMenu()
     {
         // The first GameInit of the process brings the platform up itself; later ones only take
         // their place as GameInit.Instance. A fresh platform follows, with what GameInit adds to it.
         TestGame.StartPlatform();
         TestGame.Stop();
-        Prefab("GoogleAnalytics", typeof(GoogleAnalyticsV4)).SetActive(false);
+        PrefabAt("GoogleAnalytics", typeof(GoogleAnalyticsV4)).SetActive(false);
         new GameObject("GameInit").AddComponent<GameInit>();
         TestGame.StartPlatform();
         SteamNetworkInterface.Init();
@@ -240,17 +240,17 @@ public static partial class OnlineScene
     /// Hosts a public game of that mode as the custom game menu does (QuickJoin in CreatePublicGame
     /// mode) and waits for the team choice the host is then asked for.
     /// </summary>
-    public static MilkNetworkManager HostGame(GameModes mode)
+    public static MilkNetworkManager HostCustomGame(GameModes mode)
     {
         GameManager.SetSetup(new WhiteNoiseGameSetup(PlayerIndex.One));
         GameManager.StartGame();
         PanelManager.Instance.Push("UI/Menu/QuickJoin", true).GetComponent<QuickJoinScript>().SetMode(QuickJoinScript.Mode.CreatePublicGame, null, mode, AIDifficulties.Normal);
-        TestGame.StepUntil(() => IsShown("UI/Menu/LobbySelectTeam"), 900);
+        TestGame.StepUntil(() => IsPanelShown("UI/Menu/LobbySelectTeam"), 900);
         return MilkNetworkManager.singleton;
     }
 
     /// <summary>A scriptable asset at that path.</summary>
-    private static T Asset<T>(string path) where T : ScriptableObject
+    private static T AssetAt<T>(string path) where T : ScriptableObject
     {
         T asset = ScriptableObject.CreateInstance<T>();
         asset.name = Path.GetFileName(path);
@@ -264,9 +264,9 @@ public static partial class OnlineScene
     }
 
     /// <summary>A child of the level prefab at that spot, with its spawn definition.</summary>
-    private static Vector3 Spot<T>(GameObject parent, Vector3 position) where T : Component
+    private static Vector3 SpawnSpot<T>(GameObject parent, Vector3 position) where T : Component
     {
-        GameObject spot = Part(parent, typeof(T).Name, typeof(T));
+        GameObject spot = ScenePart(parent, typeof(T).Name, typeof(T));
         spot.transform.position = position;
         return position;
     }
@@ -275,119 +275,120 @@ public static partial class OnlineScene
     /// The level: its definition (spawn groups for every goal kind, players, monster, totems,
     /// batteries, finale) and the prefab its resources hold, with the same spots as children.
     /// </summary>
-    private static LevelDefinition RegisterLevel(string id)
+    private static LevelDefinition RegisterStageLevel(string id)
     {
-        LevelDefinition level = Asset<LevelDefinition>("Levels/" + id);
+        LevelDefinition level = AssetAt<LevelDefinition>("Levels/" + id);
         level.Id = id;
         level.PreviewObject = EngineLoop.NewPrefab(id + "Preview");
         level.BatterySpawnCount = 10;
         GameObject prefab = EngineLoop.NewPrefab(id + "Level");
-        Asset<LevelResources>("LevelResources/" + id).Prefab = prefab.AddComponent<LevelScript>();
+        AssetAt<LevelResources>("LevelResources/" + id).Prefab = prefab.AddComponent<LevelScript>();
         level.GoalSpawnGroups = new LevelDefinition.GoalSpawnGroup[13];
         for (int g = 0; g < level.GoalSpawnGroups.Length; g++)
         {
             var group = new LevelDefinition.GoalSpawnGroup { IsLandmark = g < 8, GoalSpawns = new LevelDefinition.SpawnGroup[(int)LandmarkGoalSpawns.Count] };
-            GameObject groupObject = Part(prefab, "Group" + g, typeof(TapeGroupDefinition));
+            GameObject groupObject = ScenePart(prefab, "Group" + g, typeof(TapeGroupDefinition));
             for (int kind = 0; kind < (int)LandmarkGoalSpawns.Count; kind++)
             {
                 group.GoalSpawns[kind] = new LevelDefinition.SpawnGroup { Spawns = new Vector3[9] };
                 for (int i = 0; i < 9; i++)
                 {
-                    group.GoalSpawns[kind].Spawns[i] = Spot<GoalSpawnDefinition>(groupObject, new Vector3(g * 100f + i * 5f, 0f, 300f + kind * 8f));
-                    groupObject.transform.GetChild(groupObject.transform.childCount - 1).GetComponent<GoalSpawnDefinition>().Goal = (LandmarkGoalSpawns)kind;
+                    GameObject spot = ScenePart(groupObject, "Goal", typeof(GoalSpawnDefinition));
+                    spot.GetComponent<GoalSpawnDefinition>().Goal = (LandmarkGoalSpawns)kind;
+                    spot.transform.position = group.GoalSpawns[kind].Spawns[i] = new Vector3(g * 100f + i * 5f, 0f, 300f + kind * 8f);
                 }
             }
             level.GoalSpawnGroups[g] = group;
         }
-        GameObject players = Part(prefab, "PlayerSpawns", typeof(PlayerSpawnPointGroupDefinition));
-        level.PlayerSpawnGroups = new[] { new LevelDefinition.SpawnGroup { Spawns = Enumerable.Range(0, 4).Select(i => Spot<SpawnPointDefinition>(players, new Vector3(i * 2f, 0f, -50f))).ToArray() } };
-        level.MonsterSpawns = new[] { Spot<MonsterSpawnPointDefinition>(prefab, Vector3.zero) };
+        GameObject players = ScenePart(prefab, "PlayerSpawns", typeof(PlayerSpawnPointGroupDefinition));
+        level.PlayerSpawnGroups = new[] { new LevelDefinition.SpawnGroup { Spawns = Enumerable.Range(0, 4).Select(i => SpawnSpot<SpawnPointDefinition>(players, new Vector3(i * 2f, 0f, -50f))).ToArray() } };
+        level.MonsterSpawns = new[] { SpawnSpot<MonsterSpawnPointDefinition>(prefab, Vector3.zero) };
         level.TotemSpawns = new[] { new LevelDefinition.SpawnPoint(new Vector3(50f, 0f, 0f), Quaternion.identity), new LevelDefinition.SpawnPoint(new Vector3(-50f, 0f, 0f), Quaternion.identity) };
-        level.BatterySpawns = Enumerable.Range(0, 48).Select(i => new LevelDefinition.SpawnPoint(Spot<BatterySpawnDefinition>(prefab, new Vector3(-300f + i * 6f, 0f, -300f)), Quaternion.identity)).ToArray();
+        level.BatterySpawns = Enumerable.Range(0, 48).Select(i => new LevelDefinition.SpawnPoint(SpawnSpot<BatterySpawnDefinition>(prefab, new Vector3(-300f + i * 6f, 0f, -300f)), Quaternion.identity)).ToArray();
         level.FinaleSpawnGroups = new LevelDefinition.FinaleGroup[2];
         for (int f = 0; f < 2; f++)
         {
-            GameObject finale = Part(prefab, "Finale" + f, typeof(FinaleGroupDefinition));
-            Vector3 portal = Spot<FinalePortalSpawnDefinition>(finale, new Vector3(-150f + f * 300f, 0f, 20f));
-            level.FinaleSpawnGroups[f] = new LevelDefinition.FinaleGroup { PortalSpawn = portal, Spawns = Enumerable.Range(0, 6).Select(k => Spot<FinaleKeySpawnDefinition>(finale, portal + new Vector3(k * 6f, 0f, 5f))).ToArray() };
+            GameObject finale = ScenePart(prefab, "Finale" + f, typeof(FinaleGroupDefinition));
+            Vector3 portal = SpawnSpot<FinalePortalSpawnDefinition>(finale, new Vector3(-150f + f * 300f, 0f, 20f));
+            level.FinaleSpawnGroups[f] = new LevelDefinition.FinaleGroup { PortalSpawn = portal, Spawns = Enumerable.Range(0, 6).Select(k => SpawnSpot<FinaleKeySpawnDefinition>(finale, portal + new Vector3(k * 6f, 0f, 5f))).ToArray() };
         }
         return level;
     }
 
     /// <summary>A character's body: animator, IK rig, bones, mesh.</summary>
-    private static GameObject Body(string name)
+    private static GameObject CharacterBodyPrefab(string name)
     {
         GameObject body = EngineLoop.NewPrefab(name);
-        Add(body, typeof(Animator));
-        Add(body, typeof(SurvivorAnimation));
-        Add(body, typeof(FullBodyBipedIK));
-        Add(body, typeof(GrounderFBBIK));
-        GameObject hips = Part(body, "Bip Hips");
-        foreach (string bone in Bones)
+        AddScript(body, typeof(Animator));
+        AddScript(body, typeof(SurvivorAnimation));
+        AddScript(body, typeof(FullBodyBipedIK));
+        AddScript(body, typeof(GrounderFBBIK));
+        GameObject hips = ScenePart(body, "Bip Hips");
+        foreach (string bone in BodyBones)
         {
-            Part(hips, "Bip " + bone);
+            ScenePart(hips, "Bip " + bone);
         }
-        Part(body, "Mesh", typeof(SkinnedMeshRenderer));
+        ScenePart(body, "Mesh", typeof(SkinnedMeshRenderer));
         return body;
     }
 
-    private static readonly string[] Bones = { "Head", "RightHand", "LeftHand", "Chest", "LeftKnee", "RightKnee" };
+    private static readonly string[] BodyBones = { "Head", "RightHand", "LeftHand", "Chest", "LeftKnee", "RightKnee" };
 
     /// <summary>A character prefab of the stage: controller, camera, input and movement of its kind, body rig.</summary>
-    private static void Character(string path, bool survivor, Type input, Type movement)
+    private static void CharacterPrefab(string path, bool survivor, Type input, Type movement)
     {
-        GameObject character = Prefab(path, typeof(CharacterController), typeof(MilkFirstPersonController), input, typeof(MilkFirstPersonCamera), movement, survivor ? typeof(SurvivorController) : typeof(MonsterController));
-        Part(character, "Camera", typeof(Camera));
+        GameObject character = PrefabAt(path, typeof(CharacterController), typeof(MilkFirstPersonController), input, typeof(MilkFirstPersonCamera), movement, survivor ? typeof(SurvivorController) : typeof(MonsterController));
+        ScenePart(character, "Camera", typeof(Camera));
         CharacterBody body = character.AddComponent<CharacterBody>();
-        body.RightHandIK = Part(character, "RightHandIK");
-        body.LeftHandIK = Part(character, "LeftHandIK");
-        body.LookAtIK = Part(character, "LookAtIK");
-        body.InteractionNode = Part(character, "InteractionNode");
+        body.RightHandIK = ScenePart(character, "RightHandIK");
+        body.LeftHandIK = ScenePart(character, "LeftHandIK");
+        body.LookAtIK = ScenePart(character, "LookAtIK");
+        body.InteractionNode = ScenePart(character, "InteractionNode");
         if (survivor)
         {
-            Part(character, "AliveLight", typeof(Light));
-            Part(character, "GhostLight", typeof(Light));
-            Part(Part(character, "Hand_ItemSlot"), "ItemRoot");
+            ScenePart(character, "AliveLight", typeof(Light));
+            ScenePart(character, "GhostLight", typeof(Light));
+            ScenePart(ScenePart(character, "Hand_ItemSlot"), "ItemRoot");
         }
     }
 
     /// <summary>One survivor (Anna), one monster, a flashlight and a totem, and the stage's character prefabs.</summary>
-    private static void RegisterCharacters()
+    private static void RegisterStageCharacters()
     {
-        Asset<BoneNameDefinition>("BoneNames").BoneNameList = Bones.Select(b => new BoneNameDefinition.BoneName { BoneId = b, BoneNames = new[] { "Bip " + b } }).ToArray();
-        Asset<SurvivorDefinition>("Characters/Bodies/Anna").Perks = new SurvivorPerk[0];
-        Asset<SurvivorClothingDefinition>("Characters/Clothings/AnnaCasual").CharacterId = "Anna";
-        ClothingResources anna = Asset<ClothingResources>("Characters/ClothingResources/Anna/AnnaCasual");
-        anna.Prefab = Body("AnnaBody");
+        AssetAt<BoneNameDefinition>("BoneNames").BoneNameList = BodyBones.Select(b => new BoneNameDefinition.BoneName { BoneId = b, BoneNames = new[] { "Bip " + b } }).ToArray();
+        AssetAt<SurvivorDefinition>("Characters/Bodies/Anna").Perks = new SurvivorPerk[0];
+        AssetAt<SurvivorClothingDefinition>("Characters/Clothings/AnnaCasual").CharacterId = "Anna";
+        ClothingResources anna = AssetAt<ClothingResources>("Characters/ClothingResources/Anna/AnnaCasual");
+        anna.Prefab = CharacterBodyPrefab("AnnaBody");
         anna.VoicePack = EngineLoop.NewPrefab("AnnaVoice");
         anna.VoicePack.AddComponent<AudioSource>();
         SurvivorSounds sounds = anna.VoicePack.AddComponent<SurvivorSounds>();
         sounds.Cough = sounds.Strangled = sounds.Scream = sounds.Shout = sounds.GhostShout = sounds.Pickup = sounds.Emote = sounds.GhostEmote = sounds.Contextual = new AudioClip[0];
-        MonsterDefinition wraith = Asset<MonsterDefinition>("Characters/Bodies/Wraith");
+        MonsterDefinition wraith = AssetAt<MonsterDefinition>("Characters/Bodies/Wraith");
         wraith.Perks = new MonsterPerk[0];
         wraith.Powers = new[] { MonsterPowers.Decoy, MonsterPowers.SpeedBoost, MonsterPowers.Scream, MonsterPowers.Track };
-        Asset<MonsterClothingDefinition>("Characters/Clothings/WraithShroud").CharacterId = "Wraith";
-        Asset<ClothingResources>("Characters/ClothingResources/Wraith/WraithShroud").Prefab = Body("WraithBody");
-        Asset<FlashlightDefinition>("Characters/Flashlights/Lantern").ColorVariations = 1;
-        FlashlightResources lantern = Asset<FlashlightResources>("Characters/FlashlightResources/Lantern");
+        AssetAt<MonsterClothingDefinition>("Characters/Clothings/WraithShroud").CharacterId = "Wraith";
+        AssetAt<ClothingResources>("Characters/ClothingResources/Wraith/WraithShroud").Prefab = CharacterBodyPrefab("WraithBody");
+        AssetAt<FlashlightDefinition>("Characters/Flashlights/Lantern").ColorVariations = 1;
+        FlashlightResources lantern = AssetAt<FlashlightResources>("Characters/FlashlightResources/Lantern");
         lantern.Prefab = EngineLoop.NewPrefab("LanternModel");
         lantern.Prefab.AddComponent<FlashlightScript>();
-        Part(lantern.Prefab, "Beam", typeof(Light));
+        ScenePart(lantern.Prefab, "Beam", typeof(Light));
         lantern.ColorVariations = new[] { new Material(Shader.Find("Standard")) };
-        Asset<TotemDefinition>("Characters/Totems/Idol").Perks = new TotemPerk[0];
-        TotemResources idol = Asset<TotemResources>("Characters/TotemResources/Idol");
+        AssetAt<TotemDefinition>("Characters/Totems/Idol").Perks = new TotemPerk[0];
+        TotemResources idol = AssetAt<TotemResources>("Characters/TotemResources/Idol");
         idol.Prefab = EngineLoop.NewPrefab("IdolTotem");
         idol.Prefab.AddComponent<Totem>();
         idol.PreviewPrefab = EngineLoop.NewPrefab("IdolPreview");
         idol.ColorVariations = new[] { new Material(Shader.Find("Standard")) };
-        Character("Characters/PlayerLocal", true, typeof(WhiteNoiseLocalFirstPersonInput), typeof(LocalEntityMovement));
-        Character("Characters/PlayerRemote", true, typeof(RemoteFirstPersonInput), typeof(RemoteEntityMovement));
-        Character("Characters/MonsterLocal", false, typeof(WhiteNoiseLocalFirstPersonInput), typeof(LocalEntityMovement));
-        Character("Characters/MonsterRemote", false, typeof(RemoteFirstPersonInput), typeof(RemoteEntityMovement));
+        CharacterPrefab("Characters/PlayerLocal", true, typeof(WhiteNoiseLocalFirstPersonInput), typeof(LocalEntityMovement));
+        CharacterPrefab("Characters/PlayerRemote", true, typeof(RemoteFirstPersonInput), typeof(RemoteEntityMovement));
+        CharacterPrefab("Characters/MonsterLocal", false, typeof(WhiteNoiseLocalFirstPersonInput), typeof(LocalEntityMovement));
+        CharacterPrefab("Characters/MonsterRemote", false, typeof(RemoteFirstPersonInput), typeof(RemoteEntityMovement));
     }
 
     /// <summary>The items the stage places: goals, batteries, consumables.</summary>
-    private static void RegisterItems()
+    private static void RegisterStageItems()
     {
         var items = new Dictionary<string, Type[]>
         {
@@ -399,34 +400,39 @@ public static partial class OnlineScene
         foreach (string consumible in new[] { "Medkit", "Transmitter", "Painkillers", "Bait", "Incense", "Flashbang", "EnergyBar" })
         {
             items["Items/Survivor/" + consumible] = new Type[0];
-            Prefab("Items/Survivor/Models/" + consumible);
+            PrefabAt("Items/Survivor/Models/" + consumible);
         }
         foreach (var item in items)
         {
-            GameObject prefab = Prefab(item.Key, item.Value);
-            Part(prefab, "Mesh", typeof(MeshRenderer));
-            Part(prefab, "Audio", typeof(AudioSource), typeof(AudioLoopHelper));
-            Part(prefab, "Light", typeof(Light));
-            Add(prefab, typeof(Collider));
+            GameObject prefab = PrefabAt(item.Key, item.Value);
+            ScenePart(prefab, "Mesh", typeof(MeshRenderer));
+            ScenePart(prefab, "Audio", typeof(AudioSource), typeof(AudioLoopHelper));
+            ScenePart(prefab, "Light", typeof(Light));
+            AddScript(prefab, typeof(Collider));
         }
-        Resources.Load<GameObject>("Items/Ritual_Pentagram").GetComponent<RitualPentagramInstance>().RitualItems = Enumerable.Range(0, 6).Select(i => Part(Resources.Load<GameObject>("Items/Ritual_Pentagram"), "Piece" + i, typeof(MeshRenderer))).ToArray();
-        Resources.Load<GameObject>("Items/Lock_Lock").GetComponent<CombinationLockInstance>().Glyphs = Enumerable.Range(0, 6).Select(i => Part(Resources.Load<GameObject>("Items/Lock_Lock"), "Glyph" + i, typeof(MeshRenderer)).GetComponent<MeshRenderer>()).ToList();
+        GameObject pentagram = Resources.Load<GameObject>("Items/Ritual_Pentagram");
+        pentagram.GetComponent<RitualPentagramInstance>().RitualItems = Enumerable.Range(0, 6).Select(i => ScenePart(pentagram, "Piece" + i, typeof(MeshRenderer))).ToArray();
+        Material pieces = new Material(Shader.Find("Standard"));
+        foreach (GameObject piece in pentagram.GetComponent<RitualPentagramInstance>().RitualItems)
+        {
+            piece.GetComponent<MeshRenderer>().sharedMaterial = pieces;
+        }
+        GameObject combinationLock = Resources.Load<GameObject>("Items/Lock_Lock");
+        combinationLock.GetComponent<CombinationLockInstance>().Glyphs = Enumerable.Range(0, 6).Select(i => ScenePart(combinationLock, "Glyph" + i, typeof(MeshRenderer)).GetComponent<MeshRenderer>()).ToList();
+        GameObject button = Resources.Load<GameObject>("Items/Lock_Button");
+        button.GetComponent<CombinationLockButtonInstance>().Glyph = ScenePart(button, "Glyph", typeof(MeshRenderer));
         foreach (string path in items.Keys)
         {
-            Inspector(Resources.Load<GameObject>(path));
+            SerializedDefaults(Resources.Load<GameObject>(path));
         }
-        Prefab("Items/Survivor/Lightstick", typeof(Lightstick));
-        Prefab("Items/Survivor/GhostLight", typeof(Lightstick));
-        Prefab("FX/Footprint", typeof(Footprint));
-        Prefab("FX/SurvivorCaught", typeof(ParticleSystem));
-        EngineLoop.RegisterResource("Materials/Ghost", new Material(Shader.Find("Standard")));
+        PrefabAt("FX/SurvivorCaught", typeof(ParticleSystem));
     }
 
     /// <summary>
     /// What the editor's serializer leaves on the game's scripts of a prefab: arrays empty, and the
     /// placeholder objects, renderers, lights and materials the scripts are wired to.
     /// </summary>
-    private static void Inspector(GameObject prefab)
+    private static void SerializedDefaults(GameObject prefab)
     {
         foreach (MonoBehaviour script in prefab.GetComponentsInChildren<MonoBehaviour>(true).Where(b => b.GetType().Assembly == typeof(StageScript).Assembly))
         {
@@ -444,11 +450,11 @@ public static partial class OnlineScene
                 }
                 else if (type == typeof(GameObject))
                 {
-                    field.SetValue(script, Part(script.gameObject, field.Name));
+                    field.SetValue(script, ScenePart(script.gameObject, field.Name));
                 }
                 else if (type == typeof(Renderer) || (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type != typeof(Transform) && !typeof(MonoBehaviour).IsAssignableFrom(type)))
                 {
-                    field.SetValue(script, Add(Part(script.gameObject, field.Name), type == typeof(Renderer) ? typeof(MeshRenderer) : type));
+                    field.SetValue(script, AddScript(ScenePart(script.gameObject, field.Name), type == typeof(Renderer) ? typeof(MeshRenderer) : type));
                 }
                 else if (type == typeof(Material))
                 {
@@ -466,7 +472,7 @@ public static partial class OnlineScene
     /// The Stage scene (the stage with its pathfinding, the level camera) and the assets it loads:
     /// the level, characters, items, HUD panels and cameras. Returns the level.
     /// </summary>
-    public static LevelDefinition RegisterStage()
+    public static LevelDefinition RegisterStageScene()
     {
         EngineLoop.RegisterScene("Stage", () =>
         {
@@ -478,37 +484,28 @@ public static partial class OnlineScene
             camera.tag = "MainCamera";
             camera.AddComponent<Camera>();
         });
-        LevelDefinition level = RegisterLevel("Manor");
-        RegisterCharacters();
-        RegisterItems();
-        Prefab("UI/HUD/UI Root", typeof(UIRoot), typeof(PanelManager));
-        Part(Resources.Load<GameObject>("UI/HUD/UI Root"), "HUD Camera", typeof(Camera), typeof(UICamera));
-        Prefab("UI/HUD/Game", typeof(UIPanel));
-        Prefab("UI/HUD/WaitingForPlayers", typeof(UIPanel));
-        LevelIntroCamera intro = Prefab("LevelIntroCamera", typeof(Camera), typeof(LevelIntroCamera)).GetComponent<LevelIntroCamera>();
+        LevelDefinition level = RegisterStageLevel("Manor");
+        RegisterStageCharacters();
+        RegisterStageItems();
+        PrefabAt("UI/HUD/UI Root", typeof(UIRoot), typeof(PanelManager));
+        ScenePart(Resources.Load<GameObject>("UI/HUD/UI Root"), "HUD Camera", typeof(Camera), typeof(UICamera));
+        PrefabAt("UI/HUD/Game", typeof(UIPanel));
+        PrefabAt("UI/HUD/WaitingForPlayers", typeof(UIPanel));
+        LevelIntroCamera intro = PrefabAt("LevelIntroCamera", typeof(Camera), typeof(LevelIntroCamera)).GetComponent<LevelIntroCamera>();
         intro.Duration = 1f;
         intro.Duration2 = 0.5f;
-        Part(intro.gameObject, "IntroLight", typeof(Light));
-        Prefab("Characters/EmptyCamera", typeof(Camera));
+        ScenePart(intro.gameObject, "IntroLight", typeof(Light));
         foreach (string path in new[] { "Characters/PlayerLocal", "Characters/PlayerRemote", "Characters/MonsterLocal", "Characters/MonsterRemote", "LevelIntroCamera" })
         {
-            Inspector(Resources.Load<GameObject>(path));
+            SerializedDefaults(Resources.Load<GameObject>(path));
         }
-        foreach (string path in new[] { "Characters/ClothingResources/Anna/AnnaCasual", "Characters/ClothingResources/Wraith/WraithShroud" })
-        {
-            Inspector(Resources.Load<ClothingResources>(path).Prefab);
-        }
-        Inspector(Resources.Load<ClothingResources>("Characters/ClothingResources/Anna/AnnaCasual").VoicePack);
-        Inspector(Resources.Load<FlashlightResources>("Characters/FlashlightResources/Lantern").Prefab);
-        Inspector(Resources.Load<TotemResources>("Characters/TotemResources/Idol").Prefab);
-        Inspector(Resources.Load<LevelResources>("LevelResources/Manor").Prefab.gameObject);
         LevelDefinitionManager.RefreshCollection();
         CharacterManager.RefreshCollection();
         return level;
     }
 
     /// <summary>Whether that panel is on top and done fading.</summary>
-    public static bool IsShown(string panel)
+    public static bool IsPanelShown(string panel)
     {
         PanelManager panels = PanelManager.Instance;
         return panels.CurrentPanel != null && panels.CurrentPanel.name == panel && !panels.IsFading;
@@ -532,7 +529,7 @@ public static partial class OnlineScene
     }
 
     /// <summary>Ends the session, the platform and the engine.</summary>
-    public static void Stop()
+    public static void StopSession()
     {
         NetworkClient.ShutdownAll();
         NetworkServer.Reset();
