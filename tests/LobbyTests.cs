@@ -59,6 +59,12 @@ public class LobbyTests : IDisposable
         MatchLobby lobby = HostLobby(out manager, out remote);
         LevelDefinition manor = OnlineScene.RegisterStageScene();
         manager.ServerBehaviour.GetComponent<WhiteNoiseNetworkServerBehaviour>().SetLevel(manor);
+        lobby.StartCountdown();
+        TestGame.StepUntil(() => OnlineScene.IsPanelShown(PanelManager.DefaultDialog));
+        Assert.Equal("LOBBYNOTREADYTITLE", PanelManager.Instance.CurrentPanel.gameObject.GetChild("Dialog_Title", true).GetComponent<UILabel>().text);
+        Assert.False(LobbyCountdown.Instance.IsCountdown);
+        PanelManager.Instance.CurrentPanel.gameObject.GetChild("Dialog_Ok", true).SendMessage("OnClick");
+        TestGame.StepUntil(() => OnlineScene.IsPanelShown("UI/Menu/MatchLobby"));
         remote.Send(MsgType.LobbyReadyToBegin, new LobbyReadyToBeginMessage { slotId = 1, readyState = true });
         TestGame.StepUntil(() => manager.ReadyToBegin);
         MilkNetworkPlayerBehaviour[] players = manager.PlayerList.ToArray();
@@ -105,6 +111,10 @@ public class LobbyTests : IDisposable
         OnlineScene.Loopback remote;
         HostLobby(out manager, out remote);
         const string RemoteGamer = "76561197960287930";
+        LobbyPlayerDetails own = Details(manager.LocalPlayer);
+        Assert.False(own.gameObject.GetChild("Kick", true).activeSelf || own.gameObject.GetChild("Ban", true).activeSelf);
+        own.Back();
+        TestGame.StepUntil(() => OnlineScene.IsPanelShown("UI/Menu/MatchLobby"));
         OnlineScene.SendRemoteGamer(remote, manager.GetPlayerFromSlot(1), RemoteGamer);
 
         LobbyPlayerDetails details = Details(manager.GetPlayerFromSlot(1));
@@ -151,5 +161,12 @@ public class LobbyTests : IDisposable
         Assert.EndsWith("\n" + sender + "Over here!\n" + sender + "Found: a battery", chat.text);
         Assert.Single(remote.Received(WNMsgType.WN_QuickChatMsg));
         Assert.Single(remote.Received(WNMsgType.WN_ContextualChatMsg));
+
+        network.SendQuickChat(0, 1);
+        network.SendQuickChat(0, 1);
+        network.SendQuickChat(0, 1);
+        TestGame.Step(3);
+        Assert.Single(network.ChatEntries, entry => entry.msgType == WhiteNoiseNetworkLogic.ChatMsgTypes.ChatLimitWarning);
+        Assert.Equal(3, remote.Received(WNMsgType.WN_QuickChatMsg).Count());
     }
 }
