@@ -29,7 +29,7 @@ public class VoiceTests : IDisposable
         NetworkTests.StartOnline();
         MilkNetworkManager manager = NetworkTests.HostSession();
         // The remote client connects, is ready, and the server adds its player as its AddPlayer asks.
-        var remote = new NetworkTests.Loopback { Peer = new NetworkTests.Loopback() };
+        var remote = new OnlineScene.Loopback { Peer = new OnlineScene.Loopback() };
         remote.Peer.Peer = remote;
         remote.Initialize("host", 1, 1, null);
         remote.Peer.Initialize("client", 1, 1, null);
