@@ -26,7 +26,7 @@ public class ExtrasTests : IDisposable
 
     public void Dispose()
     {
-        MenuScene.CloseMenuWithPlayerOne();
+        MenuScene.Stop();
     }
 
     private static T Definition<T>(string path, Action<T> setup) where T : ScriptableObject
@@ -57,7 +57,7 @@ public class ExtrasTests : IDisposable
     [Fact]
     public void LeaderboardListsTheSubmittedGamesAndSwitchesTeamAndFilter()
     {
-        MenuScene.MenuWithPlayerOne();
+        MenuScene.BootAndChoosePlayerOne();
         Definition<SurvivorDefinition>("Characters/Bodies/Anna", survivor => { });
         SurvivorClothingDefinition coat = Definition<SurvivorClothingDefinition>("Characters/Clothings/AnnaCoat", clothing => clothing.CharacterId = "Anna");
         FlashlightDefinition torch = Definition<FlashlightDefinition>("Characters/Flashlights/Torch", flashlight => { });
@@ -69,9 +69,9 @@ public class ExtrasTests : IDisposable
         TestGame.Step(3);
 
         MenuScene.TopPanel.GetComponent<MainMenu>().ExtrasButtonClick();
-        MenuScene.SettleMenu();
+        MenuScene.SettleOn("UI/Menu/Extras");
         MenuScene.TopPanel.GetComponent<ExtrasMenu>().PublicLeadeboardsButtonClick();
-        MenuScene.SettleMenu();
+        MenuScene.SettleOn("UI/Menu/GamesLeaderboard");
         LeaderboardScript board = MenuScene.TopPanel.GetComponent<LeaderboardScript>();
         string player = SteamFriends.GetPersonaName();
         Assert.Equal("1 | " + player + " | Losses 1 Wins 1 | {Survivor} 2 GAMES", Rows(board.gameObject)[0]);
@@ -92,10 +92,11 @@ public class ExtrasTests : IDisposable
     [Fact]
     public void AnEmptyLeaderboardSaysSo()
     {
-        MenuScene.MenuWithPlayerOne();
-        // The ranked board of the monsters, to which no ranked match has posted.
+        MenuScene.BootAndChoosePlayerOne();
+        // The ranked board of the monsters, to which no ranked match has posted (an earlier test's may have).
+        SteamUserStats.StandInClearLeaderboards();
         PanelManager.Instance.Push("UI/Menu/RankedLeaderboard", true);
-        MenuScene.SettleMenu();
+        MenuScene.SettleOn("UI/Menu/RankedLeaderboard");
         LeaderboardScript board = MenuScene.TopPanel.GetComponent<LeaderboardScript>();
 
         Assert.Equal("No scores yet", board.InfoLabel.GetComponent<UILabel>().text);
@@ -106,16 +107,16 @@ public class ExtrasTests : IDisposable
     [Fact]
     public void GalleryListsLockedUnlockedAndDlcItemsForThePlayersLevel()
     {
-        MenuScene.MenuWithPlayerOne();
+        MenuScene.BootAndChoosePlayerOne();
         Definition<TotemDefinition>("Characters/Totems/TotemEye", totem => totem.SortIndex = 3);
         Definition<TotemDefinition>("Characters/Totems/TotemSkull", totem => { totem.SortIndex = 1; totem.RequiredPlayerLevel = 5; });
         Definition<TotemDefinition>("Characters/Totems/TotemDlc", totem => { totem.SortIndex = 2; totem.RequiredDLC = "640640"; });
         CharacterManager.RefreshCollection();
 
         MenuScene.TopPanel.GetComponent<MainMenu>().GalleryButtonClick();
-        MenuScene.SettleMenu();
+        MenuScene.SettleOn("UI/Menu/Gallery");
         MenuScene.TopPanel.GetComponent<GalleryMenu>().Totems();
-        MenuScene.SettleMenu();
+        MenuScene.SettleOn("GalleryTotemHandler");
         GalleryListMenu gallery = MenuScene.TopPanel.GetComponent<GalleryListMenu>();
         Assert.Equal(new[] { "Eye", "{Locked} Skull", "{DLC} Dlc totem" }, Rows(gallery.gameObject));
 
@@ -133,11 +134,11 @@ public class ExtrasTests : IDisposable
     [Fact]
     public void ChosenTutorialVideoPlaysItsFileAndAMissingFileOpensTheBackupAddress()
     {
-        MenuScene.MenuWithPlayerOne();
+        MenuScene.BootAndChoosePlayerOne();
         MenuScene.TopPanel.GetComponent<MainMenu>().TutorialsButtonClick();
-        MenuScene.SettleMenu();
+        MenuScene.SettleOn("UI/Menu/Tutorials");
         MenuScene.TopPanel.GetComponent<TutorialMenu>().Videos();
-        MenuScene.SettleMenu();
+        MenuScene.SettleOn("UI/Menu/TutorialVideos");
         GameObject videos = MenuScene.TopPanel;
         Assert.Equal(new[] { "BASICS", "THE CREATURE" }, Rows(videos));
 
@@ -155,18 +156,18 @@ public class ExtrasTests : IDisposable
             Console.SetOut(standard);
         }
         Assert.Contains("Opening URL https://videos.example/creature", log.ToString());
-        MenuScene.SettleMenu();
+        MenuScene.SettleOn("UI/Menu/TutorialVideos");
         Assert.Same(videos, MenuScene.TopPanel);
     }
 
     [Fact]
     public void HowToPlayShowsTheTextOfTheChosenPage()
     {
-        MenuScene.MenuWithPlayerOne();
+        MenuScene.BootAndChoosePlayerOne();
         MenuScene.TopPanel.GetComponent<MainMenu>().TutorialsButtonClick();
-        MenuScene.SettleMenu();
+        MenuScene.SettleOn("UI/Menu/Tutorials");
         MenuScene.TopPanel.GetComponent<TutorialMenu>().HowToPlay();
-        MenuScene.SettleMenu();
+        MenuScene.SettleOn("UI/Menu/HowToPlay");
         HowToPlayMenu pages = MenuScene.TopPanel.GetComponent<HowToPlayMenu>();
         Assert.Equal(new[] { "Welcome", "The goal" }, Rows(pages.gameObject).GetRange(0, 2));
 

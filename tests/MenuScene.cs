@@ -1,8 +1,12 @@
 // Test helper: the boot and menu scenes and the menu's panel prefabs, as the scenes and Resources hold them.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
+using System.Xml.Linq;
+using Config;
 using Lorrevia;
+using Lorrevia.GameUtils.Mode;
 using Lorrevia.Input;
 using Lorrevia.Input.Controller;
 using Lorrevia.Scripts.Behaviours;
@@ -11,9 +15,10 @@ using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
+using UnityStandardAssets.CinematicEffects;
 using Xunit;
 
-public static partial class MenuScene
+public static class MenuScene
 {
     /// <summary>The pad device: pads whose plug and A button a test sets, read when the frame polls.</summary>
     private class MenuPads : GamepadManager
@@ -57,8 +62,8 @@ public static partial class MenuScene
     /// <summary>
     /// Starts as a new process does: the boot scene (GameInit, its jukebox and GameInitScript) runs
     /// GameInit's one-time setup, with Steam storage in the folder given or a new one, until
-    /// GameInitScript has loaded the next scene. The intro, menu and loading scenes and the title,
-    /// main menu and dialog panels are registered.
+    /// GameInitScript has loaded the next scene. The intro, menu and loading scenes and the menu's
+    /// panels are registered.
     /// </summary>
     public static void BootTo(string nextScene, string storage = null)
     {
@@ -86,26 +91,14 @@ public static partial class MenuScene
         analytics.AddComponent<GoogleAnalyticsV4>();
         analytics.SetActive(false);
         EngineLoop.RegisterResource("GoogleAnalytics", analytics);
-        MenuPanel<PressAToStart>("UI/Menu/PressAToStart");
-        MenuPanel<LoadingPlayerScript>("UI/Menu/LoadingPlayer");
-        MainMenu main = MenuPanel<MainMenu>("UI/Menu/MainMenu");
-        main.exitButtonSuffix = "Exit";
-        main.changeUserButtonSuffix = "ChangeUser";
-        PanelPart(main.gameObject, "Button_Exit").AddComponent<UIButton>();
-        PanelPart(main.gameObject, "Button_ChangeUser").AddComponent<UIButton>();
-        UIMessageBoxContainer dialog = MenuPanel<UIMessageBoxContainer>(PanelManager.DefaultDialog);
-        PanelPart(dialog.gameObject, "Dialog_Title").AddComponent<UILabel>();
-        PanelPart(dialog.gameObject, "Dialog_Body").AddComponent<UILabel>();
-        foreach (string button in new[] { "Dialog_Ok", "Dialog_Yes", "Dialog_No" })
-        {
-            GameObject part = PanelPart(dialog.gameObject, button);
-            part.AddComponent<UIButton>();
-            PanelPart(part, "Label").AddComponent<UILabel>();
-        }
+        RegisterTitlePanels();
+        RegisterSettingsPanels();
+        RegisterExtrasPanels();
+        RegisterPlayMenuPanels();
 
         EngineLoop.BuildScene(delegate
         {
-            SceneSound();
+            SceneSound("Main Camera");
             new GameObject("GameInit").AddComponent<GameInit>().AudioMixer = Mixer;
             GameObject error = new GameObject("InitializationError");
             error.SetActive(false);
@@ -124,19 +117,26 @@ public static partial class MenuScene
     }
 
     /// <summary>What each scene holds for sound: the main camera with the listener, and its jukebox on the mixer's music group.</summary>
-    private static void SceneSound()
+    private static GameObject SceneSound(string cameraName)
     {
-        GameObject camera = new GameObject("Main Camera");
+        GameObject camera = new GameObject(cameraName);
         camera.tag = "MainCamera";
         camera.AddComponent<Camera>();
         camera.AddComponent<AudioListener>();
         new GameObject("Jukebox").AddComponent<JukeboxScript>().MixerGroup = Mixer.FindMatchingGroups("Music")[0];
+        return camera;
     }
 
-    /// <summary>The MainMenu scene: its sound, the UI camera and the UI root with PanelManager and MenuScreenScript.</summary>
+    /// <summary>
+    /// The MainMenu scene: its sound, the menu camera's effects, the UI camera, the UI root with
+    /// PanelManager and MenuScreenScript, and the gallery's totem pivot.
+    /// </summary>
     private static void BuildMenuScene()
     {
-        SceneSound();
+        GameObject menuCamera = SceneSound("MenuCamera");
+        menuCamera.AddComponent<TemporalAntiAliasing>();
+        menuCamera.AddComponent<DepthOfField>();
+        menuCamera.AddComponent<CameraEffects>();
         GameObject camera = new GameObject("UICamera");
         camera.AddComponent<Camera>();
         camera.AddComponent<UICamera>();
@@ -144,6 +144,7 @@ public static partial class MenuScene
         root.AddComponent<UIRoot>();
         root.AddComponent<PanelManager>();
         root.AddComponent<MenuScreenScript>();
+        new GameObject("TotemPreviewPivot");
     }
 
     /// <summary>
@@ -152,7 +153,7 @@ public static partial class MenuScene
     /// </summary>
     private static void BuildIntroScene()
     {
-        SceneSound();
+        SceneSound("Main Camera");
         GameObject intro = new GameObject("Intro");
         IntroScript script = intro.AddComponent<IntroScript>();
         script.SkipLabel = new GameObject("SkipLabel").AddComponent<UILabel>();
@@ -229,21 +230,19 @@ public static partial class MenuScene
         return pad;
     }
 
-    /// <summary>A panel prefab registered under its Resources path, with its script.</summary>
-    public static T MenuPanel<T>(string path) where T : Component
+    /// <summary>
+    /// Shuts the platform and the engine down, gives the pads back to the dummy device and drops
+    /// the setup, the main player and player One's profile.
+    /// </summary>
+    public static void Stop()
     {
-        GameObject panel = EngineLoop.NewPrefab(path);
-        panel.AddComponent<UIPanel>();
-        EngineLoop.RegisterResource(path, panel);
-        return typeof(T) == typeof(UIPanel) ? panel.GetComponent<T>() : panel.AddComponent<T>();
-    }
-
-    /// <summary>A named child of a prefab.</summary>
-    public static GameObject PanelPart(GameObject parent, string name)
-    {
-        GameObject part = EngineLoop.NewPrefab(name);
-        part.transform.parent = parent.transform;
-        return part;
+        TestGame.Stop();
+        DummyGamepadManager.Init();
+        GameManager.Clear();
+        GameManager.ClearMainPlayer();
+        GameConfig.ClearInstance();
+        GameStats.ClearInstance();
+        PlayerProgressManager.ClearInstance();
     }
 
     /// <summary>Runs frames until the panel is on top and no fade runs.</summary>
@@ -265,50 +264,208 @@ public static partial class MenuScene
         return TopPanel.GetChild(part, true).GetComponentInChildren<UILabel>(true).text;
     }
 
-    /// <summary>The settings menu and its audio panel: sound, music and voice sliders, the voice mode selector.</summary>
-    public static void RegisterAudioSettingsPanels()
+    /// <summary>
+    /// The text of an element of an XML file in Steam storage, by its path under the root ("Game/ShowTombs");
+    /// null while the file is not there.
+    /// </summary>
+    public static string SavedValue(string file, string path)
+    {
+        string saved = Path.Combine(Environment.GetEnvironmentVariable("STEAM_STORAGE_DIR"), file);
+        if (!File.Exists(saved))
+        {
+            return null;
+        }
+        XElement element = XDocument.Load(saved).Root;
+        foreach (string name in path.Split('/'))
+        {
+            element = element == null ? null : element.Element(name);
+        }
+        return element == null ? null : element.Value;
+    }
+
+    /// <summary>A panel prefab registered under its Resources path, with its script.</summary>
+    private static T MenuPanel<T>(string path) where T : Component
+    {
+        GameObject panel = EngineLoop.NewPrefab(path);
+        panel.AddComponent<UIPanel>();
+        EngineLoop.RegisterResource(path, panel);
+        return typeof(T) == typeof(UIPanel) ? panel.GetComponent<T>() : panel.AddComponent<T>();
+    }
+
+    /// <summary>A named child of a prefab.</summary>
+    private static GameObject PanelPart(GameObject parent, string name)
+    {
+        GameObject part = EngineLoop.NewPrefab(name);
+        part.transform.parent = parent.transform;
+        return part;
+    }
+
+    /// <summary>A selector of options with its label.</summary>
+    private static void AddSelector(GameObject panel, string name)
+    {
+        MilkUISelector selector = PanelPart(panel, name).AddComponent<MilkUISelector>();
+        selector.Options = new List<string>();
+        selector.label = PanelPart(selector.gameObject, "Label").AddComponent<UILabel>();
+    }
+
+    /// <summary>The panel's button controller and the named grid its list buttons go in.</summary>
+    private static UIGrid AddButtonList(GameObject panel, string name)
+    {
+        panel.AddComponent<MilkUIButtonController>().ButtonActions = new List<MilkUIButtonController.ButtonData>();
+        GameObject grid = PanelPart(panel, name);
+        grid.AddComponent<MilkUIAutoButtonKeys>();
+        return grid.AddComponent<UIGrid>();
+    }
+
+    /// <summary>A list button prefab with its label.</summary>
+    private static UIButton NewListButton(string name)
+    {
+        GameObject button = EngineLoop.NewPrefab(name);
+        PanelPart(button, "Label").AddComponent<UILabel>();
+        return button.AddComponent<UIButton>();
+    }
+
+    /// <summary>The title, the profile loading, the main menu, the dialog and the pad-disconnected panels.</summary>
+    private static void RegisterTitlePanels()
+    {
+        MenuPanel<PressAToStart>("UI/Menu/PressAToStart");
+        MenuPanel<LoadingPlayerScript>("UI/Menu/LoadingPlayer");
+        MenuPanel<GamepadDisconnectedScript>("UI/Menu/GamepadDisconnected");
+        MainMenu main = MenuPanel<MainMenu>("UI/Menu/MainMenu");
+        main.exitButtonSuffix = "Exit";
+        main.changeUserButtonSuffix = "ChangeUser";
+        PanelPart(main.gameObject, "Button_Exit").AddComponent<UIButton>();
+        PanelPart(main.gameObject, "Button_ChangeUser").AddComponent<UIButton>();
+        UIMessageBoxContainer dialog = MenuPanel<UIMessageBoxContainer>(PanelManager.DefaultDialog);
+        PanelPart(dialog.gameObject, "Dialog_Title").AddComponent<UILabel>();
+        PanelPart(dialog.gameObject, "Dialog_Body").AddComponent<UILabel>();
+        foreach (string button in new[] { "Dialog_Ok", "Dialog_Yes", "Dialog_No" })
+        {
+            GameObject part = PanelPart(dialog.gameObject, button);
+            part.AddComponent<UIButton>();
+            PanelPart(part, "Label").AddComponent<UILabel>();
+        }
+    }
+
+    /// <summary>The settings menu and its game, video, audio and input panels.</summary>
+    private static void RegisterSettingsPanels()
     {
         MenuPanel<SettingsMenu>("UI/Menu/Settings");
+
+        GameObject game = MenuPanel<SettingsGameMenu>("UI/Menu/SettingsGame").gameObject;
+        foreach (string name in new[] { "Settings_Language", "Settings_GameHelp", "Settings_LightstickColor" })
+        {
+            AddSelector(game, name);
+        }
+        PanelPart(game, "Settings_HideLevel").AddComponent<UIToggle>();
+        PanelPart(game, "Settings_ShowTombs").AddComponent<UIToggle>();
+        GameObject clearBans = PanelPart(game, "Settings_ClearBans");
+        clearBans.AddComponent<UIButton>();
+        PanelPart(clearBans, "Label").AddComponent<UILabel>();
+
+        SettingsVideoMenu video = MenuPanel<SettingsVideoMenu>("UI/Menu/SettingsVideo");
+        video.ResolutionSelectorTag = "Resolution";
+        video.FullscreenCheckboxTag = "Fullscreen";
+        video.QualitySelectorTag = "Quality";
+        video.VSyncTag = "VSync";
+        video.AntialiasingTag = "Antialiasing";
+        video.AmbientOcclusionTag = "AmbientOcclusion";
+        video.DepthOfFieldTag = "DepthOfField";
+        foreach (string name in new[] { "Resolution", "Quality", "AmbientOcclusion", "DepthOfField" })
+        {
+            AddSelector(video.gameObject, "Settings_" + name);
+        }
+        foreach (string name in new[] { "Fullscreen", "VSync", "Antialiasing", "DOFToggle", "FilmGrain", "ViewBob" })
+        {
+            PanelPart(video.gameObject, "Settings_" + name).AddComponent<UIToggle>();
+        }
+
         GameObject audio = MenuPanel<SettingsAudioMenu>("UI/Menu/SettingsAudio").gameObject;
         foreach (string slider in new[] { "Settings_Sound", "Settings_Music", "Settings_Chat" })
         {
             PanelPart(audio, slider).AddComponent<UISlider>();
         }
-        MilkUISelector mode = PanelPart(audio, "Settings_ChatSettings").AddComponent<MilkUISelector>();
-        mode.Options = new List<string>();
-        mode.label = PanelPart(mode.gameObject, "Label").AddComponent<UILabel>();
+        AddSelector(audio, "Settings_ChatSettings");
+
+        GameObject input = MenuPanel<SettingsInputMenu>("UI/Menu/SettingsInput").gameObject;
+        PanelPart(input, "Settings_MouseSensitivity").AddComponent<UISlider>();
+        PanelPart(input, "Settings_GamepadSensitivity").AddComponent<UISlider>();
+        foreach (string name in new[] { "InvertX", "InvertY", "Vibration" })
+        {
+            PanelPart(input, "Settings_" + name).AddComponent<UIToggle>();
+        }
+        foreach (string name in new[] { "CustomizeKeyboard", "CustomizeMouse", "CustomizeController" })
+        {
+            PanelPart(input, "Settings_" + name).AddComponent<UIButton>();
+        }
     }
 
-    /// <summary>The tutorials menu, its video list (one local video) and the video panel.</summary>
-    public static void RegisterTutorialVideoPanels()
-    {
-        MenuPanel<TutorialMenu>("UI/Menu/Tutorials");
-        GameObject list = EngineLoop.NewPrefab("UI/Menu/TutorialVideos");
-        list.AddComponent<UIPanel>();
-        PanelPart(list, "Videos_List").AddComponent<UIGrid>();
-        GameObject button = EngineLoop.NewPrefab("VideoButton");
-        button.AddComponent<UIButton>();
-        PanelPart(button, "Label").AddComponent<UILabel>();
-        TutorialVideos videos = list.AddComponent<TutorialVideos>();
-        videos.ListButton = button.GetComponent<UIButton>();
-        videos.Videos = new[] { new TutorialVideos.Video { Name = "VideoBasics", LocalPath = "Videos/basics", URL = "https://videos.example/basics" } };
-        EngineLoop.RegisterResource("UI/Menu/TutorialVideos", list);
-        PanelPart(MenuPanel<MilkVideoPanel>("UI/Menu/VideoPanel").gameObject, "VideoCamera").AddComponent<Camera>();
-    }
-
-    /// <summary>The extras menu and the credits panel, whose label holds the credits text with its title keys.</summary>
-    public static void RegisterCreditsPanels(string creditsText)
+    /// <summary>
+    /// The extras menu and its leaderboards, the gallery and its list, the tutorials menu with its
+    /// two videos, the video panel and the how-to-play pages.
+    /// </summary>
+    private static void RegisterExtrasPanels()
     {
         PanelPart(MenuPanel<ExtrasMenu>("UI/Menu/Extras").gameObject, "Extras_Leaderboards").AddComponent<UIButton>();
-        GameObject label = PanelPart(MenuPanel<Credits>("UI/Menu/Credits").gameObject, "CreditsLabel");
-        label.AddComponent<UILabel>().text = creditsText;
-        TweenPosition scroll = label.AddComponent<TweenPosition>();
-        scroll.from = new Vector3(0f, -250f, 0f);
-        scroll.to = new Vector3(0f, 250f, 0f);
+        GameObject row = EngineLoop.NewPrefab("Row");
+        foreach (string name in new[] { "Row_Position", "Row_Name", "Row_Matches", "Row_Score" })
+        {
+            PanelPart(row, name).AddComponent<UILabel>();
+        }
+        foreach (string path in new[] { "UI/Menu/GamesLeaderboard", "UI/Menu/RankedLeaderboard" })
+        {
+            GameObject board = MenuPanel<UIPanel>(path).gameObject;
+            UIGrid grid = AddButtonList(board, "Leaderboard_Grid");
+            grid.maxPerLine = 5;
+            GameObject info = PanelPart(board, "Leaderboard_Info");
+            info.AddComponent<UILabel>();
+            LeaderboardScript script = board.AddComponent<LeaderboardScript>();
+            script.RowPrefab = row;
+            script.Grid = grid;
+            script.InfoLabel = info;
+            script.FilterLabel = PanelPart(board, "Leaderboard_Filter").AddComponent<UILabel>();
+            script.TeamLabel = PanelPart(board, "Leaderboard_Team").AddComponent<UILabel>();
+            script.Team = path.Contains("Ranked") ? Teams.Monster : Teams.Survivors;
+            script.LeaderboardType = path.Contains("Ranked") ? Leaderboard.LeaderboardTypes.Ranked : Leaderboard.LeaderboardTypes.Games;
+        }
+
+        MenuPanel<GalleryMenu>("UI/Menu/Gallery");
+        // Inactive, as GalleryListMenu.CreateGalleryList needs it to be.
+        GameObject list = EngineLoop.NewPrefab("GalleryList");
+        list.SetActive(false);
+        list.AddComponent<UIPanel>();
+        AddButtonList(list, "Gallery_List");
+        GalleryListMenu gallery = list.AddComponent<GalleryListMenu>();
+        gallery.ListButton = NewListButton("GalleryButton");
+        gallery.SectionTitle = PanelPart(list, "Gallery_Title").AddComponent<UILabel>();
+        gallery.Description = PanelPart(list, "Gallery_Description").AddComponent<UILabel>();
+        gallery.Locked = PanelPart(list, "Gallery_Locked").AddComponent<UILabel>();
+        EngineLoop.RegisterResource("UI/Menu/GalleryList", list);
+
+        MenuPanel<TutorialMenu>("UI/Menu/Tutorials");
+        GameObject videos = MenuPanel<UIPanel>("UI/Menu/TutorialVideos").gameObject;
+        AddButtonList(videos, "Videos_List");
+        TutorialVideos videoList = videos.AddComponent<TutorialVideos>();
+        videoList.ListButton = NewListButton("VideoButton");
+        videoList.Videos = new[]
+        {
+            new TutorialVideos.Video { Name = "VideoBasics", LocalPath = "Videos/basics", URL = "https://videos.example/basics" },
+            new TutorialVideos.Video { Name = "VideoCreature", LocalPath = "Videos/creature", URL = "https://videos.example/creature" },
+        };
+        PanelPart(MenuPanel<MilkVideoPanel>("UI/Menu/VideoPanel").gameObject, "VideoCamera").AddComponent<Camera>();
+
+        GameObject howTo = MenuPanel<UIPanel>("UI/Menu/HowToPlay").gameObject;
+        AddButtonList(howTo, "HowToPlay_List");
+        HowToPlayMenu pages = howTo.AddComponent<HowToPlayMenu>();
+        pages.ListButton = NewListButton("HowToPlayButton");
+        pages.Title = PanelPart(howTo, "HowToPlay_Title").AddComponent<UILabel>();
+        pages.Description = PanelPart(howTo, "HowToPlay_Description").AddComponent<UILabel>();
+        pages.Texture = PanelPart(howTo, "HowToPlay_Picture").AddComponent<UITexture>();
+        EngineLoop.RegisterResource("HowToPlay/Goal", new Texture2D(4, 4, TextureFormat.RGBA32, false, false));
     }
 
     /// <summary>The play menu (quick and solo buttons) and the solo team picker.</summary>
-    public static void RegisterPlayMenuPanels()
+    private static void RegisterPlayMenuPanels()
     {
         PlayMenu play = MenuPanel<PlayMenu>("UI/Menu/PlayMenuOld");
         play.Grid = PanelPart(play.gameObject, "Grid");
@@ -319,6 +476,16 @@ public static partial class MenuScene
         team.AddComponent<SinglePlayerSelectTeam>();
         PanelPart(PanelPart(team, "Side_Monster"), "Label_Subtitle").AddComponent<UILabel>();
         PanelPart(PanelPart(team, "Side_Survivor"), "Label_Subtitle").AddComponent<UILabel>();
+    }
+
+    /// <summary>The credits panel, whose label holds the credits text with its title keys.</summary>
+    public static void RegisterCreditsPanel(string creditsText)
+    {
+        GameObject label = PanelPart(MenuPanel<Credits>("UI/Menu/Credits").gameObject, "CreditsLabel");
+        label.AddComponent<UILabel>().text = creditsText;
+        TweenPosition scroll = label.AddComponent<TweenPosition>();
+        scroll.from = new Vector3(0f, -250f, 0f);
+        scroll.to = new Vector3(0f, 250f, 0f);
     }
 
     /// <summary>

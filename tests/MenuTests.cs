@@ -22,13 +22,7 @@ public class MenuTests : IDisposable
 {
     public void Dispose()
     {
-        TestGame.Stop();
-        DummyGamepadManager.Init();
-        GameManager.Clear();
-        GameManager.ClearMainPlayer();
-        Config.GameConfig.ClearInstance();
-        GameStats.ClearInstance();
-        PlayerProgressManager.ClearInstance();
+        MenuScene.Stop();
     }
 
     private static string Presence()
@@ -54,7 +48,6 @@ public class MenuTests : IDisposable
     public void AudioMenuSendsTheChosenSoundVolumeToTheMixerInDecibels()
     {
         MenuScene.BootAndChoosePlayerOne();
-        MenuScene.RegisterAudioSettingsPanels();
         MenuScene.TopPanel.GetComponent<MainMenu>().SettingsButtonClick();
         MenuScene.SettleOn("UI/Menu/Settings");
         MenuScene.TopPanel.GetComponent<SettingsMenu>().AudioSettings();
@@ -74,7 +67,6 @@ public class MenuTests : IDisposable
     public void VideoChosenInTheTutorialsMenuReachesTheTrackerMadeAtBoot()
     {
         MenuScene.BootAndChoosePlayerOne();
-        MenuScene.RegisterTutorialVideoPanels();
         MenuScene.TopPanel.GetComponent<MainMenu>().TutorialsButtonClick();
         MenuScene.SettleOn("UI/Menu/Tutorials");
         MenuScene.TopPanel.GetComponent<TutorialMenu>().Videos();
@@ -92,7 +84,7 @@ public class MenuTests : IDisposable
     public void CreditsPushedFromExtrasShowTheirPrefabsTextLocalized()
     {
         MenuScene.BootAndChoosePlayerOne();
-        MenuScene.RegisterCreditsPanels("CreditsTeam\nAlice\n[BEGIN_PC_TRANSLATIONS]CreditsSpanishTranslation\nBob[END_PC_TRANSLATIONS]");
+        MenuScene.RegisterCreditsPanel("CreditsTeam\nAlice\n[BEGIN_PC_TRANSLATIONS]CreditsSpanishTranslation\nBob[END_PC_TRANSLATIONS]");
         Localization.LoadCSV("KEY,English\nCreditsTeam,The Team\nCreditsSpanishTranslation,Spanish translation\n");
         MenuScene.TopPanel.GetComponent<MainMenu>().ExtrasButtonClick();
         MenuScene.SettleOn("UI/Menu/Extras");
@@ -156,7 +148,6 @@ public class MenuTests : IDisposable
     public void MainMenuOpensAsAskedAndPlaySoloBackAndExitNoKeepItUp()
     {
         MenuScene.BootAndChoosePlayerOne();
-        MenuScene.RegisterPlayMenuPanels();
         MenuScreenScript.StartPanel = MenuScreenScript.MainMenuStartPanels.MainMenu;
         SceneManager.LoadScene("MainMenu");
         MenuScene.SettleOn("UI/Menu/MainMenu");
@@ -210,7 +201,6 @@ public class MenuTests : IDisposable
     public void UnpluggedPadAsksForAnotherPadAndSigningOutReturnsToTheTitle()
     {
         Gamepad first = MenuScene.BootAndChoosePlayerOne(withPad: true);
-        MenuScene.MenuPanel<GamepadDisconnectedScript>("UI/Menu/GamepadDisconnected");
         Gamepad second = MenuScene.PlugPad(1);
 
         MenuScene.UnplugPad(first);

@@ -45,16 +45,15 @@ public class SettingsTests : IDisposable
 
     public void Dispose()
     {
-        MenuScene.CloseMenuWithPlayerOne();
-        DummyGamepadManager.Init();
+        MenuScene.Stop();
     }
 
-    private static GameObject OpenSettings(Action<SettingsMenu> which)
+    private static GameObject OpenSettings(string path, Action<SettingsMenu> which)
     {
         MenuScene.TopPanel.GetComponent<MainMenu>().SettingsButtonClick();
-        MenuScene.SettleMenu();
+        MenuScene.SettleOn("UI/Menu/Settings");
         which(MenuScene.TopPanel.GetComponent<SettingsMenu>());
-        MenuScene.SettleMenu();
+        MenuScene.SettleOn(path);
         return MenuScene.TopPanel;
     }
 
@@ -73,17 +72,17 @@ public class SettingsTests : IDisposable
     {
         string storage = TestGame.NewFolder();
         File.WriteAllText(Path.Combine(storage, "player_progress.xml"), "<Player level=\"7\" level_progress=\"300\" />");
-        MenuScene.MenuWithPlayerOne(storage);
-        GameObject game = OpenSettings(menu => menu.GameSettings());
+        MenuScene.BootAndChoosePlayerOne(storage);
+        GameObject game = OpenSettings("UI/Menu/SettingsGame", menu => menu.GameSettings());
         Assert.Equal(2, Selector(game, "GameHelp").CurrentOptionIndex);
         Assert.Equal(5, Selector(game, "LightstickColor").CurrentOptionIndex);
         Assert.True(Toggle(game, "ShowTombs").value);
 
         game.GetComponent<SettingsGameMenu>().ResetProgress();
-        MenuScene.SettleMenu();
+        MenuScene.SettleOn(PanelManager.DefaultDialog);
         Assert.Equal("Back to level 1?", MenuScene.TopPanel.GetChild("Dialog_Body").GetComponent<UILabel>().text);
-        MenuScene.TopPanel.GetChild("Dialog_No").SendMessage("OnClick");
-        MenuScene.SettleMenu();
+        MenuScene.ClickPanelButton("Dialog_No");
+        MenuScene.SettleOn("UI/Menu/SettingsGame");
         Assert.Equal(7, PlayerProgressManager.Instance.PlayerLevel);
 
         Selector(game, "GameHelp").SelectPrev();
@@ -94,8 +93,8 @@ public class SettingsTests : IDisposable
         Assert.Equal("1", MenuScene.SavedValue("config.xml", "Game/IngameHelp"));
         Assert.Equal("6", MenuScene.SavedValue("config.xml", "Game/LightstickColor"));
 
-        MenuScene.MenuWithPlayerOne(storage);
-        game = OpenSettings(menu => menu.GameSettings());
+        MenuScene.BootAndChoosePlayerOne(storage);
+        game = OpenSettings("UI/Menu/SettingsGame", menu => menu.GameSettings());
         Assert.Equal(1, Selector(game, "GameHelp").CurrentOptionIndex);
         Assert.Equal(6, Selector(game, "LightstickColor").CurrentOptionIndex);
         Assert.False(Toggle(game, "ShowTombs").value);
@@ -105,9 +104,9 @@ public class SettingsTests : IDisposable
     [Fact]
     public void VideoSettingsChosenAreSavedAndAppliedToQualityAndTheCamera()
     {
-        MenuScene.MenuWithPlayerOne();
+        MenuScene.BootAndChoosePlayerOne();
         GameObject camera = GameObject.Find("MenuCamera");
-        GameObject video = OpenSettings(menu => menu.VideoSettings());
+        GameObject video = OpenSettings("UI/Menu/SettingsVideo", menu => menu.VideoSettings());
         MilkUISelector quality = Selector(video, "Quality");
         Assert.Equal(QualitySettings.GetQualityLevel(), quality.CurrentOptionIndex);
         Assert.True(Toggle(video, "Antialiasing").value);
@@ -130,9 +129,9 @@ public class SettingsTests : IDisposable
     [Fact]
     public void SwitchingVibrationOnInTheInputMenuRumblesThePadAndOffDoesNot()
     {
-        MenuScene.MenuWithPlayerOne();
+        MenuScene.BootAndChoosePlayerOne();
         RumblePad pad = new RumblePad();
-        GameObject input = OpenSettings(menu => menu.InputSettings());
+        GameObject input = OpenSettings("UI/Menu/SettingsInput", menu => menu.InputSettings());
         UIToggle vibration = Toggle(input, "Vibration");
         Assert.True(vibration.value);
 
@@ -145,7 +144,7 @@ public class SettingsTests : IDisposable
     [Fact]
     public void AmbienceGoingFromCalmToChaseFadesTheMusicOverToTheChaseClip()
     {
-        MenuScene.MenuWithPlayerOne();
+        MenuScene.BootAndChoosePlayerOne();
         AudioClip calm = new AudioClip { name = "Calm" };
         AudioClip chase = new AudioClip { name = "Chase" };
         GameAmbience ambience = new GameObject("Ambience").AddComponent<GameAmbience>();

@@ -297,6 +297,19 @@ namespace Steamworks
             }
         }
 
+        /// <summary>
+        /// STAND-IN ONLY, for tests: the server forgets every leaderboard and its entries, as for a
+        /// new account. The game and host never call it.
+        /// </summary>
+        public static void StandInClearLeaderboards()
+        {
+            lock (sync)
+            {
+                boards.Clear();
+                boardList.Clear();
+            }
+        }
+
         private static Board BoardOf(SteamLeaderboard_t handle)
         {
             ulong index = handle.m_SteamLeaderboard;
