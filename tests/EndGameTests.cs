@@ -29,7 +29,8 @@ public class EndGameTests : IDisposable
     /// <summary>
     /// What happens in the match: 21 totems placed, one tape found by the bot in slot 100 and one
     /// by the bot in slot 101 (who then tries the first again), 102 caught and saved by 100's
-    /// flash, 103 caught and killed at (60, 0, 20); then, a while later, the monster wins.
+    /// flash, then 103 caught at (60, 0, 20), and the monster wins with 103 in its grip, who dies
+    /// as the match finishes.
     /// </summary>
     private static void PlayMonsterWin(StageScript stage)
     {
@@ -52,8 +53,6 @@ public class EndGameTests : IDisposable
         TestGame.Step(30);
         monster.CatchSurvivor(fourth.Data);
         TestGame.Step();
-        fourth.Dead();
-        TestGame.Step(90);
         stage.EndStage(StageScript.EndStageReasons.MonsterWon);
     }
 
@@ -68,8 +67,8 @@ public class EndGameTests : IDisposable
         Assert.Same(score, stage.StageScore);
         Assert.Equal(StageScript.EndStageReasons.MonsterWon, stage.EndReason);
         Assert.Equal(Teams.Monster, score.WinnerTeam);
-        // Win 400, 20 of the 21 totems 800, two catches 200, one kill 150 at the first attempt 100.
-        Assert.Equal(1650, score.Monster.TotalScore);
+        // Win 400, 20 of the 21 totems 800, two catches 200, the survivor held at the end 150.
+        Assert.Equal(1550, score.Monster.TotalScore);
         // Own tape 100, the team's other tape 60, a flash 25 and a save 75.
         Assert.Equal(260, score.GetScore(100));
         Assert.Equal(160, score.GetScore(101));
@@ -85,7 +84,7 @@ public class EndGameTests : IDisposable
         Assert.True(reader.ReadBoolean());
         Assert.Equal(0, reader.ReadByte());
         // Totems, catches, kills, crazed, first-attempt kills, traps, rank.
-        Assert.Equal(new short[] { 21, 2, 1, 0, 1, 0, 1000 }, Enumerable.Range(0, 7).Select(i => reader.ReadInt16()).ToArray());
+        Assert.Equal(new short[] { 21, 2, 1, 0, 0, 0, 1000 }, Enumerable.Range(0, 7).Select(i => reader.ReadInt16()).ToArray());
         Assert.Equal(4, reader.ReadInt16());
         Assert.Equal(100, reader.ReadByte());
         Assert.True(reader.ReadBoolean());
@@ -98,7 +97,7 @@ public class EndGameTests : IDisposable
     }
 
     [Fact]
-    public void EndGameReplayPlacesTheDeathWhereItHappened()
+    public void EndGameReplayShowsTheDeathThatEndsTheMatchWhereItHappened()
     {
         StageScript stage = StageScene.StartEndGameMatch("Garden");
         PlayMonsterWin(stage);
@@ -109,7 +108,9 @@ public class EndGameTests : IDisposable
         // The map shows the level's 400 m square around (0, 0, 100) on 400 pixels.
         UISprite death = map.GetComponentsInChildren<UISprite>().Single(icon => icon.spriteName == "IconDead");
         Assert.True(Vector3.Distance(new Vector3(60, -80, 0), death.transform.localPosition) < 0.01f, "dead at " + death.transform.localPosition);
-        Assert.Equal(5, UnityEngine.Object.FindObjectsOfType<CharacterReplay>().Length);
+        CharacterReplay[] markers = UnityEngine.Object.FindObjectsOfType<CharacterReplay>();
+        Assert.Equal(5, markers.Length);
+        Assert.Contains(markers, marker => Vector3.Distance(new Vector3(60, 0, 20), marker.transform.position) < 0.01f);
     }
 
     [Fact]
@@ -121,10 +122,10 @@ public class EndGameTests : IDisposable
         PlayerProgressManager progress = PlayerProgressManager.Instance;
         Assert.Equal(1, progress.PreviousPlayerLevel);
         Assert.Equal(2, progress.PlayerLevel);
-        Assert.Equal(1650 - 1260, progress.LevelProgress);
+        Assert.Equal(1550 - 1260, progress.LevelProgress);
         XElement saved = XElement.Load(Path.Combine(Environment.GetEnvironmentVariable("STEAM_STORAGE_DIR"), PlayerProgressManager.SAVE_FILE));
         Assert.Equal("2", (string)saved.Attribute("level"));
-        Assert.Equal("390", (string)saved.Attribute("level_progress"));
+        Assert.Equal("290", (string)saved.Attribute("level_progress"));
 
         EndGameProgress screen = null;
         TestGame.StepUntil(() => (screen = UnityEngine.Object.FindObjectsOfType<EndGameProgress>().FirstOrDefault()) != null && screen.UnlockLabel.text.Length > 0, 1800);

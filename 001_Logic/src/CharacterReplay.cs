@@ -152,12 +152,12 @@ internal class CharacterReplay : MonoBehaviour
         if (log.Count == 0)
             yield break;
 
-        // The replay stops at this entity's last log time, so one character can finish before the
-        // others.
+        // The replay stops once this entity's last entry, at its last log time, has been shown, so
+        // one character can finish before the others.
         float maxTime = log[log.Count - 1].Time;
 
         int index = 0;
-		while( time < maxTime && index < log.Count)
+		while( time < maxTime || index < log.Count - 1)
 		{
 			// Moves index to the last entry whose time has passed, raising an icon for every event
 			// skipped over, so a long frame still shows each one.
