@@ -32,6 +32,10 @@ public static partial class StageScene
     /// </summary>
     public static StageScript StartEndGameMatch(string levelId)
     {
+        // No profile of an earlier test stays signed in; its last saves go to its own storage.
+        Config.GameConfig.ClearInstance();
+        GameStats.ClearInstance();
+        PlayerProgressManager.ClearInstance();
         // GameInit as the boot scene makes it (it stays GameInit.Instance for the process), then a fresh platform.
         SteamPlatformInterface platform = TestGame.StartPlatform();
         if (GameInit.Instance == null)
