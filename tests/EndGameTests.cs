@@ -129,10 +129,9 @@ public class EndGameTests : IDisposable
 
         EndGameProgress screen = null;
         TestGame.StepUntil(() => (screen = UnityEngine.Object.FindObjectsOfType<EndGameProgress>().FirstOrDefault()) != null && screen.UnlockLabel.text.Length > 0, 1800);
-        Assert.Contains("2", screen.LevelNumber.text);
-        Assert.Contains("New survivor: [00FFFF]Cleo[-]", screen.UnlockLabel.text);
-        Assert.DoesNotContain("Dora", screen.UnlockLabel.text);
-        Assert.DoesNotContain("Eve", screen.UnlockLabel.text);
+        Assert.Equal("2", screen.LevelNumber.text);
+        // Dora, of level 2 too, is in a DLC not owned; Eve needs level 7.
+        Assert.Equal("New survivor: [00FFFF]Cleo[-]", screen.UnlockLabel.text);
     }
 
     private static bool Achieved(string id)

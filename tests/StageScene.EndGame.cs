@@ -87,11 +87,10 @@ public static partial class StageScene
     /// Runs the ending after EndStage until StageLoader has loaded the MainMenu scene and its
     /// MenuScreenScript has opened the end-game panel, whose Replay starts the replay.
     /// </summary>
-    public static Replay FinishEndGameMatch()
+    public static void FinishEndGameMatch()
     {
         TestGame.StepUntil(() => StageLoader.LoadSection == StageLoader.Sections.EndGame, 3000);
         TestGame.StepUntil(() => UnityEngine.Object.FindObjectsOfType<Replay>().Length > 0, 300);
-        return UnityEngine.Object.FindObjectsOfType<Replay>()[0];
     }
 
     private static GameObject EndGameMenuRoot()
