@@ -62,6 +62,7 @@ class PhotoModeCamera : MonoBehaviour
         StageScript.Instance.LocalCharacter.Body.SetLocalRenderersAlpha(0.0f);
         StageScript.Instance.LocalCharacterMovement.FPSCamera.enabled = true;
         StageScript.Instance.LocalCharacterMovement.Camera.GetComponent<CameraDepthOfField>().enabled = true;
+        StopAllCoroutines();
         Time.timeScale = 1.0f;
         Destroy(this.gameObject);
     }

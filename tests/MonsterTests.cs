@@ -1,0 +1,88 @@
+using System;
+using System.Linq;
+using Lorrevia.GameUtils.Mode;
+using Lorrevia.Input;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// A solo match as the monster against survivor bots: the monster's powers and totems, the perks,
+/// the contextual help, pause and abandon, and photo mode, driven by keys, contacts and frames.
+/// </summary>
+public class MonsterTests : IDisposable
+{
+    public void Dispose()
+    {
+        TestGame.Stop();
+        GameManager.Clear();
+    }
+
+    /// <summary>Holds the key for one frame, as a press does, and lets go.</summary>
+    private static void Press(StageScript stage, CharacterInput.InputActions action)
+    {
+        var key = new StageScene.MonsterTestKey { Held = true };
+        stage.LocalCharacterMovement.InputGroup.AddInput((int)action, key);
+        TestGame.Step();
+        key.Held = false;
+        TestGame.Step();
+    }
+
+    [Fact]
+    public void APowerIsRefusedUntilItsCooldownsHaveRunAndPlacedTotemsCount()
+    {
+        StageScript stage = StageScene.StartMonsterTestStage();
+        MonsterData monster = stage.Monster.Data;
+        int used = 0;
+        monster.OnUsePower += (index, power) => used++;
+        Press(stage, CharacterInput.InputActions.MonsterPower1);
+        Assert.Equal(MonsterData.MonsterStates.Standard, monster.State);
+        TestGame.StepUntil(() => monster.CanUsePower(MonsterPowerIndices.One), 1800);
+        Press(stage, CharacterInput.InputActions.MonsterPower1);
+        TestGame.StepUntil(() => used == 1);
+        Assert.True(monster.SpeedBoost);
+        TestGame.StepUntil(() => monster.State == MonsterData.MonsterStates.Standard);
+        Press(stage, CharacterInput.InputActions.MonsterPower1);
+        TestGame.Step(60);
+        Assert.Equal(1, used);
+
+        // Two metres before a totem spawn, facing it; the second press finds the spawn taken.
+        stage.Monster.transform.position = stage.CurrentLevelDefinition.TotemSpawns[0].Point - new Vector3(0, 0, 2);
+        stage.Monster.transform.rotation = Quaternion.identity;
+        TestGame.Step();
+        Press(stage, CharacterInput.InputActions.Interact);
+        TestGame.StepUntil(() => monster.State == MonsterData.MonsterStates.Standard);
+        Press(stage, CharacterInput.InputActions.Interact);
+        TestGame.StepUntil(() => monster.State == MonsterData.MonsterStates.Standard);
+        Assert.Equal(1, monster.TotemsPlaced);
+        Assert.Equal(0, stage.Totems.Single().Index);
+    }
+
+    [Fact]
+    public void LeavingPhotoModeLetsTimeRunAgain()
+    {
+        StageScript stage = StageScene.StartMonsterTestStage();
+        GameObject photoMode = new GameObject("PhotoMode");
+        photoMode.AddComponent<Light>();
+        PhotoModeCamera camera = photoMode.AddComponent<PhotoModeCamera>();
+        TestGame.Step(3);
+        Assert.Equal(0.0001f, Time.timeScale);
+        Assert.False(stage.LocalCharacterMovement.FPSCamera.enabled);
+        camera.Destroy();
+        TestGame.Step();
+        Assert.Equal(1f, Time.timeScale);
+        Assert.True(stage.LocalCharacterMovement.FPSCamera.enabled);
+        Assert.Null(PhotoModeCamera.instance);
+    }
+
+    [Fact]
+    public void PerksChangeTheStatsTheySet()
+    {
+        StageScript stage = StageScene.StartMonsterTestStage();
+        SurvivorData runner = stage.Survivors.Single(s => s.Data.CharacterDefinition.Id == "Runner").Data;
+        SurvivorData walker = stage.Survivors.Single(s => s.Data.CharacterDefinition.Id == "Walker").Data;
+        Assert.Equal(0.5f, runner.RunningNoiseFactor.Value, 4);
+        Assert.Equal(0.8f, runner.TirednessFactor.Value, 4);
+        Assert.Equal(1f, walker.RunningNoiseFactor.Value, 4);
+        Assert.All(stage.Survivors, s => Assert.Equal(4, s.Data.Lives.Value));
+    }
+}
