@@ -85,4 +85,62 @@ public class MonsterTests : IDisposable
         Assert.Equal(1f, walker.RunningNoiseFactor.Value, 4);
         Assert.All(stage.Survivors, s => Assert.Equal(4, s.Data.Lives.Value));
     }
+
+    [Fact]
+    public void AContextualTipShowsOnItsEventAndNotAgainWithinItsTime()
+    {
+        StageScript stage = StageScene.StartMonsterTestStage();
+        MonsterData monster = stage.Monster.Data;
+        ContextualHelpHud help = UnityEngine.Object.FindObjectsOfType<ContextualHelpHud>().Single();
+        UILabel tip = help.GetComponent<UILabel>();
+        TestGame.StepUntil(() => tip.text == "GameTipMonsterStart");
+
+        // A survivor's flashlight flashes the monster.
+        monster.StartFlashed(stage.Survivors[0].Data);
+        TestGame.Step(60);
+        Assert.Equal("GameTipMonsterFlashed", tip.text);
+        Assert.Equal(1f, help.GetComponent<UIWidget>().alpha);
+        TestGame.StepUntil(() => help.GetComponent<UIWidget>().alpha == 0f && monster.State == MonsterData.MonsterStates.Standard, 1200);
+        monster.StartFlashed(stage.Survivors[0].Data);
+        TestGame.Step(60);
+        Assert.Equal(2, monster.TimesFlashed);
+        Assert.Equal(0f, help.GetComponent<UIWidget>().alpha);
+    }
+
+    [Fact]
+    public void PauseStopsTimeAndInputAndAbandonAsksThenReturnsToTheMainMenu()
+    {
+        Localization.LoadCSV("KEY,English\nAbandonGame,Abandon game\nAbandonGameConfirm,Abandon the game?\nYes,Yes\nNo,No\n");
+        Localization.language = "English";
+        StageScript stage = StageScene.StartMonsterTestStage();
+        InputGroup input = stage.LocalCharacterMovement.InputGroup;
+        PanelManager panels = PanelManager.Instance;
+        Press(stage, CharacterInput.InputActions.Pause);
+        Assert.True(stage.IsPaused);
+        Assert.Equal(0f, Time.timeScale);
+        Assert.False(input.Enabled);
+        TestGame.StepUntil(() => !panels.IsFading);
+        panels.CurrentPanel.GetComponent<PauseMenu>().Resume();
+        TestGame.StepUntil(() => !panels.IsFading);
+        Assert.True(stage.IsPlaying);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.True(input.Enabled);
+
+        Press(stage, CharacterInput.InputActions.Pause);
+        TestGame.StepUntil(() => !panels.IsFading);
+        panels.CurrentPanel.GetComponent<PauseMenu>().Exit();
+        TestGame.StepUntil(() => !panels.IsFading);
+        GameObject dialog = panels.CurrentPanel.gameObject;
+        Assert.Equal("ABANDON GAME", dialog.transform.Find("Dialog_Title").GetComponent<UILabel>().text);
+        Assert.True(stage.IsPaused);
+        // What a click on the button does: NGUI sends it OnClick.
+        dialog.transform.Find("Dialog_Yes").gameObject.SendMessage("OnClick");
+        TestGame.StepUntil(() => panels.CurrentPanel != null && panels.CurrentPanel.name == "UI/Menu/Loading" && !panels.IsFading);
+        Assert.Equal(StageScript.StageState.Finished, stage.State);
+        Assert.Equal(1f, Time.timeScale);
+        // The loading panel's animation event.
+        panels.CurrentPanel.GetComponent<IntroLoadScript>().OnIntroFinished();
+        TestGame.StepUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "MainMenu" && StageScript.Instance == null);
+        Assert.Null(GameManager.CurrentGame);
+    }
 }

@@ -1,5 +1,5 @@
-// Test helper: what the boot, menu and Stage scenes and their assets hold for a solo game of a survivor
-// against the monster bot (monster, perks, HUD, pause and photo mode tests).
+// Test helper: what the boot, menu and Stage scenes and their assets hold for a solo game as the monster
+// against survivor bots (monster, perks, HUD, pause and photo mode tests).
 using System;
 using System.Collections.Generic;
 using Logic.Mode;
@@ -85,6 +85,7 @@ public static partial class StageScene
     {
         // GameInit as the boot scene makes it (its first start brings the game up for the process), then a fresh
         // platform with what GameInit brings up on it, and the boot object kept across scenes, which reads input.
+        AudioMixer mixer = new AudioMixer();
         TestGame.StartPlatform();
         if (GameInit.Instance == null)
         {
@@ -98,12 +99,13 @@ public static partial class StageScene
         PlatformInterface.Instance.InitAwardManager();
         PlatformInterface.Instance.InitDLCManager();
         GameControllerManager.Init();
-        AudioMixer mixer = new AudioMixer();
         LevelDefinition level = MonsterTestLevel();
         MonsterClothingDefinition monster;
         TotemDefinition totem;
         MonsterTestCharacters(out monster, out totem);
         MonsterTestHud();
+        // The game reads its catalogue of characters once, on first use: read it from these assets.
+        CharacterManager.RefreshCollection();
         EngineLoop.RegisterScene("MainMenu", () =>
         {
             new GameObject("UICamera").AddComponent<Camera>().gameObject.AddComponent<UICamera>();
@@ -144,7 +146,7 @@ public static partial class StageScene
     }
 
     /// <summary>A flat level: 12 goal groups with every goal kind, 4 survivor spawns, 2 monster spawns,
-    /// 20 battery and 4 totem spawns and a finale group.</summary>
+    /// 60 battery and 6 totem spawns and a finale group; the goal and item prefabs it places.</summary>
     private static LevelDefinition MonsterTestLevel()
     {
         LevelDefinition level = MonsterTestAsset<LevelDefinition>("Levels/TestLevel");
@@ -232,8 +234,6 @@ public static partial class StageScene
         {
             pentagram.RitualItems[i] = MonsterTestArt(pentagramPrefab, "RitualItem" + i);
         }
-        MonsterTestPrefab(LevelScript.DecoyPath, typeof(Collider), typeof(Decoy));
-        MonsterTestPrefab("FX/Footprint", typeof(Footprint));
         GameObject intro = MonsterTestPrefab("LevelIntroCamera", typeof(Camera), typeof(LevelIntroCamera));
         intro.GetComponent<LevelIntroCamera>().Duration2 = 1f;
         MonsterTestPart(intro, "Light", typeof(Light));
