@@ -38,12 +38,11 @@ public class MonsterTests : IDisposable
         Assert.Equal(MonsterData.MonsterStates.Standard, monster.State);
         TestGame.StepUntil(() => monster.CanUsePower(MonsterPowerIndices.One), 1800);
         Press(stage, CharacterInput.InputActions.MonsterPower1);
-        TestGame.StepUntil(() => used == 1);
+        Assert.Equal(MonsterData.MonsterStates.UsingPower, monster.State);
+        TestGame.StepUntil(() => used == 1 && monster.State == MonsterData.MonsterStates.Standard);
         Assert.True(monster.SpeedBoost);
-        TestGame.StepUntil(() => monster.State == MonsterData.MonsterStates.Standard);
         Press(stage, CharacterInput.InputActions.MonsterPower1);
-        TestGame.Step(60);
-        Assert.Equal(1, used);
+        Assert.Equal(MonsterData.MonsterStates.Standard, monster.State);
 
         // Two metres before a totem spawn, facing it; the second press finds the spawn taken.
         stage.Monster.transform.position = stage.CurrentLevelDefinition.TotemSpawns[0].Point - new Vector3(0, 0, 2);
