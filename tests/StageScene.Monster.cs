@@ -234,9 +234,7 @@ public static partial class StageScene
         {
             pentagram.RitualItems[i] = MonsterTestArt(pentagramPrefab, "RitualItem" + i);
         }
-        GameObject intro = MonsterTestPrefab("LevelIntroCamera", typeof(Camera), typeof(LevelIntroCamera));
-        intro.GetComponent<LevelIntroCamera>().Duration2 = 1f;
-        MonsterTestPart(intro, "Light", typeof(Light));
+        MonsterTestPart(MonsterTestPrefab("LevelIntroCamera", typeof(Camera), typeof(LevelIntroCamera)), "Light", typeof(Light));
         return level;
     }
 
@@ -252,7 +250,6 @@ public static partial class StageScene
         MonsterDefinition stalker = MonsterTestAsset<MonsterDefinition>(CharacterManager.CHARACTERS_PATH + "Stalker");
         stalker.Powers = new[] { MonsterPowers.SpeedBoost, MonsterPowers.Invisible, MonsterPowers.Scream, MonsterPowers.Decoy };
         stalker.Perks = new MonsterPerk[] { lives };
-        stalker.Height = 2f;
         monster = MonsterTestAsset<MonsterClothingDefinition>(CharacterManager.CLOTHING_PATH + "Stalker_Default");
         monster.CharacterId = "Stalker";
         var clothings = new List<ClothingDefinition> { monster };
