@@ -1,0 +1,145 @@
+using System;
+using System.Linq;
+using Lorrevia.GameUtils.Mode;
+using Lorrevia.Input;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// A solo match as the monster against survivor bots: the monster's powers and totems, the perks,
+/// the contextual help, pause and abandon, and photo mode, driven by keys, contacts and frames.
+/// </summary>
+public class MonsterTests : IDisposable
+{
+    public void Dispose()
+    {
+        TestGame.Stop();
+        GameManager.Clear();
+    }
+
+    /// <summary>Holds the key for one frame, as a press does, and lets go.</summary>
+    private static void Press(StageScript stage, CharacterInput.InputActions action)
+    {
+        var key = new StageScene.MonsterTestKey { Held = true };
+        stage.LocalCharacterMovement.InputGroup.AddInput((int)action, key);
+        TestGame.Step();
+        key.Held = false;
+        TestGame.Step();
+    }
+
+    [Fact]
+    public void APowerIsRefusedUntilItsCooldownsHaveRunAndPlacedTotemsCount()
+    {
+        StageScript stage = StageScene.StartMonsterTestStage();
+        MonsterData monster = stage.Monster.Data;
+        int used = 0;
+        monster.OnUsePower += (index, power) => used++;
+        Press(stage, CharacterInput.InputActions.MonsterPower1);
+        Assert.Equal(MonsterData.MonsterStates.Standard, monster.State);
+        TestGame.StepUntil(() => monster.CanUsePower(MonsterPowerIndices.One), 1800);
+        Press(stage, CharacterInput.InputActions.MonsterPower1);
+        Assert.Equal(MonsterData.MonsterStates.UsingPower, monster.State);
+        TestGame.StepUntil(() => used == 1 && monster.State == MonsterData.MonsterStates.Standard);
+        Assert.True(monster.SpeedBoost);
+        Press(stage, CharacterInput.InputActions.MonsterPower1);
+        Assert.Equal(MonsterData.MonsterStates.Standard, monster.State);
+
+        // Two metres before a totem spawn, facing it; the second press finds the spawn taken.
+        stage.Monster.transform.position = stage.CurrentLevelDefinition.TotemSpawns[0].Point - new Vector3(0, 0, 2);
+        stage.Monster.transform.rotation = Quaternion.identity;
+        TestGame.Step();
+        Press(stage, CharacterInput.InputActions.Interact);
+        TestGame.StepUntil(() => monster.State == MonsterData.MonsterStates.Standard);
+        Press(stage, CharacterInput.InputActions.Interact);
+        TestGame.StepUntil(() => monster.State == MonsterData.MonsterStates.Standard);
+        Assert.Equal(1, monster.TotemsPlaced);
+        Assert.Equal(0, stage.Totems.Single().Index);
+    }
+
+    [Fact]
+    public void LeavingPhotoModeLetsTimeRunAgain()
+    {
+        StageScript stage = StageScene.StartMonsterTestStage();
+        GameObject photoMode = new GameObject("PhotoMode");
+        photoMode.AddComponent<Light>();
+        PhotoModeCamera camera = photoMode.AddComponent<PhotoModeCamera>();
+        TestGame.Step(3);
+        Assert.Equal(0.0001f, Time.timeScale);
+        Assert.False(stage.LocalCharacterMovement.FPSCamera.enabled);
+        camera.Destroy();
+        TestGame.Step();
+        Assert.Equal(1f, Time.timeScale);
+        Assert.True(stage.LocalCharacterMovement.FPSCamera.enabled);
+        Assert.Null(PhotoModeCamera.instance);
+    }
+
+    [Fact]
+    public void PerksChangeTheStatsTheySet()
+    {
+        StageScript stage = StageScene.StartMonsterTestStage();
+        SurvivorData runner = stage.Survivors.Single(s => s.Data.CharacterDefinition.Id == "Runner").Data;
+        SurvivorData walker = stage.Survivors.Single(s => s.Data.CharacterDefinition.Id == "Walker").Data;
+        Assert.Equal(0.5f, runner.RunningNoiseFactor.Value, 4);
+        Assert.Equal(0.8f, runner.TirednessFactor.Value, 4);
+        Assert.Equal(1f, walker.RunningNoiseFactor.Value, 4);
+        Assert.All(stage.Survivors, s => Assert.Equal(4, s.Data.Lives.Value));
+    }
+
+    [Fact]
+    public void AContextualTipShowsOnItsEventAndNotAgainWithinItsTime()
+    {
+        StageScript stage = StageScene.StartMonsterTestStage();
+        MonsterData monster = stage.Monster.Data;
+        ContextualHelpHud help = UnityEngine.Object.FindObjectsOfType<ContextualHelpHud>().Single();
+        UILabel tip = help.GetComponent<UILabel>();
+        TestGame.StepUntil(() => tip.text == "GameTipMonsterStart");
+
+        // A survivor's flashlight flashes the monster.
+        monster.StartFlashed(stage.Survivors[0].Data);
+        TestGame.Step(60);
+        Assert.Equal("GameTipMonsterFlashed", tip.text);
+        Assert.Equal(1f, help.GetComponent<UIWidget>().alpha);
+        TestGame.StepUntil(() => help.GetComponent<UIWidget>().alpha == 0f && monster.State == MonsterData.MonsterStates.Standard, 1200);
+        monster.StartFlashed(stage.Survivors[0].Data);
+        TestGame.Step(60);
+        Assert.Equal(2, monster.TimesFlashed);
+        Assert.Equal(0f, help.GetComponent<UIWidget>().alpha);
+    }
+
+    [Fact]
+    public void PauseStopsTimeAndInputAndAbandonAsksThenReturnsToTheMainMenu()
+    {
+        Localization.LoadCSV("KEY,English\nAbandonGame,Abandon game\nAbandonGameConfirm,Abandon the game?\nYes,Yes\nNo,No\n");
+        Localization.language = "English";
+        StageScript stage = StageScene.StartMonsterTestStage();
+        InputGroup input = stage.LocalCharacterMovement.InputGroup;
+        PanelManager panels = PanelManager.Instance;
+        Press(stage, CharacterInput.InputActions.Pause);
+        Assert.True(stage.IsPaused);
+        Assert.Equal(0f, Time.timeScale);
+        Assert.False(input.Enabled);
+        TestGame.StepUntil(() => !panels.IsFading);
+        panels.CurrentPanel.GetComponent<PauseMenu>().Resume();
+        TestGame.StepUntil(() => !panels.IsFading);
+        Assert.True(stage.IsPlaying);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.True(input.Enabled);
+
+        Press(stage, CharacterInput.InputActions.Pause);
+        TestGame.StepUntil(() => !panels.IsFading);
+        panels.CurrentPanel.GetComponent<PauseMenu>().Exit();
+        TestGame.StepUntil(() => !panels.IsFading);
+        GameObject dialog = panels.CurrentPanel.gameObject;
+        Assert.Equal("ABANDON GAME", dialog.transform.Find("Dialog_Title").GetComponent<UILabel>().text);
+        Assert.True(stage.IsPaused);
+        // What a click on the button does: NGUI sends it OnClick.
+        dialog.transform.Find("Dialog_Yes").gameObject.SendMessage("OnClick");
+        TestGame.StepUntil(() => panels.CurrentPanel != null && panels.CurrentPanel.name == "UI/Menu/Loading" && !panels.IsFading);
+        Assert.Equal(StageScript.StageState.Finished, stage.State);
+        Assert.Equal(1f, Time.timeScale);
+        // The loading panel's animation event.
+        panels.CurrentPanel.GetComponent<IntroLoadScript>().OnIntroFinished();
+        TestGame.StepUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "MainMenu" && StageScript.Instance == null);
+        Assert.Null(GameManager.CurrentGame);
+    }
+}
