@@ -1,4 +1,4 @@
-// Engine stand-in: physics with an empty world; casts hit nothing, bodies keep what is set.
+// Engine stand-in: physics with an empty world on flat ground; casts hit nothing, character controllers walk it, bodies keep what is set.
 namespace UnityEngine
 {
     /// <summary>Whether casts hit trigger colliders.</summary>
@@ -114,28 +114,35 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>A capsule moved by Move; in the empty world it never touches anything.</summary>
+    /// <summary>A capsule moved by Move over flat open ground; in the empty world it never touches anything else.</summary>
     public class CharacterController : Collider
     {
+        private Vector3 m_Velocity;
+        private bool m_Grounded;
+
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2f;
         public float skinWidth { get; set; } = 0.08f;
 
-        /// <summary>True if the last move touched ground; there is none.</summary>
+        /// <summary>True if the last move touched ground: the capsule stands on the ground once moved.</summary>
         public bool isGrounded
         {
-            get { return false; }
+            get { return m_Grounded; }
         }
 
-        /// <summary>Speed of the last move; the stand-in does not move.</summary>
+        /// <summary>Speed of the last move: what it moved over the frame's time.</summary>
         public Vector3 velocity
         {
-            get { return Vector3.zero; }
+            get { return m_Velocity; }
         }
 
-        /// <summary>Moves the capsule; the stand-in's physics moves nothing.</summary>
+        /// <summary>Moves the capsule: the horizontal part of the motion moves it, the ground keeps its height.</summary>
         public CollisionFlags Move(Vector3 motion)
         {
+            Vector3 step = new Vector3(motion.x, 0f, motion.z);
+            transform.position += step;
+            m_Grounded = true;
+            m_Velocity = Time.deltaTime > 0f ? step / Time.deltaTime : Vector3.zero;
             return CollisionFlags.None;
         }
     }
