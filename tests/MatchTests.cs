@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Logic.Mode;
+using Lorrevia;
 using Lorrevia.GameUtils.Mode;
+using Lorrevia.Utils;
 using Lorrevia.Input;
 using UnityEngine;
 using Xunit;
@@ -17,6 +20,62 @@ public class MatchTests : IDisposable
     {
         TestGame.Stop();
         GameManager.Clear();
+    }
+
+    /// <summary>Waits for the panels to settle, as the player does before the next click.</summary>
+    private static void Settle()
+    {
+        TestGame.StepUntil(() => !PanelManager.Instance.IsFading);
+        TestGame.Step();
+    }
+
+    /// <summary>Clicks the gallery button of the item with this id.</summary>
+    private static void Pick(string id, int variation = 0)
+    {
+        GalleryListMenu gallery = PanelManager.Instance.CurrentPanel.GetComponent<GalleryListMenu>();
+        Transform grid = gallery.GetComponentInChildren<UIGrid>().transform;
+        var names = Enumerable.Range(0, grid.childCount).Select(i => grid.GetChild(i).name).ToList();
+        int index = names.FindIndex(name => name.EndsWith("|" + id));
+        Assert.True(index >= 0, id + " not in " + gallery.Handler.GetType().Name + ": " + string.Join(", ", names));
+        gallery.Handler.OnSelect(index, variation);
+        Settle();
+    }
+
+    [Fact]
+    public void SoloGameKeepsTheChosenTeamCharacterLevelAndBotAndRefusesALockedCharacter()
+    {
+        PanelManager panels = StageScene.StartSoloMenu();
+        GameManager.SetSetup(new WhiteNoiseGameSetup(PlayerIndex.One));
+        GameManager.StartGame();
+        panels.Push("UI/Menu/SinglePlayerSelectTeam", true);
+        Settle();
+        panels.CurrentPanel.GetComponent<SinglePlayerSelectTeam>().SelectSurvivor();
+        Settle();
+        Pick("Manor");
+        IGalleryHandler survivors = panels.CurrentPanel.GetComponent<GalleryListMenu>().Handler;
+
+        Pick("Eve");
+        Assert.Equal(PanelManager.DefaultDialog, panels.CurrentPanel.name);
+        Assert.Equal("LOCKED", panels.CurrentPanel.gameObject.GetChild("Dialog_Title", true).GetComponent<UILabel>().text);
+        panels.Pop();
+        Settle();
+        Assert.Same(survivors, panels.CurrentPanel.GetComponent<GalleryListMenu>().Handler);
+
+        Pick("Anna");
+        Pick("AnnaCasual");
+        Pick("Torch", 1);
+        Pick("Wraith");
+        Pick("WraithShroud");
+        Pick("Idol");
+        var data = GameManager.GetPersistentData<WhiteNoisePersistentGameData>();
+        Assert.Equal(Teams.Survivors, data.SinglePlayerTeam);
+        Assert.Equal("Manor", data.NextLevel.Id);
+        Assert.False(data.IsOnline);
+        Assert.Equal(new[] { "0:Survivors:Anna:Torch", "100:Monster:Wraith:Idol" },
+            data.SpawnList.Select(s => s.Slot + ":" + s.Team + ":" + s.Clothing.CharacterId + ":" + (s.Flashlight != null ? s.Flashlight.Id : s.Totem.Id)));
+        Assert.Equal(1, data.SpawnList[0].FlashlightSkin);
+        Assert.Equal(StageLoader.Sections.Stage, StageLoader.LoadSection);
+        Assert.Equal("UI/Menu/Loading", panels.CurrentPanel.name);
     }
 
     [Fact]

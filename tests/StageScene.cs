@@ -55,7 +55,7 @@ public static partial class StageScene
         GameGlobals.Init();
         Lorrevia.Game.Steam.Network.SteamNetworkInterface.Init();
         Lorrevia.Input.Controller.GameControllerManager.Init();
-        Localization.LoadCSV("KEY,English\nRandom,Random\n");
+        Localization.LoadCSV("KEY,English\nRandom,Random\nItemLockedErrorTitle,Locked\n");
         Localization.language = "English";
         AudioMixer mixer = new AudioMixer();
         SoloMenuAssets();
@@ -83,8 +83,10 @@ public static partial class StageScene
             camera.AddComponent<Camera>();
             camera.AddComponent<UICamera>();
             panels = new GameObject("UI Root").AddComponent<PanelManager>();
-            new GameObject("LevelPreviewPivot");
-            new GameObject("SurvivorPreviewPivot");
+            foreach (string pivot in new[] { "LevelPreviewPivot", "SurvivorPreviewPivot", "MonsterPreviewPivot", "FlashlightPreviewPivot", "TotemPreviewPivot" })
+            {
+                new GameObject(pivot);
+            }
         });
         GameManager.Clear();
         GameManager.SetMainPlayer(PlayerIndex.One);
@@ -175,16 +177,26 @@ public static partial class StageScene
 
     private static void SoloMenuAssets()
     {
+        GameObject team = SoloPanel("UI/Menu/SinglePlayerSelectTeam");
+        team.AddComponent<MilkUIButtonController>().ButtonActions = new List<MilkUIButtonController.ButtonData>();
+        team.AddComponent<SinglePlayerSelectTeam>();
+        foreach (string side in new[] { "Team_Monster", "Team_Survivor" })
+        {
+            GameObject button = SoloPart(team, side);
+            button.AddComponent<UIButton>();
+            SoloPart(button, "Team_Subtitle").AddComponent<UILabel>();
+        }
         GameObject gallery = SoloPanel("UI/Menu/GalleryList");
         gallery.AddComponent<MilkUIButtonController>().ButtonActions = new List<MilkUIButtonController.ButtonData>();
         GalleryListMenu menu = gallery.AddComponent<GalleryListMenu>();
         menu.SectionTitle = SoloPart(gallery, "Title").AddComponent<UILabel>();
         SoloPart(gallery, "List").AddComponent<UIGrid>();
-        GameObject button = SoloPart(gallery, "Button");
-        menu.ListButton = button.AddComponent<UIButton>();
-        SoloPart(button, "Label").AddComponent<UILabel>();
+        GameObject listButton = SoloPart(gallery, "Button");
+        menu.ListButton = listButton.AddComponent<UIButton>();
+        SoloPart(listButton, "Label").AddComponent<UILabel>();
         menu.Description = SoloPart(gallery, "Description").AddComponent<UILabel>();
         menu.Locked = SoloPart(gallery, "Locked").AddComponent<UILabel>();
+        gallery.SetActive(false);
         GameObject dialog = SoloPanel(PanelManager.DefaultDialog);
         dialog.AddComponent<UIMessageBoxContainer>();
         SoloPart(dialog, "Dialog_Title").AddComponent<UILabel>();
