@@ -79,6 +79,27 @@ public class MatchTests : IDisposable
     }
 
     [Fact]
+    public void StageStartsWithThePlayersAtTheirSpawnsTheGoalsAndItemsPlacedAndTheHudUp()
+    {
+        StageScript stage = StageScene.LoadSoloStage();
+        var data = GameManager.GetPersistentData<WhiteNoisePersistentGameData>();
+
+        Assert.Equal(StageScript.StageState.Intro, stage.State);
+        Assert.Equal("Anna", ((SurvivorController)stage.LocalCharacter).Data.CharacterDefinition.Id);
+        Assert.Equal(StageScene.SoloPlayerSpawn, stage.LocalCharacter.transform.position);
+        Assert.True(stage.Monster.IsBot);
+        Assert.Contains(stage.Monster.transform.position, stage.CurrentLevelDefinition.MonsterSpawns);
+        Assert.Equal(8, stage.Goals.OfType<TapeInstance>().Count());
+        Assert.All(stage.Goals.OfType<TapeInstance>(), tape => Assert.Equal(300f, tape.transform.position.z));
+        Assert.Equal(data.Batteries.Select(i => stage.CurrentLevelDefinition.BatterySpawns[i].Point).OrderBy(p => p.x).ThenBy(p => p.z),
+            stage.Batteries.Select(b => b.transform.position).OrderBy(p => p.x).ThenBy(p => p.z));
+        Assert.Equal(data.Consumibles.Select(c => c.Value).OrderBy(c => c), stage.Consumibles.Select(c => c.ConsumibleType).OrderBy(c => c));
+
+        TestGame.StepUntil(() => stage.State == StageScript.StageState.Playing);
+        Assert.Equal("UI/HUD/Game", PanelManager.Instance.CurrentPanel.name);
+    }
+
+    [Fact]
     public void MonsterBotWalksTowardItsTargetAlongItsPath()
     {
         StageScript stage = StageScene.StartSoloStage(out _);

@@ -99,10 +99,9 @@ public static partial class StageScene
 
     /// <summary>
     /// A solo game as survivor Anna with the Torch against the Wraith bot, set up as the pickers
-    /// leave it and started by StartSinglePlayerGame; returns the stage once it is playing, with
-    /// a key bound to each of the local player's actions.
+    /// leave it and started by StartSinglePlayerGame; returns the stage once it has loaded.
     /// </summary>
-    public static StageScript StartSoloStage(out Dictionary<CharacterInput.InputActions, SoloKey> keys)
+    public static StageScript LoadSoloStage()
     {
         StartSoloMenu();
         GameManager.SetSetup(new WhiteNoiseGameSetup(PlayerIndex.One));
@@ -115,7 +114,18 @@ public static partial class StageScene
         data.SetSinglePlayerMonster(Resources.Load<MonsterClothingDefinition>("Characters/Clothings/WraithShroud"));
         data.SetSinglePlayerTotem(Resources.Load<TotemDefinition>("Characters/Totems/Idol"), 0);
         SinglePlayerCharacterHandler.StartSinglePlayerGame();
-        TestGame.StepUntil(() => StageScript.Instance != null && StageScript.Instance.State == StageScript.StageState.Playing, 1500);
+        TestGame.StepUntil(() => StageScript.Instance != null && StageScript.Instance.Loaded, 900);
+        return StageScript.Instance;
+    }
+
+    /// <summary>
+    /// The solo game of LoadSoloStage once its intro is over and it is playing, with a key bound
+    /// to each of the local player's actions.
+    /// </summary>
+    public static StageScript StartSoloStage(out Dictionary<CharacterInput.InputActions, SoloKey> keys)
+    {
+        LoadSoloStage();
+        TestGame.StepUntil(() => StageScript.Instance.State == StageScript.StageState.Playing);
         StageScript stage = StageScript.Instance;
         keys = new Dictionary<CharacterInput.InputActions, SoloKey>();
         foreach (CharacterInput.InputActions action in Enum.GetValues(typeof(CharacterInput.InputActions)))
