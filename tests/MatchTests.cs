@@ -41,6 +41,15 @@ public class MatchTests : IDisposable
         Settle();
     }
 
+    /// <summary>Presses the key for a frame and lets it go.</summary>
+    private static void Press(StageScene.SoloKey key)
+    {
+        key.Held = true;
+        TestGame.Step(2);
+        key.Held = false;
+        TestGame.Step(2);
+    }
+
     [Fact]
     public void SoloGameKeepsTheChosenTeamCharacterLevelAndBotAndRefusesALockedCharacter()
     {
@@ -97,6 +106,38 @@ public class MatchTests : IDisposable
 
         TestGame.StepUntil(() => stage.State == StageScript.StageState.Playing);
         Assert.Equal("UI/HUD/Game", PanelManager.Instance.CurrentPanel.name);
+    }
+
+    [Fact]
+    public void RunningUsesStaminaUntilEmptyRestGivesItBackAndTheFlashlightDrainsItsBattery()
+    {
+        StageScript stage = StageScene.StartSoloStage(out var keys);
+        SurvivorData me = ((SurvivorController)stage.LocalCharacter).Data;
+        Vector3 start = stage.LocalCharacter.transform.position;
+        keys[Actions.Move].Axis = new Vector2(0f, 1f);
+        keys[Actions.Sprint].Held = true;
+
+        TestGame.Step(60);
+        Assert.True(me.IsRunning);
+        Assert.InRange(me.Stamina.Value, 0.1f, me.Stamina.MaxValue - 0.1f);
+        TestGame.StepUntil(() => me.Stamina.Value == 0f, 1200);
+        TestGame.Step(10);
+        Assert.False(me.IsRunning);
+        Assert.False(me.CanRun);
+        Assert.True(stage.LocalCharacter.transform.position.z > start.z + 10f);
+        keys[Actions.Move].Axis = Vector2.zero;
+        keys[Actions.Sprint].Held = false;
+        TestGame.Step(300);
+        Assert.True(me.CanRun);
+
+        bool wasOn = me.FlashlightOn;
+        Press(keys[Actions.Flashlight]);
+        Assert.NotEqual(wasOn, me.FlashlightOn);
+        Press(keys[Actions.Flashlight]);
+        float battery = me.BatteryLife.Value;
+        TestGame.Step(120);
+        Assert.Equal(wasOn, me.FlashlightOn);
+        Assert.True(me.BatteryLife.Value < battery);
     }
 
     [Fact]

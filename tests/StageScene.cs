@@ -42,16 +42,15 @@ public static partial class StageScene
     /// </summary>
     public static PanelManager StartSoloMenu()
     {
+        // The boot scene's GameInit: the first in the process brings the platform up itself, so a
+        // fresh platform follows; the one kept then only runs its frames (platform, input).
+        TestGame.Stop();
+        GameObject analytics = SoloPrefab("GoogleAnalytics");
+        analytics.AddComponent<GoogleAnalyticsV4>();
+        analytics.SetActive(false);
+        new GameObject("GameInit").AddComponent<GameInit>();
         TestGame.StartPlatform();
-        if (GameInit.Instance == null)
-        {
-            TestGame.Stop();
-            GameObject analytics = SoloPrefab("GoogleAnalytics");
-            analytics.AddComponent<GoogleAnalyticsV4>();
-            analytics.SetActive(false);
-            new GameObject("GameInit").AddComponent<GameInit>();
-            TestGame.StartPlatform();
-        }
+        new GameObject("GameInit").AddComponent<GameInit>();
         GameGlobals.Init();
         Lorrevia.Game.Steam.Network.SteamNetworkInterface.Init();
         Lorrevia.Input.Controller.GameControllerManager.Init();
