@@ -141,6 +141,31 @@ public class MatchTests : IDisposable
     }
 
     [Fact]
+    public void EachTapeCountsOnceAndTheLastStartsTheFinaleWithItsPortalAndSigils()
+    {
+        StageScript stage = StageScene.StartSoloStage(out var keys);
+        SurvivorData me = ((SurvivorController)stage.LocalCharacter).Data;
+        List<TapeInstance> tapes = stage.Goals.OfType<TapeInstance>().ToList();
+
+        StageScene.SoloInteract(keys[Actions.Interact], tapes[0]);
+        StageScene.SoloInteract(keys[Actions.Interact], tapes[0]);
+        Assert.True(tapes[0].IsCleared);
+        Assert.Equal(1, stage.ClearedGoals);
+        Assert.Equal(1, me.TapesFound);
+        Assert.False(stage.IsFinale);
+
+        foreach (TapeInstance tape in tapes.Skip(1))
+        {
+            StageScene.SoloInteract(keys[Actions.Interact], tape);
+        }
+        Assert.Equal(8, me.TapesFound);
+        Assert.True(stage.IsFinale);
+        LevelDefinition.FinaleGroup finale = stage.CurrentLevelDefinition.FinaleSpawnGroups.Single(group => group.PortalSpawn == stage.FinalePortal.transform.position);
+        Assert.Equal(4, stage.FinaleKeys.Count);
+        Assert.All(stage.FinaleKeys, key => Assert.Contains(key.transform.position, finale.Spawns));
+    }
+
+    [Fact]
     public void MonsterBotWalksTowardItsTargetAlongItsPath()
     {
         StageScript stage = StageScene.StartSoloStage(out _);

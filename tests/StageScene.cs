@@ -42,8 +42,10 @@ public static partial class StageScene
     /// </summary>
     public static PanelManager StartSoloMenu()
     {
-        // The boot scene's GameInit: the first in the process brings the platform up itself, so a
-        // fresh platform follows; the one kept then only runs its frames (platform, input).
+        // The boot scene's GameInit as launched by Steam: the first in the process brings the
+        // platform and analytics up itself, so a fresh platform follows; the GameInit kept then
+        // only runs its frames (platform, input).
+        TestGame.StartPlatform();
         TestGame.Stop();
         GameObject analytics = SoloPrefab("GoogleAnalytics");
         analytics.AddComponent<GoogleAnalyticsV4>();
