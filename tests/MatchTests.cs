@@ -166,6 +166,40 @@ public class MatchTests : IDisposable
     }
 
     [Fact]
+    public void ABatteryRechargesTheFlashlightOnceAndAnItemPickedOverAnotherPutsTheFirstBack()
+    {
+        StageScript stage = StageScene.StartSoloStage(out var keys);
+        SurvivorData me = ((SurvivorController)stage.LocalCharacter).Data;
+        me.BatteryLife.Progress = 0.3f;
+        PickableBattery battery = stage.Batteries[0];
+
+        StageScene.SoloInteract(keys[Actions.Interact], battery);
+        Assert.Equal(SurvivorData.SurvivorStates.ChargingBattery, me.State);
+        TestGame.StepUntil(() => me.State != SurvivorData.SurvivorStates.ChargingBattery, 1200);
+        Assert.True(battery.IsPicked);
+        Assert.InRange(me.BatteryLife.Progress, 0.75f, 0.8f);
+        StageScene.SoloInteract(keys[Actions.Interact], battery);
+        Assert.Equal(SurvivorData.SurvivorStates.Standard, me.State);
+        Assert.Equal(1, me.BatteriesFound);
+
+        PickableConsumible medkit = stage.Consumibles.First(item => item.ConsumibleType == ConsumibleItems.Medkit);
+        PickableConsumible bar = stage.Consumibles.First(item => item.ConsumibleType == ConsumibleItems.EnergyBar);
+        StageScene.SoloInteract(keys[Actions.Interact], medkit);
+        TestGame.StepUntil(() => me.State == SurvivorData.SurvivorStates.Standard, 1200);
+        Assert.Equal(ConsumibleItems.Medkit, me.CurrentConsumibleItem);
+        int items = stage.Consumibles.Count;
+        Vector3 spot = bar.transform.position;
+        StageScene.SoloInteract(keys[Actions.Interact], bar);
+        TestGame.StepUntil(() => me.State == SurvivorData.SurvivorStates.Standard, 1200);
+        Assert.Equal(ConsumibleItems.EnergyBar, me.CurrentConsumibleItem);
+        Assert.Equal(items + 1, stage.Consumibles.Count);
+        PickableConsumible back = stage.Consumibles.Last();
+        Assert.Equal(ConsumibleItems.Medkit, back.ConsumibleType);
+        Assert.False(back.IsPicked);
+        Assert.Equal(spot, back.transform.position);
+    }
+
+    [Fact]
     public void MonsterBotWalksTowardItsTargetAlongItsPath()
     {
         StageScript stage = StageScene.StartSoloStage(out _);
