@@ -203,19 +203,24 @@ public class MatchTests : IDisposable
     public void MonsterBotWalksTowardItsTargetAlongItsPath()
     {
         StageScript stage = StageScene.StartSoloStage(out _);
-        MonsterController monster = stage.Monster;
-        Pathfinding.Path path = null;
-        monster.GetComponent<Seeker>().pathCallback += p => path = p;
-        TestGame.StepUntil(() => path != null, 900);
-        Vector3 from = monster.transform.position;
-        Vector3 end = path.vectorPath[path.vectorPath.Count - 1];
+        Transform monster = stage.Monster.transform;
+        Pathfinding.Path path = null, walked = null;
+        stage.Monster.GetComponent<Seeker>().pathCallback += p => path = p;
+        Vector3 from = Vector3.zero, end = Vector3.zero;
 
-        TestGame.Step(120);
+        // Each new path (a wander, a chase) starts the walk again from where the bot stands.
+        TestGame.StepUntil(() =>
+        {
+            if (path != walked)
+            {
+                walked = path;
+                from = monster.position;
+                end = path.vectorPath[path.vectorPath.Count - 1];
+            }
+            return walked != null && Vector3.Distance(monster.position, end) < Vector3.Distance(from, end) - 1f;
+        }, 900);
 
-        Vector3 to = monster.transform.position;
-        Assert.True(Vector3.Distance(from, to) > 1f, "moved " + from + " -> " + to);
-        Assert.True(Vector3.Distance(to, end) < Vector3.Distance(from, end));
-        Assert.Equal(from.y, to.y);
+        Assert.Equal(from.y, monster.position.y);
         Assert.True(monster.GetComponent<CharacterController>().isGrounded);
     }
 }
