@@ -200,6 +200,39 @@ public class MatchTests : IDisposable
     }
 
     [Fact]
+    public void EachCatchCostsALifeAndTheLastEndsTheMatchWithTheMonstersWinAndRecordsTheDeath()
+    {
+        StageScript stage = StageScene.StartSoloStage(out _);
+        SurvivorData me = ((SurvivorController)stage.LocalCharacter).Data;
+        MonsterData monster = stage.Monster.Data;
+        // The bot stands by, so only the test's catches happen.
+        stage.Monster.GetComponent<MonsterBotEntityMovement>().enabled = false;
+        stage.Monster.transform.position = stage.LocalCharacter.transform.position + new Vector3(0f, 0f, 1f);
+        int caught = 0;
+        stage.OnSurvivorCaught += survivor => caught++;
+
+        for (int lives = 2; lives > 0; lives--)
+        {
+            monster.CatchSurvivor(me);
+            TestGame.Step();
+            Assert.Equal(SurvivorData.SurvivorStates.Caught, me.State);
+            TestGame.StepUntil(() => me.State == SurvivorData.SurvivorStates.Standard && monster.State != MonsterData.MonsterStates.Catch, 3000);
+            Assert.Equal(lives, me.LivesLeft);
+            Assert.Equal(3 - lives, caught);
+        }
+        monster.CatchSurvivor(me);
+        TestGame.Step();
+        Assert.Equal(0, me.LivesLeft);
+        Assert.Equal(StageScript.StageState.Ending, stage.State);
+        Assert.Equal(StageScript.EndStageReasons.MonsterWon, stage.EndReason);
+
+        TestGame.StepUntil(() => StageLoader.LoadSection == StageLoader.Sections.EndGame, 1800);
+        Assert.False(me.IsAlive);
+        GameStats.Death death = GameStats.Instance.GetDeaths(stage.CurrentLevelDefinition).Single();
+        Assert.Equal(new[] { "Anna", "Wraith" }, new[] { death.Victim, death.Killer });
+    }
+
+    [Fact]
     public void MonsterBotWalksTowardItsTargetAlongItsPath()
     {
         StageScript stage = StageScene.StartSoloStage(out _);
