@@ -18,6 +18,8 @@ public class MatchTests : IDisposable
 {
     public void Dispose()
     {
+        StageLoader.LoadSection = StageLoader.Sections.MainMenu;
+        Config.GameConfig.ClearInstance();
         TestGame.Stop();
         GameManager.Clear();
     }

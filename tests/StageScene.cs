@@ -34,7 +34,7 @@ public static partial class StageScene
     }
 
     public static readonly Vector3 SoloPlayerSpawn = new Vector3(0f, 0f, -50f);
-    public static readonly Vector3 SoloMonsterSpawn = new Vector3(0f, 0f, 0f);
+    private static readonly Vector3 SoloMonsterSpawn = new Vector3(0f, 0f, 0f);
 
     /// <summary>
     /// The main menu scene with the signed-in player's profile (config, stats, progress) loaded,
