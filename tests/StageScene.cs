@@ -8,7 +8,6 @@ using Lorrevia.Input;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.StandIn;
-using Xunit;
 
 /// <summary>
 /// A solo game as the menu sets it up and the Stage scene and its assets hold it: a flat level
@@ -71,8 +70,9 @@ public static partial class StageScene
         {
             GameObject stage = new GameObject("Stage");
             stage.AddComponent<StageScript>().Mixer = mixer;
-            new GameObject("Pathfinding").transform.parent = stage.transform;
-            stage.transform.GetChild(0).gameObject.AddComponent<AstarPath>();
+            GameObject pathfinding = new GameObject("Pathfinding");
+            pathfinding.transform.parent = stage.transform;
+            pathfinding.AddComponent<AstarPath>();
             GameObject camera = new GameObject("Level Camera");
             camera.tag = "MainCamera";
             camera.AddComponent<Camera>();
@@ -373,7 +373,6 @@ public static partial class StageScene
         SoloSerialized(totem.Prefab.AddComponent<Totem>().gameObject);
         totem.PreviewPrefab = SoloPart(null, "IdolPreview");
         totem.ColorVariations = new[] { new Material(Shader.Find("Standard")) };
-        SoloPrefab("Characters/EmptyCamera").AddComponent<Camera>();
         SoloCharacter("Characters/PlayerLocal", true, true);
         SoloCharacter("Characters/MonsterBot", false, false);
     }
@@ -464,21 +463,12 @@ public static partial class StageScene
         SoloItem(LevelScript.BatteryPath);
         SoloItem(LevelScript.FinaleKeyPath);
         SoloItem(LevelScript.FinalePortalPath);
-        SoloPrefab("Items/FinalePortalCutscene");
         foreach (string consumible in new[] { "Medkit", "Transmitter", "Painkillers", "Bait", "Incense", "Flashbang", "EnergyBar" })
         {
             SoloItem("Items/Survivor/" + consumible);
             SoloPrefab("Items/Survivor/Models/" + consumible);
         }
-        SoloItem(LevelScript.LightstickPath).AddComponent<Lightstick>();
-        SoloItem("Items/Survivor/GhostLight").AddComponent<Lightstick>();
-        SoloPrefab("FX/Footprint").AddComponent<Footprint>();
-        SoloPrefab("FX/GhostParticles");
-        foreach (string fx in new[] { "FX/SurvivorCaught", "FX/BatterySabotaged", "FX/MonsterTeleport", "FX/AmbienceClassic" })
-        {
-            SoloPrefab(fx).AddComponent<ParticleSystem>();
-        }
-        EngineLoop.RegisterResource("Materials/Ghost", new Material(Shader.Find("Standard")));
+        SoloPrefab("FX/SurvivorCaught").AddComponent<ParticleSystem>();
         foreach (string path in new[] { LevelScript.TapePath, LevelScript.BookPath, LevelScript.EggPath, LevelScript.CombinationLock_LockPath, LevelScript.CombinationLock_ButtonPath, LevelScript.Ritual_ItemPath, LevelScript.Ritual_PentagramPath })
         {
             SoloSerialized(Resources.Load<GameObject>(path));
