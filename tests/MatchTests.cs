@@ -5,7 +5,6 @@ using Logic.Mode;
 using Lorrevia;
 using Lorrevia.GameUtils.Mode;
 using Lorrevia.Utils;
-using Lorrevia.Input;
 using UnityEngine;
 using Xunit;
 using Actions = CharacterInput.InputActions;
@@ -31,7 +30,7 @@ public class MatchTests : IDisposable
         TestGame.Step();
     }
 
-    /// <summary>Clicks the gallery button of the item with this id.</summary>
+    /// <summary>Chooses the gallery entry of the item with this id, as a click on its button does.</summary>
     private static void Pick(string id, int variation = 0)
     {
         GalleryListMenu gallery = PanelManager.Instance.CurrentPanel.GetComponent<GalleryListMenu>();
