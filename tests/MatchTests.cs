@@ -254,7 +254,9 @@ public class MatchTests : IDisposable
             return walked != null && Vector3.Distance(monster.position, end) < Vector3.Distance(from, end) - 1f;
         }, 900);
 
+        CharacterController capsule = monster.GetComponent<CharacterController>();
         Assert.Equal(from.y, monster.position.y);
-        Assert.True(monster.GetComponent<CharacterController>().isGrounded);
+        Assert.True(capsule.isGrounded);
+        Assert.True(capsule.velocity.magnitude > 0.5f && capsule.velocity.y == 0f, "velocity " + capsule.velocity);
     }
 }
