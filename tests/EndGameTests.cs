@@ -49,6 +49,8 @@ public class EndGameTests : IDisposable
         TestGame.Step();
         monster.StartFlashed(first.Data);
         TestGame.StepUntil(() => monster.State == MonsterData.MonsterStates.Standard, 1200);
+        // 103 stands still where it is caught.
+        fourth.GetComponentInChildren<MilkFirstPersonController>().enabled = false;
         fourth.transform.position = new Vector3(60, 0, 20);
         TestGame.Step(30);
         monster.CatchSurvivor(fourth.Data);
