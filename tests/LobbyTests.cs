@@ -16,17 +16,18 @@ public class LobbyTests : IDisposable
 {
     public void Dispose()
     {
-        OnlineScene.StopSession();
+        OnlineScene.Stop();
     }
 
     /// <summary>The host's lobby, from the team screen's Random button, with a remote client in slot 1.</summary>
     private static MatchLobby HostLobby(out MilkNetworkManager manager, out OnlineScene.Loopback remote)
     {
-        OnlineScene.StartLobbyMenu();
+        OnlineScene.StartPlayMenu();
         manager = OnlineScene.HostCustomGame(GameModes.Standard);
+        MenuScene.SettleOn("UI/Menu/LobbySelectTeam");
         remote = OnlineScene.JoinRemoteClient();
         PanelManager.Instance.CurrentPanel.GetComponent<LobbySelectTeam>().SelectRandom();
-        TestGame.StepUntil(() => OnlineScene.IsPanelShown("UI/Menu/MatchLobby"));
+        MenuScene.SettleOn("UI/Menu/MatchLobby");
         return PanelManager.Instance.CurrentPanel.GetComponent<MatchLobby>();
     }
 
@@ -60,11 +61,11 @@ public class LobbyTests : IDisposable
         LevelDefinition manor = OnlineScene.RegisterStageScene();
         manager.ServerBehaviour.GetComponent<WhiteNoiseNetworkServerBehaviour>().SetLevel(manor);
         lobby.StartCountdown();
-        TestGame.StepUntil(() => OnlineScene.IsPanelShown(PanelManager.DefaultDialog));
+        MenuScene.SettleOn(PanelManager.DefaultDialog);
         Assert.Equal("LOBBYNOTREADYTITLE", PanelManager.Instance.CurrentPanel.gameObject.GetChild("Dialog_Title", true).GetComponent<UILabel>().text);
         Assert.False(LobbyCountdown.Instance.IsCountdown);
         PanelManager.Instance.CurrentPanel.gameObject.GetChild("Dialog_Ok", true).SendMessage("OnClick");
-        TestGame.StepUntil(() => OnlineScene.IsPanelShown("UI/Menu/MatchLobby"));
+        MenuScene.SettleOn("UI/Menu/MatchLobby");
         remote.Send(MsgType.LobbyReadyToBegin, new LobbyReadyToBeginMessage { slotId = 1, readyState = true });
         TestGame.StepUntil(() => manager.ReadyToBegin);
         MilkNetworkPlayerBehaviour[] players = manager.PlayerList.ToArray();
@@ -93,15 +94,15 @@ public class LobbyTests : IDisposable
     {
         LobbyPlayerDetails details = PanelManager.Instance.Push("UI/Menu/LobbyPlayerDetails", true).GetComponent<LobbyPlayerDetails>();
         details.SetPlayer(player);
-        TestGame.StepUntil(() => OnlineScene.IsPanelShown("UI/Menu/LobbyPlayerDetails"));
+        MenuScene.SettleOn("UI/Menu/LobbyPlayerDetails");
         return details;
     }
 
     private static void Confirm()
     {
-        TestGame.StepUntil(() => OnlineScene.IsPanelShown(PanelManager.DefaultDialog));
+        MenuScene.SettleOn(PanelManager.DefaultDialog);
         PanelManager.Instance.CurrentPanel.gameObject.GetChild("Dialog_Yes", true).SendMessage("OnClick");
-        TestGame.StepUntil(() => OnlineScene.IsPanelShown("UI/Menu/MatchLobby"));
+        MenuScene.SettleOn("UI/Menu/MatchLobby");
     }
 
     [Fact]
@@ -114,14 +115,14 @@ public class LobbyTests : IDisposable
         LobbyPlayerDetails own = Details(manager.LocalPlayer);
         Assert.False(own.gameObject.GetChild("Kick", true).activeSelf || own.gameObject.GetChild("Ban", true).activeSelf);
         own.Back();
-        TestGame.StepUntil(() => OnlineScene.IsPanelShown("UI/Menu/MatchLobby"));
+        MenuScene.SettleOn("UI/Menu/MatchLobby");
         OnlineScene.SendRemoteGamer(remote, manager.GetPlayerFromSlot(1), RemoteGamer);
 
         LobbyPlayerDetails details = Details(manager.GetPlayerFromSlot(1));
         details.gameObject.GetChild("Mute", true).GetComponent<MilkUISelector>().CurrentOptionIndex = (int)MilkNetworkPlayerBehaviour.MuteLevels.Quick;
         Assert.Equal(MilkNetworkPlayerBehaviour.MuteLevels.None, manager.GetPlayerFromSlot(1).Muted);
         details.Back();
-        TestGame.StepUntil(() => OnlineScene.IsPanelShown("UI/Menu/MatchLobby"));
+        MenuScene.SettleOn("UI/Menu/MatchLobby");
         Assert.Equal(MilkNetworkPlayerBehaviour.MuteLevels.Quick, manager.GetPlayerFromSlot(1).Muted);
 
         Details(manager.GetPlayerFromSlot(1)).Kick();

@@ -70,8 +70,9 @@ public static class MenuScene
         TestGame.Stop();
         Environment.SetEnvironmentVariable("SteamAppId", TestGame.AppId.ToString());
         Environment.SetEnvironmentVariable("STEAM_STORAGE_DIR", storage ?? TestGame.NewFolder());
-        // What a new process starts with: GameInit not set up yet, no binds read yet.
+        // What a new process starts with: GameInit not set up yet, no network interface, no binds read yet.
         typeof(GameInit).GetField("initialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        typeof(Lorrevia.Game.Network.NetworkInterface).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         typeof(GameControllerManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         ControllerBindsText.Reset();
         MenuScreenScript.StartPanel = MenuScreenScript.MainMenuStartPanels.Default;
@@ -129,7 +130,7 @@ public static class MenuScene
 
     /// <summary>
     /// The MainMenu scene: its sound, the menu camera's effects, the UI camera, the UI root with
-    /// PanelManager and MenuScreenScript, and the gallery's totem pivot.
+    /// PanelManager and MenuScreenScript, the gallery's totem pivot and the lobby's player pivots.
     /// </summary>
     private static void BuildMenuScene()
     {
@@ -145,6 +146,11 @@ public static class MenuScene
         root.AddComponent<PanelManager>();
         root.AddComponent<MenuScreenScript>();
         new GameObject("TotemPreviewPivot");
+        for (int i = 0; i < 4; i++)
+        {
+            new GameObject("LobbySurvivorsPivot" + i);
+        }
+        new GameObject("LobbyMonsterPivot0");
     }
 
     /// <summary>

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -24,10 +23,6 @@ using Xunit;
 /// </summary>
 public class NetworkTests : IDisposable
 {
-    private class Runner : MonoBehaviour
-    {
-    }
-
     public void Dispose()
     {
         NetworkClient.ShutdownAll();
@@ -244,19 +239,6 @@ public class NetworkTests : IDisposable
         return PlatformInterface.Instance.GetGamer(PlayerIndex.One);
     }
 
-    private static void Run(IEnumerator routine)
-    {
-        bool done = false;
-        new GameObject("Runner").AddComponent<Runner>().StartCoroutine(RunThen(routine, () => done = true));
-        TestGame.StepUntil(() => done);
-    }
-
-    private static IEnumerator RunThen(IEnumerator routine, Action finished)
-    {
-        yield return routine;
-        finished();
-    }
-
     private static ISession CreateSession(GameModes mode)
     {
         ISessionProperties properties = NetworkInterface.Instance.CreateSessionProperties();
@@ -269,7 +251,7 @@ public class NetworkTests : IDisposable
         properties[5] = 3;
         var created = new Future<ISession, SessionJoinError, long>();
         var gamers = new List<ISignedInGamer> { PlatformInterface.Instance.GetGamer(PlayerIndex.One) };
-        Run(NetworkInterface.Instance.Create(SessionType.Online, SessionVisibility.Public, gamers, GameGlobals.MaxPlayerCount(mode), properties, false, created));
+        OnlineScene.RunToEnd(NetworkInterface.Instance.Create(SessionType.Online, SessionVisibility.Public, gamers, GameGlobals.MaxPlayerCount(mode), properties, false, created));
         Assert.NotNull(created.Value);
         return created.Value;
     }
@@ -283,7 +265,7 @@ public class NetworkTests : IDisposable
         findProperties[6] = new FindCondition((int)mode, FindCondition.Conditions.Equals);
         var found = new Future<IAvailableSessionCollection>();
         var gamers = new List<ISignedInGamer> { PlatformInterface.Instance.GetGamer(PlayerIndex.One) };
-        Run(NetworkInterface.Instance.Find(SessionType.Online, SearchRange.Close, gamers, findProperties, found, true));
+        OnlineScene.RunToEnd(NetworkInterface.Instance.Find(SessionType.Online, SearchRange.Close, gamers, findProperties, found, true));
         Assert.NotNull(found.Value);
         return found.Value;
     }

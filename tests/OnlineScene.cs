@@ -1,25 +1,23 @@
-// Test helper: the menu scene with the network prefabs and lobby panels its handlers load, a remote client, and the Stage scene.
+// Test helper: the online menus with the network prefabs and panels their handlers load, another host's lobby, a remote client, and the Stage scene.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using Config;
-using Logic.Mode;
 using Lorrevia;
 using Lorrevia.Game;
+using Lorrevia.Game.Network;
 using Lorrevia.Game.Steam.Network;
-using Lorrevia.GameUtils.Mode;
-using Lorrevia.Input.Controller;
+using Lorrevia.Utils;
 using RootMotion.FinalIK;
+using Steamworks;
 using UnityEngine;
-using UnityEngine.Audio;
 using UnityEngine.Networking;
 using UnityEngine.Networking.NetworkSystem;
 using UnityEngine.StandIn;
-using Xunit;
 
-public static partial class OnlineScene
+public static class OnlineScene
 {
     /// <summary>
     /// One end of a connection to a remote client in this process: what it sends reaches its peer.
@@ -155,10 +153,41 @@ public static partial class OnlineScene
         PrefabAt("Network/NetworkBotTransform", typeof(NetworkIdentity), typeof(NetworkPlayerTransform), typeof(WhiteNoiseNetworkLogicBehaviour));
     }
 
-    /// <summary>The lobby's panels as their prefabs hold them.</summary>
-    private static void RegisterLobbyPanels()
+    /// <summary>The menus' online panels as their prefabs hold them: play menu, matchmaking, custom game, browser, party and lobby.</summary>
+    private static void RegisterOnlinePanels()
     {
-        ScenePart(PrefabAt("UI/Menu/QuickJoin", typeof(UIPanel), typeof(QuickJoinScript)), "QuickJoin_Text", typeof(UILabel));
+        PlayMenu play = PrefabAt("UI/Menu/PlayMenu", typeof(UIPanel), typeof(PlayMenu)).GetComponent<PlayMenu>();
+        play.Grid = ScenePart(play.gameObject, "Grid");
+        GameObject teams = PrefabAt("UI/Menu/QuickJoinSelectTeam", typeof(UIPanel), typeof(QuickJoinSelectTeam));
+        foreach (string side in new[] { "Monster", "Survivor", "Random" })
+        {
+            ScenePart(ScenePart(teams, "Button_" + side), "Label_Subtitle", typeof(UILabel));
+        }
+        GameObject quick = PrefabAt("UI/Menu/QuickJoin", typeof(UIPanel), typeof(QuickJoinScript));
+        ScenePart(quick, "Label_Text", typeof(UILabel));
+        ScenePart(quick, "Button_Back");
+        CustomGame custom = PrefabAt("UI/Menu/CustomGame", typeof(UIPanel), typeof(CustomGame)).GetComponent<CustomGame>();
+        custom.gameModeSelectorSuffix = "Mode";
+        custom.gameVisibilitySelectorSuffix = "Visibility";
+        custom.aiDifficultySelectorSuffix = "Difficulty";
+        foreach (string selector in new[] { "Mode", "Visibility", "Difficulty" })
+        {
+            ScenePart(custom.gameObject, "Selector_" + selector, typeof(MilkUISelector)).GetComponent<MilkUISelector>().Options = new List<string>();
+        }
+        FindGames find = PrefabAt("UI/Menu/FindGames", typeof(UIPanel), typeof(FindGames)).GetComponent<FindGames>();
+        ScenePart(find.gameObject, "Grid", typeof(UIGrid));
+        find.infoLabel = ScenePart(find.gameObject, "Info");
+        ScenePart(find.infoLabel, "Label", typeof(UILabel));
+        find.GameFoundButtonPrefab = EngineLoop.NewPrefab("GameFound");
+        find.GameFoundButtonPrefab.AddComponent<UIButton>();
+        foreach (string label in new[] { "Text", "Mode", "Key", "Ping" })
+        {
+            ScenePart(find.GameFoundButtonPrefab, "Label_" + label, typeof(UILabel));
+        }
+        GameObject party = PrefabAt("UI/Menu/Party", typeof(UIPanel), typeof(MilkUIAutoButtonKeys), typeof(PartyMembers));
+        ScenePart(party, "Group_PartyOff");
+        ScenePart(ScenePart(party, "Group_PartyOn"), "Grid", typeof(UIGrid));
+
         ScenePart(PrefabAt("UI/Menu/LobbyCountdown", typeof(UIPanel), typeof(LobbyCountdown)), "Timeout", typeof(UILabel), typeof(TweenColor));
         GameObject team = PrefabAt("UI/Menu/LobbySelectTeam", typeof(UIPanel), typeof(LobbySelectTeam));
         ScenePart(ScenePart(team, "Monster", typeof(UIButton)), "Monster_Subtitle", typeof(UILabel));
@@ -179,14 +208,6 @@ public static partial class OnlineScene
         ScenePart(details, "Kick", typeof(UIButton));
         ScenePart(details, "Ban", typeof(UIButton));
         details.GetComponent<LobbyPlayerDetails>().SectionTitle = ScenePart(details, "Title", typeof(UILabel)).GetComponent<UILabel>();
-        GameObject dialog = PrefabAt(PanelManager.DefaultDialog, typeof(UIPanel), typeof(UIMessageBoxContainer));
-        ScenePart(dialog, "Dialog_Title", typeof(UILabel));
-        ScenePart(dialog, "Dialog_Body", typeof(UILabel));
-        foreach (string button in new[] { "Dialog_Ok", "Dialog_Yes", "Dialog_No" })
-        {
-            ScenePart(ScenePart(dialog, button, typeof(UIButton)), "Label", typeof(UILabel));
-        }
-        PrefabAt("UI/Menu/Loading", typeof(UIPanel), typeof(StageLoader));
         ScenePart(PrefabAt("UI/Menu/LobbyPlayerName", typeof(MilkUIFollowTarget)), "Name_Label", typeof(UILabel));
         ScenePart(PrefabAt("UI/Menu/LobbyPlayerStats", typeof(MilkUIFollowTarget)), "Stats_Label", typeof(UILabel));
         PrefabAt("LobbyCharacterLight", typeof(Light));
@@ -194,59 +215,93 @@ public static partial class OnlineScene
         {
             PrefabAt("Characters/" + preview);
         }
-        PrefabAt("UI/Menu/MainMenu", typeof(UIPanel));
+        PrefabAt("UI/Menu/Loading", typeof(UIPanel), typeof(StageLoader));
     }
 
     /// <summary>
-    /// The menu scene (boot object, camera, panel manager, lobby pivots) with the network prefabs
-    /// and lobby panels registered, and player One's profile loaded as PressAToStart leaves it.
+    /// Boots to the main menu and chooses player One as the game does, with the network prefabs and
+    /// online panels registered, and opens the play menu as its Play button does.
     /// </summary>
-    public static void StartLobbyMenu()
+    public static PlayMenu StartPlayMenu()
     {
-        // The first GameInit of the process brings the platform up itself; later ones only take
-        // their place as GameInit.Instance. A fresh platform follows, with what GameInit adds to it.
-        TestGame.StartPlatform();
-        TestGame.Stop();
-        PrefabAt("GoogleAnalytics", typeof(GoogleAnalyticsV4)).SetActive(false);
-        new GameObject("GameInit").AddComponent<GameInit>();
-        TestGame.StartPlatform();
-        SteamNetworkInterface.Init();
-        GameControllerManager.Init();
-        EngineLoop.RegisterScene("MainMenu", null);
+        MenuScene.BootAndChoosePlayerOne();
         RegisterNetworkPrefabs();
-        RegisterLobbyPanels();
-        EngineLoop.BuildScene(() =>
-        {
-            GameObject camera = new GameObject("UICamera");
-            camera.tag = "MainCamera";
-            camera.AddComponent<Camera>();
-            camera.AddComponent<UICamera>();
-            new GameObject("GameInit").AddComponent<GameInit>().AudioMixer = new AudioMixer();
-            new GameObject("UIRoot").AddComponent<PanelManager>();
-            for (int i = 0; i < 4; i++)
-            {
-                new GameObject("LobbySurvivorsPivot" + i);
-            }
-            new GameObject("LobbyMonsterPivot0");
-        });
-        GameManager.SetMainPlayer(PlayerIndex.One);
-        GameConfig.InitInstance(PlayerIndex.One);
-        GameStats.InitInstance(PlayerIndex.One);
-        PlayerProgressManager.InitInstance(PlayerIndex.One);
-        TestGame.StepUntil(() => GameConfig.Initialized && GameStats.Initialized && PlayerProgressManager.Initialized);
+        RegisterOnlinePanels();
+        MenuScene.TopPanel.GetComponent<MainMenu>().PlayButtonClick();
+        return MenuPanelOnTop().GetComponent<PlayMenu>();
     }
 
     /// <summary>
-    /// Hosts a public game of that mode as the custom game menu does (QuickJoin in CreatePublicGame
-    /// mode) and waits for the team choice the host is then asked for.
+    /// From the play menu, starts a custom game of that mode as its Start button does (a public
+    /// game, normal bots) and waits until the local player is in the hosted session.
     /// </summary>
     public static MilkNetworkManager HostCustomGame(GameModes mode)
     {
-        GameManager.SetSetup(new WhiteNoiseGameSetup(PlayerIndex.One));
-        GameManager.StartGame();
-        PanelManager.Instance.Push("UI/Menu/QuickJoin", true).GetComponent<QuickJoinScript>().SetMode(QuickJoinScript.Mode.CreatePublicGame, null, mode, AIDifficulties.Normal);
-        TestGame.StepUntil(() => IsPanelShown("UI/Menu/LobbySelectTeam"), 900);
+        MenuScene.TopPanel.GetComponent<PlayMenu>().CustomGameButtonClick();
+        GameObject panel = MenuPanelOnTop();
+        panel.GetChild("Selector_Mode").GetComponent<MilkUISelector>().CurrentOptionIndex = (int)mode;
+        panel.GetComponent<CustomGame>().StartGameButtonClick();
+        TestGame.StepUntil(() => MilkNetworkManager.singleton != null && MilkNetworkManager.singleton.LocalPlayer != null);
         return MilkNetworkManager.singleton;
+    }
+
+    /// <summary>The panel on top once the fades are over.</summary>
+    public static GameObject MenuPanelOnTop()
+    {
+        TestGame.StepUntil(() => !MenuScene.Panels.IsFading);
+        return MenuScene.TopPanel;
+    }
+
+    /// <summary>The text of the first label under the object whose name ends with that suffix.</summary>
+    public static string MenuLabel(GameObject panel, string suffix)
+    {
+        return SceneUtils.GetComponentInChildrenWithSuffix<UILabel>(panel, suffix, true).text;
+    }
+
+    /// <summary>A session property as the Steam lobby publishes it.</summary>
+    public static string LobbyData(ISession session, int property)
+    {
+        return SteamMatchmaking.GetLobbyData(((SteamSession)session).Lobby, property.ToString());
+    }
+
+    /// <summary>A lobby published as another host's would be, with its network version and free slots.</summary>
+    public static ISession PublishOtherLobby(GameModes mode, int version, int freeMonster, SessionVisibility visibility = SessionVisibility.Public, string host = null)
+    {
+        ISessionProperties properties = NetworkInterface.Instance.CreateSessionProperties();
+        properties[0] = version;
+        properties[3] = 0;
+        properties[4] = 0;
+        properties[6] = (int)mode;
+        properties[1] = 4;
+        properties[2] = freeMonster;
+        properties[5] = 1000;
+        var created = new Future<ISession, SessionJoinError, long>();
+        var gamers = new List<ISignedInGamer> { PlatformInterface.Instance.GetGamer(PlayerIndex.One) };
+        RunToEnd(NetworkInterface.Instance.Create(SessionType.Online, visibility, gamers, GameGlobals.MaxPlayerCount(mode), properties, false, created));
+        created.Value.SetJoinable(true);
+        if (host != null)
+        {
+            SteamMatchmaking.SetLobbyData(((SteamSession)created.Value).Lobby, "host", host);
+        }
+        return created.Value;
+    }
+
+    private class Runner : MonoBehaviour
+    {
+    }
+
+    /// <summary>Runs a coroutine on a scene object until it ends.</summary>
+    public static void RunToEnd(IEnumerator routine)
+    {
+        bool done = false;
+        new GameObject("Runner").AddComponent<Runner>().StartCoroutine(Then(routine, () => done = true));
+        TestGame.StepUntil(() => done);
+    }
+
+    private static IEnumerator Then(IEnumerator routine, Action finished)
+    {
+        yield return routine;
+        finished();
     }
 
     /// <summary>A scriptable asset at that path.</summary>
@@ -504,13 +559,6 @@ public static partial class OnlineScene
         return level;
     }
 
-    /// <summary>Whether that panel is on top and done fading.</summary>
-    public static bool IsPanelShown(string panel)
-    {
-        PanelManager panels = PanelManager.Instance;
-        return panels.CurrentPanel != null && panels.CurrentPanel.name == panel && !panels.IsFading;
-    }
-
     /// <summary>Runs action and returns what the game logged meanwhile.</summary>
     public static string CaptureLog(Action action)
     {
@@ -528,15 +576,12 @@ public static partial class OnlineScene
         return log.ToString();
     }
 
-    /// <summary>Ends the session, the platform and the engine.</summary>
-    public static void StopSession()
+    /// <summary>Ends the party and the session, then the menu scene, the platform and the engine.</summary>
+    public static void Stop()
     {
+        MilkParty.Clear();
         NetworkClient.ShutdownAll();
         NetworkServer.Reset();
-        GameConfig.ClearInstance();
-        GameStats.ClearInstance();
-        PlayerProgressManager.ClearInstance();
-        TestGame.Stop();
-        GameManager.Clear();
+        MenuScene.Stop();
     }
 }

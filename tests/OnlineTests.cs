@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using Logic.Mode;
 using Lorrevia;
-using Lorrevia.Game;
 using Lorrevia.Game.Network;
 using Lorrevia.Game.Steam.Network;
 using Lorrevia.GameUtils.Mode;
@@ -20,7 +19,7 @@ public class OnlineTests : IDisposable
 {
     public void Dispose()
     {
-        OnlineScene.StopMenus();
+        OnlineScene.Stop();
     }
 
     [Theory]
@@ -28,12 +27,9 @@ public class OnlineTests : IDisposable
     [InlineData(GameModes.Standard, "1", "UI/Menu/LobbySelectTeam")]
     public void ACustomGameAdvertisesAMonsterSlotOnlyWhenNotCoop(GameModes mode, string freeMonster, string lobbyPanel)
     {
-        OnlineScene.StartPlayMenu().CustomGameButtonClick();
-        GameObject panel = OnlineScene.MenuPanelOnTop();
-        panel.GetChild("Selector_Mode").GetComponent<MilkUISelector>().CurrentOptionIndex = (int)mode;
-
-        panel.GetComponent<CustomGame>().StartGameButtonClick();
-        OnlineScene.StepMenusUntil(() => PanelManager.Instance.CurrentPanel.name == lobbyPanel);
+        OnlineScene.StartPlayMenu();
+        OnlineScene.HostCustomGame(mode);
+        TestGame.StepUntil(() => PanelManager.Instance.CurrentPanel.name == lobbyPanel);
 
         MilkNetworkManager manager = MilkNetworkManager.singleton;
         Assert.True(manager.IsHost);
@@ -47,7 +43,7 @@ public class OnlineTests : IDisposable
         OnlineScene.StartPlayMenu().QuickPlayButtonClick();
         OnlineScene.MenuPanelOnTop().GetComponent<QuickJoinSelectTeam>().SelectRandom();
         GameObject quick = PanelManager.Instance.CurrentPanel.gameObject;
-        OnlineScene.StepMenusUntil(() => PanelManager.Instance.CurrentPanel.name == "UI/Menu/MatchLobby");
+        TestGame.StepUntil(() => PanelManager.Instance.CurrentPanel.name == "UI/Menu/MatchLobby");
 
         ISession hosted = MilkNetworkManager.singleton.Session;
         Assert.Equal("Game created", OnlineScene.MenuLabel(quick, "Text"));
@@ -62,7 +58,7 @@ public class OnlineTests : IDisposable
         OnlineScene.MenuPanelOnTop().GetComponent<PlayMenu>().QuickPlayButtonClick();
         OnlineScene.MenuPanelOnTop().GetComponent<QuickJoinSelectTeam>().SelectMonster();
         quick = PanelManager.Instance.CurrentPanel.gameObject;
-        OnlineScene.StepMenusUntil(() => MilkNetworkManager.singleton != null && MilkNetworkManager.singleton.LocalPlayer != null);
+        TestGame.StepUntil(() => MilkNetworkManager.singleton != null && MilkNetworkManager.singleton.LocalPlayer != null);
 
         Assert.Equal(((SteamSession)open).Lobby, ((SteamSession)MilkNetworkManager.singleton.Session).Lobby);
         Assert.Equal("JoiningGame 2/2", OnlineScene.MenuLabel(quick, "Text"));
@@ -81,7 +77,7 @@ public class OnlineTests : IDisposable
         progress.EndRankedMatch(Teams.Monster, 1100, -1f, true, true, false);
         PlayerProgressManager.ClearInstance();
         PlayerProgressManager.InitInstance(PlayerIndex.One);
-        OnlineScene.StepMenusUntil(() => PlayerProgressManager.Initialized);
+        TestGame.StepUntil(() => PlayerProgressManager.Initialized);
 
         // Equal ranks expect 0.5, so a win gives round(12.5) = 12; 100 points below expects 0.36, a loss -9.
         Assert.Equal(1012, PlayerProgressManager.Instance.GetRank(Teams.Survivors));
@@ -101,7 +97,7 @@ public class OnlineTests : IDisposable
         play.FindGamesButtonClick();
         GameObject find = OnlineScene.MenuPanelOnTop();
         Transform grid = find.GetComponentInChildren<UIGrid>(true).transform;
-        OnlineScene.StepMenusUntil(() => grid.childCount > 0);
+        TestGame.StepUntil(() => grid.childCount > 0);
 
         string[] rows = Enumerable.Range(0, grid.childCount).Select(i => string.Join("|", new[] { "Text", "Mode", "Key" }.Select(part => OnlineScene.MenuLabel(grid.GetChild(i).gameObject, part)))).ToArray();
         Assert.Equal(new[] { "Alice|GameMode_Standard|{Monster}", "Bob|GameMode_Coop|{Random}" }, rows.Take(2).Select(row => row.Substring(3)).OrderBy(row => row));
@@ -119,7 +115,7 @@ public class OnlineTests : IDisposable
         PanelManager.Instance.Push("UI/Menu/Party", true);
         GameObject panel = OnlineScene.MenuPanelOnTop();
         panel.GetComponent<PartyMembers>().CreateParty();
-        OnlineScene.StepMenusUntil(() => MilkParty.HasParty && panel.GetChild("Group_PartyOn", true).activeSelf);
+        TestGame.StepUntil(() => MilkParty.HasParty && panel.GetChild("Group_PartyOn", true).activeSelf);
         SteamParty party = (SteamParty)MilkParty.Instance.Party;
         Assert.True(party.IsHost);
         Assert.Equal("1", SteamMatchmaking.GetLobbyData(party.Lobby, "party"));
@@ -131,7 +127,7 @@ public class OnlineTests : IDisposable
 
         ISession oldVersion = OnlineScene.PublishOtherLobby(GameModes.Standard, 88, 1);
         SteamMatchmaking.StandInAcceptInvite(((SteamSession)oldVersion).Lobby);
-        OnlineScene.StepMenusUntil(() => PanelManager.Instance != null && PanelManager.Instance.CurrentPanel != null && PanelManager.Instance.CurrentPanel.name == PanelManager.DefaultDialog);
+        TestGame.StepUntil(() => PanelManager.Instance != null && PanelManager.Instance.CurrentPanel != null && PanelManager.Instance.CurrentPanel.name == PanelManager.DefaultDialog);
         GameObject box = OnlineScene.MenuPanelOnTop();
         Assert.Equal("JOINERRORTITLE", OnlineScene.MenuLabel(box, "Title"));
         box.GetChild("Dialog_Ok").SendMessage("OnClick");
@@ -144,17 +140,17 @@ public class OnlineTests : IDisposable
     {
         OnlineScene.StartPlayMenu().QuickPlayButtonClick();
         OnlineScene.MenuPanelOnTop().GetComponent<QuickJoinSelectTeam>().SelectRandom();
-        OnlineScene.StepMenusUntil(() => PanelManager.Instance.CurrentPanel.name == "UI/Menu/MatchLobby");
+        TestGame.StepUntil(() => PanelManager.Instance.CurrentPanel.name == "UI/Menu/MatchLobby");
         string storage = Environment.GetEnvironmentVariable("STEAM_STORAGE_DIR");
         Assert.Empty(Directory.GetFiles(storage, GameStats.SAVE_FILE, SearchOption.AllDirectories));
 
         SteamMatchmaking.LeaveLobby(((SteamSession)MilkNetworkManager.singleton.Session).Lobby);
-        OnlineScene.StepMenusUntil(() => PanelManager.Instance != null && PanelManager.Instance.CurrentPanel != null && PanelManager.Instance.CurrentPanel.name == PanelManager.DefaultDialog);
+        TestGame.StepUntil(() => PanelManager.Instance != null && PanelManager.Instance.CurrentPanel != null && PanelManager.Instance.CurrentPanel.name == PanelManager.DefaultDialog);
 
         GameObject box = OnlineScene.MenuPanelOnTop();
         Assert.Equal("DisconnectedTitle", OnlineScene.MenuLabel(box, "Title"));
         Assert.Equal("MainMenu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         Assert.True(MilkNetworkManager.singleton == null);
-        OnlineScene.StepMenusUntil(() => Directory.GetFiles(storage, GameStats.SAVE_FILE, SearchOption.AllDirectories).Length == 1);
+        TestGame.StepUntil(() => Directory.GetFiles(storage, GameStats.SAVE_FILE, SearchOption.AllDirectories).Length == 1);
     }
 }

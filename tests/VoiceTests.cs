@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
-using Config;
 using UnityEngine;
 using UnityEngine.Networking;
-using UnityEngine.Networking.NetworkSystem;
 using Xunit;
 
 /// <summary>
@@ -17,10 +15,7 @@ public class VoiceTests : IDisposable
 
     public void Dispose()
     {
-        NetworkClient.ShutdownAll();
-        NetworkServer.Reset();
-        GameConfig.ClearInstance();
-        TestGame.Stop();
+        OnlineScene.Stop();
     }
 
     [Fact]
@@ -28,16 +23,9 @@ public class VoiceTests : IDisposable
     {
         NetworkTests.StartOnline();
         MilkNetworkManager manager = NetworkTests.HostSession();
-        // The remote client connects, is ready, and the server adds its player as its AddPlayer asks.
-        var remote = new OnlineScene.Loopback { Peer = new OnlineScene.Loopback() };
-        remote.Peer.Peer = remote;
-        remote.Initialize("host", 1, 1, null);
-        remote.Peer.Initialize("client", 1, 1, null);
-        NetworkServer.AddExternalConnection(remote.Peer);
-        remote.Send(MsgType.Ready, new EmptyMessage());
-        manager.OnServerAddPlayer(remote.Peer, 0);
+        OnlineScene.Loopback remote = OnlineScene.JoinRemoteClient();
         MilkNetworkPlayerBehaviour player = manager.GetPlayerFromSlot(1);
-        player.CallCmdSetGamer("76561197960287930");
+        OnlineScene.SendRemoteGamer(remote, player, "76561197960287930");
         short[] pcm = Enumerable.Range(0, 2205).Select(i => (short)(i * 29 - 32000)).ToArray();
         byte[] data = new byte[pcm.Length * 2];
         Buffer.BlockCopy(pcm, 0, data, 0, data.Length);
