@@ -19,11 +19,7 @@ public class EndGameTests : IDisposable
 {
     public void Dispose()
     {
-        GameStats.ClearInstance();
-        PlayerProgressManager.ClearInstance();
-        Config.GameConfig.ClearInstance();
-        TestGame.Stop();
-        GameManager.Clear();
+        MenuScene.Stop();
     }
 
     /// <summary>
@@ -61,7 +57,7 @@ public class EndGameTests : IDisposable
     [Fact]
     public void EndOfMatchScoresWhatHappenedAndTheEndGameMessageCarriesThem()
     {
-        StageScript stage = StageScene.StartEndGameMatch("Garden");
+        StageScript stage = StageScene.PlaySolo("Garden", Teams.Monster, "Monster");
         PlayMonsterWin(stage);
         Scoring score = stage.StageScore;
         stage.EndStage(StageScript.EndStageReasons.SurvivorsWon);
@@ -93,7 +89,7 @@ public class EndGameTests : IDisposable
         // Tapes, goals, sigils, batteries, items, shouts, lightsticks, flashes, saves.
         Assert.Equal(new short[] { 1, 0, 0, 0, 0, 0, 0, 1, 1 }, Enumerable.Range(0, 9).Select(i => reader.ReadInt16()).ToArray());
 
-        StageScene.FinishEndGameMatch();
+        StageScene.FinishMatch();
         Assert.Equal(StageScript.StageState.Finished, stage.State);
         Assert.Same(score, GameManager.GetCurrentGame<WhiteNoiseGameData>().LastRoundScore);
     }
@@ -101,9 +97,9 @@ public class EndGameTests : IDisposable
     [Fact]
     public void EndGameReplayShowsTheDeathThatEndsTheMatchWhereItHappened()
     {
-        StageScript stage = StageScene.StartEndGameMatch("Garden");
+        StageScript stage = StageScene.PlaySolo("Garden", Teams.Monster, "Monster");
         PlayMonsterWin(stage);
-        StageScene.FinishEndGameMatch();
+        StageScene.FinishMatch();
         GameObject map = GameObject.Find("EndGameTexture");
         TestGame.StepUntil(() => map.GetComponentsInChildren<UISprite>().Any(icon => icon.spriteName == "IconDead"), 600);
 
@@ -118,8 +114,8 @@ public class EndGameTests : IDisposable
     [Fact]
     public void TheMatchXpRaisesTheLevelIsSavedAndTheEndGameScreenShowsTheUnlock()
     {
-        PlayMonsterWin(StageScene.StartEndGameMatch("Garden"));
-        StageScene.FinishEndGameMatch();
+        PlayMonsterWin(StageScene.PlaySolo("Garden", Teams.Monster, "Monster"));
+        StageScene.FinishMatch();
 
         PlayerProgressManager progress = PlayerProgressManager.Instance;
         Assert.Equal(1, progress.PreviousPlayerLevel);
@@ -152,12 +148,12 @@ public class EndGameTests : IDisposable
     [Fact]
     public void AWinUnlocksItsAchievementsAndCountsTheStatsButNotWhatItDidNotMeet()
     {
-        StageScript stage = StageScene.StartEndGameMatch("Abbey");
+        StageScript stage = StageScene.PlaySolo("Abbey", Teams.Monster, "Monster");
         int games = Stat("Play_Games"), monsterGames = Stat("Monster_Olkoth"), wins = Stat("Win_Matches_Monster");
         Assert.False(Achieved("win_abbey_monster"));
 
         PlayMonsterWin(stage);
-        StageScene.FinishEndGameMatch();
+        StageScene.FinishMatch();
         TestGame.StepUntil(() => Achieved("win_abbey_monster"));
 
         Assert.True(Achieved("win_monster_fast"));
@@ -173,10 +169,10 @@ public class EndGameTests : IDisposable
     [Fact]
     public void TheMatchAndTheDeathAreSavedInGameStatsAndReadBackAfterAFreshStart()
     {
-        StageScript stage = StageScene.StartEndGameMatch("Garden");
+        StageScript stage = StageScene.PlaySolo("Garden", Teams.Monster, "Monster");
         string victim = stage.GetSurvivorFromSlot(103).Data.CharacterDefinition.Id;
         PlayMonsterWin(stage);
-        StageScene.FinishEndGameMatch();
+        StageScene.FinishMatch();
 
         XElement stats = XElement.Load(Path.Combine(Environment.GetEnvironmentVariable("STEAM_STORAGE_DIR"), GameStats.SAVE_FILE));
         Assert.Equal("1", (string)stats.Element("Monster").Attribute("playedGames"));
@@ -189,7 +185,7 @@ public class EndGameTests : IDisposable
         GameStats.InitInstance(PlayerIndex.One);
         TestGame.StepUntil(() => GameStats.Initialized);
         Assert.Equal(1, GameStats.Instance.GetLevelStats("Garden").PlayedGames);
-        GameStats.Death read = GameStats.Instance.GetDeaths(StageScene.EndGameLevel).Single();
+        GameStats.Death read = GameStats.Instance.GetDeaths(stage.CurrentLevelDefinition).Single();
         Assert.Equal(victim, read.Victim);
         Assert.Equal(new Vector3(60, 0, 20), read.Position);
     }

@@ -58,7 +58,7 @@ public class LobbyTests : IDisposable
         MilkNetworkManager manager;
         OnlineScene.Loopback remote;
         MatchLobby lobby = HostLobby(out manager, out remote);
-        LevelDefinition manor = OnlineScene.RegisterStageScene();
+        LevelDefinition manor = StageScene.Register("Manor");
         manager.ServerBehaviour.GetComponent<WhiteNoiseNetworkServerBehaviour>().SetLevel(manor);
         lobby.StartCountdown();
         MenuScene.SettleOn(PanelManager.DefaultDialog);

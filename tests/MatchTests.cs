@@ -18,9 +18,7 @@ public class MatchTests : IDisposable
     public void Dispose()
     {
         StageLoader.LoadSection = StageLoader.Sections.MainMenu;
-        Config.GameConfig.ClearInstance();
-        TestGame.Stop();
-        GameManager.Clear();
+        MenuScene.Stop();
     }
 
     /// <summary>Waits for the panels to settle, as the player does before the next click.</summary>
@@ -43,7 +41,7 @@ public class MatchTests : IDisposable
     }
 
     /// <summary>Presses the key for a frame and lets it go.</summary>
-    private static void Press(StageScene.SoloKey key)
+    private static void Press(StageScene.Key key)
     {
         key.Held = true;
         TestGame.Step(2);
@@ -54,7 +52,8 @@ public class MatchTests : IDisposable
     [Fact]
     public void SoloGameKeepsTheChosenTeamCharacterLevelAndBotAndRefusesALockedCharacter()
     {
-        PanelManager panels = StageScene.StartSoloMenu();
+        StageScene.StartMenu("Manor");
+        PanelManager panels = MenuScene.Panels;
         GameManager.SetSetup(new WhiteNoiseGameSetup(PlayerIndex.One));
         GameManager.StartGame();
         panels.Push("UI/Menu/SinglePlayerSelectTeam", true);
@@ -91,12 +90,12 @@ public class MatchTests : IDisposable
     [Fact]
     public void StageStartsWithThePlayersAtTheirSpawnsTheGoalsAndItemsPlacedAndTheHudUp()
     {
-        StageScript stage = StageScene.LoadSoloStage();
+        StageScript stage = StageScene.LoadSolo("Manor", Teams.Survivors, "Wraith");
         var data = GameManager.GetPersistentData<WhiteNoisePersistentGameData>();
 
         Assert.Equal(StageScript.StageState.Intro, stage.State);
         Assert.Equal("Anna", ((SurvivorController)stage.LocalCharacter).Data.CharacterDefinition.Id);
-        Assert.Equal(StageScene.SoloPlayerSpawn, stage.LocalCharacter.transform.position);
+        Assert.Equal(StageScene.PlayerSpawn, stage.LocalCharacter.transform.position);
         Assert.True(stage.Monster.IsBot);
         Assert.Contains(stage.Monster.transform.position, stage.CurrentLevelDefinition.MonsterSpawns);
         Assert.Equal(8, stage.Goals.OfType<TapeInstance>().Count());
@@ -112,7 +111,8 @@ public class MatchTests : IDisposable
     [Fact]
     public void RunningUsesStaminaUntilEmptyRestGivesItBackAndTheFlashlightDrainsItsBattery()
     {
-        StageScript stage = StageScene.StartSoloStage(out var keys);
+        StageScript stage = StageScene.PlaySolo("Manor", Teams.Survivors, "Wraith");
+        var keys = StageScene.BindKeys(stage);
         SurvivorData me = ((SurvivorController)stage.LocalCharacter).Data;
         Vector3 start = stage.LocalCharacter.transform.position;
         keys[Actions.Move].Axis = new Vector2(0f, 1f);
@@ -144,12 +144,13 @@ public class MatchTests : IDisposable
     [Fact]
     public void EachTapeCountsOnceAndTheLastStartsTheFinaleWithItsPortalAndSigils()
     {
-        StageScript stage = StageScene.StartSoloStage(out var keys);
+        StageScript stage = StageScene.PlaySolo("Manor", Teams.Survivors, "Wraith");
+        var keys = StageScene.BindKeys(stage);
         SurvivorData me = ((SurvivorController)stage.LocalCharacter).Data;
         List<TapeInstance> tapes = stage.Goals.OfType<TapeInstance>().ToList();
 
-        StageScene.SoloInteract(keys[Actions.Interact], tapes[0]);
-        StageScene.SoloInteract(keys[Actions.Interact], tapes[0]);
+        StageScene.Interact(keys[Actions.Interact], tapes[0]);
+        StageScene.Interact(keys[Actions.Interact], tapes[0]);
         Assert.True(tapes[0].IsCleared);
         Assert.Equal(1, stage.ClearedGoals);
         Assert.Equal(1, me.TapesFound);
@@ -157,7 +158,7 @@ public class MatchTests : IDisposable
 
         foreach (TapeInstance tape in tapes.Skip(1))
         {
-            StageScene.SoloInteract(keys[Actions.Interact], tape);
+            StageScene.Interact(keys[Actions.Interact], tape);
         }
         Assert.Equal(8, me.TapesFound);
         Assert.True(stage.IsFinale);
@@ -169,28 +170,29 @@ public class MatchTests : IDisposable
     [Fact]
     public void ABatteryRechargesTheFlashlightOnceAndAnItemPickedOverAnotherPutsTheFirstBack()
     {
-        StageScript stage = StageScene.StartSoloStage(out var keys);
+        StageScript stage = StageScene.PlaySolo("Manor", Teams.Survivors, "Wraith");
+        var keys = StageScene.BindKeys(stage);
         SurvivorData me = ((SurvivorController)stage.LocalCharacter).Data;
         me.BatteryLife.Progress = 0.3f;
         PickableBattery battery = stage.Batteries[0];
 
-        StageScene.SoloInteract(keys[Actions.Interact], battery);
+        StageScene.Interact(keys[Actions.Interact], battery);
         Assert.Equal(SurvivorData.SurvivorStates.ChargingBattery, me.State);
         TestGame.StepUntil(() => me.State != SurvivorData.SurvivorStates.ChargingBattery, 1200);
         Assert.True(battery.IsPicked);
         Assert.InRange(me.BatteryLife.Progress, 0.75f, 0.8f);
-        StageScene.SoloInteract(keys[Actions.Interact], battery);
+        StageScene.Interact(keys[Actions.Interact], battery);
         Assert.Equal(SurvivorData.SurvivorStates.Standard, me.State);
         Assert.Equal(1, me.BatteriesFound);
 
         PickableConsumible medkit = stage.Consumibles.First(item => item.ConsumibleType == ConsumibleItems.Medkit);
         PickableConsumible bar = stage.Consumibles.First(item => item.ConsumibleType == ConsumibleItems.EnergyBar);
-        StageScene.SoloInteract(keys[Actions.Interact], medkit);
+        StageScene.Interact(keys[Actions.Interact], medkit);
         TestGame.StepUntil(() => me.State == SurvivorData.SurvivorStates.Standard, 1200);
         Assert.Equal(ConsumibleItems.Medkit, me.CurrentConsumibleItem);
         int items = stage.Consumibles.Count;
         Vector3 spot = bar.transform.position;
-        StageScene.SoloInteract(keys[Actions.Interact], bar);
+        StageScene.Interact(keys[Actions.Interact], bar);
         TestGame.StepUntil(() => me.State == SurvivorData.SurvivorStates.Standard, 1200);
         Assert.Equal(ConsumibleItems.EnergyBar, me.CurrentConsumibleItem);
         Assert.Equal(items + 1, stage.Consumibles.Count);
@@ -203,7 +205,7 @@ public class MatchTests : IDisposable
     [Fact]
     public void EachCatchCostsALifeAndTheLastEndsTheMatchWithTheMonstersWinAndRecordsTheDeath()
     {
-        StageScript stage = StageScene.StartSoloStage(out _);
+        StageScript stage = StageScene.PlaySolo("Manor", Teams.Survivors, "Wraith");
         SurvivorData me = ((SurvivorController)stage.LocalCharacter).Data;
         MonsterData monster = stage.Monster.Data;
         // The bot stands by, so only the test's catches happen.
@@ -236,7 +238,7 @@ public class MatchTests : IDisposable
     [Fact]
     public void MonsterBotWalksTowardItsTargetAlongItsPath()
     {
-        StageScript stage = StageScene.StartSoloStage(out _);
+        StageScript stage = StageScene.PlaySolo("Manor", Teams.Survivors, "Wraith");
         Transform monster = stage.Monster.transform;
         Pathfinding.Path path = null, walked = null;
         stage.Monster.GetComponent<Seeker>().pathCallback += p => path = p;

@@ -130,7 +130,7 @@ public static class MenuScene
 
     /// <summary>
     /// The MainMenu scene: its sound, the menu camera's effects, the UI camera, the UI root with
-    /// PanelManager and MenuScreenScript, the gallery's totem pivot and the lobby's player pivots.
+    /// PanelManager and MenuScreenScript, the galleries' preview pivots and the lobby's player pivots.
     /// </summary>
     private static void BuildMenuScene()
     {
@@ -145,7 +145,10 @@ public static class MenuScene
         root.AddComponent<UIRoot>();
         root.AddComponent<PanelManager>();
         root.AddComponent<MenuScreenScript>();
-        new GameObject("TotemPreviewPivot");
+        foreach (string pivot in new[] { "LevelPreviewPivot", "SurvivorPreviewPivot", "MonsterPreviewPivot", "FlashlightPreviewPivot", "TotemPreviewPivot" })
+        {
+            new GameObject(pivot);
+        }
         for (int i = 0; i < 4; i++)
         {
             new GameObject("LobbySurvivorsPivot" + i);

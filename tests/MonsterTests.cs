@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Logic.Mode;
 using Lorrevia.GameUtils.Mode;
 using Lorrevia.Input;
 using UnityEngine;
@@ -13,14 +14,13 @@ public class MonsterTests : IDisposable
 {
     public void Dispose()
     {
-        TestGame.Stop();
-        GameManager.Clear();
+        MenuScene.Stop();
     }
 
     /// <summary>Holds the key for one frame, as a press does, and lets go.</summary>
     private static void Press(StageScript stage, CharacterInput.InputActions action)
     {
-        var key = new StageScene.MonsterTestKey { Held = true };
+        var key = new StageScene.Key { Held = true };
         stage.LocalCharacterMovement.InputGroup.AddInput((int)action, key);
         TestGame.Step();
         key.Held = false;
@@ -30,7 +30,7 @@ public class MonsterTests : IDisposable
     [Fact]
     public void APowerIsRefusedUntilItsCooldownsHaveRunAndPlacedTotemsCount()
     {
-        StageScript stage = StageScene.StartMonsterTestStage();
+        StageScript stage = StageScene.PlaySolo("Manor", Teams.Monster, "Stalker");
         MonsterData monster = stage.Monster.Data;
         int used = 0;
         monster.OnUsePower += (index, power) => used++;
@@ -59,7 +59,7 @@ public class MonsterTests : IDisposable
     [Fact]
     public void LeavingPhotoModeLetsTimeRunAgain()
     {
-        StageScript stage = StageScene.StartMonsterTestStage();
+        StageScript stage = StageScene.PlaySolo("Manor", Teams.Monster, "Stalker");
         GameObject photoMode = new GameObject("PhotoMode");
         photoMode.AddComponent<Light>();
         PhotoModeCamera camera = photoMode.AddComponent<PhotoModeCamera>();
@@ -76,7 +76,7 @@ public class MonsterTests : IDisposable
     [Fact]
     public void PerksChangeTheStatsTheySet()
     {
-        StageScript stage = StageScene.StartMonsterTestStage();
+        StageScript stage = StageScene.PlaySolo("Manor", Teams.Monster, "Stalker");
         SurvivorData runner = stage.Survivors.Single(s => s.Data.CharacterDefinition.Id == "Runner").Data;
         SurvivorData walker = stage.Survivors.Single(s => s.Data.CharacterDefinition.Id == "Walker").Data;
         Assert.Equal(0.5f, runner.RunningNoiseFactor.Value, 4);
@@ -88,7 +88,7 @@ public class MonsterTests : IDisposable
     [Fact]
     public void AContextualTipShowsOnItsEventAndNotAgainWithinItsTime()
     {
-        StageScript stage = StageScene.StartMonsterTestStage();
+        StageScript stage = StageScene.PlaySolo("Manor", Teams.Monster, "Stalker");
         MonsterData monster = stage.Monster.Data;
         ContextualHelpHud help = UnityEngine.Object.FindObjectsOfType<ContextualHelpHud>().Single();
         UILabel tip = help.GetComponent<UILabel>();
@@ -111,7 +111,7 @@ public class MonsterTests : IDisposable
     {
         Localization.LoadCSV("KEY,English\nAbandonGame,Abandon game\nAbandonGameConfirm,Abandon the game?\nYes,Yes\nNo,No\n");
         Localization.language = "English";
-        StageScript stage = StageScene.StartMonsterTestStage();
+        StageScript stage = StageScene.PlaySolo("Manor", Teams.Monster, "Stalker");
         InputGroup input = stage.LocalCharacterMovement.InputGroup;
         PanelManager panels = PanelManager.Instance;
         Press(stage, CharacterInput.InputActions.Pause);
@@ -137,8 +137,6 @@ public class MonsterTests : IDisposable
         TestGame.StepUntil(() => panels.CurrentPanel != null && panels.CurrentPanel.name == "UI/Menu/Loading" && !panels.IsFading);
         Assert.Equal(StageScript.StageState.Finished, stage.State);
         Assert.Equal(1f, Time.timeScale);
-        // The loading panel's animation event.
-        panels.CurrentPanel.GetComponent<IntroLoadScript>().OnIntroFinished();
         TestGame.StepUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "MainMenu" && StageScript.Instance == null);
         Assert.Null(GameManager.CurrentGame);
     }

@@ -1,28 +1,26 @@
+// Test helper: the Stage scene and the assets a game loads into it (level, characters, items, HUD, cameras,
+// end-game panels), and a solo game set up as the menu's pickers leave it and loaded by StageLoader.
 using System;
 using System.Collections.Generic;
 using Logic.Mode;
+using Logic.Perks;
+using Logic.Perks.Monster;
 using Lorrevia;
-using Lorrevia.Game;
 using Lorrevia.GameUtils.Mode;
 using Lorrevia.Input;
+using RootMotion.FinalIK;
 using UnityEngine;
-using UnityEngine.Audio;
 using UnityEngine.StandIn;
 
-/// <summary>
-/// A solo game as the menu sets it up and the Stage scene and its assets hold it: a flat level
-/// with goal, spawn, battery and finale markers, survivor Anna (Eve is locked), the monster
-/// Wraith, their character prefabs, items, HUD and cameras.
-/// </summary>
-public static partial class StageScene
+public static class StageScene
 {
     /// <summary>A key or stick bound to one of the local player's actions.</summary>
-    public sealed class SoloKey : IInput
+    public sealed class Key : IInput
     {
         public bool Held;
         public Vector2 Axis;
 
-        public SoloKey(InputType type)
+        public Key(InputType type = InputType.Button)
         {
             Type = type;
         }
@@ -32,117 +30,73 @@ public static partial class StageScene
         public Vector2 Axis2Value => Axis;
     }
 
-    public static readonly Vector3 SoloPlayerSpawn = new Vector3(0f, 0f, -50f);
-    private static readonly Vector3 SoloMonsterSpawn = new Vector3(0f, 0f, 0f);
+    public static readonly Vector3 PlayerSpawn = new Vector3(0f, 0f, -50f);
+
+    private static readonly string[] Bones = { "Head", "RightHand", "LeftHand", "Chest", "LeftKnee", "RightKnee" };
 
     /// <summary>
-    /// The main menu scene with the signed-in player's profile (config, stats, progress) loaded,
-    /// as PressAToStart leaves it, and every asset a solo game loads registered.
+    /// Boots to the main menu with player One's profile loaded (MenuScene) and registers the Stage
+    /// scene and its assets with the level of that id.
     /// </summary>
-    public static PanelManager StartSoloMenu()
+    public static LevelDefinition StartMenu(string levelId)
     {
-        // The boot scene's GameInit as launched by Steam: the first in the process brings the
-        // platform and analytics up itself, so a fresh platform follows; the GameInit kept then
-        // only runs its frames (platform, input).
-        TestGame.StartPlatform();
-        TestGame.Stop();
-        GameObject analytics = SoloPrefab("GoogleAnalytics");
-        analytics.AddComponent<GoogleAnalyticsV4>();
-        analytics.SetActive(false);
-        new GameObject("GameInit").AddComponent<GameInit>();
-        TestGame.StartPlatform();
-        new GameObject("GameInit").AddComponent<GameInit>();
-        GameGlobals.Init();
-        Lorrevia.Game.Steam.Network.SteamNetworkInterface.Init();
-        Lorrevia.Input.Controller.GameControllerManager.Init();
-        Localization.LoadCSV("KEY,English\nRandom,Random\nItemLockedErrorTitle,Locked\n");
-        Localization.language = "English";
-        AudioMixer mixer = new AudioMixer();
-        SoloMenuAssets();
-        SoloLevel("Manor");
-        SoloLevel("Random").Enabled = false;
-        SoloCharacters();
-        SoloItems();
-        LevelDefinitionManager.RefreshCollection();
-        CharacterManager.RefreshCollection();
-        EngineLoop.RegisterScene("MainMenu", null);
-        EngineLoop.RegisterScene("Stage", () =>
-        {
-            GameObject stage = new GameObject("Stage");
-            stage.AddComponent<StageScript>().Mixer = mixer;
-            GameObject pathfinding = new GameObject("Pathfinding");
-            pathfinding.transform.parent = stage.transform;
-            pathfinding.AddComponent<AstarPath>();
-            GameObject camera = new GameObject("Level Camera");
-            camera.tag = "MainCamera";
-            camera.AddComponent<Camera>();
-        });
-        PanelManager panels = null;
-        EngineLoop.BuildScene(() =>
-        {
-            GameObject camera = new GameObject("UICamera");
-            camera.AddComponent<Camera>();
-            camera.AddComponent<UICamera>();
-            panels = new GameObject("UI Root").AddComponent<PanelManager>();
-            foreach (string pivot in new[] { "LevelPreviewPivot", "SurvivorPreviewPivot", "MonsterPreviewPivot", "FlashlightPreviewPivot", "TotemPreviewPivot" })
-            {
-                new GameObject(pivot);
-            }
-        });
-        GameManager.Clear();
-        GameManager.SetMainPlayer(PlayerIndex.One);
-        Config.GameConfig.InitInstance(PlayerIndex.One);
-        GameStats.InitInstance(PlayerIndex.One);
-        PlayerProgressManager.InitInstance(PlayerIndex.One);
-        TestGame.StepUntil(() => Config.GameConfig.Initialized && PlayerProgressManager.Initialized && GameStats.Initialized);
-        return panels;
+        MenuScene.BootAndChoosePlayerOne();
+        Localization.LoadCSV("KEY,English\nItemLockedErrorTitle,Locked\nUnlockSurvivor,New survivor: {0}\nCleoName,Cleo\nDoraName,Dora\nEveName,Eve\n");
+        return Register(levelId);
     }
 
     /// <summary>
-    /// A solo game as survivor Anna with the Torch against the Wraith bot, set up as the pickers
-    /// leave it and started by StartSinglePlayerGame; returns the stage once it has loaded.
+    /// A solo game on the level, set up as the team, level, character, flashlight, monster and
+    /// totem pickers leave it: survivor Anna with the Torch against that monster's bot, or that
+    /// monster against four survivor bots; started by StartSinglePlayerGame. Returns the stage once
+    /// it has loaded.
     /// </summary>
-    public static StageScript LoadSoloStage()
+    public static StageScript LoadSolo(string levelId, Teams team, string monster)
     {
-        StartSoloMenu();
+        LevelDefinition level = StartMenu(levelId);
         GameManager.SetSetup(new WhiteNoiseGameSetup(PlayerIndex.One));
         GameManager.StartGame();
         var data = GameManager.GetPersistentData<WhiteNoisePersistentGameData>();
-        data.SetSinglePlayerTeam(Teams.Survivors);
-        data.SetSinglePlayerLevel(Resources.Load<LevelDefinition>("Levels/Manor"));
-        data.SetSinglePlayerCharacter(Resources.Load<SurvivorClothingDefinition>("Characters/Clothings/AnnaCasual"));
-        data.SetSinglePlayerFlashlight(Resources.Load<FlashlightDefinition>("Characters/Flashlights/Torch"), 0);
-        data.SetSinglePlayerMonster(Resources.Load<MonsterClothingDefinition>("Characters/Clothings/WraithShroud"));
+        data.SetSinglePlayerTeam(team);
+        data.SetSinglePlayerLevel(level);
+        if (team == Teams.Survivors)
+        {
+            data.SetSinglePlayerCharacter(Resources.Load<SurvivorClothingDefinition>("Characters/Clothings/AnnaCasual"));
+            data.SetSinglePlayerFlashlight(Resources.Load<FlashlightDefinition>("Characters/Flashlights/Torch"), 0);
+        }
+        data.SetSinglePlayerMonster(Resources.Load<MonsterClothingDefinition>("Characters/Clothings/" + monster + "Shroud"));
         data.SetSinglePlayerTotem(Resources.Load<TotemDefinition>("Characters/Totems/Idol"), 0);
         SinglePlayerCharacterHandler.StartSinglePlayerGame();
-        TestGame.StepUntil(() => StageScript.Instance != null && StageScript.Instance.Loaded, 900);
+        TestGame.StepUntil(() => StageScript.Instance != null && StageScript.Instance.Loaded, 1800);
         return StageScript.Instance;
     }
 
-    /// <summary>
-    /// The solo game of LoadSoloStage once its intro is over and it is playing, with a key bound
-    /// to each of the local player's actions.
-    /// </summary>
-    public static StageScript StartSoloStage(out Dictionary<CharacterInput.InputActions, SoloKey> keys)
+    /// <summary>The solo game of LoadSolo once its intro is over and it plays.</summary>
+    public static StageScript PlaySolo(string levelId, Teams team, string monster)
     {
-        LoadSoloStage();
-        TestGame.StepUntil(() => StageScript.Instance.State == StageScript.StageState.Playing);
-        StageScript stage = StageScript.Instance;
-        keys = new Dictionary<CharacterInput.InputActions, SoloKey>();
+        LoadSolo(levelId, team, monster);
+        TestGame.StepUntil(() => StageScript.Instance.State == StageScript.StageState.Playing, 1800);
+        return StageScript.Instance;
+    }
+
+    /// <summary>A key bound to each of the local player's actions.</summary>
+    public static Dictionary<CharacterInput.InputActions, Key> BindKeys(StageScript stage)
+    {
+        var keys = new Dictionary<CharacterInput.InputActions, Key>();
         foreach (CharacterInput.InputActions action in Enum.GetValues(typeof(CharacterInput.InputActions)))
         {
             if (action != CharacterInput.InputActions.Count)
             {
                 bool axis = action == CharacterInput.InputActions.Move || action == CharacterInput.InputActions.Aim;
-                keys[action] = new SoloKey(axis ? InputType.Axis : InputType.Button);
+                keys[action] = new Key(axis ? InputType.Axis : InputType.Button);
                 stage.LocalCharacterMovement.InputGroup.AddInput((int)action, keys[action]);
             }
         }
-        return stage;
+        return keys;
     }
 
     /// <summary>Stands the survivor a step in front of the object, facing it, and presses Interact.</summary>
-    public static void SoloInteract(SoloKey interact, Component target)
+    public static void Interact(Key interact, Component target)
     {
         Transform me = StageScript.Instance.LocalCharacter.transform;
         me.rotation = Quaternion.identity;
@@ -153,108 +107,105 @@ public static partial class StageScene
         TestGame.Step();
     }
 
-    private static GameObject SoloPart(GameObject parent, string name, Vector3 position = default(Vector3))
+    /// <summary>
+    /// Runs the ending after EndStage until StageLoader has loaded the MainMenu scene and its
+    /// MenuScreenScript has opened the end-game panel, whose Replay starts the replay.
+    /// </summary>
+    public static void FinishMatch()
+    {
+        TestGame.StepUntil(() => StageLoader.LoadSection == StageLoader.Sections.EndGame, 3000);
+        TestGame.StepUntil(() => UnityEngine.Object.FindObjectsOfType<Replay>().Length > 0, 300);
+    }
+
+    /// <summary>
+    /// The Stage scene (the stage with its pathfinding, the level camera) and what it loads: the
+    /// level of that id (and the disabled Random one), the characters, items, HUD, pause, loading
+    /// and end-game panels and the cameras. Returns the level.
+    /// </summary>
+    public static LevelDefinition Register(string levelId)
+    {
+        EngineLoop.RegisterScene("Stage", () =>
+        {
+            StageScript stage = new GameObject("Stage").AddComponent<StageScript>();
+            stage.Mixer = GameInit.Instance.AudioMixer;
+            Part(stage.gameObject, "Pathfinding", typeof(AstarPath));
+            GameObject camera = new GameObject("Level Camera");
+            camera.tag = "MainCamera";
+            camera.AddComponent<Camera>();
+        });
+        LevelDefinition level = Level(levelId);
+        Level("Random").Enabled = false;
+        Characters();
+        Items();
+        Panels();
+        LevelDefinitionManager.RefreshCollection();
+        CharacterManager.RefreshCollection();
+        return level;
+    }
+
+    private static Component AddScript(GameObject target, Type type)
+    {
+        return (Component)typeof(GameObject).GetMethod("AddComponent", Type.EmptyTypes).MakeGenericMethod(type).Invoke(target, null);
+    }
+
+    private static GameObject Part(GameObject parent, string name, params Type[] components)
     {
         GameObject part = EngineLoop.NewPrefab(name);
-        if (parent != null)
+        part.transform.parent = parent == null ? null : parent.transform;
+        foreach (Type type in components)
         {
-            part.transform.parent = parent.transform;
+            AddScript(part, type);
         }
-        part.transform.position = position;
         return part;
     }
 
-    private static GameObject SoloPrefab(string path)
+    private static GameObject Spot(GameObject parent, string name, Vector3 position, Type definition)
     {
-        GameObject prefab = SoloPart(null, path.Substring(path.LastIndexOf('/') + 1));
+        GameObject spot = Part(parent, name, definition);
+        spot.transform.position = position;
+        return spot;
+    }
+
+    private static GameObject Prefab(string path, params Type[] components)
+    {
+        GameObject prefab = Part(null, path.Substring(path.LastIndexOf('/') + 1), components);
         EngineLoop.RegisterResource(path, prefab);
         return prefab;
     }
 
-    private static T SoloAsset<T>(string path) where T : ScriptableObject
+    /// <summary>A scriptable asset at that path; an item is unlocked from the start unless set.</summary>
+    private static T Asset<T>(string path) where T : ScriptableObject
     {
         T asset = ScriptableObject.CreateInstance<T>();
         asset.name = path.Substring(path.LastIndexOf('/') + 1);
+        if (asset is ItemDefinition)
+        {
+            (asset as ItemDefinition).RequiredPlayerLevel = 0;
+        }
         EngineLoop.RegisterResource(path, asset);
         return asset;
     }
 
-    private static GameObject SoloPanel(string path)
-    {
-        GameObject panel = SoloPrefab(path);
-        panel.AddComponent<UIPanel>();
-        return panel;
-    }
-
-    private static void SoloMenuAssets()
-    {
-        GameObject team = SoloPanel("UI/Menu/SinglePlayerSelectTeam");
-        team.AddComponent<MilkUIButtonController>().ButtonActions = new List<MilkUIButtonController.ButtonData>();
-        team.AddComponent<SinglePlayerSelectTeam>();
-        foreach (string side in new[] { "Team_Monster", "Team_Survivor" })
-        {
-            GameObject button = SoloPart(team, side);
-            button.AddComponent<UIButton>();
-            SoloPart(button, "Team_Subtitle").AddComponent<UILabel>();
-        }
-        GameObject gallery = SoloPanel("UI/Menu/GalleryList");
-        gallery.AddComponent<MilkUIButtonController>().ButtonActions = new List<MilkUIButtonController.ButtonData>();
-        GalleryListMenu menu = gallery.AddComponent<GalleryListMenu>();
-        menu.SectionTitle = SoloPart(gallery, "Title").AddComponent<UILabel>();
-        SoloPart(gallery, "List").AddComponent<UIGrid>();
-        GameObject listButton = SoloPart(gallery, "Button");
-        menu.ListButton = listButton.AddComponent<UIButton>();
-        SoloPart(listButton, "Label").AddComponent<UILabel>();
-        menu.Description = SoloPart(gallery, "Description").AddComponent<UILabel>();
-        menu.Locked = SoloPart(gallery, "Locked").AddComponent<UILabel>();
-        gallery.SetActive(false);
-        GameObject dialog = SoloPanel(PanelManager.DefaultDialog);
-        dialog.AddComponent<UIMessageBoxContainer>();
-        SoloPart(dialog, "Dialog_Title").AddComponent<UILabel>();
-        SoloPart(dialog, "Dialog_Body").AddComponent<UILabel>();
-        foreach (string name in new[] { "Dialog_Ok", "Dialog_Yes", "Dialog_No" })
-        {
-            GameObject part = SoloPart(dialog, name);
-            part.AddComponent<UIButton>();
-            SoloPart(part, "Label").AddComponent<UILabel>();
-        }
-        SoloPanel("UI/Menu/Loading").AddComponent<StageLoader>();
-        GameObject hudRoot = SoloPrefab("UI/HUD/UI Root");
-        hudRoot.AddComponent<UIRoot>();
-        hudRoot.AddComponent<PanelManager>();
-        GameObject hudCamera = SoloPart(hudRoot, "HUD Camera");
-        hudCamera.AddComponent<Camera>();
-        hudCamera.AddComponent<UICamera>();
-        SoloPanel("UI/HUD/Game");
-        SoloPanel("UI/HUD/WaitingForPlayers");
-        GameObject intro = SoloPrefab("LevelIntroCamera");
-        intro.AddComponent<Camera>();
-        LevelIntroCamera introCamera = intro.AddComponent<LevelIntroCamera>();
-        introCamera.Duration = 1f;
-        introCamera.Duration2 = 0.5f;
-        SoloPart(intro, "IntroLight").AddComponent<Light>();
-        SoloPrefab("GameOverCamera").AddComponent<Camera>();
-    }
-
     /// <summary>
-    /// A level: 13 goal groups (the first 8 landmarks) with spawns of every goal kind, four player
-    /// spawns, two monster spawns, 48 battery spots, two totem spots and two finale groups; the
-    /// definition holds what the prefab's markers hold.
+    /// A flat level: 13 goal groups (the first 8 landmarks) with spawns of every goal kind, four
+    /// player spawns, two monster spawns, 48 battery spots, two totem spots and two finale groups,
+    /// replayed on a 400 m square around (0, 0, 100); the prefab's markers hold the same spots.
     /// </summary>
-    private static LevelDefinition SoloLevel(string id)
+    private static LevelDefinition Level(string id)
     {
-        LevelDefinition level = SoloAsset<LevelDefinition>("Levels/" + id);
+        LevelDefinition level = Asset<LevelDefinition>("Levels/" + id);
         level.Id = id;
-        level.PreviewObject = SoloPart(null, id + "Preview");
+        level.PreviewObject = Part(null, id + "Preview");
         level.BatterySpawnCount = 10;
-        GameObject prefab = SoloPart(null, id + "Level");
-        SoloAsset<LevelResources>("LevelResources/" + id).Prefab = prefab.AddComponent<LevelScript>();
+        level.ReplayCenter = new Vector3(0, 0, 100);
+        level.ReplaySize = new Vector2(400, 400);
+        GameObject prefab = Part(null, id + "Level");
+        Asset<LevelResources>("LevelResources/" + id).Prefab = prefab.AddComponent<LevelScript>();
         int[] perKind = { 2, 6, 1, 1, 6, 9, 1 };
         level.GoalSpawnGroups = new LevelDefinition.GoalSpawnGroup[13];
         for (int g = 0; g < level.GoalSpawnGroups.Length; g++)
         {
-            GameObject groupMarker = SoloPart(prefab, "Group" + g);
-            groupMarker.AddComponent<TapeGroupDefinition>();
+            GameObject groupMarker = Part(prefab, "Group" + g, typeof(TapeGroupDefinition));
             var group = new LevelDefinition.GoalSpawnGroup { IsLandmark = g < 8, GoalSpawns = new LevelDefinition.SpawnGroup[(int)LandmarkGoalSpawns.Count] };
             for (int kind = 0; kind < perKind.Length; kind++)
             {
@@ -262,25 +213,24 @@ public static partial class StageScene
                 for (int i = 0; i < spots.Length; i++)
                 {
                     spots[i] = new Vector3(g * 100f + i * 5f, 0f, 300f + kind * 8f);
-                    SoloPart(groupMarker, "Goal" + kind + "_" + i, spots[i]).AddComponent<GoalSpawnDefinition>().Goal = (LandmarkGoalSpawns)kind;
+                    Spot(groupMarker, "Goal" + kind + "_" + i, spots[i], typeof(GoalSpawnDefinition)).GetComponent<GoalSpawnDefinition>().Goal = (LandmarkGoalSpawns)kind;
                 }
                 group.GoalSpawns[kind] = new LevelDefinition.SpawnGroup { Spawns = spots };
             }
             level.GoalSpawnGroups[g] = group;
         }
-        GameObject players = SoloPart(prefab, "PlayerSpawns");
-        players.AddComponent<PlayerSpawnPointGroupDefinition>();
+        GameObject players = Part(prefab, "PlayerSpawns", typeof(PlayerSpawnPointGroupDefinition));
         var playerSpots = new Vector3[4];
         for (int i = 0; i < playerSpots.Length; i++)
         {
-            playerSpots[i] = SoloPlayerSpawn + new Vector3(i * 2f, 0f, 0f);
-            SoloPart(players, "Spawn" + i, playerSpots[i]).AddComponent<SpawnPointDefinition>();
+            playerSpots[i] = PlayerSpawn + new Vector3(i * 2f, 0f, 0f);
+            Spot(players, "Spawn" + i, playerSpots[i], typeof(SpawnPointDefinition));
         }
         level.PlayerSpawnGroups = new[] { new LevelDefinition.SpawnGroup { Spawns = playerSpots } };
-        level.MonsterSpawns = new[] { SoloMonsterSpawn, SoloMonsterSpawn + new Vector3(3f, 0f, 2f) };
+        level.MonsterSpawns = new[] { Vector3.zero, new Vector3(3f, 0f, 2f) };
         foreach (Vector3 spot in level.MonsterSpawns)
         {
-            SoloPart(prefab, "MonsterSpawn", spot).AddComponent<MonsterSpawnPointDefinition>();
+            Spot(prefab, "MonsterSpawn", spot, typeof(MonsterSpawnPointDefinition));
         }
         level.TotemSpawns = new[] { new LevelDefinition.SpawnPoint(new Vector3(50f, 0f, 0f), Quaternion.identity), new LevelDefinition.SpawnPoint(new Vector3(-50f, 0f, 0f), Quaternion.identity) };
         level.BatterySpawns = new LevelDefinition.SpawnPoint[48];
@@ -288,191 +238,215 @@ public static partial class StageScene
         {
             Vector3 spot = new Vector3(-300f + (i % 8) * 6f, 0f, -300f + (i / 8) * 6f);
             level.BatterySpawns[i] = new LevelDefinition.SpawnPoint(spot, Quaternion.identity);
-            SoloPart(prefab, "BatterySpawn" + i, spot).AddComponent<BatterySpawnDefinition>();
+            Spot(prefab, "BatterySpawn" + i, spot, typeof(BatterySpawnDefinition));
         }
         level.FinaleSpawnGroups = new LevelDefinition.FinaleGroup[2];
         for (int f = 0; f < level.FinaleSpawnGroups.Length; f++)
         {
-            GameObject finale = SoloPart(prefab, "Finale" + f);
-            finale.AddComponent<FinaleGroupDefinition>();
+            GameObject finale = Part(prefab, "Finale" + f, typeof(FinaleGroupDefinition));
             Vector3 portal = new Vector3(-150f + f * 300f, 0f, 20f);
-            SoloPart(finale, "Portal", portal).AddComponent<FinalePortalSpawnDefinition>();
+            Spot(finale, "Portal", portal, typeof(FinalePortalSpawnDefinition));
             var keys = new Vector3[6];
             for (int k = 0; k < keys.Length; k++)
             {
                 keys[k] = portal + new Vector3(k * 6f, 0f, 5f);
-                SoloPart(finale, "Key" + k, keys[k]).AddComponent<FinaleKeySpawnDefinition>();
+                Spot(finale, "Key" + k, keys[k], typeof(FinaleKeySpawnDefinition));
             }
             level.FinaleSpawnGroups[f] = new LevelDefinition.FinaleGroup { Spawns = keys, PortalSpawn = portal };
         }
         return level;
     }
 
-    private static readonly string[] SoloBones = { "Head", "RightHand", "LeftHand", "Chest", "LeftKnee", "RightKnee" };
-
-    private static GameObject SoloBody(string name)
+    /// <summary>A character's body (animator, IK rig, bones, mesh) and its voice.</summary>
+    private static void Body(ClothingDefinition clothing, bool monster)
     {
-        GameObject body = SoloPart(null, name);
-        body.AddComponent<Animator>();
-        body.AddComponent<SurvivorAnimation>();
-        body.AddComponent<RootMotion.FinalIK.FullBodyBipedIK>();
-        body.AddComponent<RootMotion.FinalIK.GrounderFBBIK>();
-        GameObject hips = SoloPart(body, "Bip Hips");
-        foreach (string bone in SoloBones)
+        ClothingResources resources = Asset<ClothingResources>(CharacterManager.CLOTHINGRESOURCES_PATH + clothing.CharacterId + "/" + clothing.name);
+        resources.Prefab = Part(null, clothing.CharacterId + "Body", typeof(Animator), typeof(SurvivorAnimation), typeof(FullBodyBipedIK), typeof(GrounderFBBIK));
+        GameObject hips = Part(resources.Prefab, "Bip Hips");
+        foreach (string bone in Bones)
         {
-            SoloPart(hips, "Bip " + bone);
+            Part(hips, "Bip " + bone);
         }
-        SoloPart(body, "Mesh").AddComponent<SkinnedMeshRenderer>();
-        return SoloSerialized(body);
+        Part(resources.Prefab, "Mesh", typeof(SkinnedMeshRenderer));
+        Serialized(resources.Prefab);
+        resources.VoicePack = Part(null, clothing.CharacterId + "Voice", typeof(AudioSource), monster ? typeof(MonsterSounds) : typeof(SurvivorSounds));
+        Serialized(resources.VoicePack);
     }
 
-    /// <summary>Survivors Anna and Eve (level 50), the monster Wraith, the Torch and the Idol totem, and the character prefabs.</summary>
-    private static void SoloCharacters()
+    /// <summary>
+    /// Survivors Anna, Runner (Athlete: noise x0.5, tiredness x0.8), Walker and Climber, free;
+    /// Cleo at level 2, Dora at level 2 in a DLC, Eve at level 7. Monsters Wraith, Monster
+    /// (powers Decoy, SpeedBoost, Scream, Track) and Stalker (SpeedBoost, Invisible, Scream, Decoy;
+    /// one more life for survivors). The Torch, the Idol totem and the character prefabs.
+    /// </summary>
+    private static void Characters()
     {
-        BoneNameDefinition bones = SoloAsset<BoneNameDefinition>("BoneNames");
-        bones.BoneNameList = new BoneNameDefinition.BoneName[SoloBones.Length];
-        for (int i = 0; i < SoloBones.Length; i++)
+        Asset<BoneNameDefinition>("BoneNames").BoneNameList = Array.ConvertAll(Bones, bone => new BoneNameDefinition.BoneName { BoneId = bone, BoneNames = new[] { "Bip " + bone } });
+        Athlete athlete = ScriptableObject.CreateInstance<Athlete>();
+        athlete.Id = "Athlete";
+        athlete.Multiplier = 0.5f;
+        athlete.TirednessMultiplier = 0.8f;
+        foreach (string id in new[] { "Anna", "Runner", "Walker", "Climber", "Cleo", "Dora", "Eve" })
         {
-            bones.BoneNameList[i] = new BoneNameDefinition.BoneName { BoneId = SoloBones[i], BoneNames = new[] { "Bip " + SoloBones[i] } };
-        }
-        foreach (string id in new[] { "Anna", "Eve" })
-        {
-            SurvivorDefinition survivor = SoloAsset<SurvivorDefinition>("Characters/Bodies/" + id);
-            survivor.Perks = new SurvivorPerk[0];
+            SurvivorDefinition survivor = Asset<SurvivorDefinition>(CharacterManager.CHARACTERS_PATH + id);
+            survivor.Perks = id == "Runner" ? new SurvivorPerk[] { athlete } : new SurvivorPerk[0];
             survivor.Speed = survivor.Endurance = survivor.Stealth = survivor.Exploration = survivor.Flashlight = survivor.Bravery = survivor.Vitality = SurvivorStatValues.Standard;
-            SurvivorClothingDefinition clothing = SoloAsset<SurvivorClothingDefinition>("Characters/Clothings/" + id + "Casual");
+            survivor.RequiredPlayerLevel = id == "Eve" ? 7 : id == "Cleo" || id == "Dora" ? 2 : 0;
+            survivor.RequiredDLC = id == "Dora" ? "999999" : null;
+            SurvivorClothingDefinition clothing = Asset<SurvivorClothingDefinition>(CharacterManager.CLOTHING_PATH + id + "Casual");
             clothing.CharacterId = id;
-            if (id == "Eve")
-            {
-                survivor.RequiredPlayerLevel = clothing.RequiredPlayerLevel = 50;
-            }
-            ClothingResources resources = SoloAsset<ClothingResources>("Characters/ClothingResources/" + id + "/" + id + "Casual");
-            resources.Prefab = SoloBody(id + "Body");
-            resources.VoicePack = SoloPart(null, id + "Voice");
-            resources.VoicePack.AddComponent<AudioSource>();
-            SurvivorSounds sounds = resources.VoicePack.AddComponent<SurvivorSounds>();
-            sounds.Cough = sounds.Strangled = sounds.Scream = sounds.Shout = sounds.GhostShout = sounds.Pickup = sounds.Emote = sounds.GhostEmote = sounds.Contextual = new AudioClip[0];
-            SoloSerialized(resources.VoicePack);
+            Body(clothing, false);
         }
-        MonsterDefinition monster = SoloAsset<MonsterDefinition>("Characters/Bodies/Wraith");
-        monster.Perks = new MonsterPerk[0];
-        monster.Powers = new[] { MonsterPowers.Decoy, MonsterPowers.SpeedBoost, MonsterPowers.Scream, MonsterPowers.Track };
-        SoloAsset<MonsterClothingDefinition>("Characters/Clothings/WraithShroud").CharacterId = "Wraith";
-        SoloAsset<ClothingResources>("Characters/ClothingResources/Wraith/WraithShroud").Prefab = SoloBody("WraithBody");
-        FlashlightDefinition torch = SoloAsset<FlashlightDefinition>("Characters/Flashlights/Torch");
+        ModifySurvivorLives lives = ScriptableObject.CreateInstance<ModifySurvivorLives>();
+        lives.Id = "ExtraSurvivorLife";
+        lives.Value = 1;
+        foreach (string id in new[] { "Wraith", "Monster", "Stalker" })
+        {
+            MonsterDefinition monster = Asset<MonsterDefinition>(CharacterManager.CHARACTERS_PATH + id);
+            bool stalker = id == "Stalker";
+            monster.Perks = stalker ? new MonsterPerk[] { lives } : new MonsterPerk[0];
+            monster.Powers = stalker ? new[] { MonsterPowers.SpeedBoost, MonsterPowers.Invisible, MonsterPowers.Scream, MonsterPowers.Decoy }
+                : new[] { MonsterPowers.Decoy, MonsterPowers.SpeedBoost, MonsterPowers.Scream, MonsterPowers.Track };
+            MonsterClothingDefinition clothing = Asset<MonsterClothingDefinition>(CharacterManager.CLOTHING_PATH + id + "Shroud");
+            clothing.CharacterId = id;
+            Body(clothing, true);
+        }
+        Asset<MonsterPowerSounds>(MonsterPowerSounds.ResourcePath);
+        FlashlightDefinition torch = Asset<FlashlightDefinition>(CharacterManager.FLASHLIGHTS_PATH + "Torch");
         torch.Range = torch.Battery = torch.Clarity = torch.Speed = torch.Endurance = SurvivorStatValues.Standard;
-        FlashlightResources light = SoloAsset<FlashlightResources>("Characters/FlashlightResources/Torch");
-        light.Prefab = SoloPart(null, "TorchModel");
-        light.Prefab.AddComponent<FlashlightScript>();
-        SoloPart(light.Prefab, "Beam").AddComponent<Light>();
-        SoloSerialized(light.Prefab);
+        FlashlightResources light = Asset<FlashlightResources>(CharacterManager.FLASHLIGHTRESOURCES_PATH + "Torch");
+        light.Prefab = Part(null, "TorchModel", typeof(FlashlightScript));
+        Part(light.Prefab, "Beam", typeof(Light));
+        Serialized(light.Prefab);
         light.ColorVariations = new[] { new Material(Shader.Find("Standard")) };
-        SoloAsset<TotemDefinition>("Characters/Totems/Idol").Perks = new TotemPerk[0];
-        TotemResources totem = SoloAsset<TotemResources>("Characters/TotemResources/Idol");
-        totem.Prefab = SoloPart(null, "IdolTotem");
-        SoloSerialized(totem.Prefab.AddComponent<Totem>().gameObject);
-        totem.PreviewPrefab = SoloPart(null, "IdolPreview");
+        Asset<TotemDefinition>(CharacterManager.TOTEMS_PATH + "Idol").Perks = new TotemPerk[0];
+        TotemResources totem = Asset<TotemResources>(CharacterManager.TOTEMRESOURCES_PATH + "Idol");
+        totem.Prefab = Serialized(Part(null, "IdolTotem", typeof(Totem)));
+        totem.PreviewPrefab = Part(null, "IdolPreview", typeof(Collider));
         totem.ColorVariations = new[] { new Material(Shader.Find("Standard")) };
-        SoloCharacter("Characters/PlayerLocal", true, true);
-        SoloCharacter("Characters/MonsterBot", false, false);
+        foreach (string side in new[] { "Player", "Monster" })
+        {
+            Character("Characters/" + side + "Local", typeof(WhiteNoiseLocalFirstPersonInput), typeof(LocalEntityMovement));
+            Character("Characters/" + side + "Remote", typeof(RemoteFirstPersonInput), typeof(RemoteEntityMovement));
+            Character("Characters/" + side + "Bot", typeof(WhiteNoiseBotFirstPersonInput), side == "Player" ? typeof(SurvivorBotEntityMovement) : typeof(MonsterBotEntityMovement));
+        }
     }
 
-    /// <summary>A character prefab: controller, first-person rig, input, movement, body.</summary>
-    private static void SoloCharacter(string path, bool survivor, bool local)
+    /// <summary>
+    /// A character prefab: controller, collider, first-person rig with its camera (and the effects
+    /// photo mode switches), input and movement of its kind, path seeker, body nodes.
+    /// </summary>
+    private static void Character(string path, Type input, Type movement)
     {
-        GameObject character = SoloPrefab(path);
-        character.AddComponent<CharacterController>();
-        character.AddComponent<MilkFirstPersonController>();
-        if (local)
+        bool survivor = path.Contains("Player");
+        GameObject character = Prefab(path, typeof(CharacterController), typeof(Collider), typeof(MilkFirstPersonController), input);
+        GameObject camera = Part(character, "Camera", typeof(Camera), typeof(CameraEffects), typeof(UnityStandardAssets.CinematicEffects.DepthOfField), typeof(CameraDepthOfField));
+        camera.transform.localPosition = new Vector3(0, 1.6f, 0);
+        character.AddComponent<MilkFirstPersonCamera>().Camera = camera.GetComponent<Camera>();
+        foreach (Type type in new[] { typeof(Seeker), typeof(Pathfinding.FunnelModifier), movement, survivor ? typeof(SurvivorController) : typeof(MonsterController) })
         {
-            character.AddComponent<WhiteNoiseLocalFirstPersonInput>();
-        }
-        else
-        {
-            character.AddComponent<WhiteNoiseBotFirstPersonInput>();
-        }
-        SoloPart(character, "Camera").AddComponent<Camera>();
-        character.AddComponent<MilkFirstPersonCamera>();
-        if (local)
-        {
-            character.AddComponent<LocalEntityMovement>();
-        }
-        else
-        {
-            character.AddComponent<Seeker>();
-            character.AddComponent<Pathfinding.FunnelModifier>();
-            character.AddComponent<MonsterBotEntityMovement>();
+            AddScript(character, type);
         }
         if (survivor)
         {
-            character.AddComponent<SurvivorController>();
-            SoloPart(character, "AliveLight").AddComponent<Light>();
-            SoloPart(character, "GhostLight").AddComponent<Light>();
-            SoloPart(SoloPart(character, "Hand_ItemSlot"), "ItemRoot");
-        }
-        else
-        {
-            character.AddComponent<MonsterController>();
+            Part(character, "AliveLight", typeof(Light));
+            Part(character, "GhostLight", typeof(Light));
+            Part(Part(character, "Hand_ItemSlot"), "ItemRoot");
         }
         CharacterBody body = character.AddComponent<CharacterBody>();
-        body.RightHandIK = SoloPart(character, "RightHandIK");
-        body.LeftHandIK = SoloPart(character, "LeftHandIK");
-        body.LookAtIK = SoloPart(character, "LookAtIK");
-        body.InteractionNode = SoloPart(character, "InteractionNode");
-        SoloSerialized(character);
-    }
-
-    private static GameObject SoloItem(string path)
-    {
-        GameObject item = SoloPrefab(path);
-        SoloPart(item, "Mesh").AddComponent<MeshRenderer>();
-        GameObject audio = SoloPart(item, "Audio");
-        audio.AddComponent<AudioSource>();
-        audio.AddComponent<AudioLoopHelper>();
-        SoloPart(item, "Light").AddComponent<Light>();
-        item.AddComponent<Collider>();
-        return item;
+        body.RightHandIK = Part(character, "RightHandIK");
+        body.LeftHandIK = Part(character, "LeftHandIK");
+        body.LookAtIK = Part(character, "LookAtIK");
+        body.InteractionNode = Part(character, "InteractionNode");
+        Serialized(character);
     }
 
     /// <summary>Goal, battery, consumible and finale items, and the effects the stage loads.</summary>
-    private static void SoloItems()
+    private static void Items()
     {
-        SoloItem(LevelScript.TapePath);
-        SoloItem(LevelScript.BookPath).AddComponent<BookInstance>();
-        SoloItem(LevelScript.EggPath).AddComponent<EggInstance>();
-        GameObject lockItem = SoloItem(LevelScript.CombinationLock_LockPath);
-        lockItem.AddComponent<AudioSource>();
-        CombinationLockInstance combination = lockItem.AddComponent<CombinationLockInstance>();
-        combination.Glyphs = new List<MeshRenderer>();
-        for (int i = 0; i < 6; i++)
+        var items = new Dictionary<string, Type[]>
         {
-            combination.Glyphs.Add(SoloPart(lockItem, "Glyph" + i).AddComponent<MeshRenderer>());
-        }
-        GameObject button = SoloItem(LevelScript.CombinationLock_ButtonPath);
-        button.AddComponent<AudioSource>();
-        button.AddComponent<CombinationLockButtonInstance>();
-        SoloItem(LevelScript.Ritual_ItemPath).AddComponent<RitualItemInstance>();
-        GameObject pentagram = SoloItem(LevelScript.Ritual_PentagramPath);
-        RitualPentagramInstance ritual = pentagram.AddComponent<RitualPentagramInstance>();
-        ritual.RitualItems = new GameObject[6];
-        for (int i = 0; i < ritual.RitualItems.Length; i++)
-        {
-            ritual.RitualItems[i] = SoloPart(pentagram, "Piece" + i);
-            ritual.RitualItems[i].AddComponent<MeshRenderer>();
-        }
-        SoloItem(LevelScript.BatteryPath);
-        SoloItem(LevelScript.FinaleKeyPath);
-        SoloItem(LevelScript.FinalePortalPath);
+            { LevelScript.TapePath, new Type[0] }, { LevelScript.BookPath, new[] { typeof(BookInstance) } }, { LevelScript.EggPath, new[] { typeof(EggInstance) } },
+            { LevelScript.CombinationLock_LockPath, new[] { typeof(AudioSource), typeof(CombinationLockInstance) } },
+            { LevelScript.CombinationLock_ButtonPath, new[] { typeof(AudioSource), typeof(CombinationLockButtonInstance) } },
+            { LevelScript.Ritual_ItemPath, new[] { typeof(RitualItemInstance) } }, { LevelScript.Ritual_PentagramPath, new[] { typeof(RitualPentagramInstance) } },
+            { LevelScript.BatteryPath, new Type[0] }, { LevelScript.FinaleKeyPath, new Type[0] }, { LevelScript.FinalePortalPath, new Type[0] },
+        };
         foreach (string consumible in new[] { "Medkit", "Transmitter", "Painkillers", "Bait", "Incense", "Flashbang", "EnergyBar" })
         {
-            SoloItem("Items/Survivor/" + consumible);
-            SoloPrefab("Items/Survivor/Models/" + consumible);
+            items["Items/Survivor/" + consumible] = new Type[0];
+            Prefab("Items/Survivor/Models/" + consumible);
         }
-        SoloPrefab("FX/SurvivorCaught").AddComponent<ParticleSystem>();
-        foreach (string path in new[] { LevelScript.TapePath, LevelScript.BookPath, LevelScript.EggPath, LevelScript.CombinationLock_LockPath, LevelScript.CombinationLock_ButtonPath, LevelScript.Ritual_ItemPath, LevelScript.Ritual_PentagramPath })
+        foreach (var item in items)
         {
-            SoloSerialized(Resources.Load<GameObject>(path));
+            GameObject prefab = Prefab(item.Key, typeof(Collider));
+            Part(prefab, "Mesh", typeof(MeshRenderer));
+            Part(prefab, "Audio", typeof(AudioSource), typeof(AudioLoopHelper));
+            Part(prefab, "Light", typeof(Light));
+            foreach (Type type in item.Value)
+            {
+                AddScript(prefab, type);
+            }
         }
+        GameObject lockPrefab = Resources.Load<GameObject>(LevelScript.CombinationLock_LockPath);
+        lockPrefab.GetComponent<CombinationLockInstance>().Glyphs = new List<MeshRenderer>();
+        for (int i = 0; i < 6; i++)
+        {
+            lockPrefab.GetComponent<CombinationLockInstance>().Glyphs.Add(Part(lockPrefab, "Glyph" + i, typeof(MeshRenderer)).GetComponent<MeshRenderer>());
+        }
+        GameObject pentagram = Resources.Load<GameObject>(LevelScript.Ritual_PentagramPath);
+        pentagram.GetComponent<RitualPentagramInstance>().RitualItems = new GameObject[6];
+        for (int i = 0; i < 6; i++)
+        {
+            pentagram.GetComponent<RitualPentagramInstance>().RitualItems[i] = Part(pentagram, "Piece" + i, typeof(MeshRenderer));
+        }
+        foreach (string path in items.Keys)
+        {
+            Serialized(Resources.Load<GameObject>(path));
+        }
+        foreach (string effect in new[] { "FX/SurvivorCaught", "FX/BatterySabotaged", "FX/MonsterTeleport" })
+        {
+            Prefab(effect, typeof(ParticleSystem));
+        }
+    }
+
+    /// <summary>
+    /// The HUD (its root and camera, the game panel with its contextual help, waiting for players),
+    /// the pause menu, the loading panel, the intro and game-over cameras, and the end-game panels:
+    /// the replay with its map, then the progress screen.
+    /// </summary>
+    private static void Panels()
+    {
+        Part(Prefab("UI/HUD/UI Root", typeof(UIRoot), typeof(PanelManager)), "HUD Camera", typeof(Camera), typeof(UICamera));
+        GameObject hud = Prefab("UI/HUD/Game", typeof(UIPanel), typeof(GameHud));
+        hud.GetComponent<GameHud>().PausePrefabName = "UI/Menu/Pause";
+        Part(hud, "ContextualHelp", typeof(UIPanel), typeof(UILabel), typeof(ContextualHelpHud));
+        Prefab("UI/HUD/WaitingForPlayers", typeof(UIPanel));
+        Prefab("UI/Menu/Pause", typeof(UIPanel), typeof(PauseMenu), typeof(MilkUIAutoButtonKeys));
+        Prefab("UI/Menu/Loading", typeof(UIPanel), typeof(StageLoader));
+        GameObject intro = Prefab("LevelIntroCamera", typeof(Camera), typeof(LevelIntroCamera));
+        intro.GetComponent<LevelIntroCamera>().Duration = 1f;
+        intro.GetComponent<LevelIntroCamera>().Duration2 = 0.5f;
+        Part(intro, "IntroLight", typeof(Light));
+        Prefab("GameOverCamera", typeof(Camera));
+
+        GameObject replay = Prefab("UI/Menu/EndGame", typeof(UIPanel), typeof(Replay));
+        replay.GetComponent<Replay>().StatsGrid = Part(replay, "Stats", typeof(UIGrid)).GetComponent<UIGrid>();
+        UITexture map = Part(replay, "EndGameTexture", typeof(UITexture)).GetComponent<UITexture>();
+        map.width = 400;
+        map.height = 400;
+        Part(map.gameObject, "TimeLabel", typeof(UILabel));
+        Part(map.gameObject, "ResultLabel", typeof(UILabel));
+        Part(Prefab("Replay/ReplayScene", typeof(EndGameReplay)), "Camera", typeof(Camera)).GetComponent<Camera>().orthographic = true;
+        Part(Prefab("Replay/Character", typeof(CharacterReplay)), "Marker", typeof(MeshRenderer));
+        Prefab("Replay/Icon", typeof(UITexture));
+        Prefab("Replay/Marker", typeof(UISprite), typeof(TweenScale));
+        GameObject progress = Prefab("UI/Menu/EndGameProgress", typeof(UIPanel), typeof(EndGameProgress));
+        EndGameProgress screen = progress.GetComponent<EndGameProgress>();
+        screen.LevelNumber = Part(progress, "LevelNumber", typeof(UILabel)).GetComponent<UILabel>();
+        screen.LevelProgress = Part(progress, "LevelBar", typeof(UISprite)).GetComponent<UISprite>();
+        screen.EventsLabel = Part(progress, "Events", typeof(UILabel)).GetComponent<UILabel>();
+        screen.UnlockLabel = Part(progress, "Unlocks", typeof(UILabel)).GetComponent<UILabel>();
     }
 
     /// <summary>
@@ -480,7 +454,7 @@ public static partial class StageScene
     /// inspector shows holds something (empty arrays, placeholder parts for objects, renderers,
     /// lights and sounds, a material, new instances of serializable classes).
     /// </summary>
-    private static GameObject SoloSerialized(GameObject prefab)
+    private static GameObject Serialized(GameObject prefab)
     {
         foreach (MonoBehaviour script in prefab.GetComponentsInChildren<MonoBehaviour>(true))
         {
@@ -502,15 +476,15 @@ public static partial class StageScene
                 }
                 else if (type == typeof(GameObject))
                 {
-                    field.SetValue(script, SoloPart(script.gameObject, field.Name).AddComponent<MeshRenderer>().gameObject);
+                    field.SetValue(script, Part(script.gameObject, field.Name, typeof(MeshRenderer)));
                 }
                 else if (type == typeof(Renderer))
                 {
-                    field.SetValue(script, SoloPart(script.gameObject, field.Name).AddComponent<MeshRenderer>());
+                    field.SetValue(script, Part(script.gameObject, field.Name, typeof(MeshRenderer)).GetComponent<MeshRenderer>());
                 }
                 else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type != typeof(Transform) && !typeof(MonoBehaviour).IsAssignableFrom(type))
                 {
-                    field.SetValue(script, typeof(GameObject).GetMethod("AddComponent", Type.EmptyTypes).MakeGenericMethod(type).Invoke(SoloPart(script.gameObject, field.Name), null));
+                    field.SetValue(script, AddScript(Part(script.gameObject, field.Name), type));
                 }
                 else if (type == typeof(Material))
                 {
