@@ -31,6 +31,11 @@ public class MonsterTests : IDisposable
     public void APowerIsRefusedUntilItsCooldownsHaveRunAndPlacedTotemsCount()
     {
         StageScript stage = StageScene.PlaySolo("Manor", Teams.Monster, "Stalker");
+        // The survivor bots stand by at their spawns, so none walks up to the monster with its flashlight.
+        foreach (SurvivorController bot in stage.Survivors)
+        {
+            bot.GetComponent<SurvivorBotEntityMovement>().enabled = false;
+        }
         MonsterData monster = stage.Monster.Data;
         int used = 0;
         monster.OnUsePower += (index, power) => used++;
