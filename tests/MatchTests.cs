@@ -168,6 +168,34 @@ public class MatchTests : IDisposable
     }
 
     [Fact]
+    public void TheRitualOpensOnceItsPiecesArePickedAndCountsWhenPerformedWithItsMessageOnTheHud()
+    {
+        var ritual = new GoalSpawnSelection(LandmarkGoals.Ritual, 0, new List<byte> { 0, 0, 1, 2 });
+        StageScript stage = StageScene.PlaySolo("Manor", Teams.Survivors, "Wraith", ritual);
+        var keys = StageScene.BindKeys(stage);
+        SurvivorData me = ((SurvivorController)stage.LocalCharacter).Data;
+        RitualPentagramInstance pentagram = stage.Goals.OfType<RitualPentagramInstance>().First(goal => goal.GoalIndex == 0);
+        List<RitualItemInstance> pieces = stage.Goals.OfType<RitualItemInstance>().Where(piece => piece.Pentagram == pentagram).ToList();
+        int cleared = stage.ClearedGoals;
+
+        StageScene.Interact(keys[Actions.Interact], pentagram);
+        Assert.Equal(SurvivorData.SurvivorStates.Standard, me.State);
+        StageScene.Interact(keys[Actions.Interact], pieces[0]);
+        Assert.False(pentagram.Unlocked);
+        StageScene.Interact(keys[Actions.Interact], pieces[1]);
+        Assert.True(pentagram.Unlocked);
+        Assert.True(pieces[2].IsCleared);
+
+        StageScene.Interact(keys[Actions.Interact], pentagram);
+        Assert.Equal(SurvivorData.SurvivorStates.PerformingRitual, me.State);
+        TestGame.StepUntil(() => me.State == SurvivorData.SurvivorStates.Standard, 1200);
+        Assert.True(pentagram.IsCleared);
+        Assert.Equal(cleared + 1, stage.ClearedGoals);
+        Assert.Equal(1, me.SpecialGoalsAccomplished);
+        Assert.Equal("Message_SurvivorFinishRitual", PanelManager.Instance.CurrentPanel.GetComponentInChildren<MessageLabelHud>().Message.text);
+    }
+
+    [Fact]
     public void ABatteryRechargesTheFlashlightOnceAndAnItemPickedOverAnotherPutsTheFirstBack()
     {
         StageScript stage = StageScene.PlaySolo("Manor", Teams.Survivors, "Wraith");

@@ -48,10 +48,11 @@ public static class StageScene
     /// <summary>
     /// A solo game on the level, set up as the team, level, character, flashlight, monster and
     /// totem pickers leave it: survivor Anna with the Torch against that monster's bot, or that
-    /// monster against four survivor bots; started by StartSinglePlayerGame. Returns the stage once
-    /// it has loaded.
+    /// monster against four survivor bots; started by StartSinglePlayerGame. A first goal given
+    /// takes the place of the first one drawn (a special goal outside the landmarks), in its group.
+    /// Returns the stage once it has loaded.
     /// </summary>
-    public static StageScript LoadSolo(string levelId, Teams team, string monster)
+    public static StageScript LoadSolo(string levelId, Teams team, string monster, GoalSpawnSelection firstGoal = null)
     {
         LevelDefinition level = StartMenu(levelId);
         GameManager.SetSetup(new WhiteNoiseGameSetup(PlayerIndex.One));
@@ -67,14 +68,19 @@ public static class StageScene
         data.SetSinglePlayerMonster(Resources.Load<MonsterClothingDefinition>("Characters/Clothings/" + monster + "Shroud"));
         data.SetSinglePlayerTotem(Resources.Load<TotemDefinition>("Characters/Totems/Idol"), 0);
         SinglePlayerCharacterHandler.StartSinglePlayerGame();
+        if (firstGoal != null)
+        {
+            firstGoal.Group = data.Goals[0].Group;
+            data.Goals[0] = firstGoal;
+        }
         TestGame.StepUntil(() => StageScript.Instance != null && StageScript.Instance.Loaded, 1800);
         return StageScript.Instance;
     }
 
     /// <summary>The solo game of LoadSolo once its intro is over and it plays.</summary>
-    public static StageScript PlaySolo(string levelId, Teams team, string monster)
+    public static StageScript PlaySolo(string levelId, Teams team, string monster, GoalSpawnSelection firstGoal = null)
     {
-        LoadSolo(levelId, team, monster);
+        LoadSolo(levelId, team, monster, firstGoal);
         TestGame.StepUntil(() => StageScript.Instance.State == StageScript.StageState.Playing, 1800);
         return StageScript.Instance;
     }
@@ -396,9 +402,13 @@ public static class StageScene
         }
         GameObject pentagram = Resources.Load<GameObject>(LevelScript.Ritual_PentagramPath);
         pentagram.GetComponent<RitualPentagramInstance>().RitualItems = new GameObject[6];
+        pentagram.GetComponent<RitualPentagramInstance>().InteractionFX = Part(pentagram, "InteractionFX", typeof(ParticleSystem), typeof(ParticleGroup));
+        pentagram.GetComponent<RitualPentagramInstance>().InteractionFX.SetActive(false);
+        Material pieceMaterial = new Material(Shader.Find("Standard"));
         for (int i = 0; i < 6; i++)
         {
             pentagram.GetComponent<RitualPentagramInstance>().RitualItems[i] = Part(pentagram, "Piece" + i, typeof(MeshRenderer));
+            pentagram.GetComponent<RitualPentagramInstance>().RitualItems[i].GetComponent<MeshRenderer>().sharedMaterial = pieceMaterial;
         }
         foreach (string path in items.Keys)
         {
@@ -411,7 +421,8 @@ public static class StageScene
     }
 
     /// <summary>
-    /// The HUD (its root and camera, the game panel with its contextual help, waiting for players),
+    /// The HUD (its root and camera, the game panel with its contextual help and team messages,
+    /// waiting for players),
     /// the pause menu, the loading panel, the intro and game-over cameras, and the end-game panels:
     /// the replay with its map, then the progress screen.
     /// </summary>
@@ -421,6 +432,10 @@ public static class StageScene
         GameObject hud = Prefab("UI/HUD/Game", typeof(UIPanel), typeof(GameHud));
         hud.GetComponent<GameHud>().PausePrefabName = "UI/Menu/Pause";
         Part(hud, "ContextualHelp", typeof(UIPanel), typeof(UILabel), typeof(ContextualHelpHud));
+        MessageLabelHud message = Part(hud, "Message", typeof(UIWidget), typeof(MilkUIPlayTween), typeof(MessageLabelHud)).GetComponent<MessageLabelHud>();
+        message.Message = Part(message.gameObject, "Text", typeof(UILabel)).GetComponent<UILabel>();
+        message.Name = Part(message.gameObject, "Name", typeof(UILabel)).GetComponent<UILabel>();
+        message.Icon = Part(message.gameObject, "Icon", typeof(UISprite)).GetComponent<UISprite>();
         Prefab("UI/HUD/WaitingForPlayers", typeof(UIPanel));
         Prefab("UI/Menu/Pause", typeof(UIPanel), typeof(PauseMenu), typeof(MilkUIAutoButtonKeys));
         Prefab("UI/Menu/Loading", typeof(UIPanel), typeof(StageLoader));

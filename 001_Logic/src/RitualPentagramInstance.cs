@@ -88,8 +88,8 @@ public class RitualPentagramInstance : GoalInstance
         if (RitualItems != null && RitualItems.Length > 0)
         {
             // The material is shared, so changing its emission affects every renderer using it,
-            // not just this piece.
-            Renderer rend = RitualItems[0].GetComponentInChildren<Renderer>();
+            // not just this piece. The piece is hidden above, so inactive children are searched too.
+            Renderer rend = RitualItems[0].GetComponentInChildren<Renderer>(true);
             mainMat = rend.sharedMaterial;
             mainMat.SetColor(CombinationLockInstance.EmissionID, new Color(2f, 2f, 2f));
         }
