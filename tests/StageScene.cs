@@ -400,15 +400,15 @@ public static class StageScene
         {
             lockPrefab.GetComponent<CombinationLockInstance>().Glyphs.Add(Part(lockPrefab, "Glyph" + i, typeof(MeshRenderer)).GetComponent<MeshRenderer>());
         }
-        GameObject pentagram = Resources.Load<GameObject>(LevelScript.Ritual_PentagramPath);
-        pentagram.GetComponent<RitualPentagramInstance>().RitualItems = new GameObject[6];
-        pentagram.GetComponent<RitualPentagramInstance>().InteractionFX = Part(pentagram, "InteractionFX", typeof(ParticleSystem), typeof(ParticleGroup));
-        pentagram.GetComponent<RitualPentagramInstance>().InteractionFX.SetActive(false);
+        RitualPentagramInstance pentagram = Resources.Load<GameObject>(LevelScript.Ritual_PentagramPath).GetComponent<RitualPentagramInstance>();
+        pentagram.RitualItems = new GameObject[6];
+        pentagram.InteractionFX = Part(pentagram.gameObject, "InteractionFX", typeof(ParticleSystem), typeof(ParticleGroup));
+        pentagram.InteractionFX.SetActive(false);
         Material pieceMaterial = new Material(Shader.Find("Standard"));
         for (int i = 0; i < 6; i++)
         {
-            pentagram.GetComponent<RitualPentagramInstance>().RitualItems[i] = Part(pentagram, "Piece" + i, typeof(MeshRenderer));
-            pentagram.GetComponent<RitualPentagramInstance>().RitualItems[i].GetComponent<MeshRenderer>().sharedMaterial = pieceMaterial;
+            pentagram.RitualItems[i] = Part(pentagram.gameObject, "Piece" + i, typeof(MeshRenderer));
+            pentagram.RitualItems[i].GetComponent<MeshRenderer>().sharedMaterial = pieceMaterial;
         }
         foreach (string path in items.Keys)
         {
