@@ -552,7 +552,7 @@ public class ActionProgressHud : MonoBehaviour
 
     IEnumerator Progress(SurvivorData survivor, ProgressType progressType, bool reverse = false)
     {
-        yield return Progress(0, progressType, reverse, survivor);
+        return Progress(0, progressType, reverse, survivor);
     }
 
     /// <summary>
