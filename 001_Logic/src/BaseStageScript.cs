@@ -178,11 +178,11 @@ public class BaseStageScript : MonoBehaviour, IStage, IDisposable
             return false;
         }
 
-        // Only a menu pause restores time scale and raises OnResume; leaving GuidePaused keeps
-        // Time.timeScale at 0.
+        // Both pauses restore time scale; only a menu pause raises OnResume.
+        if (baseState == BaseStageState.Paused || baseState == BaseStageState.GuidePaused)
+            Time.timeScale = 1.0f;
         if (baseState == BaseStageState.Paused)
         {
-            Time.timeScale = 1.0f;
             if (OnResume != null)
                 OnResume();
         }
