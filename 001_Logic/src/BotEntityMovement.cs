@@ -220,9 +220,9 @@ public abstract class BotEntityMovement : EntityMovement, ICameraMovement
             return false;
         }
 
-        // Points whose XZ direction is more than 60 degrees off the facing pass on to the ray
-        // test; points within that cone count as not visible.
-        if (Vector2.Dot(GameMath._XZ(transform.forward), GameMath._XZ(position - transform.position).normalized) > 0.5f)
+        // Points whose XZ direction is more than 60 degrees off the facing count as not visible;
+        // points within that cone pass on to the ray test.
+        if (Vector2.Dot(GameMath._XZ(transform.forward), GameMath._XZ(position - transform.position).normalized) < 0.5f)
         {
             return false;
         }
