@@ -46,8 +46,9 @@ public class CameraNoiseEffect : Postprocess
         {
             innerNoise = value;
 
-            // Unlike the outer setter, this one does not set the shader float. Only SetInnerNoise
-            // writes _InnerNoiseValue.
+            // Like the outer setter, this one sends the amount to the shader as _InnerNoiseValue.
+            material.SetFloat(innerNoiseId, innerNoise);
+
             if (value > 0.01f)
             {
                 material.EnableKeyword(INNER_NOISE_KEYWORD);
