@@ -142,17 +142,21 @@ public class CharacterAnimation : MonoBehaviour
             return;
         }
 
-        // These are positions relative to the world origin, so the dot below compares their
-        // directions from the origin.
+        // The dot below compares the camera's horizontal facing with the direction from the
+        // camera to the character.
         Vector2 toCharacter = transform.position._XZ();
         Vector2 toCam = mainCam.transform.position._XZ();
         Vector2 between = toCam - toCharacter;
         var distance = between.magnitude;
 
+        toCharacter = -between;
+        toCam = mainCam.transform.forward._XZ();
         toCharacter.Normalize();
         toCam.Normalize();
 
-        var dot = Vector2.Dot(toCharacter, toCam);
+        // The camera's own first-person character stands at the camera, at times just behind it, and
+        // stays in view.
+        var dot = isFirstPerson || toCharacter == Vector2.zero ? 1f : Vector2.Dot(toCharacter, toCam);
         // Dot 0 or less gives 0, 0.5 or more gives 1, so IK fades out as the two directions
         // diverge.
         dot = Mathf.Clamp01(Mathf.InverseLerp(0f, 0.5f, dot));
