@@ -54,8 +54,8 @@ public class EndGameReplay : MonoBehaviour
 		replayCamera.transform.rotation = Quaternion.LookRotation(Vector3.down, Vector3.forward);
 		replayCamera.nearClipPlane = 10.0f;
 		replayCamera.farClipPlane = 200.0f;
-		// Half the level width fits the width, because the aspect is set to the level's ratio.
-		replayCamera.orthographicSize = levelDef.ReplaySize.x * 0.5f;
+		// Half the level height fits the height, and the aspect set to the level's ratio fits the width.
+		replayCamera.orthographicSize = levelDef.ReplaySize.y * 0.5f;
 		replayCamera.aspect = levelDef.ReplaySize.x / levelDef.ReplaySize.y;
 
 		StartCoroutine(Replay(replayCamera));        
