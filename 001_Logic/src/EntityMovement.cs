@@ -75,8 +75,8 @@ public abstract class EntityMovement : MonoBehaviour
             SurvivorController survivor = controller as SurvivorController;
 
             float speed = survivor.Data.Speed;
-            // Wound penalty from lives and vitality is applied only here, not in UpdateMovement,
-            // so it does not affect speeds set there afterwards.
+            // Wound penalty from lives and vitality is applied here and again in UpdateMovement,
+            // so it also affects speeds set there afterwards.
             speed *= GameGlobals.SurvivorWoundedSpeed(survivor.Data.Lives, survivor.Data.Vitality);
             
             // Walking speed is 2.3 times the speed stat, e.g. stat 1.0 gives 2.3, stat 0.8 gives
@@ -125,6 +125,7 @@ public abstract class EntityMovement : MonoBehaviour
 
             if (!survivor.Data.IsGhost)
             {
+                speed *= GameGlobals.SurvivorWoundedSpeed(survivor.Data.Lives, survivor.Data.Vitality);
                 if (!survivor.Data.FlashlightOn && survivor.Data.FlashlightOffSlowdown)
                 {
                     // Flashlight off with the slowdown flag cuts speed by 12%, e.g. 2.3 walking
