@@ -145,8 +145,8 @@ internal class FindGames : MonoBehaviour
         // games" text is shown.
         var result = new Lorrevia.Utils.Future<Lorrevia.Game.Network.IAvailableSessionCollection>();
 
-        // localGamer is dereferenced here without the null check the other handlers use.
-        if (localGamer.AllowOnlineSessions)
+        // Without a signed-in gamer no search runs, as when online sessions are not allowed.
+        if (localGamer != null && localGamer.AllowOnlineSessions)
         {
             var findProps = new Lorrevia.Game.Network.SessionFindProperties();
             if (!MilkParty.HasParty)
