@@ -45,6 +45,14 @@ internal class Footprint : MonoBehaviour
         StartCoroutine(UpdateFootprint());
     }
 
+    void OnDestroy()
+    {
+        if (material != null)
+        {
+            Destroy(material);
+        }
+    }
+
     void UpdateColor(float f)
     {
         color.a = f;
