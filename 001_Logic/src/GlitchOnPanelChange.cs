@@ -63,9 +63,7 @@ public class GlitchOnPanelChange : MonoBehaviour
         if (StageScript.Instance == null || !StageScript.Instance.AllowInput)
         {
             // No random glitches while photo mode is active.
-            if (PhotoModeCamera.instance != null)
-                return;
-            if (timeSinceGlitch > nextRandomGlitchTime)
+            if (PhotoModeCamera.instance == null && timeSinceGlitch > nextRandomGlitchTime)
             {
                 Glitch(RandomIntensity);
                 // Gives a delay of 5 to 17 seconds after this glitch, e.g. Random.value 0.5 gives
