@@ -90,7 +90,7 @@ public class InsanitySounds : MonoBehaviour
 		float angle = Random.value * Mathf.PI * 2f;
 		// Random point on a circle around the parent, e.g. minDistance 9 gives a radius of 7.2
 		// units, at local height zero.
-		insanityHitAudio.transform.position = new Vector3(Mathf.Sin(angle), 0f, Mathf.Cos(angle)) * insanityHitAudio.minDistance * 0.8f;
+		insanityHitAudio.transform.localPosition = new Vector3(Mathf.Sin(angle), 0f, Mathf.Cos(angle)) * insanityHitAudio.minDistance * 0.8f;
 		insanityHitAudio.clip = InsanityHits.PickOne();
 		insanityHitAudio.pitch = 1f + Random.Range(-0.1f, 0.1f);
 		insanityHitAudio.Play();
