@@ -309,6 +309,7 @@ public class LevelDefinition : ScriptableObject {
 			for (int j = 0; j < possibleSpawnGroups.Count; j++) {
 				if (Vector3.Distance(BatterySpawns[possibleSpawnGroups[j]].Point, BatterySpawns[spawn].Point) < 4f) {
 					possibleSpawnGroups.RemoveAt(j);
+					j--;
 				}
 			}
 		}
