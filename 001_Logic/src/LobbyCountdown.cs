@@ -312,6 +312,8 @@ internal class LobbyCountdown : MonoBehaviour
         }
         while (Time.time - startTime < countdownLength);
 
+        tickTimeleft = 0f;
+
         // Only the host starts the game; clients' ticks simply end. Automatic countdowns pass
         // true, manual starts pass false.
         if (MilkNetworkManager.singleton.IsHost)
