@@ -73,6 +73,7 @@ internal class LobbyPlayerTag : MonoBehaviour
 		//Don't show the level in ranked as they have not confirmed their team selection
 		if (ranked && !npb.SelectedTeam.HasValue) {
 			Level.text = string.Empty;
+			lastLevel = -1;
 			// Returns before icons, ping, picture and name are refreshed, so they keep last
 			// frame's values while the team is unconfirmed.
 			return;
