@@ -89,10 +89,10 @@ namespace Logic.Mode {
 				UnlockAward("catch_flashed");
 			}
 
-			// A negative dot product of the flattened forward vectors means the survivor faced
-			// away from the monster, for example (0,1) and (0,-1) give -1. Together with full
+			// A positive dot product of the flattened forward vectors means the survivor faced
+			// away from the monster, for example (0,1) and (0,1) give 1. Together with full
 			// sanity and a working flashlight, that counts as unaware.
-			if (!wasLosingEndurance && obj.Sanity.IsMaxedOut && !obj.IsFlashlightDisabled && Vector2.Dot(GameMath._XZ(obj.Controller.transform.forward), GameMath._XZ(StageScript.Instance.Monster.transform.forward)) < 0) {
+			if (!wasLosingEndurance && obj.Sanity.IsMaxedOut && !obj.IsFlashlightDisabled && Vector2.Dot(GameMath._XZ(obj.Controller.transform.forward), GameMath._XZ(StageScript.Instance.Monster.transform.forward)) > 0) {
 				UnlockAward("catch_unaware");
 			}
 
