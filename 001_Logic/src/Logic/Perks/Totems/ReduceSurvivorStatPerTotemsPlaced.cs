@@ -66,8 +66,8 @@ namespace Logic.Perks.Totems {
                     int totalCounted = System.Math.Min(definition.MaxTotems, total);
                     int totalOverCounted = Mathf.Clamp(total - definition.MaxTotems, 0, definition.MaxSoftCap);
                     // Subtractive form of the per-totem formula; with defaults and 15 totems: 1 -
-                    // 1.0 - 0.1 = -0.1. Nothing here keeps it positive.
-                    buff.Value = 1 - totalCounted * definition.MultiplierPerTotem - totalOverCounted * definition.MultiplierPerTotemOverMax;
+                    // 1.0 - 0.1 = -0.1, so it stops at 0 and never flips the stats' sign.
+                    buff.Value = Mathf.Max(0f, 1 - totalCounted * definition.MultiplierPerTotem - totalOverCounted * definition.MultiplierPerTotemOverMax);
                     foreach(var b in survivors)
                         b.buffedFloat.UpdateFinalValue();
                 }
