@@ -133,10 +133,8 @@ namespace Lorrevia.Utils
 							// over the ground block placement at that cell.
 							if(t != null && t.terrainData == terrain.terrainData)
 							{
-								// This goes through the active terrain and passes a terrain-local
-								// point, so the lookup is correct only when the active terrain is
-								// this one and sits at the origin.
-								var textureMix = GetTextureMix(loc);
+								// The lookup uses this terrain and the world-space hit point.
+								var textureMix = GetTextureMix(terrain, hitinfo.point);
 								
 								// Perlin noise in 0..1 is mapped to 0.5..1, so an isolatePatches
 								// value of 0.5 or less never rejects a point.
@@ -249,7 +247,7 @@ namespace Lorrevia.Utils
 										Terrain t = hitinfo.collider.GetComponent<Terrain>();
 										if(t != null && t.terrainData == terrain.terrainData)
 										{
-											var textureMix = GetTextureMix(loc);
+											var textureMix = GetTextureMix(terrain, hitinfo.point);
 											
 											float patch = Mathf.PerlinNoise(loc.x, loc.z) * 0.5f + 0.5f;
 											
