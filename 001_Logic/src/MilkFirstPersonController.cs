@@ -199,6 +199,7 @@ public class MilkFirstPersonController : MonoBehaviour
 		// The sphere starts one radius above the feet and reaches down half the capsule height;
 		// its hit normal drives slope sliding.
 		validHitInfo = Physics.SphereCast( transform.position + Vector3.up * cc.radius, cc.radius * 0.75f, Vector3.down, out hitInfo, cc.height / 2, GroundLayer, QueryTriggerInteraction.Ignore );
+		isOnSteepSlope = validHitInfo && isTooSteep( hitInfo.normal, cc.slopeLimit );
 
 		movementDir.Normalize();
 		updateTargetSpeed();

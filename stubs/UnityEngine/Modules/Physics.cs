@@ -123,6 +123,7 @@ namespace UnityEngine
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2f;
         public float skinWidth { get; set; } = 0.08f;
+        public float slopeLimit { get; set; } = 45f;
 
         /// <summary>True if the last move touched ground: the capsule stands on the ground once moved.</summary>
         public bool isGrounded
