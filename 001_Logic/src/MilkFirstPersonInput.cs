@@ -29,7 +29,7 @@ public class MilkFirstPersonInput : MonoBehaviour
 		movementVector.y = Input.GetAxisRaw( "Vertical" );
 		lookVector.x = Input.GetAxisRaw( "Mouse X" );
 		lookVector.y = Input.GetAxisRaw( "Mouse Y" );
-		sprint = Input.GetButtonDown( "Run" );
+		sprint = Input.GetButton( "Run" );
 		// Or-ing keeps a press latched until Jumping reads it, so a press is not lost between
 		// physics steps.
 		isJumping |= Input.GetButtonDown( "Jump" );
