@@ -13,11 +13,16 @@ public class MilkFirstPersonInputBasic : MilkFirstPersonInput
 	{
 		movementVector.x = Input.GetAxisRaw( "Horizontal" );
 		movementVector.y = Input.GetAxisRaw( "Vertical" );
-		// When MouseLock is off, lookVector keeps its last value instead of being refreshed.
+		// When MouseLock is off, lookVector is cleared instead of being refreshed.
 		if ( MouseLock )
 		{
 			lookVector.x = Input.GetAxisRaw( "Mouse X" ) * MouseSensitivity;
 			lookVector.y = Input.GetAxisRaw( "Mouse Y" ) * MouseSensitivity;
+		}
+		else
+		{
+			lookVector.x = 0.0f;
+			lookVector.y = 0.0f;
 		}
 		if ( InvertY )
 		{
@@ -36,9 +41,9 @@ public class MilkFirstPersonInputBasic : MilkFirstPersonInput
 		}
 
 		sprint = Input.GetButton( "Run" );
-		// Plain assignment overwrites the base class's latched or-ing, so a press can be lost when
-		// no FixedUpdate runs that frame.
-		isJumping = Input.GetButtonDown( "Jump" );
+		// Or-ing keeps the base class's latch, so a press survives frames where no FixedUpdate
+		// runs.
+		isJumping |= Input.GetButtonDown( "Jump" );
 		LockCursor( Application.isPlaying && MouseLock );
 	}
 
