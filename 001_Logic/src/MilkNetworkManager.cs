@@ -1335,7 +1335,8 @@ public class MilkNetworkManager : NetworkManager
             try
             {
                 NetworkServer.SendToAll(MsgType.Disconnect, s_emptyMessage);
-                session.Update();     //flush messages
+                if (session != null)
+                    session.Update();     //flush messages
 
                 StopHost();
             }
