@@ -99,25 +99,25 @@ public class MilkUIButtonKeys : MonoBehaviour
 		switch(key)
 		{
 			default:
-				if(!NGUITools.GetActive(selectOnRight)) return false;
+				if(selectOnRight == null) return false;
 				selectable = GetEnabledDirection(selectOnRight, key);
                 if(selectable == null) return false;
 				controller.selectedObject = selectable.gameObject;
 				break;
 			case KeyCode.LeftArrow:
-				if(!NGUITools.GetActive(selectOnLeft)) return false;
+				if(selectOnLeft == null) return false;
 				selectable = GetEnabledDirection(selectOnLeft, key);
                 if(selectable == null) return false;
 				controller.selectedObject = selectable.gameObject;
 				break;
 			case KeyCode.DownArrow:
-				if(!NGUITools.GetActive(selectOnDown)) return false;
+				if(selectOnDown == null) return false;
 				selectable = GetEnabledDirection(selectOnDown, key);
                 if(selectable == null) return false;
 				controller.selectedObject = selectable.gameObject;
 				break;
 			case KeyCode.UpArrow:
-				if(!NGUITools.GetActive(selectOnUp)) return false;
+				if(selectOnUp == null) return false;
 				selectable = GetEnabledDirection(selectOnUp, key);
                 if(selectable == null) return false;
 				controller.selectedObject = selectable.gameObject;
