@@ -85,7 +85,7 @@ public class MilkUIChat : MonoBehaviour
     {
         widget = GetComponent<UIWidget>();
         inputField = GetComponentInChildren<UIInput>();
-        MilkUIInputHelper select = inputField.GetComponent<MilkUIInputHelper>();
+        MilkUIInputHelper select = inputField != null ? inputField.GetComponent<MilkUIInputHelper>() : null;
         if (select != null)
         {
             select.OnSelected += helper_OnSelected;
@@ -216,7 +216,7 @@ public class MilkUIChat : MonoBehaviour
             StopCoroutine(fadeCoroutine);
         }
 
-        if (FadeAfterSecs > 0 && inputField.isSelected == false)
+        if (FadeAfterSecs > 0 && (inputField == null || inputField.isSelected == false))
         {
             fadeCoroutine = StartCoroutine(fadeOut());
         }
