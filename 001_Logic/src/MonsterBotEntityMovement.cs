@@ -621,10 +621,10 @@ public class MonsterBotEntityMovement : BotEntityMovement, ICameraMovement
 
 					if(checkDistance)
 					{
-							// A survivor closer than 10 with the flashlight off is skipped
-							// entirely, so only farther or lit survivors can be picked up by
+							// A survivor farther than 10 with the flashlight off is skipped
+							// entirely, so only nearby or lit survivors can be picked up by
 							// sight.
-							if(!survivor.Data.FlashlightOn && dist < lightDist) continue; //can't see survivor
+							if(!survivor.Data.FlashlightOn && dist > lightDist) continue; //can't see survivor
 
 							// Detection is scaled by the survivor's Stealth over the monster's
 							// Instinct before the cutoff test, but the plain distance is what gets
