@@ -17,6 +17,7 @@ public class MonsterController : EntityController
 	
 	//Ist das Monster innerhalb eines Lichtradius?
 	private bool insideLight;
+	private float insideLightTime;
 
 	// Accessors
 
@@ -194,13 +195,15 @@ public class MonsterController : EntityController
 	}
 
 	/// <summary>
-	/// Only sets the flag; updateLightstickRange reads and clears it every frame.
+	/// Only sets the flag and its physics time; updateLightstickRange clears it once a newer
+	/// physics step has not set it.
 	/// </summary>
 	void OnTriggerStay(Collider collider)
 	{
 		if (collider.GetComponent< LightSource >() != null)
 		{
 			insideLight = true;
+			insideLightTime = Time.fixedTime;
 		}		
 	}
 	
@@ -476,8 +479,8 @@ public class MonsterController : EntityController
 	}
 	
 	/// <summary>
-	/// A battery wins only when strictly closer than the nearest consumable. When no consumable
-	/// exists its distance is 0, so a battery is never returned and the result is null.
+	/// A battery wins when strictly closer than the nearest consumable, or when no consumable
+	/// exists.
 	/// </summary>
 	public PickableItem GetNearestSabotageItem(out float distance)
 	{
@@ -486,7 +489,7 @@ public class MonsterController : EntityController
 		PickableBattery battery = this.GetNearestBattery( out batteryDistance );
 		PickableConsumible consumible = this.GetNearestConsumible( out consumibleDistance );
 		
-		if( battery != null && batteryDistance < consumibleDistance )
+		if( battery != null && ( consumible == null || batteryDistance < consumibleDistance ) )
 		{
 			distance = batteryDistance;
 			return battery;
@@ -1626,15 +1629,19 @@ public class MonsterController : EntityController
 			}
 		}
 		
+		// Cleared when the latest physics step did not set it, because OnTriggerStay sets it again
+		// each physics step while the monster stays in a light; leaving the trigger stops the refresh.
+		if (insideLight && insideLightTime < Time.fixedTime)
+		{
+			insideLight = false;
+		}
+
 		if (insideLight)
 		{
 			visibility += 0.25f;
 		}
 
 		monsterData.SetLightstickVisibility( visibility );
-		// Cleared after use because OnTriggerStay sets it again each physics step while the
-		// monster stays in a light; leaving the trigger stops the refresh.
-		insideLight = false;
 	}
 	
 	/// <summary>

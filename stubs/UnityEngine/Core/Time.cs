@@ -13,6 +13,8 @@ namespace UnityEngine
         public static float realtimeSinceStartup => unscaledTime;
         public static float timeSinceLevelLoad => time - LevelLoadTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
+        /// <summary>The time the latest fixed step started at.</summary>
+        public static float fixedTime => FixedTime;
 
         /// <summary>The frame's scaled time; in FixedUpdate, fixedDeltaTime.</summary>
         public static float deltaTime => InFixedUpdate ? fixedDeltaTime : unscaledDeltaTime * m_TimeScale;
