@@ -80,13 +80,13 @@ public class MonsterSounds : MonoBehaviour
 
         localIsSurvivor = StageScript.Instance.HasLocalCharacter && StageScript.Instance.LocalCharacter.IsSurvivor;
 
-        if (localIsSurvivor)
+        if (StunLoop != null && localIsSurvivor)
         {
             // Survivors hear the stun loop over 30% of its original range; the monster hears it at
             // 70% volume. This runs after the volume was zeroed, so the else branch scales zero.
             StunLoop.maxDistance *= 0.3f;
         }
-        else
+        else if (StunLoop != null)
         {
             StunLoop.volume *= 0.7f;
         }
