@@ -583,6 +583,11 @@ public class PanelManager : MonoBehaviour {
         {
             yield return this.StartCoroutine(FadeIn());
         }
+        else
+        {
+            fadeInAfterFadeOut = true;
+            State = PanelManagerState.Idle;
+        }
     }
 
     // Check if we are fading panels and end if we are
