@@ -60,6 +60,8 @@ class PhotoModeCamera : MonoBehaviour
     public void Destroy()
     {
         StageScript.Instance.LocalCharacter.Body.SetLocalRenderersAlpha(0.0f);
+        if (StageScript.Instance.LocalCharacter.IsSurvivor)
+            (StageScript.Instance.LocalCharacter.Data as SurvivorData).DisableSanityLoss = false;
         StageScript.Instance.LocalCharacterMovement.FPSCamera.enabled = true;
         StageScript.Instance.LocalCharacterMovement.Camera.GetComponent<CameraDepthOfField>().enabled = true;
         StopAllCoroutines();
@@ -137,8 +139,8 @@ class PhotoModeCamera : MonoBehaviour
             if (Input.GetKey(KeyCode.Delete)) focusSettings.range = System.Math.Max(0, focusSettings.range - 2.5f * Time.unscaledDeltaTime);
 
             // Sanity
-            if (Input.GetKey(KeyCode.Alpha9)) { SurvivorData survivorData = StageScript.Instance.LocalCharacter.Data as SurvivorData; survivorData.Sanity.Progress = System.Math.Max(0.1f, survivorData.Sanity.Progress - 0.5f * Time.unscaledDeltaTime); }
-            if (Input.GetKey(KeyCode.Alpha0)) { (StageScript.Instance.LocalCharacter.Data as SurvivorData).Sanity.Progress += 0.5f * Time.unscaledDeltaTime; }
+            if (StageScript.Instance.LocalCharacter.IsSurvivor && Input.GetKey(KeyCode.Alpha9)) { SurvivorData survivorData = StageScript.Instance.LocalCharacter.Data as SurvivorData; survivorData.Sanity.Progress = System.Math.Max(0.1f, survivorData.Sanity.Progress - 0.5f * Time.unscaledDeltaTime); }
+            if (StageScript.Instance.LocalCharacter.IsSurvivor && Input.GetKey(KeyCode.Alpha0)) { (StageScript.Instance.LocalCharacter.Data as SurvivorData).Sanity.Progress += 0.5f * Time.unscaledDeltaTime; }
             if (StageScript.Instance.LocalCharacter.IsSurvivor)
             {
                 (StageScript.Instance.LocalCharacter.Data as SurvivorData).DisableSanityRegeneration(1.0f);
