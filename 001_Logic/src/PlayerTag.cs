@@ -56,6 +56,17 @@ public class PlayerTag : MonoBehaviour
 	{	
 		// Shows the current info at once with no fade, so Update does not start a Switch on
 		// enable.
+		// A fade cut short by disabling leaves its coroutine reference and faded alphas behind.
+		this.switchCoroutine = null;
+		if (this.Level != null)
+		{
+			this.Level.alpha = 1f;
+		}
+		if (this.LevelProgress != null)
+		{
+			this.LevelProgress.alpha = 1f;
+		}
+
 		lastInfo = this.Info;
 		this.doSwitchInfo();
 
@@ -163,12 +174,12 @@ public class PlayerTag : MonoBehaviour
 
 	private void updateScore()
 	{
-		if (this.gameData == null)
+		if (this.gameData == null || this.gameData.LastRoundScore == null)
 		{
 			return;
 		}
 
-		// Assumes LastRoundScore is not null whenever gameData exists.
+		// LastRoundScore stays null until a round has been scored.
 		var score = this.gameData.LastRoundScore.GetFullScoreByIndex(this.Index);
 		if (score == null)
 		{
@@ -182,7 +193,7 @@ public class PlayerTag : MonoBehaviour
 
 	private void updateTapesKills()
 	{
-		if (this.gameData == null)
+		if (this.gameData == null || this.gameData.LastRoundScore == null)
 		{
 			return;
 		}
@@ -212,7 +223,7 @@ public class PlayerTag : MonoBehaviour
 
 	private void updateSurvivorsSavedCaught()
 	{
-		if (this.gameData == null)
+		if (this.gameData == null || this.gameData.LastRoundScore == null)
 		{
 			return;
 		}
@@ -239,7 +250,7 @@ public class PlayerTag : MonoBehaviour
 
 	private void updateLightsticksTotems()
 	{
-		if (this.gameData == null)
+		if (this.gameData == null || this.gameData.LastRoundScore == null)
 		{
 			return;
 		}
