@@ -182,6 +182,7 @@ public class QuickJoinScript : MonoBehaviour
     {
       Debug.LogError((object) "Not allowed to join online sessions");
       PanelManager.Instance.Pop(true);
+      yield break;
     }
     gamers.Add(localGamer);
     SessionFindProperties findProperties = new SessionFindProperties();
