@@ -143,7 +143,9 @@ public class RitualPentagramInstance : GoalInstance
         if (itemsPicked == GameGlobals.Goals_RitualItemsRequired(StageScript.Instance.InitialSurvivorCount))
         {
             unlocked = true;
-            ReadyFX.SetActive(true);
+            if (ReadyFX != null) {
+                ReadyFX.SetActive(true);
+            }
             if (ActiveFX != null) {
                 Light light = ActiveFX.GetComponentInChildren<Light>();
                 if (light != null) {
