@@ -276,6 +276,7 @@ public class SimpleAnimation : MonoBehaviour
     {
         // Reset also changes Reverse, which decides which pair of values ApplyAnimation(0) uses.
         Reverse = reverse;
+        StopAllCoroutines();
         ApplyAnimation(0);
 
         // In reverse, progress 0 is the end state, so the end effect marks arrival there.
