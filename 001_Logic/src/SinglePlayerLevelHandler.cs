@@ -58,10 +58,11 @@ public class SinglePlayerLevelHandler : GalleryLevelHandler
 		{
 			var levelDef = Resources.Load<LevelDefinition>("Levels/Random");
 			// The preview is instantiated twice, and the returned copy takes the name of the
-			// first, which avoids an added "(Clone)" suffix.
+			// first, which avoids an added "(Clone)" suffix; the first copy is then destroyed.
 			var sceneObj = GameObject.Instantiate(levelDef.PreviewObject) as GameObject;
 			var obj = GameObject.Instantiate(sceneObj);
 			obj.name = sceneObj.name;
+			GameObject.Destroy(sceneObj);
 			return obj;
 		}
 		return base.GetSelectedModel(selectedIndex - 1, selectedVariation);
