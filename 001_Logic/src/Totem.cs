@@ -152,7 +152,7 @@ public class Totem : MonoBehaviour {
 			screenPos = cam.WorldToScreenPoint(pos);
 			if(screenPos.z > 0 && screenPos.x > 0 && screenPos.y > 0 && screenPos.x < cam.pixelWidth && screenPos.y < cam.pixelHeight) {
 				// A hit on an occluder that is not part of a totem hides this sample.
-				if(Physics.Raycast(cam.transform.position, totemDir, out hit, distance, 1<<GameGlobals.LayerOccluder)) {
+				if(Physics.Raycast(cam.transform.position, pos-cam.transform.position, out hit, Vector3.Distance(cam.transform.position, pos), 1<<GameGlobals.LayerOccluder)) {
 					if(hit.collider.GetComponentInParent<Totem>() == null) {
 						continue;
 					}
