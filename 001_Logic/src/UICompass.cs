@@ -145,15 +145,18 @@ public class UICompass : MonoBehaviour
             targetEnableAngle ? 1 : 0,
             ref targetConeAlphaVel,
             0.1f);
-        CenterSprite.color = new Color(color.r, color.g, color.b, CenterSprite.alpha);
-        // Widget sizes are integers; the dot shrinks to half size while the cone is shown.
-        CenterSprite.width = Mathf.RoundToInt(
-            Mathf.SmoothDamp(
-                CenterSprite.width,
-                targetEnableAngle ? centerSize*0.5f : centerSize,
-                ref centerSizeVel,
-                0.1f));
-        CenterSprite.height = CenterSprite.width;
+        if (CenterSprite)
+        {
+            CenterSprite.color = new Color(color.r, color.g, color.b, CenterSprite.alpha);
+            // Widget sizes are integers; the dot shrinks to half size while the cone is shown.
+            CenterSprite.width = Mathf.RoundToInt(
+                Mathf.SmoothDamp(
+                    CenterSprite.width,
+                    targetEnableAngle ? centerSize*0.5f : centerSize,
+                    ref centerSizeVel,
+                    0.1f));
+            CenterSprite.height = CenterSprite.width;
+        }
 
         widget.alpha = Mathf.SmoothDamp(
             widget.alpha,
