@@ -43,6 +43,8 @@ public class UIParticles : MonoBehaviour
             // Restarts the system on every enable.
             _particleSystem.Simulate(0f, true, true);
         }
+
+        lastTime = Time.realtimeSinceStartup;
     }
 
     private void Update()
