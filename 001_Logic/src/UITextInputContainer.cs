@@ -57,12 +57,13 @@ public class UITextInputContainer : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// The game object is activated before labels are set; the input field itself is not re-enabled
-	/// here.
+	/// The game object and the input field are activated before labels are set.
 	/// </summary>
 	public void Show(string titleText, string bodyText, string okText, string cancelText, string defaultText) {
 
 		NGUITools.SetActive(gameObject, true);
+		NGUITools.SetActive(inputLabel.gameObject, true);
+		inputLabel.enabled = true;
 
 		title.text = titleText;
 		body.text = bodyText;
