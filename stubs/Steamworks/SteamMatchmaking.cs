@@ -265,6 +265,22 @@ namespace Steamworks
             return true;
         }
 
+        /// <summary>Only the owner removes lobby data; a removed key raises LobbyDataUpdate_t for the members.</summary>
+        public static bool DeleteLobbyData(CSteamID steamIDLobby, string pchKey)
+        {
+            lock (sync)
+            {
+                Lobby lobby;
+                if (pchKey == null || !lobbies.TryGetValue(steamIDLobby.m_SteamID, out lobby) || lobby.Owner != SteamState.LocalUser || !lobby.Data.Remove(pchKey))
+                {
+                    return false;
+                }
+                lobby.Keys.Remove(pchKey);
+            }
+            Dispatcher.Post(new LobbyDataUpdate_t { m_ulSteamIDLobby = steamIDLobby.m_SteamID, m_bSuccess = 1 });
+            return true;
+        }
+
         public static int GetLobbyDataCount(CSteamID steamIDLobby)
         {
             lock (sync)

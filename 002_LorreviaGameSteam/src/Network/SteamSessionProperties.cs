@@ -199,8 +199,15 @@ namespace Lorrevia.Game.Steam.Network
 				{
 					return;
 				}
-				this.values[index] = value.Value;
-				SteamMatchmaking.SetLobbyData(this.lobby, GameMath.IntToString(index), GameMath.IntToString(value.Value));
+				this.values[index] = value;
+				if (value.HasValue)
+				{
+					SteamMatchmaking.SetLobbyData(this.lobby, GameMath.IntToString(index), GameMath.IntToString(value.Value));
+				}
+				else
+				{
+					SteamMatchmaking.DeleteLobbyData(this.lobby, GameMath.IntToString(index));
+				}
 			}
 		}
 
