@@ -178,7 +178,7 @@ public class QuickJoinScript : MonoBehaviour
     bool asParty = MilkParty.HasParty;
     List<ISignedInGamer> gamers = new List<ISignedInGamer>();
     ISignedInGamer localGamer = PlatformInterface.Instance.GetGamer(GameManager.MainPlayerIndex.Value);
-    if (!localGamer.AllowOnlineSessions)
+    if (localGamer == null || !localGamer.AllowOnlineSessions)
     {
       Debug.LogError((object) "Not allowed to join online sessions");
       PanelManager.Instance.Pop(true);

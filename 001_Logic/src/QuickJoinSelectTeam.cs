@@ -129,7 +129,7 @@ class QuickJoinSelectTeam : MonoBehaviour
         ISignedInGamer localGamer = PlatformInterface.Instance.GetGamer(Lorrevia.GameUtils.Mode.GameManager.MainPlayerIndex.Value);
         // Without online sessions the poll stops for good, and the labels keep the empty text that
         // Start set.
-        if (!localGamer.AllowOnlineSessions) yield break;
+        if (localGamer == null || !localGamer.AllowOnlineSessions) yield break;
         SessionFindProperties sfp = new SessionFindProperties();
         // These conditions separate quick-join sessions from ranked ones, which differ only in
         // slot 6.

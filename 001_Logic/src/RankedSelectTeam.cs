@@ -121,7 +121,7 @@ class RankedSelectTeam : MonoBehaviour
         List<ISignedInGamer> signedInGamers = new List<ISignedInGamer>();
         ISignedInGamer localGamer = PlatformInterface.Instance.GetGamer(Lorrevia.GameUtils.Mode.GameManager.MainPlayerIndex.Value);
         // Without online sessions the labels stay blank and no polling happens.
-        if (!localGamer.AllowOnlineSessions) yield break;
+        if (localGamer == null || !localGamer.AllowOnlineSessions) yield break;
         SessionFindProperties sfp = new SessionFindProperties();
         sfp[0] = new FindCondition(89, FindCondition.Conditions.Equals);
         sfp[3] = new FindCondition(0, FindCondition.Conditions.Equals);

@@ -47,7 +47,7 @@ class SessionsInProgress : MonoBehaviour
 
         List<ISignedInGamer> signedInGamers = new List<ISignedInGamer>();
         ISignedInGamer localGamer = PlatformInterface.Instance.GetGamer(Lorrevia.GameUtils.Mode.GameManager.MainPlayerIndex.Value);
-        if (!localGamer.AllowOnlineSessions) yield break;
+        if (localGamer == null || !localGamer.AllowOnlineSessions) yield break;
         SessionFindProperties sfp = new SessionFindProperties();
 
         while (true)
