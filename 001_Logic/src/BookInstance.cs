@@ -125,9 +125,10 @@ public class BookInstance : GoalInstance
         }
         if (this.isTarget)
         {
-            // ActiveFX is only null-checked in Start; a target book without it assigned throws
-            // here.
-            this.ActiveFX.SetActive(true);
+            if (this.ActiveFX != null)
+            {
+                this.ActiveFX.SetActive(true);
+            }
         }
         else
         {
