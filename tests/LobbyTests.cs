@@ -74,6 +74,8 @@ public class LobbyTests : IDisposable
         TestGame.Step(3);
         Assert.True(LobbyCountdown.Instance.IsCountdown);
         TestGame.StepUntil(() => remote.Received(MsgType.Highest + 1).Any(), 60 * 8);
+        TestGame.Step();
+        Assert.Equal("MATCHSTARTSIN 0", LobbyCountdown.Instance.gameObject.GetChild("Timeout", true).GetComponent<UILabel>().text);
 
         StartGameMessage sent = new StartGameMessage();
         sent.Deserialize(remote.Received(MsgType.Highest + 1).Single());
