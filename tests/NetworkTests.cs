@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Config;
+using Logic.Mode;
 using Lorrevia;
 using Lorrevia.Game;
 using Lorrevia.Game.Network;
@@ -171,6 +172,23 @@ public class NetworkTests : IDisposable
         TestGame.StepUntil(() => manager.ReadyToBegin);
 
         Assert.True(manager.LocalPlayer.readyToBegin);
+    }
+
+    [Fact]
+    public void AHostWhoseSessionIsGoneStopsHostingWhenOnlinePlayStops()
+    {
+        StartOnline();
+        MilkNetworkManager manager = HostSession();
+        GameManager.SetSetup(new WhiteNoiseGameSetup(PlayerIndex.One));
+        GameManager.StartGame();
+        manager.LeaveSession();
+        TestGame.Step(2);
+        Assert.Null(manager.Session);
+        Assert.True(NetworkServer.active);
+
+        GameManager.GetPersistentData<WhiteNoisePersistentGameData>().StopOnline();
+
+        Assert.False(NetworkServer.active);
     }
 
     [Fact]
