@@ -241,6 +241,8 @@ public class MatchTests : IDisposable
         stage.Monster.transform.position = stage.LocalCharacter.transform.position + new Vector3(0f, 0f, 1f);
         int caught = 0;
         stage.OnSurvivorCaught += survivor => caught++;
+        MilkFirstPersonController walk = stage.LocalCharacterMovement.FirstPersonController;
+        float unhurt = walk.WalkingSpeed;
 
         for (int lives = 2; lives > 0; lives--)
         {
@@ -250,6 +252,9 @@ public class MatchTests : IDisposable
             TestGame.StepUntil(() => me.State == SurvivorData.SurvivorStates.Standard && monster.State != MonsterData.MonsterStates.Catch, 3000);
             Assert.Equal(lives, me.LivesLeft);
             Assert.Equal(3 - lives, caught);
+            // The wound slows the walk from then on.
+            TestGame.Step(5);
+            Assert.Equal(unhurt * GameGlobals.SurvivorWoundedSpeed(me.Lives, me.Vitality), walk.WalkingSpeed, 4);
         }
         monster.CatchSurvivor(me);
         TestGame.Step();
