@@ -132,6 +132,18 @@ public class NetworkTests : IDisposable
     }
 
     [Fact]
+    public void ASessionPropertyTheHostClearsReadsNullInTheFoundSession()
+    {
+        StartOnline();
+        ISession session = CreateSession(GameModes.Standard);
+        session.SetJoinable(true);
+
+        session.SessionProperties[5] = null;
+
+        Assert.Null(Assert.Single(Find(GameModes.Standard).Sessions).SessionProperties[5]);
+    }
+
+    [Fact]
     public void ASessionIsListedForJoiningOnlyOnceOpenAndWhilePlayingOnlyIfItTakesJoinsInProgress()
     {
         StartOnline();
