@@ -196,6 +196,40 @@ public class MatchTests : IDisposable
     }
 
     [Fact]
+    public void TheActionBarFadesOutWhenTheReadEndsThoughAPauseHidTheHudMeanwhile()
+    {
+        var books = new GoalSpawnSelection(LandmarkGoals.Books, 0, new List<byte> { 0, 1 });
+        StageScript stage = StageScene.PlaySolo("Manor", Teams.Survivors, "Wraith", books);
+        var keys = StageScene.BindKeys(stage);
+        SurvivorData me = ((SurvivorController)stage.LocalCharacter).Data;
+        // The HUD's action bar: its widget and sound, the progress bar and the icon.
+        GameObject hud = PanelManager.Instance.CurrentPanel.gameObject;
+        GameObject action = new GameObject("ActionProgress");
+        action.transform.parent = hud.transform;
+        UIWidget widget = action.AddComponent<UIWidget>();
+        action.AddComponent<AudioSource>();
+        UIProgressBar bar = new GameObject("Bar").AddComponent<UIProgressBar>();
+        bar.transform.parent = action.transform;
+        bar.foregroundWidget = new GameObject("Foreground").AddComponent<UISprite>();
+        new GameObject("Action_Icon").AddComponent<UISprite>().transform.parent = action.transform;
+        action.AddComponent<ActionProgressHud>();
+        TestGame.Step();
+
+        StageScene.Interact(keys[Actions.Interact], stage.Goals.OfType<BookInstance>().First());
+        Assert.Equal(SurvivorData.SurvivorStates.ReadingBook, me.State);
+        Assert.Equal(1f, widget.alpha);
+        Press(keys[Actions.Pause]);
+        Settle();
+        Assert.False(action.activeInHierarchy);
+        PanelManager.Instance.CurrentPanel.GetComponent<PauseMenu>().Resume();
+        Settle();
+        Assert.True(action.activeInHierarchy);
+        TestGame.StepUntil(() => me.State == SurvivorData.SurvivorStates.Standard, 1200);
+        TestGame.Step(2);
+        Assert.Equal(0f, widget.alpha);
+    }
+
+    [Fact]
     public void ABatteryRechargesTheFlashlightOnceAndAnItemPickedOverAnotherPutsTheFirstBack()
     {
         StageScript stage = StageScene.PlaySolo("Manor", Teams.Survivors, "Wraith");
