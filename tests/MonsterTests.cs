@@ -8,7 +8,8 @@ using Xunit;
 
 /// <summary>
 /// A solo match as the monster against survivor bots: the monster's powers and totems, the perks,
-/// the contextual help, pause and abandon, and photo mode, driven by keys, contacts and frames.
+/// the contextual help, pause and abandon, and photo mode, driven by keys, contacts and frames;
+/// and, from a survivor's side, the monster bot's sight and photo mode.
 /// </summary>
 public class MonsterTests : IDisposable
 {
@@ -76,6 +77,35 @@ public class MonsterTests : IDisposable
         Assert.Equal(1f, Time.timeScale);
         Assert.True(stage.LocalCharacterMovement.FPSCamera.enabled);
         Assert.Null(PhotoModeCamera.instance);
+    }
+
+    [Fact]
+    public void TheMonsterBotFollowsAFootprintInFrontOfItAndNotOneBehindIt()
+    {
+        StageScript stage = StageScene.PlaySolo("Manor", Teams.Survivors, "Wraith");
+        SurvivorController me = (SurvivorController)stage.LocalCharacter;
+        MonsterBotEntityMovement bot = stage.Monster.GetComponent<MonsterBotEntityMovement>();
+        Transform monster = stage.Monster.transform;
+        // The survivor is out of sight (unlit, 25 metres off); a print of hers lies 3 metres
+        // behind the wandering bot, then 3 metres ahead of it.
+        me.Data.SetFlashlight(false);
+        GameObject print = new GameObject("Footprint");
+        print.AddComponent<MeshRenderer>();
+        print.AddComponent<Footprint>().Survivor = me;
+        print.transform.parent = FootprintsRoot.Instance.transform;
+        for (int frame = 0; frame < 120; frame++)
+        {
+            me.transform.position = monster.position + new Vector3(25f, 0f, 0f);
+            print.transform.position = monster.position - monster.forward * 3f;
+            TestGame.Step();
+            Assert.NotEqual(MonsterBotEntityMovement.MonsterStates.FollowingSurvivor, bot.State);
+        }
+        TestGame.StepUntil(() =>
+        {
+            me.transform.position = monster.position + new Vector3(25f, 0f, 0f);
+            print.transform.position = monster.position + monster.forward * 3f;
+            return bot.State == MonsterBotEntityMovement.MonsterStates.FollowingSurvivor;
+        }, 120);
     }
 
     [Fact]
