@@ -80,6 +80,21 @@ public class MonsterTests : IDisposable
     }
 
     [Fact]
+    public void TheMonsterBotChasesAnUnlitSurvivorCloseBy()
+    {
+        StageScript stage = StageScene.PlaySolo("Manor", Teams.Survivors, "Wraith");
+        SurvivorController me = (SurvivorController)stage.LocalCharacter;
+        MonsterBotEntityMovement bot = stage.Monster.GetComponent<MonsterBotEntityMovement>();
+        // Flashlight off, five metres beside the wandering bot.
+        me.Data.SetFlashlight(false);
+        TestGame.StepUntil(() =>
+        {
+            me.transform.position = stage.Monster.transform.position + new Vector3(5f, 0f, 0f);
+            return bot.State == MonsterBotEntityMovement.MonsterStates.FollowingSurvivor;
+        }, 120);
+    }
+
+    [Fact]
     public void TheMonsterBotFollowsAFootprintInFrontOfItAndNotOneBehindIt()
     {
         StageScript stage = StageScene.PlaySolo("Manor", Teams.Survivors, "Wraith");
