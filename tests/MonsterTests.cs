@@ -63,6 +63,30 @@ public class MonsterTests : IDisposable
     }
 
     [Fact]
+    public void SabotageBatteryTakesTheNearestBatteryWhenNoConsumibleIsLeft()
+    {
+        StageScript stage = StageScene.PlaySolo("Manor", Teams.Monster, "Stalker");
+        foreach (SurvivorController bot in stage.Survivors)
+        {
+            bot.GetComponent<SurvivorBotEntityMovement>().enabled = false;
+        }
+        MonsterData monster = stage.Monster.Data;
+        // This Stalker's second power is Sabotage Battery; the survivors have picked up every
+        // consumible, and the monster stands two metres before a battery.
+        monster.CharacterDefinition.Powers[1] = MonsterPowers.SabotageBattery;
+        foreach (PickableConsumible item in stage.Consumibles)
+        {
+            item.Picked();
+        }
+        PickableBattery battery = stage.Batteries[0];
+        stage.Monster.transform.position = battery.transform.position - new Vector3(0, 0, 2);
+        TestGame.StepUntil(() => monster.CanUsePower(MonsterPowerIndices.Two), 2400);
+        Press(stage, CharacterInput.InputActions.MonsterPower2);
+        TestGame.StepUntil(() => monster.State == MonsterData.MonsterStates.Standard);
+        Assert.True(battery.IsSabotaged);
+    }
+
+    [Fact]
     public void LeavingPhotoModeLetsTimeRunAgain()
     {
         StageScript stage = StageScene.PlaySolo("Manor", Teams.Monster, "Stalker");
