@@ -104,6 +104,26 @@ public class MonsterTests : IDisposable
     }
 
     [Fact]
+    public void LeavingPhotoModeAsASurvivorLetsTheMonsterCostSanityAgain()
+    {
+        StageScript stage = StageScene.PlaySolo("Manor", Teams.Survivors, "Wraith");
+        SurvivorController me = (SurvivorController)stage.LocalCharacter;
+        GameObject photoMode = new GameObject("PhotoMode");
+        photoMode.AddComponent<Light>();
+        PhotoModeCamera camera = photoMode.AddComponent<PhotoModeCamera>();
+        TestGame.Step(3);
+        camera.Destroy();
+        TestGame.Step();
+        // The monster stands still four metres before the survivor's eyes.
+        stage.Monster.GetComponent<MonsterBotEntityMovement>().enabled = false;
+        me.transform.rotation = Quaternion.identity;
+        stage.Monster.transform.position = me.transform.position + new Vector3(0f, 0f, 4f);
+        float sanity = me.Data.Sanity.Progress;
+        TestGame.Step(30);
+        Assert.True(me.Data.Sanity.Progress < sanity, "sanity " + sanity + " -> " + me.Data.Sanity.Progress);
+    }
+
+    [Fact]
     public void TheMonsterBotChasesAnUnlitSurvivorCloseBy()
     {
         StageScript stage = StageScene.PlaySolo("Manor", Teams.Survivors, "Wraith");
