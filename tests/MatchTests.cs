@@ -5,6 +5,7 @@ using Logic.Mode;
 using Lorrevia;
 using Lorrevia.GameUtils.Mode;
 using Lorrevia.Utils;
+using Steamworks;
 using UnityEngine;
 using Xunit;
 using Actions = CharacterInput.InputActions;
@@ -300,6 +301,42 @@ public class MatchTests : IDisposable
         Assert.False(me.IsAlive);
         GameStats.Death death = GameStats.Instance.GetDeaths(stage.CurrentLevelDefinition).Single();
         Assert.Equal(new[] { "Anna", "Wraith" }, new[] { death.Victim, death.Killer });
+    }
+
+    [Fact]
+    public void TheMonsterEarnsCatchUnawareForASurvivorCaughtFromBehindNotFaceToFace()
+    {
+        StageScript stage = StageScene.PlaySolo("Manor", Teams.Monster, "Wraith");
+        MonsterData monster = stage.Monster.Data;
+        Transform hunter = stage.Monster.transform;
+        SurvivorController facing = stage.GetSurvivorFromSlot(100), unaware = stage.GetSurvivorFromSlot(101);
+        // The bots stand by, so none comes to flash the monster off its catch.
+        foreach (SurvivorController bot in stage.Survivors)
+        {
+            bot.GetComponent<SurvivorBotEntityMovement>().enabled = false;
+        }
+        // Steam keeps achievements for the whole run, so an earlier match may have earned this one.
+        SteamUserStats.ClearAchievement("catch_unaware");
+        bool achieved;
+
+        // Each is caught at full sanity with a working flashlight by the monster a step behind it,
+        // facing +z: the first turned toward it, the second looking the same way.
+        Assert.True(facing.Data.Sanity.IsMaxedOut && !facing.Data.IsFlashlightDisabled);
+        facing.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
+        hunter.rotation = Quaternion.identity;
+        hunter.position = facing.transform.position - new Vector3(0f, 0f, 1f);
+        monster.CatchSurvivor(facing.Data);
+        Assert.Equal(SurvivorData.SurvivorStates.Caught, facing.Data.State);
+        Assert.True(SteamUserStats.GetAchievement("catch_unaware", out achieved) && !achieved);
+        TestGame.StepUntil(() => monster.State == MonsterData.MonsterStates.Standard, 3000);
+
+        Assert.True(unaware.Data.Sanity.IsMaxedOut && !unaware.Data.IsFlashlightDisabled);
+        unaware.transform.rotation = Quaternion.identity;
+        hunter.rotation = Quaternion.identity;
+        hunter.position = unaware.transform.position - new Vector3(0f, 0f, 1f);
+        monster.CatchSurvivor(unaware.Data);
+        Assert.Equal(SurvivorData.SurvivorStates.Caught, unaware.Data.State);
+        Assert.True(SteamUserStats.GetAchievement("catch_unaware", out achieved) && achieved);
     }
 
     [Fact]

@@ -108,6 +108,19 @@ namespace Steamworks
             }
         }
 
+        public static bool ClearAchievement(string pchName)
+        {
+            lock (sync)
+            {
+                if (!received || string.IsNullOrEmpty(pchName))
+                {
+                    return false;
+                }
+                achievements[pchName] = false;
+                return true;
+            }
+        }
+
         /// <summary>Sends the changed stats and achievements to the server.</summary>
         public static bool StoreStats()
         {
