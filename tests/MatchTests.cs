@@ -5,6 +5,7 @@ using Logic.Mode;
 using Lorrevia;
 using Lorrevia.GameUtils.Mode;
 using Lorrevia.Utils;
+using Steamworks;
 using UnityEngine;
 using Xunit;
 using Actions = CharacterInput.InputActions;
@@ -196,6 +197,40 @@ public class MatchTests : IDisposable
     }
 
     [Fact]
+    public void TheActionBarFadesOutWhenTheReadEndsThoughAPauseHidTheHudMeanwhile()
+    {
+        var books = new GoalSpawnSelection(LandmarkGoals.Books, 0, new List<byte> { 0, 1 });
+        StageScript stage = StageScene.PlaySolo("Manor", Teams.Survivors, "Wraith", books);
+        var keys = StageScene.BindKeys(stage);
+        SurvivorData me = ((SurvivorController)stage.LocalCharacter).Data;
+        // The HUD's action bar: its widget and sound, the progress bar and the icon.
+        GameObject hud = PanelManager.Instance.CurrentPanel.gameObject;
+        GameObject action = new GameObject("ActionProgress");
+        action.transform.parent = hud.transform;
+        UIWidget widget = action.AddComponent<UIWidget>();
+        action.AddComponent<AudioSource>();
+        UIProgressBar bar = new GameObject("Bar").AddComponent<UIProgressBar>();
+        bar.transform.parent = action.transform;
+        bar.foregroundWidget = new GameObject("Foreground").AddComponent<UISprite>();
+        new GameObject("Action_Icon").AddComponent<UISprite>().transform.parent = action.transform;
+        action.AddComponent<ActionProgressHud>();
+        TestGame.Step();
+
+        StageScene.Interact(keys[Actions.Interact], stage.Goals.OfType<BookInstance>().First());
+        Assert.Equal(SurvivorData.SurvivorStates.ReadingBook, me.State);
+        Assert.Equal(1f, widget.alpha);
+        Press(keys[Actions.Pause]);
+        Settle();
+        Assert.False(action.activeInHierarchy);
+        PanelManager.Instance.CurrentPanel.GetComponent<PauseMenu>().Resume();
+        Settle();
+        Assert.True(action.activeInHierarchy);
+        TestGame.StepUntil(() => me.State == SurvivorData.SurvivorStates.Standard, 1200);
+        TestGame.Step(2);
+        Assert.Equal(0f, widget.alpha);
+    }
+
+    [Fact]
     public void ABatteryRechargesTheFlashlightOnceAndAnItemPickedOverAnotherPutsTheFirstBack()
     {
         StageScript stage = StageScene.PlaySolo("Manor", Teams.Survivors, "Wraith");
@@ -241,6 +276,8 @@ public class MatchTests : IDisposable
         stage.Monster.transform.position = stage.LocalCharacter.transform.position + new Vector3(0f, 0f, 1f);
         int caught = 0;
         stage.OnSurvivorCaught += survivor => caught++;
+        MilkFirstPersonController walk = stage.LocalCharacterMovement.FirstPersonController;
+        float unhurt = walk.WalkingSpeed;
 
         for (int lives = 2; lives > 0; lives--)
         {
@@ -250,6 +287,9 @@ public class MatchTests : IDisposable
             TestGame.StepUntil(() => me.State == SurvivorData.SurvivorStates.Standard && monster.State != MonsterData.MonsterStates.Catch, 3000);
             Assert.Equal(lives, me.LivesLeft);
             Assert.Equal(3 - lives, caught);
+            // The wound slows the walk from then on.
+            TestGame.Step(5);
+            Assert.Equal(unhurt * GameGlobals.SurvivorWoundedSpeed(me.Lives, me.Vitality), walk.WalkingSpeed, 4);
         }
         monster.CatchSurvivor(me);
         TestGame.Step();
@@ -261,6 +301,42 @@ public class MatchTests : IDisposable
         Assert.False(me.IsAlive);
         GameStats.Death death = GameStats.Instance.GetDeaths(stage.CurrentLevelDefinition).Single();
         Assert.Equal(new[] { "Anna", "Wraith" }, new[] { death.Victim, death.Killer });
+    }
+
+    [Fact]
+    public void TheMonsterEarnsCatchUnawareForASurvivorCaughtFromBehindNotFaceToFace()
+    {
+        StageScript stage = StageScene.PlaySolo("Manor", Teams.Monster, "Wraith");
+        MonsterData monster = stage.Monster.Data;
+        Transform hunter = stage.Monster.transform;
+        SurvivorController facing = stage.GetSurvivorFromSlot(100), unaware = stage.GetSurvivorFromSlot(101);
+        // The bots stand by, so none comes to flash the monster off its catch.
+        foreach (SurvivorController bot in stage.Survivors)
+        {
+            bot.GetComponent<SurvivorBotEntityMovement>().enabled = false;
+        }
+        // Steam keeps achievements for the whole run, so an earlier match may have earned this one.
+        SteamUserStats.ClearAchievement("catch_unaware");
+        bool achieved;
+
+        // Each is caught at full sanity with a working flashlight by the monster a step behind it,
+        // facing +z: the first turned toward it, the second looking the same way.
+        Assert.True(facing.Data.Sanity.IsMaxedOut && !facing.Data.IsFlashlightDisabled);
+        facing.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
+        hunter.rotation = Quaternion.identity;
+        hunter.position = facing.transform.position - new Vector3(0f, 0f, 1f);
+        monster.CatchSurvivor(facing.Data);
+        Assert.Equal(SurvivorData.SurvivorStates.Caught, facing.Data.State);
+        Assert.True(SteamUserStats.GetAchievement("catch_unaware", out achieved) && !achieved);
+        TestGame.StepUntil(() => monster.State == MonsterData.MonsterStates.Standard, 3000);
+
+        Assert.True(unaware.Data.Sanity.IsMaxedOut && !unaware.Data.IsFlashlightDisabled);
+        unaware.transform.rotation = Quaternion.identity;
+        hunter.rotation = Quaternion.identity;
+        hunter.position = unaware.transform.position - new Vector3(0f, 0f, 1f);
+        monster.CatchSurvivor(unaware.Data);
+        Assert.Equal(SurvivorData.SurvivorStates.Caught, unaware.Data.State);
+        Assert.True(SteamUserStats.GetAchievement("catch_unaware", out achieved) && achieved);
     }
 
     [Fact]

@@ -8,7 +8,8 @@ using Xunit;
 
 /// <summary>
 /// A solo match as the monster against survivor bots: the monster's powers and totems, the perks,
-/// the contextual help, pause and abandon, and photo mode, driven by keys, contacts and frames.
+/// the contextual help, pause and abandon, and photo mode, driven by keys, contacts and frames;
+/// and, from a survivor's side, the monster bot's sight and photo mode.
 /// </summary>
 public class MonsterTests : IDisposable
 {
@@ -62,6 +63,30 @@ public class MonsterTests : IDisposable
     }
 
     [Fact]
+    public void SabotageBatteryTakesTheNearestBatteryWhenNoConsumibleIsLeft()
+    {
+        StageScript stage = StageScene.PlaySolo("Manor", Teams.Monster, "Stalker");
+        foreach (SurvivorController bot in stage.Survivors)
+        {
+            bot.GetComponent<SurvivorBotEntityMovement>().enabled = false;
+        }
+        MonsterData monster = stage.Monster.Data;
+        // This Stalker's second power is Sabotage Battery; the survivors have picked up every
+        // consumible, and the monster stands two metres before a battery.
+        monster.CharacterDefinition.Powers[1] = MonsterPowers.SabotageBattery;
+        foreach (PickableConsumible item in stage.Consumibles)
+        {
+            item.Picked();
+        }
+        PickableBattery battery = stage.Batteries[0];
+        stage.Monster.transform.position = battery.transform.position - new Vector3(0, 0, 2);
+        TestGame.StepUntil(() => monster.CanUsePower(MonsterPowerIndices.Two), 2400);
+        Press(stage, CharacterInput.InputActions.MonsterPower2);
+        TestGame.StepUntil(() => monster.State == MonsterData.MonsterStates.Standard);
+        Assert.True(battery.IsSabotaged);
+    }
+
+    [Fact]
     public void LeavingPhotoModeLetsTimeRunAgain()
     {
         StageScript stage = StageScene.PlaySolo("Manor", Teams.Monster, "Stalker");
@@ -76,6 +101,70 @@ public class MonsterTests : IDisposable
         Assert.Equal(1f, Time.timeScale);
         Assert.True(stage.LocalCharacterMovement.FPSCamera.enabled);
         Assert.Null(PhotoModeCamera.instance);
+    }
+
+    [Fact]
+    public void LeavingPhotoModeAsASurvivorLetsTheMonsterCostSanityAgain()
+    {
+        StageScript stage = StageScene.PlaySolo("Manor", Teams.Survivors, "Wraith");
+        SurvivorController me = (SurvivorController)stage.LocalCharacter;
+        GameObject photoMode = new GameObject("PhotoMode");
+        photoMode.AddComponent<Light>();
+        PhotoModeCamera camera = photoMode.AddComponent<PhotoModeCamera>();
+        TestGame.Step(3);
+        camera.Destroy();
+        TestGame.Step();
+        // The monster stands still four metres before the survivor's eyes.
+        stage.Monster.GetComponent<MonsterBotEntityMovement>().enabled = false;
+        me.transform.rotation = Quaternion.identity;
+        stage.Monster.transform.position = me.transform.position + new Vector3(0f, 0f, 4f);
+        float sanity = me.Data.Sanity.Progress;
+        TestGame.Step(30);
+        Assert.True(me.Data.Sanity.Progress < sanity, "sanity " + sanity + " -> " + me.Data.Sanity.Progress);
+    }
+
+    [Fact]
+    public void TheMonsterBotChasesAnUnlitSurvivorCloseBy()
+    {
+        StageScript stage = StageScene.PlaySolo("Manor", Teams.Survivors, "Wraith");
+        SurvivorController me = (SurvivorController)stage.LocalCharacter;
+        MonsterBotEntityMovement bot = stage.Monster.GetComponent<MonsterBotEntityMovement>();
+        // Flashlight off, five metres beside the wandering bot.
+        me.Data.SetFlashlight(false);
+        TestGame.StepUntil(() =>
+        {
+            me.transform.position = stage.Monster.transform.position + new Vector3(5f, 0f, 0f);
+            return bot.State == MonsterBotEntityMovement.MonsterStates.FollowingSurvivor;
+        }, 120);
+    }
+
+    [Fact]
+    public void TheMonsterBotFollowsAFootprintInFrontOfItAndNotOneBehindIt()
+    {
+        StageScript stage = StageScene.PlaySolo("Manor", Teams.Survivors, "Wraith");
+        SurvivorController me = (SurvivorController)stage.LocalCharacter;
+        MonsterBotEntityMovement bot = stage.Monster.GetComponent<MonsterBotEntityMovement>();
+        Transform monster = stage.Monster.transform;
+        // The survivor is out of sight (unlit, 25 metres off); a print of hers lies 3 metres
+        // behind the wandering bot, then 3 metres ahead of it.
+        me.Data.SetFlashlight(false);
+        GameObject print = new GameObject("Footprint");
+        print.AddComponent<MeshRenderer>();
+        print.AddComponent<Footprint>().Survivor = me;
+        print.transform.parent = FootprintsRoot.Instance.transform;
+        for (int frame = 0; frame < 120; frame++)
+        {
+            me.transform.position = monster.position + new Vector3(25f, 0f, 0f);
+            print.transform.position = monster.position - monster.forward * 3f;
+            TestGame.Step();
+            Assert.NotEqual(MonsterBotEntityMovement.MonsterStates.FollowingSurvivor, bot.State);
+        }
+        TestGame.StepUntil(() =>
+        {
+            me.transform.position = monster.position + new Vector3(25f, 0f, 0f);
+            print.transform.position = monster.position + monster.forward * 3f;
+            return bot.State == MonsterBotEntityMovement.MonsterStates.FollowingSurvivor;
+        }, 120);
     }
 
     [Fact]
