@@ -409,7 +409,7 @@ public class ContextualHelpHud : MonoBehaviour
         else
           this.UpdateGhost();
       }
-      yield return (object) new WaitForSeconds(1f);
+      yield return new WaitForSeconds(1f);
     }
   }
 
@@ -440,17 +440,17 @@ public class ContextualHelpHud : MonoBehaviour
   private IEnumerator ShowTip(string text)
   {
     this.label.text = text;
-    yield return (object) Coroutines.LerpValue(0.0f, 1f, (System.Action<float>) (f =>
+    yield return Coroutines.LerpValue(0.0f, 1f, f =>
     {
       this.widget.alpha = f;
       this.widget.transform.localScale = new Vector3(f, f, f);
-    }), Coroutines.LerpType.SmoothStep, 0.6f);
-    yield return (object) new WaitForSeconds(6.5f);
-    yield return (object) Coroutines.LerpValue(1f, 0.0f, (System.Action<float>) (f =>
+    }, Coroutines.LerpType.SmoothStep, 0.6f);
+    yield return new WaitForSeconds(6.5f);
+    yield return Coroutines.LerpValue(1f, 0.0f, f =>
     {
       this.widget.alpha = f;
       this.widget.transform.localScale = new Vector3(f, f, f);
-    }), Coroutines.LerpType.SmoothStep, 0.6f);
+    }, Coroutines.LerpType.SmoothStep, 0.6f);
     this.tipCoroutine = (IEnumerator) null;
   }
 

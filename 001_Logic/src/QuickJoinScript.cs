@@ -56,7 +56,7 @@ public class QuickJoinScript : MonoBehaviour
     GameObject childWithSuffix = SceneUtils.GetChildWithSuffix(this.gameObject, this.CancelTag);
     if (GameInit.Instance.InviteAccepted != null)
     {
-      Debug.Log((object) "QuickJoinScript mode: InviteAccepted");
+      Debug.Log("QuickJoinScript mode: InviteAccepted");
       if ((UnityEngine.Object) childWithSuffix != (UnityEngine.Object) null)
         childWithSuffix.SetActive(true);
       this.StartCoroutine(this.JoinInvited(GameInit.Instance.InviteAccepted.Gamer, GameInit.Instance.InviteAccepted.Parameters));
@@ -64,7 +64,7 @@ public class QuickJoinScript : MonoBehaviour
     }
     else if (GameInit.Instance.PartyJoinGameArgs != null)
     {
-      Debug.Log((object) "QuickJoinScript mode: PartyJoinGame");
+      Debug.Log("QuickJoinScript mode: PartyJoinGame");
       if ((UnityEngine.Object) childWithSuffix != (UnityEngine.Object) null)
         childWithSuffix.SetActive(true);
       this.StartCoroutine(this.JoinPartyGame(MilkParty.Instance.Party, GameInit.Instance.PartyJoinGameArgs.Parameters));
@@ -72,7 +72,7 @@ public class QuickJoinScript : MonoBehaviour
     }
     else if (GameInit.Instance.InvitePartyAccepted != null)
     {
-      Debug.Log((object) "QuickJoinScript mode: PartyJoin");
+      Debug.Log("QuickJoinScript mode: PartyJoin");
       if ((UnityEngine.Object) childWithSuffix != (UnityEngine.Object) null)
         childWithSuffix.SetActive(false);
       this.StartCoroutine(this.JoinParty(GameInit.Instance.InvitePartyAccepted.Gamer, GameInit.Instance.InvitePartyAccepted.Parameters));
@@ -83,31 +83,31 @@ public class QuickJoinScript : MonoBehaviour
       switch (this.mode)
       {
         case QuickJoinScript.Mode.CreatePrivateGame:
-          Debug.Log((object) "QuickJoinScript mode: CreatePrivateGame");
+          Debug.Log("QuickJoinScript mode: CreatePrivateGame");
           if ((UnityEngine.Object) childWithSuffix != (UnityEngine.Object) null)
             childWithSuffix.SetActive(false);
           this.StartCoroutine(this.CreateGame(false, this.gameMode, this.difficulty, false));
           break;
         case QuickJoinScript.Mode.CreatePublicGame:
-          Debug.Log((object) "QuickJoinScript mode: CreatePublicGame");
+          Debug.Log("QuickJoinScript mode: CreatePublicGame");
           if ((UnityEngine.Object) childWithSuffix != (UnityEngine.Object) null)
             childWithSuffix.SetActive(false);
           this.StartCoroutine(this.CreateGame(true, this.gameMode, this.difficulty, false));
           break;
         case QuickJoinScript.Mode.JoinGame:
-          Debug.Log((object) "QuickJoinScript mode: JoinGame");
+          Debug.Log("QuickJoinScript mode: JoinGame");
           if ((UnityEngine.Object) childWithSuffix != (UnityEngine.Object) null)
             childWithSuffix.SetActive(true);
           this.StartCoroutine(this.JoinGame(this.joinSession));
           break;
         default:
-          Debug.Log((object) "QuickJoinScript mode: QuickJoin");
+          Debug.Log("QuickJoinScript mode: QuickJoin");
           if ((UnityEngine.Object) childWithSuffix != (UnityEngine.Object) null)
             childWithSuffix.SetActive(true);
           this.StartCoroutine(this.QuickJoin(this.desiredTeam, GameModes.Standard));
           break;
         case QuickJoinScript.Mode.Ranked:
-          Debug.Log((object) "QuickJoinScript mode: Ranked");
+          Debug.Log("QuickJoinScript mode: Ranked");
           if ((UnityEngine.Object) childWithSuffix != (UnityEngine.Object) null)
             childWithSuffix.SetActive(true);
           this.StartCoroutine(this.QuickJoin(this.desiredTeam, GameModes.Ranked));
@@ -118,7 +118,7 @@ public class QuickJoinScript : MonoBehaviour
 
   public void Cancel()
   {
-    UnityEngine.Debug.Log((object) "Cancelled");
+    UnityEngine.Debug.Log("Cancelled");
     this.cancel.Value = true;
   }
 
@@ -180,7 +180,7 @@ public class QuickJoinScript : MonoBehaviour
     ISignedInGamer localGamer = PlatformInterface.Instance.GetGamer(GameManager.MainPlayerIndex.Value);
     if (localGamer == null || !localGamer.AllowOnlineSessions)
     {
-      Debug.LogError((object) "Not allowed to join online sessions");
+      Debug.LogError("Not allowed to join online sessions");
       PanelManager.Instance.Pop(true);
       yield break;
     }
@@ -255,7 +255,7 @@ public class QuickJoinScript : MonoBehaviour
           yield return NetworkInterface.Instance.Join(gamers, sessions[i], joined);
         else
           yield return NetworkInterface.Instance.JoinAsParty(MilkParty.Instance.Party, sessions[i], joined);
-        Debug.Log((object) ("Joined: " + joined.Value));
+        Debug.Log("Joined: " + joined.Value);
         if (joined.Value != null)
         {
           this.label.text = Localization.Get("JoiningGame") + " " + (i + 1) + "/" + sessionCount;
@@ -274,7 +274,7 @@ public class QuickJoinScript : MonoBehaviour
     if ((UnityEngine.Object) networkManager.Value == (UnityEngine.Object) null && !this.cancel.Value)
     {
       this.label.text = Localization.Get("CreatingLobby");
-      Debug.Log((object) "Creating session");
+      Debug.Log("Creating session");
       ISessionProperties properties = NetworkInterface.Instance.CreateSessionProperties();
       properties[0] = 89;
       properties[3] = 0;
@@ -298,7 +298,7 @@ public class QuickJoinScript : MonoBehaviour
         yield return NetworkInterface.Instance.Create(SessionType.Online, visibility, gamers, GameGlobals.MaxPlayerCount(gameMode), properties, false, created);
       else
         yield return NetworkInterface.Instance.CreateAsParty(SessionType.Online, visibility, MilkParty.Instance.Party, GameGlobals.MaxPlayerCount(gameMode), properties, false, created);
-      Debug.Log((object) ("Result: " + created.Value));
+      Debug.Log("Result: " + created.Value);
       if (created.Value != null)
       {
         Future<ISession, SessionJoinError, long> invisibleSession = new Future<ISession, SessionJoinError, long>();
@@ -314,7 +314,7 @@ public class QuickJoinScript : MonoBehaviour
       }
       else
       {
-        Debug.LogError((object) "Could not create session!");
+        Debug.LogError("Could not create session!");
       }
     }
     // Waits one frame before reading the result, so that the manager's local player and server
@@ -336,7 +336,7 @@ public class QuickJoinScript : MonoBehaviour
         }
         else
         {
-          Debug.LogError((object) "Local player not found!");
+          Debug.LogError("Local player not found!");
           PanelManager.Instance.Push("UI/Menu/MatchLobby", true);
         }
       }
@@ -392,7 +392,7 @@ public class QuickJoinScript : MonoBehaviour
     properties[5] = isDedicated ? 0 : PlayerProgressManager.Instance.PlayerLevel;
     properties[6] = (int) mode;
     this.label.text = Localization.Get("CreatingLobby");
-    Debug.Log((object) "Creating session");
+    Debug.Log("Creating session");
     Future<ISession, SessionJoinError, long> created = new Future<ISession, SessionJoinError, long>();
     SessionVisibility visibility = isPublic ? SessionVisibility.Public : SessionVisibility.Private;
     bool asParty = MilkParty.HasParty;
@@ -400,7 +400,7 @@ public class QuickJoinScript : MonoBehaviour
       yield return NetworkInterface.Instance.Create(SessionType.Online, visibility, gamers, GameGlobals.MaxPlayerCount(mode) + (isDedicated ? 1 : 0), properties, false, created);
     else
       yield return NetworkInterface.Instance.CreateAsParty(SessionType.Online, visibility, MilkParty.Instance.Party, GameGlobals.MaxPlayerCount(mode) + (isDedicated ? 1 : 0), properties, false, created);
-    Debug.Log((object) ("Result: " + created.Value));
+    Debug.Log("Result: " + created.Value);
     if (created.Value != null)
     {
       // A second, invisible two-slot session is created next to the listed one and handed to the
@@ -416,11 +416,11 @@ public class QuickJoinScript : MonoBehaviour
     }
     else
     {
-      Debug.LogError((object) "Could not create lobby!");
+      Debug.LogError("Could not create lobby!");
       // When creation fails, Value2 and Value3 of the future hold the session error and its code,
       // which are shown to the user.
       string error = this.GetJoinError(created.Value2);
-      PanelManager.Instance.ShowMessageBox(Localization.Get("CreateErrorTitle").ToUpper(), string.Format(Localization.Get("CreateErrorText"), (object) error, (object) created.Value3), new Action<bool>((bool b) =>
+      PanelManager.Instance.ShowMessageBox(Localization.Get("CreateErrorTitle").ToUpper(), string.Format(Localization.Get("CreateErrorText"), error, created.Value3), new Action<bool>((bool b) =>
       {
         PanelManager.Instance.EndFade(PanelManager.EndFadeOptions.Both);
         PanelManager.Instance.Pop(true);
@@ -440,7 +440,7 @@ public class QuickJoinScript : MonoBehaviour
     else
     {
       string error = this.GetJoinError(networkManager.Value2);
-      PanelManager.Instance.ShowMessageBox(Localization.Get("CreateErrorTitle").ToUpper(), string.Format(Localization.Get("CreateErrorText"), (object) error, (object) (int) networkManager.Value2), new Action<bool>((bool b) =>
+      PanelManager.Instance.ShowMessageBox(Localization.Get("CreateErrorTitle").ToUpper(), string.Format(Localization.Get("CreateErrorText"), error, (int) networkManager.Value2), new Action<bool>((bool b) =>
       {
         PanelManager.Instance.EndFade(PanelManager.EndFadeOptions.Both);
         PanelManager.Instance.Pop(true);
@@ -457,12 +457,12 @@ public class QuickJoinScript : MonoBehaviour
     ISignedInGamer localGamer = PlatformInterface.Instance.GetGamer(GameManager.MainPlayerIndex.Value);
     if (localGamer == null)
     {
-      Debug.LogError((object) "Gamer is null!");
+      Debug.LogError("Gamer is null!");
       PanelManager.Instance.Pop(true);
       yield break;
     }
     if ((UnityEngine.Object) this.label == (UnityEngine.Object) null)
-      Debug.LogError((object) "Label is null!");
+      Debug.LogError("Label is null!");
     Future<MilkNetworkManager, ConnectionError> networkManager = new Future<MilkNetworkManager, ConnectionError>();
     this.label.text = Localization.Get("JoiningLobby");
     List<ISignedInGamer> gamers = new List<ISignedInGamer>();
@@ -481,7 +481,7 @@ public class QuickJoinScript : MonoBehaviour
       int? invisible = joined.Value.SessionProperties[3];
       if (version.GetValueOrDefault() != 89 || invisible.GetValueOrDefault() != 0)
       {
-        Debug.LogError((object) "Tried to join a game with a different network version!");
+        Debug.LogError("Tried to join a game with a different network version!");
         joined.Value.Leave();
         // Setting Value2 here lets the error branch below report a connection error even though
         // the session join itself succeeded.
@@ -502,7 +502,7 @@ public class QuickJoinScript : MonoBehaviour
       PanelManager.Instance.CreatePanel("UI/Menu/LobbyCountdown");
       if ((UnityEngine.Object) networkManager.Value.ServerBehaviour == (UnityEngine.Object) null)
       {
-        Debug.LogError((object) "ServerBehaviour is null!");
+        Debug.LogError("ServerBehaviour is null!");
         PanelManager.Instance.Push("UI/Menu/MatchLobby", true);
       }
       else if (networkManager.Value.ServerBehaviour.GetComponent<WhiteNoiseNetworkServerBehaviour>().IsCoop)
@@ -531,10 +531,10 @@ public class QuickJoinScript : MonoBehaviour
       {
         error = this.GetJoinError(joined.Value2);
       }
-      Debug.LogError((object) ("Could not join game! " + (joined.Value != null ? networkManager.Value2.ToString() : joined.Value2.ToString())));
+      Debug.LogError("Could not join game! " + (joined.Value != null ? networkManager.Value2.ToString() : joined.Value2.ToString()));
       if (showError)
       {
-        PanelManager.Instance.ShowMessageBox(Localization.Get("JoinErrorTitle").ToUpper(), string.Format(Localization.Get("JoinErrorText"), (object) error, (object) (joined.Value != null ? (long) networkManager.Value2 : joined.Value3)), new Action<bool>((bool b) =>
+        PanelManager.Instance.ShowMessageBox(Localization.Get("JoinErrorTitle").ToUpper(), string.Format(Localization.Get("JoinErrorText"), error, (joined.Value != null ? (long) networkManager.Value2 : joined.Value3)), new Action<bool>((bool b) =>
         {
           PanelManager.Instance.EndFade(PanelManager.EndFadeOptions.Both);
           PanelManager.Instance.Pop(true);
@@ -563,7 +563,7 @@ public class QuickJoinScript : MonoBehaviour
       int? invisible = joined.Value.SessionProperties[3];
       if (version.GetValueOrDefault() != 89 || invisible.GetValueOrDefault() != 0)
       {
-        Debug.LogError((object) "Tried to join a game with a different network version!");
+        Debug.LogError("Tried to join a game with a different network version!");
         joined.Value.Leave();
         networkManager.Value2 = ConnectionError.VersionMismatch;
       }
@@ -592,8 +592,8 @@ public class QuickJoinScript : MonoBehaviour
         error = this.GetJoinError(networkManager.Value2);
       else
         error = this.GetJoinError(joined.Value2);
-      Debug.LogError((object) ("Could not join game! " + (joined.Value != null ? networkManager.Value2.ToString() : joined.Value2.ToString())));
-      PanelManager.Instance.ShowMessageBox(Localization.Get("JoinErrorTitle").ToUpper(), string.Format(Localization.Get("JoinErrorText"), (object) error, (object) (joined.Value != null ? (long) networkManager.Value2 : joined.Value3)), new Action<bool>((bool b) =>
+      Debug.LogError("Could not join game! " + (joined.Value != null ? networkManager.Value2.ToString() : joined.Value2.ToString()));
+      PanelManager.Instance.ShowMessageBox(Localization.Get("JoinErrorTitle").ToUpper(), string.Format(Localization.Get("JoinErrorText"), error, (joined.Value != null ? (long) networkManager.Value2 : joined.Value3)), new Action<bool>((bool b) =>
       {
         PanelManager.Instance.EndFade(PanelManager.EndFadeOptions.Both);
         PanelManager.Instance.Switch("UI/Menu/MainMenu", true, true);
@@ -616,7 +616,7 @@ public class QuickJoinScript : MonoBehaviour
       int? invisible = joined.Value.SessionProperties[3];
       if (version.GetValueOrDefault() != 89 || invisible.GetValueOrDefault() != 0)
       {
-        Debug.LogError((object) "Tried to join a game with a different network version!");
+        Debug.LogError("Tried to join a game with a different network version!");
         joined.Value.Leave();
         networkManager.Value2 = ConnectionError.VersionMismatch;
       }
@@ -645,8 +645,8 @@ public class QuickJoinScript : MonoBehaviour
         error = this.GetJoinError(networkManager.Value2);
       else
         error = this.GetJoinError(joined.Value2);
-      Debug.LogError((object) ("Could not join game! " + (joined.Value != null ? networkManager.Value2.ToString() : joined.Value2.ToString())));
-      PanelManager.Instance.ShowMessageBox(Localization.Get("JoinErrorTitle").ToUpper(), string.Format(Localization.Get("JoinErrorText"), (object) error, (object) (joined.Value != null ? (long) networkManager.Value2 : joined.Value3)), new Action<bool>((bool b) =>
+      Debug.LogError("Could not join game! " + (joined.Value != null ? networkManager.Value2.ToString() : joined.Value2.ToString()));
+      PanelManager.Instance.ShowMessageBox(Localization.Get("JoinErrorTitle").ToUpper(), string.Format(Localization.Get("JoinErrorText"), error, (joined.Value != null ? (long) networkManager.Value2 : joined.Value3)), new Action<bool>((bool b) =>
       {
         PanelManager.Instance.EndFade(PanelManager.EndFadeOptions.Both);
         PanelManager.Instance.Switch("UI/Menu/MainMenu", true, true);
@@ -724,7 +724,7 @@ public class QuickJoinScript : MonoBehaviour
     WhiteNoisePersistentGameData persistentData;
     if (!GameManager.TryGetPersistentData<WhiteNoisePersistentGameData>(out persistentData))
     {
-      Debug.LogError((object) "Persistent game data not found");
+      Debug.LogError("Persistent game data not found");
       result.Value2 = ConnectionError.UnexpectedError;
       yield break;
     }
@@ -748,14 +748,14 @@ public class QuickJoinScript : MonoBehaviour
     result.Value2 = ConnectionError.Ok;
     if (session == null)
     {
-      Debug.LogError((object) "Session is null!");
+      Debug.LogError("Session is null!");
       result.Value2 = ConnectionError.UnexpectedError;
       yield break;
     }
     SteamSessionProperties steamProperties = session.SessionProperties as SteamSessionProperties;
     if (steamProperties == null)
     {
-      Debug.LogError((object) "Session Properties is null!");
+      Debug.LogError("Session Properties is null!");
       result.Value2 = ConnectionError.UnexpectedError;
       yield break;
     }
@@ -765,7 +765,7 @@ public class QuickJoinScript : MonoBehaviour
     MilkNetworkManager nm = instance.GetComponent<MilkNetworkManager>();
     if ((UnityEngine.Object) nm == (UnityEngine.Object) null)
     {
-      Debug.LogError((object) "NetworkManager is null!");
+      Debug.LogError("NetworkManager is null!");
       result.Value2 = ConnectionError.UnexpectedError;
       yield break;
     }
@@ -801,7 +801,7 @@ public class QuickJoinScript : MonoBehaviour
     }
     catch (Exception e)
     {
-      Debug.LogError((object) ("StartClientAll Exception: " + e.Message + " - " + e.StackTrace));
+      Debug.LogError("StartClientAll Exception: " + e.Message + " - " + e.StackTrace);
       error = true;
       result.Value2 = ConnectionError.ClientError;
     }
@@ -814,7 +814,7 @@ public class QuickJoinScript : MonoBehaviour
       float timeLimit = (nm.connectionConfig.MaxConnectionAttempt + 1) * (long) nm.connectionConfig.ConnectTimeout * 0.001f + 4f;
       if (Time.realtimeSinceStartup - time >= timeLimit)
       {
-        Debug.LogError((object) ("Haven't managed to connect in a while ( " + timeLimit + " ), time out!"));
+        Debug.LogError("Haven't managed to connect in a while ( " + timeLimit + " ), time out!");
         error = true;
         result.Value2 = ConnectionError.Timeout;
       }
@@ -833,7 +833,7 @@ public class QuickJoinScript : MonoBehaviour
     if (error || this.cancel.Value)
     {
       if (!this.cancel.Value)
-        Debug.LogError((object) ("Could not join server. Reason: " + result.Value2));
+        Debug.LogError("Could not join server. Reason: " + result.Value2);
       else
         result.Value2 = ConnectionError.Cancelled;
       if (error)
@@ -876,7 +876,7 @@ public class QuickJoinScript : MonoBehaviour
     nm.connectionConfig.MaxSentMessageQueueSize = (ushort) 512;
     nm.connectionConfig.MaxConnectionAttempt = (byte) 3;
     nm.connectionConfig.PacketSize = (ushort) 1100;
-    UnityEngine.Debug.Log((object) "Connection set up");
+    UnityEngine.Debug.Log("Connection set up");
   }
 
   /// <summary>
@@ -889,7 +889,7 @@ public class QuickJoinScript : MonoBehaviour
     WhiteNoisePersistentGameData persistentData;
     if (!GameManager.TryGetPersistentData<WhiteNoisePersistentGameData>(out persistentData))
     {
-      Debug.LogError((object) "Persistent game data not found");
+      Debug.LogError("Persistent game data not found");
       result.Value2 = ConnectionError.UnexpectedError;
       yield break;
     }
@@ -908,17 +908,17 @@ public class QuickJoinScript : MonoBehaviour
     NetworkServer.Reset();
     MilkNetworkManager nm = null;
     result.Value2 = ConnectionError.Ok;
-    Debug.Log((object) "Configuring server");
+    Debug.Log("Configuring server");
     if ((UnityEngine.Object) MilkNetworkManager.singleton != (UnityEngine.Object) null)
     {
-      Debug.LogError((object) "Server still alive!");
+      Debug.LogError("Server still alive!");
       if (persistentData.StopOnline())
         yield return new WaitForSeconds(0.25f);
     }
     try
     {
       if (ClientScene.readyConnection != null)
-        Debug.LogError((object) "Client scene has a readyconnection");
+        Debug.LogError("Client scene has a readyconnection");
       GameObject prefab = Resources.Load<GameObject>("Network/MilkNetworkManager");
       GameObject instance = UnityEngine.Object.Instantiate<GameObject>(prefab);
       UnityEngine.Object.DontDestroyOnLoad((UnityEngine.Object) instance);
@@ -930,7 +930,7 @@ public class QuickJoinScript : MonoBehaviour
     }
     catch (Exception e)
     {
-      Debug.LogError((object) ("NetworkManager.Instantiate Exception: " + e.Message + " - " + e.StackTrace));
+      Debug.LogError("NetworkManager.Instantiate Exception: " + e.Message + " - " + e.StackTrace);
     }
     persistentData.SetOnline(nm);
     this.SetupConnection(nm);
@@ -940,7 +940,7 @@ public class QuickJoinScript : MonoBehaviour
     }
     catch (Exception e)
     {
-      Debug.LogError((object) ("StartHostAll Exception: " + e.Message + " - " + e.StackTrace));
+      Debug.LogError("StartHostAll Exception: " + e.Message + " - " + e.StackTrace);
       result.Value = (MilkNetworkManager) null;
       result.Value2 = ConnectionError.ServerError;
       UnityEngine.Object.Destroy((UnityEngine.Object) nm.gameObject);
@@ -949,7 +949,7 @@ public class QuickJoinScript : MonoBehaviour
     }
     SteamSessionProperties steamProperties = session.SessionProperties as SteamSessionProperties;
     if (steamProperties == null)
-      Debug.LogError((object) "SessionProperties is null!");
+      Debug.LogError("SessionProperties is null!");
     if (GameStats.Initialized)
       nm.SetBannedPlayers(GameStats.Instance.BannedPlayers);
     // The session is marked joinable twice, one second apart.
@@ -997,8 +997,8 @@ public class QuickJoinScript : MonoBehaviour
     if (!result.Value)
     {
       string error = this.GetJoinError(result.Value2);
-      Debug.LogError((object) ("Could not join party! " + result.Value2.ToString()));
-      PanelManager.Instance.ShowMessageBox(Localization.Get("JoinErrorTitle").ToUpper(), string.Format(Localization.Get("JoinErrorText"), (object) error, (object) result.Value3), new Action<bool>((bool b) =>
+      Debug.LogError("Could not join party! " + result.Value2.ToString());
+      PanelManager.Instance.ShowMessageBox(Localization.Get("JoinErrorTitle").ToUpper(), string.Format(Localization.Get("JoinErrorText"), error, result.Value3), new Action<bool>((bool b) =>
       {
         PanelManager.Instance.EndFade(PanelManager.EndFadeOptions.Both);
         PanelManager.Instance.Switch("UI/Menu/MainMenu", true, true);
@@ -1061,7 +1061,7 @@ public class QuickJoinScript : MonoBehaviour
   /// </summary>
   private static void nm_OnShutdown(MilkNetworkManager nm)
   {
-    UnityEngine.Debug.Log((object) "OnShutdown!");
+    UnityEngine.Debug.Log("OnShutdown!");
     if (!((UnityEngine.Object) nm != (UnityEngine.Object) null))
       return;
     if (nm.Session != null)
@@ -1076,7 +1076,7 @@ public class QuickJoinScript : MonoBehaviour
     WhiteNoisePersistentGameData whiteNoisePersistent;
     if (!GameManager.TryGetPersistentData<WhiteNoisePersistentGameData>(out whiteNoisePersistent))
     {
-      Debug.LogWarning((object) "Persistent game data not found");
+      Debug.LogWarning("Persistent game data not found");
     }
     else
     {
@@ -1126,7 +1126,7 @@ public class QuickJoinScript : MonoBehaviour
     StartGameMessage message = mb as StartGameMessage;
     WhiteNoisePersistentGameData whiteNoisePersistent;
     if (!GameManager.TryGetPersistentData<WhiteNoisePersistentGameData>(out whiteNoisePersistent))
-      Debug.LogWarning((object) "Persistent game data not found");
+      Debug.LogWarning("Persistent game data not found");
     else
     {
       whiteNoisePersistent.NetworkLogic.StartGame();
