@@ -712,17 +712,17 @@ public class CharacterBody : MonoBehaviour
 		bool force = interactableObject != gameObject;
 		if (InteractionNode != null)
 		{
-			Vector3 vector = point - cameraPosition;
+			Vector3 toPoint = point - cameraPosition;
 			// A straight vertical look vector would make LookRotation with up = Vector3.up
 			// degenerate, so the body's forward direction is used instead.
-			if (vector._XZ() == Vector2.zero)
+			if (toPoint._XZ() == Vector2.zero)
 			{
-				vector = base.transform.forward;
+				toPoint = base.transform.forward;
 			}
-			float num = Mathf.Min(0.5f * base.transform.localScale.x, vector.magnitude);
-			vector.Normalize();
-			this.InteractionNode.transform.position = cameraPosition + vector * num;
-			this.InteractionNode.transform.rotation = Quaternion.LookRotation(vector, Vector3.up);
+			float nodeDistance = Mathf.Min(0.5f * base.transform.localScale.x, toPoint.magnitude);
+			toPoint.Normalize();
+			this.InteractionNode.transform.position = cameraPosition + toPoint * nodeDistance;
+			this.InteractionNode.transform.rotation = Quaternion.LookRotation(toPoint, Vector3.up);
 		}
 		interactableObject = gameObject;
 

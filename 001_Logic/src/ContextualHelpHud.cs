@@ -420,8 +420,8 @@ public class ContextualHelpHud : MonoBehaviour
   {
     // Tips are also dropped while the HUD is disabled or inactive, since a coroutine cannot start
     // there.
-    bool flag = this.CanShowTip(text, level, urgent) && this.enabled && this.gameObject.activeInHierarchy;
-    if (flag)
+    bool shown = this.CanShowTip(text, level, urgent) && this.enabled && this.gameObject.activeInHierarchy;
+    if (shown)
     {
       // Records both the per-text time and the shared last-tip time before showing.
       this.tipTimes[text] = this.lastTip = Time.time;
@@ -431,7 +431,7 @@ public class ContextualHelpHud : MonoBehaviour
       this.tipCoroutine = this.ShowTip(ControllerBindsText.GetLocalized(text));
       this.StartCoroutine(this.tipCoroutine);
     }
-    return flag;
+    return shown;
   }
 
   /// <summary>
@@ -465,15 +465,15 @@ public class ContextualHelpHud : MonoBehaviour
       return false;
     float time = Time.time;
     // An unseen text is treated as last shown at -90 s, so it passes the 90 s check at once.
-    float num = -90f;
-    if (!this.tipTimes.TryGetValue(text, out num))
-      this.tipTimes[text] = num = -90f;
+    float lastShown = -90f;
+    if (!this.tipTimes.TryGetValue(text, out lastShown))
+      this.tipTimes[text] = lastShown = -90f;
     // Example: an Important tip last shown at 100 s may show again after 107.5 s, even if another
     // tip just appeared.
     if (level == ContextualHelpHud.TipsLevel.Important)
-      return time - num > ImportantTipInterval;
+      return time - lastShown > ImportantTipInterval;
     // Urgent skips only the shared 12.5 s gap; the 90 s same-tip rule still applies.
-    return (urgent || time - this.lastTip > TipInterval) && time - num > SameTipInterval;
+    return (urgent || time - this.lastTip > TipInterval) && time - lastShown > SameTipInterval;
   }
 
   private void UpdateMonster()
@@ -504,14 +504,14 @@ public class ContextualHelpHud : MonoBehaviour
   {
     float time = Time.time;
     SurvivorData data = this.survivor.Data;
-    bool flag = GameModesHelper.IsClassic(StageScript.Instance.GameMode);
+    bool isClassic = GameModesHelper.IsClassic(StageScript.Instance.GameMode);
     GoalInstance nearestGoal = StageScript.Instance.GetNearestGoal(this.survivor.transform.position);
     if ((UnityEngine.Object) nearestGoal != (UnityEngine.Object) null)
     {
       float distance = Vector3.Distance(nearestGoal.transform.position, this.survivor.transform.position);
       // Compass hint when the nearest goal is over 13 m away; within 10 m, a goal-specific tip is
       // tried instead.
-      if (!flag && data.CanUseCompass && (double) Time.time - (double) data.LastCompassUse > (double) data.CompassUseInterval + 10.0 && ((double) distance > 13.0 && this.TryShowTip("GameTipSurvivorCompass")))
+      if (!isClassic && data.CanUseCompass && (double) Time.time - (double) data.LastCompassUse > (double) data.CompassUseInterval + 10.0 && ((double) distance > 13.0 && this.TryShowTip("GameTipSurvivorCompass")))
         return;
       if ((double) distance < 10.0)
       {
@@ -551,7 +551,7 @@ public class ContextualHelpHud : MonoBehaviour
       return;
     if (data.IsLosingAdditionalSanity && this.TryShowTip("GameTipSurvivorCharm", ContextualHelpHud.TipsLevel.Important, true))
       return;
-    if (!flag && data.CanUseLightstick && (double) Time.time - (double) data.LastLightstick > (double) data.LightstickInterval + 10.0 && this.TryShowTip("GameTipSurvivorLightstick"))
+    if (!isClassic && data.CanUseLightstick && (double) Time.time - (double) data.LastLightstick > (double) data.LightstickInterval + 10.0 && this.TryShowTip("GameTipSurvivorLightstick"))
       return;
     float dist;
     SurvivorController nearestSurvivor = this.survivor.GetNearestSurvivor(true, out dist);
@@ -569,7 +569,7 @@ public class ContextualHelpHud : MonoBehaviour
     }
     if ((double) data.BatteryLife.Value < 0.5 && this.TryShowTip("GameTipSurvivorFindBatteries"))
       return;
-    if (!flag && data.IsFlashlightAvailable && (!data.FlashlightOn && !data.IsFlashlightDisabled) && this.TryShowTip("GameTipSurvivorFlashlightOff2"))
+    if (!isClassic && data.IsFlashlightAvailable && (!data.FlashlightOn && !data.IsFlashlightDisabled) && this.TryShowTip("GameTipSurvivorFlashlightOff2"))
       return;
     // The generic tips below wait until 60 s after the stage start.
     if ((double) time - (double) StageScript.Instance.StartTime <= 60.0)
@@ -589,8 +589,8 @@ public class ContextualHelpHud : MonoBehaviour
     GoalInstance nearestGoal = StageScript.Instance.GetNearestGoal(this.survivor.transform.position);
     if (!((UnityEngine.Object) nearestGoal != (UnityEngine.Object) null))
       return;
-    float num = Vector3.Distance(nearestGoal.transform.position, this.survivor.transform.position);
-    if ((double) num <= 13.0 || !this.TryShowTip("GameTipSurvivorCompass"))
+    float goalDistance = Vector3.Distance(nearestGoal.transform.position, this.survivor.transform.position);
+    if ((double) goalDistance <= 13.0 || !this.TryShowTip("GameTipSurvivorCompass"))
       return;
   }
 

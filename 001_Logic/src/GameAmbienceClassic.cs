@@ -38,8 +38,8 @@ public class GameAmbienceClassic : MonoBehaviour
 		// Index starts at 1 because index 0 plays only at Start. With 5 clips, 4 cleared goals
 		// gives Lerp(1,4,0.5)=2.5, floored to 2; at 8 or more goals the t clamps to 1, giving the
 		// last clip.
-		int num = Mathf.FloorToInt(Mathf.Lerp(1f, AmbienceProgression.Length - 1, StageScript.Instance.ClearedGoals / 8f));
-		JukeboxScript.Instance.Play(AmbienceProgression[num]);
+		int clipIndex = Mathf.FloorToInt(Mathf.Lerp(1f, AmbienceProgression.Length - 1, StageScript.Instance.ClearedGoals / 8f));
+		JukeboxScript.Instance.Play(AmbienceProgression[clipIndex]);
 	}
 
 	private void Instance_OnOpenFinaleKey(SurvivorController arg1, FinaleKeyInstance arg2)

@@ -99,16 +99,16 @@ public class Lightstick : MonoBehaviour
 				meshRenderer.material.SetColor(ColorID, color);
 			}
 		}
-		Rigidbody component = GetComponent<Rigidbody>();
-		if (component != null)
+		Rigidbody body = GetComponent<Rigidbody>();
+		if (body != null)
 		{
 			// Throws forward within a random 20 degree yaw cone, tilted up by 0.5 to 0.6 before
 			// normalizing.
-			Vector3 vector = Quaternion.Lerp(Quaternion.AngleAxis(-10f, Vector3.up), Quaternion.AngleAxis(10f, Vector3.up), UnityEngine.Random.value) * base.transform.forward + Vector3.up * UnityEngine.Random.Range(0.5f, 0.6f);
-			vector.Normalize();
-			component.AddForce(vector * 9f * forceMultiplier, ForceMode.Impulse);
-			component.AddRelativeTorque(Vector3.right * UnityEngine.Random.Range(3, 8) * forceMultiplier);
-			component.AddRelativeTorque(Vector3.up * UnityEngine.Random.Range(3, 8) * forceMultiplier);
+			Vector3 throwDirection = Quaternion.Lerp(Quaternion.AngleAxis(-10f, Vector3.up), Quaternion.AngleAxis(10f, Vector3.up), UnityEngine.Random.value) * base.transform.forward + Vector3.up * UnityEngine.Random.Range(0.5f, 0.6f);
+			throwDirection.Normalize();
+			body.AddForce(throwDirection * 9f * forceMultiplier, ForceMode.Impulse);
+			body.AddRelativeTorque(Vector3.right * UnityEngine.Random.Range(3, 8) * forceMultiplier);
+			body.AddRelativeTorque(Vector3.up * UnityEngine.Random.Range(3, 8) * forceMultiplier);
 		}
 		StartCoroutine(UpdateLight());
 	}

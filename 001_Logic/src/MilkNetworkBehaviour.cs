@@ -36,23 +36,23 @@ public class MilkNetworkBehaviour : NetworkBehaviour {
 				writer.WritePackedUInt32((uint) ownerSlot);
 	            return true;
 	        }
-	        bool flag = false;
+	        bool wroteDirtyBits = false;
 	        if ((base.syncVarDirtyBits & 1u) != 0u)
 	        {
-	            if (!flag)
+	            if (!wroteDirtyBits)
 	            {
 	                writer.WritePackedUInt32(base.syncVarDirtyBits);
-	                flag = true;
+	                wroteDirtyBits = true;
 	            }
 				writer.WritePackedUInt32((uint) ownerSlot);
 	        }
-	        if (!flag)
+	        if (!wroteDirtyBits)
 	        {
 	            // The dirty mask is always written even when nothing changed, because
 	            // OnDeserialize always reads it first.
 	            writer.WritePackedUInt32(base.syncVarDirtyBits);
 	        }
-	        return flag;
+	        return wroteDirtyBits;
 	    }
 	 public override void OnDeserialize(NetworkReader reader, bool initialState)
 	    {
@@ -61,10 +61,10 @@ public class MilkNetworkBehaviour : NetworkBehaviour {
 				ownerSlot = (byte) reader.ReadPackedUInt32();
 	            return;
 	        }
-	        int num = (int) reader.ReadPackedUInt32();
+	        int dirtyBits = (int) reader.ReadPackedUInt32();
 	        // The value follows only when bit 1 was set; otherwise ownerSlot keeps its previous
 	        // value.
-	        if ((num & 1) != 0)
+	        if ((dirtyBits & 1) != 0)
 	        {
 				ownerSlot = (byte) reader.ReadPackedUInt32();
 	        }

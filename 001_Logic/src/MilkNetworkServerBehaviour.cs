@@ -65,8 +65,8 @@ public class MilkNetworkServerBehaviour : NetworkBehaviour
             hostSlot = (byte)reader.ReadPackedUInt32();
             return;
         }
-        int num = (int)reader.ReadPackedUInt32();
-        if ((num & 1) != 0)
+        int dirtyBits = (int)reader.ReadPackedUInt32();
+        if ((dirtyBits & 1) != 0)
         {
             hostSlot = (byte)reader.ReadPackedUInt32();
         }

@@ -1027,9 +1027,9 @@ public class QuickJoinScript : MonoBehaviour
     if (!isServer)
       return;
     ISignedInGamer gamer = PlatformInterface.Instance.GetGamer(GameManager.MainPlayerIndex.Value);
-    string str = gamer.Gamertag;
-    if (string.IsNullOrEmpty(str))
-      str = GameMath.Random.Next(100000).ToString();
+    string serverName = gamer.Gamertag;
+    if (string.IsNullOrEmpty(serverName))
+      serverName = GameMath.Random.Next(100000).ToString();
     MilkNetworkManager singleton = NetworkManager.singleton as MilkNetworkManager;
     if (!((UnityEngine.Object) singleton.matchMaker != (UnityEngine.Object) null))
       return;

@@ -251,13 +251,13 @@ public class StageScript : BaseStageScript
 	{
 		get
 		{
-			int num = 0;
+			int count = 0;
 			foreach (SurvivorController controller in this.survivorList)
 			{
 					if (controller.Data.IsAlive)
-						num++;
+						count++;
 			}
-			return num;
+			return count;
 		}
 	}
 
