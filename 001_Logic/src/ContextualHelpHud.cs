@@ -465,9 +465,9 @@ public class ContextualHelpHud : MonoBehaviour
       return false;
     float time = Time.time;
     // An unseen text is treated as last shown at -90 s, so it passes the 90 s check at once.
-    float lastShown = -90f;
+    float lastShown = -SameTipInterval;
     if (!this.tipTimes.TryGetValue(text, out lastShown))
-      this.tipTimes[text] = lastShown = -90f;
+      this.tipTimes[text] = lastShown = -SameTipInterval;
     // Example: an Important tip last shown at 100 s may show again after 107.5 s, even if another
     // tip just appeared.
     if (level == ContextualHelpHud.TipsLevel.Important)
