@@ -97,18 +97,15 @@ namespace Steamworks
 
         public static bool SetAchievement(string pchName)
         {
-            lock (sync)
-            {
-                if (!received || string.IsNullOrEmpty(pchName))
-                {
-                    return false;
-                }
-                achievements[pchName] = true;
-                return true;
-            }
+            return MarkAchievement(pchName, true);
         }
 
         public static bool ClearAchievement(string pchName)
+        {
+            return MarkAchievement(pchName, false);
+        }
+
+        private static bool MarkAchievement(string pchName, bool achieved)
         {
             lock (sync)
             {
@@ -116,7 +113,7 @@ namespace Steamworks
                 {
                     return false;
                 }
-                achievements[pchName] = false;
+                achievements[pchName] = achieved;
                 return true;
             }
         }
