@@ -59,9 +59,9 @@ class CameraDownsampleEffect : MonoBehaviour
 
 	void OnPostRender()
 	{
-		// A null destination blits to the screen, scaling the low-resolution image with bilinear
-		// filtering.
-		Graphics.Blit(downsampleTarget, null);
+		// The camera's own target is restored first, so the null destination blits to the screen,
+		// scaling the low-resolution image with bilinear filtering.
 		_camera.targetTexture = originalTarget;
+		Graphics.Blit(downsampleTarget, null);
 	}
 }
