@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Logic.Mode;
 using Lorrevia.GameUtils.Mode;
@@ -84,6 +85,24 @@ public class MonsterTests : IDisposable
         Press(stage, CharacterInput.InputActions.MonsterPower2);
         TestGame.StepUntil(() => monster.State == MonsterData.MonsterStates.Standard);
         Assert.True(battery.IsSabotaged);
+    }
+
+    [Fact]
+    public void ACatchEndsTheInnocenceSpeedUpAndSaysSo()
+    {
+        StageScript stage = StageScene.PlaySolo("Manor", Teams.Monster, "Stalker");
+        MonsterData monster = stage.Monster.Data;
+        monster.CharacterDefinition.Powers[1] = MonsterPowers.Innocence;
+        var speedUp = new List<bool>();
+        monster.OnSetLightSpeedUp += on => speedUp.Add(on);
+        monster.GetPowerCooldown(MonsterPowerIndices.Two).MaxOut();
+        monster.SharedPowerCooldown.MaxOut();
+        Press(stage, CharacterInput.InputActions.MonsterPower2);
+        TestGame.StepUntil(() => speedUp.Count == 1);
+
+        monster.CatchSurvivor(stage.Survivors[0].Data);
+        Assert.Equal(MonsterData.MonsterStates.Catch, monster.State);
+        Assert.Equal(new[] { true, false }, speedUp);
     }
 
     [Fact]

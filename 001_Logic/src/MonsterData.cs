@@ -1127,7 +1127,7 @@ public class MonsterData : EntityData
 	private void StopLosingEndurance()
 	{
 		losingEndurance = false;
-		lightSpeedUp = false;
+		StopLightSpeedUp();
 		Endurance.MaxOut();
 	}
 
