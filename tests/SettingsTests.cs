@@ -99,6 +99,18 @@ public class SettingsTests : IDisposable
         Assert.Equal(6, Selector(game, "LightstickColor").CurrentOptionIndex);
         Assert.False(Toggle(game, "ShowTombs").value);
         Assert.Equal(7, PlayerProgressManager.Instance.PlayerLevel);
+
+        // A layout without the language selector saves and closes as well.
+        game.GetComponent<SettingsGameMenu>().Back();
+        MenuScene.SettleOn("UI/Menu/Settings");
+        UnityEngine.Object.DestroyImmediate(Resources.Load<GameObject>("UI/Menu/SettingsGame").GetChild("Settings_Language"));
+        MenuScene.TopPanel.GetComponent<SettingsMenu>().GameSettings();
+        MenuScene.SettleOn("UI/Menu/SettingsGame");
+        game = MenuScene.TopPanel;
+        Selector(game, "GameHelp").SelectNext();
+        game.GetComponent<SettingsGameMenu>().Back();
+        MenuScene.SettleOn("UI/Menu/Settings");
+        Assert.Equal("2", MenuScene.SavedValue("config.xml", "Game/IngameHelp"));
     }
 
     [Fact]

@@ -87,8 +87,7 @@ public class SettingsGameMenu : MonoBehaviour {
 	
 	void GetLanguages()
 	{
-		// With no language selector this does nothing. Back, however, reads languageSelector
-		// without a null check.
+		// With no language selector this does nothing, and Back keeps the current language.
 		if (languageSelector != null) {
 
 			// Add all available languages to the selector
@@ -108,7 +107,7 @@ public class SettingsGameMenu : MonoBehaviour {
 
 	public void Back() {
 		//Save settings
-		if(Lorrevia.Utils.GameMath.Between(0, Localization.knownLanguages.Length-1,languageSelector.CurrentOptionIndex))
+		if(languageSelector != null && Lorrevia.Utils.GameMath.Between(0, Localization.knownLanguages.Length-1,languageSelector.CurrentOptionIndex))
 			Localization.language = Localization.knownLanguages[languageSelector.CurrentOptionIndex];
 		Config.GameConfig.GameConfigSection.InGameHelp = (ContextualHelpHud.TipsLevel)helpSelector.CurrentOptionIndex;
 		Config.GameConfig.GameConfigSection.LightstickColor = (LightstickColors)lightstickColorSelector.CurrentOptionIndex;
