@@ -89,6 +89,10 @@ public class LobbyTests : IDisposable
 
         Assert.Equal(players, manager.PlayerList);
         Assert.All(players, player => Assert.True(player != null));
+        // A loaded notice repeated after the start does not start the match again.
+        remote.Send(WNMsgType.WN_GameLoaded, new EmptyMessage());
+        TestGame.Step(3);
+        Assert.Single(remote.Received(WNMsgType.WN_StartGame));
     }
 
     /// <summary>Opens the details of a lobby player, as a click on its name does.</summary>

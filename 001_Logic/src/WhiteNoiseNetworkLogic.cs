@@ -478,6 +478,11 @@ public class WhiteNoiseNetworkLogic
 
         Debug.Log( "Server - Game loaded: " + player.slot );
 
+        // A notice after the start, or from a player already counted (one who joined during
+        // loading), changes nothing.
+        if ( !loadingGame || readyPlayers.Contains( player ) )
+            return;
+
         readyPlayers.Add( player );
 
         NetworkServer.SendToAll( WNMsgType.WN_GameLoaded, new IntegerMessage( player.slot ) );
