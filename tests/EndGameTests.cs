@@ -188,5 +188,14 @@ public class EndGameTests : IDisposable
         GameStats.Death read = GameStats.Instance.GetDeaths(stage.CurrentLevelDefinition).Single();
         Assert.Equal(victim, read.Victim);
         Assert.Equal(new Vector3(60, 0, 20), read.Position);
+
+        // Cleared stats stay cleared when the instance saves afterwards.
+        GameStats.ClearStats(PlayerIndex.One);
+        GameStats.Instance.Save();
+        TestGame.Step(3);
+        stats = XElement.Load(Path.Combine(Environment.GetEnvironmentVariable("STEAM_STORAGE_DIR"), GameStats.SAVE_FILE));
+        Assert.Equal("0", (string)stats.Element("Monster").Attribute("playedGames"));
+        Assert.Empty(stats.Descendants("Death"));
+        Assert.Empty(stats.Element("Levels").Elements());
     }
 }

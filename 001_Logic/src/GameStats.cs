@@ -707,10 +707,14 @@ public class GameStats
     {
         if (instance != null)
         {
-            // This resets only the in-memory base stats and bans. The posted delete then removes
-            // the file. If the instance saves afterwards, the per-level, character, clothing,
-            // flashlight and death data still held in memory is written back.
+            // The in-memory stats are emptied too, so a later save doesn't write them back after
+            // the posted delete removes the file.
             instance.Init();
+            instance.levelStats.Clear();
+            instance.characterStats.Clear();
+            instance.clothingStats.Clear();
+            instance.flashlightStats.Clear();
+            instance.deaths.Clear();
         }
         StorageManager.Instance.Post(playerIndex, ClearStats, null);
     }
